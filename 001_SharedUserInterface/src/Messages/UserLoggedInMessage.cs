@@ -1,0 +1,7 @@
+namespace SharedUserInterface.Messages;
+/// <summary>
+/// Carries no data; receiving it is the whole signal.
+/// </summary>
+public class UserLoggedInMessage
+{
+}

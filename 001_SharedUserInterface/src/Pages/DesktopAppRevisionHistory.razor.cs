@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace SharedUserInterface.Pages
+{
+    public partial class DesktopAppRevisionHistory : ComponentBase
+    {
+    }
+}

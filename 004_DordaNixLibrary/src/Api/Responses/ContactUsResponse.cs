@@ -1,0 +1,12 @@
+namespace DordaNix.Library.Api.Responses
+{
+    /// <summary>
+    /// Empty response with no fields to return.
+    /// </summary>
+    public class ContactUsResponse
+    {
+        public ContactUsResponse()
+        {
+        }
+    }
+}

@@ -1,0 +1,419 @@
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.Models.Shared;
+using DordaNix.Library.Types;
+
+namespace DordaNix.Library.DataAccess.MongoDb;
+
+public partial class MongoDbManager : IDbManager
+{
+    /// <summary>
+    /// Builds a JSON parameter string that mirrors the filter in GetAllActivityLogsForCustomer, so
+    /// the count and the list should agree.
+    /// </summary>
+    public Task<(int totalRecords, string activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string activityType)
+    {
+        // Bump 'To' by one day to ensure that all records are included.
+        to ??= DateTime.UtcNow;
+        // Moves to the next midnight UTC so the whole last day is included; for example 2024-03-05
+        // 14:00 becomes 2024-03-06 00:00.
+        to = to.HasValue ? new DateTime(to.Value.AddDays(1).Year, to.Value.AddDays(1).Month, to.Value.AddDays(1).Day, 0, 0, 0, DateTimeKind.Utc) : null;
+        // With no start date, the range begins seven days before the adjusted end date.
+        from ??= (to ?? DateTime.UtcNow).AddDays(7 * -1);
+
+        // Dates are sent as yyyyMMdd text; for example 5 March 2024 becomes "20240305".
+        string fromDateStr = from.Value.Year.ToString("00") + from.Value.Month.ToString("00") + from.Value.Day.ToString("00");
+        string toDateStr = to.Value.Year.ToString("00") + to.Value.Month.ToString("00") + to.Value.Day.ToString("00");
+
+        const string storedProc = StoredProcedures.GetCountOfActivityLogs;
+        string parmsAsJson = "{";
+        parmsAsJson += $"\"CustomerId\": {System.Text.Json.JsonSerializer.Serialize(customerId)}";
+        parmsAsJson += $",\"FromDate\": \"{fromDateStr}\"";
+        parmsAsJson += $",\"ToDate\": \"{toDateStr}\"";
+        // A bool interpolates as "True" or "False"; whatever runs the stored procedure has to
+        // accept that capitalisation.
+        if (onlyCompleted.HasValue) parmsAsJson += $",\"OnlyCompleted\" : {onlyCompleted.Value}";
+        if (!string.IsNullOrWhiteSpace(activityType)) parmsAsJson += $",\"ActivityType\" : {System.Text.Json.JsonSerializer.Serialize(activityType)}";
+        // The interpolated true also renders as "True", matching the literal filter in the list
+        // query.
+        parmsAsJson += $",\"IsUserInitiated\" : {true}";
+        if (IsDesktop) parmsAsJson += $",\"ComputerName\" : {System.Text.Json.JsonSerializer.Serialize(Environment.MachineName)}";
+        parmsAsJson += "}";
+
+        return ExecuteStorProcAsync<int, string>(Types.MongoCollectionNames.ActivityLog, storedProc, parmsAsJson);
+    }
+
+    public async Task<List<ActivityLog>> GetAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string activityType, string sortColumn, bool? sortAscending, PaginationOption paginationOption)
+    {
+        // Bump 'To' by one day to ensure that all records are included.
+        to ??= DateTime.UtcNow;
+        to = to.HasValue ? new DateTime(to.Value.AddDays(1).Year, to.Value.AddDays(1).Month, to.Value.AddDays(1).Day, 0, 0, 0, DateTimeKind.Utc) : null;
+        from ??= (to ?? DateTime.UtcNow).AddDays(7 * -1);
+
+        var filter = new Dictionary<string, object>
+        {
+            { "CustomerId", customerId }
+        };
+
+        if (onlyCompleted.HasValue)
+        {
+            filter.Add("IsCompleted", onlyCompleted.Value);
+        }
+
+        if (!string.IsNullOrWhiteSpace(activityType))
+        {
+            filter.Add("ActivityType", activityType);
+        }
+
+        filter.Add("IsUserInitiated", true);
+
+        // If desktop, filter by computer name.
+        if (IsDesktop) { filter.Add("ComputerName", Environment.MachineName); }
+
+        // Equality fields come from the dictionary; the date range is added afterwards because it
+        // needs range operators.
+        var filterDefinition = CreateFilterDefinition<ActivityLog>(filter);
+        filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Gte(nameof(ActivityLog.ProcessingStartTime), from.Value);
+        // The end bound tests ProcessingEndTime, so a log that has no end time is left out of the
+        // results.
+        filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Lte(nameof(ActivityLog.ProcessingEndTime), to.Value);
+
+        if (string.IsNullOrWhiteSpace(sortColumn))
+        {
+            // The default sort is newest first, and it replaces any sortAscending the caller
+            // passed.
+            sortColumn = "CreatedAt";
+            sortAscending = false;
+        }
+
+        List<SortField> sorts = new()
+        {
+            new SortField { FieldName = sortColumn, IsAscending = sortAscending ?? true }
+        };
+        var sortDefinition = CreateSortDefinition<ActivityLog>(sorts);
+        var activityLogs = await SearchAsync<ActivityLog>(
+            Types.MongoCollectionNames.ActivityLog,
+            filterDefinition,
+            sortDefinition).ConfigureAwait(false);
+
+        // Completion is worked out after the query, so IsCompleted and the end times in the
+        // results can differ from the stored filter values.
+        await ProcessActivityLogs(customerId, activityLogs).ConfigureAwait(false);
+
+        return activityLogs;
+    }
+
+    public async Task<List<string>> GetAllActivityLogIdsForCustomer(string customerId, string findFluent)
+    {
+        // All we need are ids.
+        findFluent = findFluent.Replace("find", "");
+        // Strips the wrapping find(...) so only the filter document is passed to the search.
+        findFluent = findFluent.TrimStart('(');
+        findFluent = findFluent.TrimEnd(')');
+
+        var activityLogs = await SearchAsync<ActivityLog>(
+            Types.MongoCollectionNames.ActivityLog,
+            findFluent).ConfigureAwait(false);
+
+        await ProcessActivityLogs(customerId, activityLogs).ConfigureAwait(false);
+
+        var result = new List<string>();
+        foreach (var activityLog in activityLogs)
+        {
+            result.Add(activityLog.id);
+        }
+
+        return result;
+    }
+
+    public async Task<List<string>> GetAllIdsForCustomer<T>(string customerId, string collectionName, string findFluent) where T : BaseModel
+    {
+        // All we need are ids.
+        findFluent = findFluent.TrimStart("find".ToCharArray());
+        findFluent = findFluent.TrimStart('(');
+        findFluent = findFluent.TrimEnd(')');
+
+        // Throws when collectionName is not a member of MongoCollectionNames.
+        var message = await SearchAsync<T>(Enum.Parse<Types.MongoCollectionNames>(collectionName), findFluent)
+            .ConfigureAwait(false);
+
+        var result = new List<string>();
+        foreach (var activityLog in message)
+        {
+            result.Add(activityLog.id);
+        }
+
+        return result;
+    }
+
+    private async Task ProcessActivityLogs(string customerId, List<ActivityLog> activityLogs)
+    {
+        foreach (var activityLog in activityLogs)
+        {
+            // Skip all activity records that are completed.
+            if (activityLog.IsCompleted) continue;
+
+            // IF QueueMessageIds does not exist, we need to query 
+            // the db each time on the activity log to see if it's completed.
+            if (activityLog.QueueMessageIds.Count == 0)
+            {
+                var messageTasks = await GetAllMessagesForActivityLogId(customerId, activityLog.id).ConfigureAwait(false);
+                if (messageTasks.Count > 0)
+                {
+                    // Usually Activity Logs won't have backgroundTask ids, but if they do, we calculate whether they are completed by looking at the child records.
+                    int countOfQueuedMessages = 0;
+                    // Both times are cleared so they are rebuilt only from the child tasks: the
+                    // earliest start and the latest end.
+                    activityLog.ProcessingStartTime = null;
+                    activityLog.ProcessingEndTime = null;
+                    foreach (var task in messageTasks)
+                    {
+                        // If in Queued or InProgress status, we know it's not completed yet.
+                        if (task.Status == $"{ProcessingStatusEnum.Queued}" || task.Status == $"{ProcessingStatusEnum.InProgress}")
+                        {
+                            countOfQueuedMessages++;
+                        }
+
+                        if (!activityLog.ProcessingStartTime.HasValue)
+                        {
+                            activityLog.ProcessingStartTime = task.ProcessingStartTime;
+                        }
+                        else if (task.ProcessingStartTime.HasValue && activityLog.ProcessingStartTime.HasValue && task.ProcessingStartTime < activityLog.ProcessingStartTime)
+                        {
+                            activityLog.ProcessingStartTime = task.ProcessingStartTime;
+                        }
+
+                        if (!activityLog.ProcessingEndTime.HasValue)
+                        {
+                            activityLog.ProcessingEndTime = task.ProcessingEndTime;
+                        }
+                        else if (task.ProcessingEndTime.HasValue && task.ProcessingEndTime.Value > activityLog.ProcessingEndTime)
+                        {
+                            activityLog.ProcessingEndTime = task.ProcessingEndTime;
+                        }
+
+                        if (task.Errors.Count > 0)
+                        {
+                            activityLog.Errors.AddRange(task.Errors);
+                        }
+
+                        _ = task.DebugMessages.Count;
+                    }
+
+                    if (countOfQueuedMessages == 0)
+                    {
+                        // Only marked complete when no child is Queued or InProgress; otherwise it
+                        // stays incomplete and is checked again on the next read.
+                        activityLog.IsCompleted = true;
+                        activityLog.HasErrors = activityLog.Errors.Count > 0;
+                    }
+                }
+                else
+                {
+                    // A log with no ids and no child messages is treated as finished at once,
+                    // using its start time as its end time if it has none.
+                    activityLog.IsCompleted = true;
+                    activityLog.HasErrors = activityLog.Errors.Count > 0;
+                    if (!activityLog.ProcessingEndTime.HasValue)
+                    {
+                        activityLog.ProcessingEndTime = activityLog.ProcessingStartTime;
+                    }
+                }
+
+                if (activityLog.IsCompleted)
+                {
+                    // Only logs that are now complete are saved; SaveActivityLog also overwrites
+                    // ProcessingEndTime with the current time.
+                    await SaveActivityLog(activityLog).ConfigureAwait(false);
+                }
+            }
+            else
+            {
+                // QueueMessageIds exists, 
+                // so we need to query the db to see if the child processes have been completed.
+                // We only need to query the db once, and we can load the child records into the BackgroundTasks property.
+
+                bool isCompleted = true;
+                bool hasErrors = false;
+
+                // Get all background tasks for the activity log created.
+                foreach (var parentId in activityLog.QueueMessageIds)
+                {
+                    // Children are appended to BackgroundTasks, so loading the same object twice
+                    // would double them.
+                    activityLog.BackgroundTasks.AddRange(await GetAllMessagesByParentId(customerId, parentId).ConfigureAwait(false));
+                }
+
+                foreach (var bgTask in activityLog.BackgroundTasks)
+                {
+                    // No need to keep going once a task is not completed and another has errors.
+                    if (!isCompleted && hasErrors)
+                    {
+                        break;
+                    }
+
+                    // A task completed with errors still counts as completed; it only sets
+                    // hasErrors.
+                    if (bgTask.Status == $"{ProcessingStatusEnum.CompletedWithErrors}")
+                    {
+                        hasErrors = true;
+                        continue;
+                    }
+
+                    // If in Queued or InProgress status, we know it's not completed yet.
+                    if (bgTask.Status == $"{ProcessingStatusEnum.Queued}" || bgTask.Status == $"{ProcessingStatusEnum.InProgress}")
+                    {
+                        isCompleted = false;
+                        continue;
+                    }
+                }
+
+                // At this point, we know if the the activity is completed, but we still need to gather up
+                // the end processing time and 
+                // any errors. 
+                activityLog.IsCompleted = isCompleted;
+                activityLog.HasErrors = hasErrors;
+                activityLog.BackgroundTasks.Sort((x, y) => x.CreatedAt.CompareTo(y.CreatedAt));
+
+                // Use the earliest created task's end time.
+                activityLog.ProcessingEndTime = activityLog.BackgroundTasks[0].ProcessingEndTime ?? DateTime.UtcNow;
+                foreach (var bgTask in activityLog.BackgroundTasks)
+                {
+                    activityLog.Errors.AddRange(bgTask.Errors);
+                }
+
+                if (isCompleted)
+                {
+                    await SaveActivityLog(activityLog).ConfigureAwait(false);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// This method retrieves all activity logs for a given customer that are eligible for deletion.
+    /// It fetches all activity logs for the customer that started more than 7 days ago.
+    /// </summary>
+    /// <param name="customerId">The ID of the customer.</param>
+    /// <param name="maxNbrToFetch">Maximum number to fetch</param>
+    /// <returns>A list of activity logs that can be deleted</returns>
+    public async Task<List<ActivityLog>> GetAllActivityLogsThatCanBeDeletedForCustomer(string customerId, int maxNbrToFetch)
+    {
+        List<ActivityLog> result = new();
+
+        // Check to see if there are any activity logs that can be deleted
+        long totalDeletableLogs = await GetCountOfAllActivityLogsThatCanBeDeletedForCustomer(customerId).ConfigureAwait(false);
+        if (totalDeletableLogs > 0)
+        {
+            // Get all activities for this customer that started more than 7 days ago.
+            const int daysOfDataToKeep = -7;
+            var dateFilter = DateTime.UtcNow.AddDays(daysOfDataToKeep);
+
+            var filter = new Dictionary<string, object>
+            {
+                { "CustomerId", customerId }
+            };
+
+            var filterDefinition = CreateFilterDefinition<ActivityLog>(filter);
+            // Logs with no ProcessingStartTime do not match Lte, so they are never picked for
+            // deletion.
+            filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Lte(nameof(ActivityLog.ProcessingStartTime), dateFilter);
+
+            var paginationOption = new PaginationOption { MaxItemsToFetch = maxNbrToFetch };
+
+            result = await SearchAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, filterDefinition, null, paginationOption)
+                .ConfigureAwait(false);
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Gets a count of the activity logs that can be deleted
+    /// </summary>
+    /// <param name="customerId">Customer Id</param>
+    /// <returns>Total number of activity logs</returns>
+    public Task<long> GetCountOfAllActivityLogsThatCanBeDeletedForCustomer(string customerId)
+    {
+        // Count all activities for this customer that started more than 7 days ago.
+        const int daysOfDataToKeep = -7;
+        var dateFilter = DateTime.UtcNow.AddDays(daysOfDataToKeep);
+
+        var filter = new Dictionary<string, object>
+        {
+            { "CustomerId", customerId }
+        };
+
+        var filterDefinition = CreateFilterDefinition<ActivityLog>(filter);
+        filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Lte(nameof(ActivityLog.ProcessingStartTime), dateFilter);
+
+        return Count<ActivityLog>(Types.MongoCollectionNames.ActivityLog, filterDefinition);
+    }
+
+    public Task<ActivityLog> GetActivityLogById(string customerId, string activityId)
+    {
+        return GetByIdAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, activityId);
+    }
+
+    public Task<bool> SaveActivityLog(ActivityLog model)
+    {
+        if (model == null)
+        {
+            // A null model is reported as a successful save, without touching the database.
+            return Task.FromResult(true);
+        }
+
+        SetStandardFields(model.CustomerId, model);
+
+        return SaveAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, model);
+    }
+
+    public async Task<bool> DeleteActivityLogs(string customerId, List<string> activityIds)
+    {
+        List<Task> tasks = new();
+        foreach (var activityId in activityIds)
+        {
+            var activityLog = await GetActivityLogById(customerId, activityId).ConfigureAwait(false);
+            if (activityLog != null)
+            {
+                tasks.Add(DeleteAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, activityId));
+
+                // This adds to the loaded model's own list; a message id present in both sources
+                // appears twice.
+                var msgIds = activityLog.QueueMessageIds ?? new List<string>();
+                var messageQueueIds = await GetAllMessagesForActivityLogId(customerId, activityId).ConfigureAwait(false);
+                if (messageQueueIds != null)
+                {
+                    foreach (var mq in messageQueueIds)
+                    {
+                        msgIds.Add(mq.id);
+                    }
+                }
+
+                if (msgIds.Count > 0)
+                {
+                    tasks.Add(DeleteMessages(customerId, msgIds));
+                }
+            }
+        }
+
+        await Task.WhenAll(tasks).ConfigureAwait(false);
+
+        // Returns true whenever no task throws, even if individual deletes report false.
+        return true;
+    }
+
+    public Task<bool> DeleteActivityLog(ActivityLog model)
+    {
+        SetStandardFields(model.CustomerId, model);
+
+        return DeleteAsync(Types.MongoCollectionNames.ActivityLog, model.id);
+    }
+
+    private static void SetStandardFields(string customerId, ActivityLog model)
+    {
+        model.CustomerId = customerId;
+        // Every save stamps the current time as the end time, replacing any value worked out from
+        // the child tasks.
+        model.ProcessingEndTime = DateTime.UtcNow;
+    }
+}

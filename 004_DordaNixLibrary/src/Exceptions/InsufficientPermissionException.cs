@@ -1,0 +1,10 @@
+namespace DordaNix.Library.Exceptions;
+/// <summary>
+/// Requires a message describing the missing permission.
+/// </summary>
+public class InsufficientPermissionException : Exception
+{
+    public InsufficientPermissionException(string message) 
+        : base(message)
+    { }
+}

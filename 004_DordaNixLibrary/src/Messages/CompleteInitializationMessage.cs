@@ -1,0 +1,11 @@
+namespace DordaNix.Library.Messages;
+
+/// <summary>
+/// Signal-only notice with no payload.
+/// </summary>
+public class CompleteInitializationMessage
+{
+    public CompleteInitializationMessage()
+    {
+    }
+}

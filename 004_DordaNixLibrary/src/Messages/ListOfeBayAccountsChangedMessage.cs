@@ -1,0 +1,11 @@
+namespace DordaNix.Library.Messages;
+
+/// <summary>
+/// Signal-only notice; receivers reload the account list.
+/// </summary>
+public class ListOfeBayAccountsChangedMessage
+{
+    public ListOfeBayAccountsChangedMessage()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DordaNix.Library.Messages;
+/// <summary>
+/// Signal-only notice with no payload.
+/// </summary>
+public class SendDatabaseToServerMessage
+{
+    public SendDatabaseToServerMessage()
+    { }
+}
