@@ -199,6 +199,16 @@ function upsertDoc(coll, q, u, arrayFilters) {
 }
 const same = (a, b) => Buffer.from(BSON.serialize(a)).equals(Buffer.from(BSON.serialize(b)));
 
+// Computed integers past the Int32 range (e.g. a $sum of Int64 fields) go back as Int64.
+function longs(v) {
+  if (typeof v === 'number') return Number.isSafeInteger(v) && (v > 2147483647 || v < -2147483648) ? Long.fromNumber(v) : v;
+  if (Array.isArray(v)) return v.map(longs);
+  if (!isPlain(v)) return v;
+  const o = {};
+  for (const k of Object.keys(v)) o[k] = longs(v[k]);
+  return o;
+}
+
 // ---------------------------------------------------------------- commands
 const dbList = () => {
   const names = new Set(['admin', ...S.dbs.keys()]);
@@ -317,7 +327,7 @@ const commands = {
     const agg = new mingo.Aggregator(toQ(pipeline), {
       collectionResolver: (name) => S.allDocs(S.getColl(db, name)).map((d) => clone(view(d))),
     });
-    const out = agg.run(input).map(fromQ);
+    const out = agg.run(input).map((d) => longs(fromQ(d)));
     return cursorReply(`${db}.${cmd.aggregate}`, out, cmd.cursor && num(cmd.cursor.batchSize));
   },
 

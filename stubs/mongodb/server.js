@@ -102,7 +102,7 @@ function runCommand(conn, cmd) {
   const name = Object.keys(cmd)[0] || '';
   const lname = name.toLowerCase();
   const db = cmd.$db || 'admin';
-  if (opts.verbose) console.error(`[mongodb-stub] #${conn.id} ${db} ${name}`);
+  if (opts.verbose) console.error(`[mongodb-stub] #${conn.id} ${db} ${name}${cmd.mechanism ? ' ' + cmd.mechanism : ''}`);
   try {
     if (lname === 'hello' || lname === 'ismaster') return hello(conn, cmd);
     if (lname === 'saslstart') return saslStart(conn, cmd, db);
