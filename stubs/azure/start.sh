@@ -1,0 +1,87 @@
+#!/usr/bin/env bash
+# Starts this machine's stand-ins for the Azure services 002/003 reach while starting:
+# Entra ID sign-in, Key Vault and Service Bus administration (server.js, HTTPS on 127.0.0.1:443)
+# and the Redis cache (Debian's redis-server, TLS on 127.0.0.1:6380). It also makes a local CA and
+# a server certificate for the hosts below, trusts the CA system-wide, and points the hosts at
+# 127.0.0.1 in /etc/hosts. Safe to run again. Needs root, Node.js and openssl.
+set -euo pipefail
+
+HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+RUN="$HERE/run"
+LOGIN_HOST=login.azure.example
+# The hosts named in the project's code (002 Program.cs, 003 App.swift.cs, 002 WLBackgroundServiceImpl.cs).
+HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
+HOSTS_MARK="# azure stand-ins (stubs/azure/start.sh)"
+CA_NAME=azure-stand-ins-ca
+mkdir -p "$RUN"
+
+# --- redis-server
+if ! command -v redis-server >/dev/null 2>&1; then
+  apt-get update -q
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -q redis-server
+fi
+
+# --- certificates: a local CA and one server certificate for all the hosts
+if [ ! -s "$RUN/ca.key" ] || [ ! -s "$RUN/ca.crt" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Azure stand-ins local CA" \
+    -keyout "$RUN/ca.key" -out "$RUN/ca.crt" 2>/dev/null
+  rm -f "$RUN/server.crt"
+fi
+SAN="DNS:$(echo $HOSTS | sed 's/ /,DNS:/g'),IP:127.0.0.1"
+if [ ! -s "$RUN/server.crt" ] || [ "$(cat "$RUN/server.san" 2>/dev/null)" != "$SAN" ]; then
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=$LOGIN_HOST" \
+    -keyout "$RUN/server.key" -out "$RUN/server.csr" 2>/dev/null
+  printf 'subjectAltName=%s\nbasicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\n' "$SAN" > "$RUN/server.ext"
+  openssl x509 -req -in "$RUN/server.csr" -CA "$RUN/ca.crt" -CAkey "$RUN/ca.key" -CAcreateserial \
+    -days 825 -sha256 -extfile "$RUN/server.ext" -out "$RUN/server.crt" 2>/dev/null
+  echo "$SAN" > "$RUN/server.san"
+fi
+chmod 600 "$RUN/ca.key" "$RUN/server.key"
+if ! cmp -s "$RUN/ca.crt" "/usr/local/share/ca-certificates/$CA_NAME.crt"; then
+  cp "$RUN/ca.crt" "/usr/local/share/ca-certificates/$CA_NAME.crt"
+  update-ca-certificates >/dev/null
+fi
+
+# --- /etc/hosts (rewritten in place: it may be a bind mount)
+HOSTS_LINE="127.0.0.1 $HOSTS $HOSTS_MARK"
+if ! grep -qxF "$HOSTS_LINE" /etc/hosts; then
+  { grep -vF "$HOSTS_MARK" /etc/hosts || true; echo "$HOSTS_LINE"; } > "$RUN/hosts.new"
+  cat "$RUN/hosts.new" > /etc/hosts
+  rm -f "$RUN/hosts.new"
+fi
+
+alive() { [ -s "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
+
+# --- HTTPS stand-ins
+if alive "$RUN/server.pid"; then
+  echo "server.js already running (pid $(cat "$RUN/server.pid"))"
+else
+  STUB_RUN_DIR="$RUN" STUB_LOGIN_HOST="$LOGIN_HOST" STUB_SERVICEBUS_HOSTS="sample-bus.example" \
+    nohup node "$HERE/server.js" >> "$RUN/server.log" 2>&1 &
+  echo $! > "$RUN/server.pid"
+fi
+
+# --- Redis over TLS only, without a password: 003's connection string sends a password
+# placeholder, and StackExchange.Redis goes on when such a Redis answers that no password is set.
+if alive "$RUN/redis.pid"; then
+  echo "redis-server already running (pid $(cat "$RUN/redis.pid"))"
+else
+  redis-server --bind 127.0.0.1 --port 0 --tls-port 6380 \
+    --tls-cert-file "$RUN/server.crt" --tls-key-file "$RUN/server.key" \
+    --tls-ca-cert-file "$RUN/ca.crt" --tls-auth-clients no \
+    --save "" --appendonly no --dir "$RUN" \
+    --daemonize yes --pidfile "$RUN/redis.pid" --logfile "$RUN/redis.log"
+fi
+
+# --- wait until both answer
+for _ in $(seq 1 50); do
+  if curl -s -o /dev/null --max-time 2 "https://$LOGIN_HOST/common/discovery/instance" &&
+     [ -s "$RUN/redis.pid" ] && redis-cli --tls --cacert "$RUN/ca.crt" -h cache.example -p 6380 ping 2>/dev/null | grep -q PONG; then
+    echo "azure stand-ins are up (logs in $RUN). Before starting 002 or 003:"
+    echo "  export AZURE_AUTHORITY_HOST=https://$LOGIN_HOST/"
+    exit 0
+  fi
+  sleep 0.2
+done
+echo "azure stand-ins did not come up; see $RUN/server.log and $RUN/redis.log" >&2
+exit 1
