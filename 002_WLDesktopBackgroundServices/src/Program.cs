@@ -6,6 +6,7 @@ using WLWebApp.Resources;
 using DordaNix.Library.BackgroundTasks.eBay;
 using DordaNix.Library.BackgroundTasks.DordaNix;
 using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.MongoDb;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
@@ -179,6 +180,7 @@ public class Program
                     ILoggerFactory loggerFactory = sp.GetRequiredService<ILoggerFactory>();
                     return AddMongoService(localizer, loggerFactory);
                 });
+                services.AddSingleton<IDbManager>(sp => sp.GetRequiredService<MongoDbManager>());
             })
             .UseSerilog((context, loggerConfiguration) =>
                 loggerConfiguration.MinimumLevel.Information()
