@@ -44,7 +44,6 @@ using WLDesktopSharedStartup;
 using DordaNix.Library.Types;
 using WLDesktopApp.Helpers;
 using DordaNix.Library.DataAccess;
-using Category = DordaNix.Library.Types.Category;
 using Serilog.Sinks.File;
 using System.Diagnostics;
 using StackExchange.Redis;

@@ -37,7 +37,6 @@ global using static Microsoft.AspNetCore.Components.Web.RenderMode;
 global using Microsoft.AspNetCore.Components.Web;
 global using static Microsoft.AspNetCore.Components.Web.RenderMode;
 global using SharedUserInterface.Shared;
-global using Microsoft.AspNetCore.Components.Web.Extensions.Head;
 global using Microsoft.AspNetCore.Components.Web.Virtualization;
 global using Microsoft.JSInterop;
 #pragma warning restore 0105

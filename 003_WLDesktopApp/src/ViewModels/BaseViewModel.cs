@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Windows;
-using DordaNix.Library.Settings;
 using DordaNix.Library.Types;
 
 namespace WLDesktopApp.ViewModels

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DordaNix.Library.Messages;
-using DordaNix.Library.Settings;
 
 
 namespace WLDesktopApp.ViewModels

@@ -348,7 +348,7 @@ public partial class MainWindowViewModel : BaseViewModel
         WeakReferenceMessenger.Default.Send(new InfoMessageType("Connecting to database..."));
 
         mongoDbManager = new MongoDbManager(mongoConnectionString, databaseName, localizer,
-            apiCredentials, isUserInterfaceHidden: true, loggerFactory: loggerFactory);
+            apiCredentials, isDesktop: true, loggerFactory: loggerFactory);
         Services.AddSingleton<IDbManager>(mongoDbManager);
         serviceProvider = Services.BuildServiceProvider();
     }
