@@ -51,6 +51,7 @@ using DordaNix.Library.Types;
 
 using Version = System.Version;
 using Timer = System.Timers.Timer;
+using Path = System.IO.Path;
 using Microsoft.Web.WebView2.Wpf;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Messages;
