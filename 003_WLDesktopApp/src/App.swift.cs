@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Path = System.IO.Path;
 using System.Data;
 using System.Reflection;
 using System.Globalization;
@@ -44,7 +45,6 @@ using WLDesktopSharedStartup;
 using DordaNix.Library.Types;
 using WLDesktopApp.Helpers;
 using DordaNix.Library.DataAccess;
-using Category = DordaNix.Library.Types.Category;
 using Serilog.Sinks.File;
 using System.Diagnostics;
 using StackExchange.Redis;

@@ -51,6 +51,7 @@ using DordaNix.Library.Types;
 
 using Version = System.Version;
 using Timer = System.Timers.Timer;
+using Path = System.IO.Path;
 using Microsoft.Web.WebView2.Wpf;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Messages;
@@ -348,7 +349,7 @@ public partial class MainWindowViewModel : BaseViewModel
         WeakReferenceMessenger.Default.Send(new InfoMessageType("Connecting to database..."));
 
         mongoDbManager = new MongoDbManager(mongoConnectionString, databaseName, localizer,
-            apiCredentials, isUserInterfaceHidden: true, loggerFactory: loggerFactory);
+            apiCredentials, isDesktop: true, loggerFactory: loggerFactory);
         Services.AddSingleton<IDbManager>(mongoDbManager);
         serviceProvider = Services.BuildServiceProvider();
     }
