@@ -7,11 +7,8 @@ using DordaNix.Library.DataAccess.Models;
 
 namespace DordaNix.Library.Core
 {
-    public class ListingManager
+    public partial class ListingManager
     {
-        private readonly IDbManager db;
-        private readonly IStringLocalizer<IxneVia.Resources.LocalizedMessages> localizer;
-
         /// <summary>
         /// Appends the branding footer once. A blank or null description becomes empty text first,
         /// so the footer alone is returned.

@@ -37,7 +37,6 @@ namespace DordaNix.Library.Core
 {
     public partial class ListingManager
     {
-        private static ILogger<ListingManager> _log = null;
         private static MessageService messageService = null;
         private static readonly HttpClient httpClient = SharedNonUIConstants.httpClient;
 

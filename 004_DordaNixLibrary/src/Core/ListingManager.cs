@@ -22,7 +22,7 @@ using DordaNix.Library.Types;
 
 namespace DordaNix.Library.Core
 {
-    public class ListingManager
+    public partial class ListingManager
     {
         #region properties
 

@@ -25,22 +25,8 @@ using Environment = System.Environment;
 
 namespace DordaNix.Library.Api.SharedServices;
 
-public class WLSharedApiServices : IWLSharedApiServices
+public partial class WLSharedApiServices : IWLSharedApiServices
 {
-    private readonly IDbManager db;
-
-    private readonly IStringLocalizer<LocalizedMessages> localizer;
-
-    private readonly ListingManager lm;
-
-    private readonly Core.Api api;
-
-    public bool IsDesktop { get; init; }
-
-    public Customer Customer { get; set; }
-
-    private ApiCredentials apiCredentials;
-
     /// <summary>
     /// Writes one cell per compatibility value, starting at compatibilityNamesStartColno and moving
     /// one column right each time. It uses the matching display name, or falls back to the raw name

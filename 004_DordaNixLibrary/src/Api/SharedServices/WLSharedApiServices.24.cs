@@ -20,7 +20,6 @@ namespace DordaNix.Library.Api.SharedServices
 {
     public partial class WLSharedApiServices : IWLSharedApiServices
     {
-        private static string wlOnlineApiKey = null;
         private static readonly string[] SCOPES = new[]
         {
             "write_products",
@@ -37,7 +36,6 @@ namespace DordaNix.Library.Api.SharedServices
             "read_analytics",
         };
         private static MessageService messageService = null;
-        private static ILogger<WLSharedApiServices> logger = null;
 
         #region EbaySpecific
 

@@ -85,21 +85,9 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
     #endregion
 
-    private readonly IDbManager db;
-    private readonly MySqlDbManager mySqldb;
-    private readonly IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer;
-    private readonly IConfiguration configuration;
-    private readonly ListingManager lm;
-    private readonly SalesManager sm;
-    private readonly ShopifyProductManager spm;
-    private readonly DataAccess.Helpers helpers;
-    private readonly string storageConnectionStringForImagesFolder;
-    private readonly Library.Core.Api api;
-
     #region Private Fields
 
     private bool StripeApiSandboxMode;
-    private eBayApi.ApiCredentials apiCredentials;
 
     #endregion
 

@@ -37,13 +37,6 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 
         private static readonly Regex safeIdentifierRegex = new Regex("^[A-Za-z0-9_]+$");
 
-        private static string EscapeSqlValue(string value)
-        {
-            // Backslashes are doubled before quotes are escaped, so the backslash added for a
-            // quote is not doubled again. A null value returns null.
-            return value?.Replace("\\", "\\\\").Replace("'", "\\'");
-        }
-
         public async Task<(List<JObject>, long)> GetListingsAsync(string customerId, bool isTemplate, DownloadListingStatusEnum listingStatus, DateTime? fromDate,
             string eBayUserId, string eBaySiteId, bool excludeVariationListings, bool onlyUnsold, bool onlyFixedPrice,
             List<string> propertiesToFetch, PaginationOption paginationOption)

@@ -752,14 +752,5 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             model.id = $"{model.Type}_{model.TemplateId}";
         }
         #endregion Description Template
-
-        private static string EscapeQueryValue(string? value)
-        {
-            // Backslashes are doubled before quotes are escaped, so the backslash added in front
-            // of a quote is not doubled again. For example, O'Brien becomes O\'Brien, and a\b
-            // becomes a\\b. A null value becomes an empty string, which then matches only empty
-            // fields in the query.
-            return value == null ? string.Empty : value.Replace("\\", "\\\\").Replace("'", "\\'");
-        }
     }
 }

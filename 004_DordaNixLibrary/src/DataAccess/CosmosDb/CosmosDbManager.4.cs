@@ -14,24 +14,6 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 {
     public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
     {
-        #region Variables
-
-        private readonly CachingService CachingService;
-
-        private const string availableRooteBayCategoriesForSiteCacheKey = "AvailableRooteBayCategoriesForSite";
-
-        private const string eBayCategoryCacheKey = "eBayCategory";
-        private const string childereBayCategoriesCacheKey = "ChildereBayCategories";
-
-        private const string availableConditionDescriptorsCacheKey = "AvailableConditionDescriptors";
-
-        private const string AlleBayCategoryFeaturesForSiteCacheKey = "AlleBayCategoryFeaturesForSite";
-        private const string eBayCategoryFeatureForSiteAndCategoryCacheKey = "eBayCategoryFeatureForSiteAndCategory";
-
-        private const string availableCompatibleVehicleTypesForSiteCacheKey = "availableCompatibleVehicleTypesForSite";
-
-        #endregion
-
         /// <summary>
         /// Backslashes are doubled before quotes are escaped. For example, O'Brien becomes O\'Brien
         /// inside a single-quoted literal. In the other order, the backslash added for the quote

@@ -92,14 +92,5 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             return await SaveAsync<FirstPropertyValue>(firstPropertyValue).ConfigureAwait(false);
         }
 
-        /// <summary>
-        /// Backslashes are doubled before quotes are escaped; in the other order, the backslash
-        /// added for a quote would be doubled too. For example, a'b becomes a\'b. A null input
-        /// returns null.
-        /// </summary>
-        private static string EscapeQueryValue(string value)
-        {
-            return value?.Replace("\\", "\\\\").Replace("'", "\\'");
-        }
     }
 }

@@ -317,15 +317,9 @@ public partial class MongoDbManager : IDbManager
         return mongoDb.DropCollectionAsync(collectionName.ToString());
     }
 
-    public Task<List<T>> GetAllAsync<T>(MongoCollectionNames collectionName, string customerId, SortDefinition<T> sortDefinition = null) where T : BaseModel
-    {
-        return GetAllAsync<T>(customerId, collectionName, sortDefinition);
-    }
     public async Task<List<T>> GetAllAsync<T>(string customerId, MongoCollectionNames collectionName, SortDefinition<T> sortDefinition = null) where T : BaseModel
     {
-        // This matches the stored element name "customerId", so the field must be serialized under
-        // exactly that name.
-        FilterDefinition<T> filter = Builders<T>.Filter.Eq("customerId", customerId);
+        FilterDefinition<T> filter = Builders<T>.Filter.Eq("CustomerId", customerId);
         return await SearchAsync<T>(collectionName, filter, sortDefinition).ConfigureAwait(false);
     }
 
@@ -345,7 +339,7 @@ public partial class MongoDbManager : IDbManager
     public async Task<List<T>> SearchAsync<T>(MongoCollectionNames collectionName, FilterDefinition<T> filter, SortDefinition<T> sortDefinition = null, PaginationOption paginationOption = null) where T : BaseModel
     {
         var startTime = DateTime.Now;
-        await AcquireLock(collectionName);
+        await AcquireLock(collectionName, false);
         try
         {
             // Any failure is logged and returns an empty list, so callers cannot tell a failed
@@ -360,7 +354,7 @@ public partial class MongoDbManager : IDbManager
         }
         finally
         {
-            ReleaseLock(collectionName);
+            ReleaseLock(collectionName, false);
             var endTime = DateTime.Now;
             // The filter is rendered only for the log entry, after the lock is released. An empty
             // string stands in when there is no filter.
@@ -376,7 +370,7 @@ public partial class MongoDbManager : IDbManager
     public async Task<List<T>> DistinctAsync<T>(MongoCollectionNames collectionName, List<string> fieldNames, FilterDefinition<T> filter, SortDefinition<T> sortDefinition = null, PaginationOption paginationOption = null) where T : BaseModel
     {
         var startTime = DateTime.Now;
-        await AcquireLock(collectionName);
+        await AcquireLock(collectionName, false);
         try
         {
             return await GetCollection<T>(collectionName).DistinctByPagination(fieldNames, filter, sortDefinition, paginationOption);
@@ -389,46 +383,12 @@ public partial class MongoDbManager : IDbManager
         }
         finally
         {
-            ReleaseLock(collectionName);
+            ReleaseLock(collectionName, false);
             var endTime = DateTime.Now;
             var queryJson = filter?.RenderToBsonDocument().ToJson() ?? "";
             var callerTree = GetCallerTree();
             _logger?.LogInformation($"Executed DistinctAsync<T> on {collectionName}, query: {queryJson}, called from: {callerTree}, time taken (in secs) {Math.Round((endTime - startTime).TotalSeconds, 2)}");
             _logger?.LogInformation(lineOfStars);
-        }
-    }
-
-    public async Task<T> GetByIdAsync<T>(MongoCollectionNames collectionName, FilterDefinition<T> filter) where T : BaseModel
-    {
-        // The lock is taken before startTime here, so the logged time excludes waiting for the
-        // lock. In the other operations the logged time includes that wait.
-        await AcquireLock(collectionName);
-        var startTime = DateTime.Now;
-        try
-        {
-            var cursor = await GetCollection<T>(collectionName).FindAsync(filter).ConfigureAwait(false);
-            var result = await cursor.FirstOrDefaultAsync().ConfigureAwait(false);
-            if (result == null)
-                _logger?.LogError($"GetByIdAsync<{typeof(T).Name}>: collectionName: {collectionName} No document found matching the filter: {filter}");
-            return result;
-        }
-        catch(Exception ex)
-        {
-            _logger?.LogError($"GetByIdAsync<{typeof(T).Name}>Exception: collectionName: {collectionName}, {ex.Message}");
-            _logger?.LogError("GetByIdAsync<> StackTrace: {stackTrace}", ex.StackTrace);
-            return default;
-        }
-        finally
-        {
-            var endTime = DateTime.Now;
-            var queryJson = filter?.RenderToBsonDocument().ToJson() ?? "";
-            var callerTree = GetCallerTree();
-            _logger?.LogInformation("Executed GetByIdAsync<T> on collection : {collectionName}, filter: '{queryJson}', called from: {callerTree}, time taken (in secs): {timeTakenInMills}", 
-                collectionName, queryJson, string.Join(Environment.NewLine, callerTree), Math.Round((endTime - startTime).TotalSeconds, 2));
-            // The lock is held until the log entry is written, unlike the other operations, which
-            // release first.
-            ReleaseLock(collectionName);
-            _logger?.LogInformation("{line}", lineOfStars);
         }
     }
 
@@ -440,7 +400,7 @@ public partial class MongoDbManager : IDbManager
     public async Task<long> Count<T>(MongoCollectionNames collectionName, FilterDefinition<T> filter = null) where T : BaseModel
     {
         var startTime = DateTime.Now;
-        await AcquireLock(collectionName);
+        await AcquireLock(collectionName, false);
         // A null filter counts every document in the collection.
         if (filter == null)
             filter = Builders<T>.Filter.Empty;
@@ -457,7 +417,7 @@ public partial class MongoDbManager : IDbManager
         }
         finally
         {
-            ReleaseLock(collectionName);
+            ReleaseLock(collectionName, false);
             var endTime = DateTime.Now;
             var queryJson = filter?.RenderToBsonDocument().ToJson() ?? "";
             var callerTree = GetCallerTree();
@@ -560,7 +520,7 @@ public partial class MongoDbManager : IDbManager
         var startTime = DateTime.Now;
         try
         {
-            await AcquireLock(collectionName);
+            await AcquireLock(collectionName, false);
             // The match is by Id, and ModifiedCount is 1 only when a document was found and
             // actually changed. Saving an unchanged or missing document therefore returns false.
             var res = await GetCollection<T>(collectionName).ReplaceOneAsync(x => x.Id == modelToSave.Id, modelToSave).ConfigureAwait(false);
@@ -574,7 +534,7 @@ public partial class MongoDbManager : IDbManager
         }
         finally
         {
-            ReleaseLock(collectionName);
+            ReleaseLock(collectionName, false);
             var endTime = DateTime.Now;
             var callerTree = GetCallerTree();
             _logger?.LogInformation("Executed SaveAsync<T> on collection : {collectionName}, called from: {callerTree}, time taken (in secs): {timeTakenInMills}",
@@ -593,34 +553,5 @@ public partial class MongoDbManager : IDbManager
                 allSavedOk = false;
 
         return allSavedOk;
-    }
-
-    public async Task<bool> DeleteAsync<T>(MongoCollectionNames collectionName, string id) where T : BaseModel
-    {
-        var startTime = DateTime.Now;
-        try
-        {
-            await AcquireLock(collectionName, true);
-            var filter = Builders<T>.Filter.Eq("id", id);
-            var res = await GetCollection<T>(collectionName).DeleteOneAsync(filter).ConfigureAwait(false);
-            // Returns true only when exactly one document with that "id" was removed. A missing id
-            // returns false.
-            return res.DeletedCount == 1;
-        }
-        catch (Exception ex)
-        {
-            _logger?.LogError($"DeleteAsync<{typeof(T).Name}>Exception: collectionName: {collectionName}, {ex.Message}");
-            _logger?.LogError("DeleteAsync<> StackTrace: {stackTrace}", ex.StackTrace);
-            return false;
-        }
-        finally
-        {
-            ReleaseLock(collectionName, true);
-            var endTime = DateTime.Now;
-            var callerTree = GetCallerTree();
-            _logger?.LogInformation("Executed DeleteAsync<T> on collection : {collectionName}, called from: {callerTree}, time taken (in secs): {timeTakenInMills}",
-                collectionName, string.Join(Environment.NewLine, callerTree), Math.Round((endTime - startTime).TotalSeconds, 2));
-            _logger?.LogInformation("{line}", lineOfStars);
-        }
     }
 }

@@ -28,7 +28,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
             try
             {
                 var filter = Builders<T>.Filter.Eq("id", id);
-                await GetCollection<T>(collectionName).DeleteOneAsync(filter).ConfigureAwait(false);
+                var res = await GetCollection<T>(collectionName).DeleteOneAsync(filter).ConfigureAwait(false);
+                return res.DeletedCount == 1;
             }
             catch (Exception ex)
             {
@@ -47,9 +48,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 _logger?.LogInformation("{line}", lineOfStars);
             }
 
-            // This returns true even when the delete threw or matched no document. Callers cannot
-            // tell from the result whether anything was removed.
-            return true;
+            return false;
         }
 
         public async Task<List<T>> SearchAsync<T>(MongoCollectionNames collectionName, PaginationOption paginationOption, FilterDefinition<T>? filter, SortDefinition<T>? sortDefinition, List<string>? fieldNames) where T : BaseModel
@@ -121,7 +120,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             return new List<T>();
         }
 
-        public async Task<List<T>> GetAllAsync<T>(MongoCollectionNames collectionName, string customerId, SortDefinition<T>? sortDefinition) where T : BaseModel
+        public async Task<List<T>> GetAllAsync<T>(MongoCollectionNames collectionName, string customerId, SortDefinition<T>? sortDefinition = null) where T : BaseModel
         {
             // The lock is taken before the try block, so a failure while acquiring it reaches the
             // caller. The finally block only ever releases a lock that was acquired.
