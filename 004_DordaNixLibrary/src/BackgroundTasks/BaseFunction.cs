@@ -25,6 +25,7 @@ using DordaNix.Library.Functions.Desktop;
 using Azure.Messaging.ServiceBus;
 using CommunityToolkit.Mvvm.Messaging;
 using static DordaNix.Library.eBayApi.eBayApiServiceClient;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.BackgroundTasks
 {

@@ -32,6 +32,8 @@ using DordaNix.Library.Shipping;
 using DordaNix.Library.Shipping.DHL;
 using DordaNix.Library.Types;
 using DordaNix.Library.Validation;
+using Ebay.Api.Shipping;
+using AccountApi = DordaNix.Library.eBayApi.AccountApi;
 
 namespace DordaNix.Library.Core
 {

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Localization;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.Core
 {
@@ -611,7 +612,7 @@ namespace DordaNix.Library.Core
             // status.
             if (!listing.IsTemplate)
             {
-                if (listing.ListingStatus == Library.Types.ListingStatusCodeType.Active.ToString())
+                if (listing.ListingStatus == Library.ListingStatusCodeType.Active.ToString())
                 {
                     errorMessage = localizer["ListingId: {0} can not be deleted as it is still Active", listingID];
                     return errorMessage;

@@ -8,6 +8,7 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Enums;
 using DordaNix.Library.Types;
 using DordaNix.Library.Validation;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.Core
 {

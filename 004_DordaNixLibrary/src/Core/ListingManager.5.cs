@@ -1,3 +1,4 @@
+using Ebay.Api.Shipping;
 #nullable enable
 
 namespace DordaNix.Library.Core;

@@ -14,6 +14,7 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.Core;
 

@@ -14,6 +14,7 @@ using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Models;
 using DordaNix.Library.Types;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.Core
 {

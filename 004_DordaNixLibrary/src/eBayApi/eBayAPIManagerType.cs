@@ -5,6 +5,7 @@ using System.Linq;
 using DordaNix.Library.Classes;
 using DordaNix.Library.Utilities;
 using DordaNix.Library.Types;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.eBayApi
 {

@@ -1,5 +1,6 @@
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using eBayNetApi = DordaNix.Library;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
@@ -55,7 +56,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
 				// Only a status that is exactly "Active" passes, so the Enum.Parse below cannot
 				// fail on this value.
-				if (string.IsNullOrWhiteSpace(listing.ListingStatus) || listing.ListingStatus != $"{DordaNix.Library.eBayApi.eBayNetApi.ListingStatusCodeType.Active}")
+				if (string.IsNullOrWhiteSpace(listing.ListingStatus) || listing.ListingStatus != $"{eBayNetApi.ListingStatusCodeType.Active}")
 				{
 					this.userError = UtilsType.CreateUserError(this.queueMessage, this.localizer["Listing can not be ended as it is not an active listing"]);
 					return;

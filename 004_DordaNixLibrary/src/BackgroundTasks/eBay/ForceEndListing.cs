@@ -1,5 +1,6 @@
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using eBayNetApi = DordaNix.Library;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

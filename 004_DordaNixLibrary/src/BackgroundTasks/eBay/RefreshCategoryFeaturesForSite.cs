@@ -18,6 +18,7 @@ using DordaNix.Library.Events.v1.Models;
 using DordaNix.Library.Extensions;
 using DordaNix.Library.Extensions.Types;
 using DordaNix.Library.Types;
+using Library.Models.Ebay.XML;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

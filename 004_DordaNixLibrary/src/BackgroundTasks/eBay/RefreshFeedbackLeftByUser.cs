@@ -14,8 +14,8 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
-using FeedbackDetailType = DordaNix.Library.ShopperApi.eBaySoaService.FeedbackDetailType;
-using GetFeedbackResponseType = DordaNix.Library.ShopperApi.eBaySoaService.GetFeedbackResponseType;
+using FeedbackDetailType = DordaNix.Library.FeedbackDetailType;
+using GetFeedbackResponseType = DordaNix.Library.GetFeedbackResponseType;
 using CosmosException = Microsoft.Azure.Cosmos.CosmosException;
 
 namespace DordaNix.Library.BackgroundTasks.eBay;

@@ -10,6 +10,7 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
+using Ebay.Api.Shipping;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

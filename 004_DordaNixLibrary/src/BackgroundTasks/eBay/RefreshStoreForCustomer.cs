@@ -9,7 +9,7 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Override;
 using DordaNix.Library.Types;
-using SiteCodeType = DordaNix.Library.eBayApi.eBayTradingAPI.SiteCodeType;
+using SiteCodeType = DordaNix.Library.SiteCodeType;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

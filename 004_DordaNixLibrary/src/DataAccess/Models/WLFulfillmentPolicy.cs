@@ -3,6 +3,8 @@ using DordaNix.Library.eBayApi.AccountApi;
 
 namespace DordaNix.Library.DataAccess.Models
 {
+    using CategoryType = DordaNix.Library.eBayApi.AccountApi.CategoryType;
+
     public class WLFulfillmentPolicy : BaseModel
     {
         public string PolicyId

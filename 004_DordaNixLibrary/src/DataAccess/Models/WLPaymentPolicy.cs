@@ -4,6 +4,8 @@ using DordaNix.Library.eBayApi.AccountApi;
 
 namespace DordaNix.Library.DataAccess.Models
 {
+    using CategoryType = DordaNix.Library.eBayApi.AccountApi.CategoryType;
+
     /// <summary>
     /// Editable view over the account-service PaymentPolicy. Most properties are marked JsonIgnore
     /// because they only read or write through to Policy, which is the part that gets serialized.

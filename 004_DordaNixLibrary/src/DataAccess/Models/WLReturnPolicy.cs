@@ -4,6 +4,8 @@ using DordaNix.Library.eBayApi.AccountApi;
 
 namespace DordaNix.Library.DataAccess.Models
 {
+    using CategoryType = DordaNix.Library.eBayApi.AccountApi.CategoryType;
+
     /// <summary>
     /// Editable view over the account-service ReturnPolicy. Setters keep related fields consistent.
     /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Xml.Serialization;
+using DordaNix.Library;
 
 namespace eBayApisNetCoreSDK.ShoppingApi
 {

@@ -1,6 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Xml.Serialization;
+using DordaNix.Library;
 
 namespace eBayApisNetCoreSDK.ShoppingApi
 {

@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+using DordaNix.Library;
+
 namespace Ebay.Api.Shipping {
     
     

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using DordaNix.Library;
 
 namespace Library.Models.Ebay.XML;
 
