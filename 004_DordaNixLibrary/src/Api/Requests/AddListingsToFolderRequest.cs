@@ -1,0 +1,11 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class AddListingsToFolderRequest
+    {
+        public long FolderId { get; set; }
+        public bool IsTemplate { get; set; }
+        public List<long> ListingIds { get; set; }
+        public bool ProcessAllEligible { get; set; }
+        public string Query { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class EndTrialRequest
+    {
+        public string SubscriptionId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class ResetPasswordOTPRequest
+    {
+        public string EmailAddress { get; set; }
+    }
+}

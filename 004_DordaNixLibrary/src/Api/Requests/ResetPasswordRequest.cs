@@ -1,0 +1,8 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class ResetPasswordRequest
+    {
+        public string EmailAddress { get; set; }
+        public bool IsDesktop { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class SalePromotionRequest
+    {
+        public int PromotionalSaleId { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using DordaNix.Library.DataAccess.Models.Shared;
+
+namespace DordaNix.Library.Api.Requests
+{
+    public class StorageLocationRequest
+    {
+        public string Country { get; set; }
+        public string Location { get; set; }
+        public int LocationID { get; set; }
+        public string LocationName { get; set; }
+        public string PostalCode { get; set; }
+    }
+}

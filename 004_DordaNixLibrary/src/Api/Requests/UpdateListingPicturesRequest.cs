@@ -1,0 +1,12 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class UpdateListingPicturesRequest
+    {
+        public bool IsTemplate { get; set; }
+        public long ListingId { get; set; }
+        public List<string> Mediums { get; set; }
+        public List<string> Thumbnails { get; set; }
+        public List<string> UploadedPaths { get; set; }
+        public List<string> UploadedPathsLocal { get; set; }
+    }
+}

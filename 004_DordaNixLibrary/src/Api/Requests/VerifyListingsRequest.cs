@@ -1,0 +1,10 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class VerifyListingsRequest
+    {
+        public bool IsTemplate { get; set; }
+        public List<long> ListingIds { get; set; }
+        public bool ProcessAllEligible { get; set; }
+        public string Query { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Requests
+{
+    public class eBaySiteRequest
+    {
+        public List<string> Sites { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Responses
+{
+    public class ProductMetadataSvcApiResponse
+    {
+        public Uri ResponseUri { get; set; }
+    }
+}

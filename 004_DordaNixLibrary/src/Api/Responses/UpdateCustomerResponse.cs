@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Responses
+{
+    public class UpdateCustomerResponse
+    {
+
+    }
+}

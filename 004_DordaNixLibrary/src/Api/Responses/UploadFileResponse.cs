@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Responses
+{
+    public class UploadFileResponse
+    {
+        public string URL { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DordaNix.Library.Api.Responses
+{
+    public class UploadPicturesResponse
+    {
+        public List<UploadPictureResponse> Responses { get; set; }
+    }
+}

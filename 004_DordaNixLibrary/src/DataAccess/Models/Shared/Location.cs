@@ -1,0 +1,10 @@
+namespace DordaNix.Library.DataAccess.Models.Shared
+{
+    public class Location
+    {
+        public List<Location> ContainsLocations { get; set; }
+        public string Description { get; set; }
+        public string Name { get; set; }
+        public string RegionName { get; set; }
+    }
+}

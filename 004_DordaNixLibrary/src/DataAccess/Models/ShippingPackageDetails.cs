@@ -1,0 +1,7 @@
+namespace DordaNix.Library.DataAccess.Models
+{
+    public class ShippingPackageDetails
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace DordaNix.Library.DataAccess.Models
+{
+    public class StripeSubscription : BaseModel
+    {
+        public string Interval { get; set; }
+        public int Interval_Count { get; set; }
+        public string Plan { get; set; }
+        public string Status { get; set; }
+    }
+}
