@@ -10,7 +10,7 @@ namespace DordaNix.Library.Core
     public class ListingManager
     {
         private readonly IDbManager db;
-        private readonly IStringLocalizer<IxneVia.Resources.LocalizedMessages> localizer;
+        private readonly IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer;
 
         /// <summary>
         /// Appends the branding footer once. A blank or null description becomes empty text first,

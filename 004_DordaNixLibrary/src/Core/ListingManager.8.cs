@@ -9,7 +9,7 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.Types;
 using ClosedXML.Excel;
-using UtilsType = DordaNix.Library.DataAccess.UtilsType;
+using UtilsType = DordaNix.Library.UtilsType;
 using DordaNix.Library.SVC;
 using static DordaNix.Library.Types.GlobalStaticConstants;
 using DordaNix.Library.Api.Requests;
@@ -183,7 +183,7 @@ namespace DordaNix.Library.Core
             }
             else
             {
-                systemFolderWhereClause = DordaNix.Library.DataAccess.UtilsType.GetWhereClauseForListingSystemFolderAsync(customerId, isTemplate, systemFolderId);
+                systemFolderWhereClause = DordaNix.Library.UtilsType.GetWhereClauseForListingSystemFolderAsync(customerId, isTemplate, systemFolderId);
             }
 
             return systemFolderWhereClause.ToString();

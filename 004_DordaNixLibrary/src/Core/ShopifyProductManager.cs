@@ -10,7 +10,6 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using ConditionEnum = DordaNix.Library.DataAccess.Models.Shared.ConditionEnum;
 
 namespace DordaNix.Library.Core
 {

@@ -2,7 +2,7 @@ using Microsoft.Extensions.Localization;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.Exceptions;
-using DordaNix.WLWebApp.Resources;
+using WLWebApp.Resources;
 
 namespace DordaNix.Library.Api.SharedServices;
 

@@ -13,7 +13,7 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
-using DordaNix.WLWebApp.Resources;
+using WLWebApp.Resources;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -13,7 +13,7 @@ using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
-using DordaNix.WebApp.Resources;
+using WLWebApp.Resources;
 using Microsoft.Extensions.Localization;
 using DordaNix.Library.Core.crm;
 using DordaNix.Library.eBayApi.select_requests;

@@ -21,7 +21,7 @@ using DordaNix.Library.Interfaces;
 using DordaNix.Library.Payments;
 using DordaNix.Library.Types;
 using DordaNix.Library.XSLTransform;
-using DordaNix.WLWebApp.Resources;
+using WLWebApp.Resources;
 
 namespace DordaNix.Library.Api.SharedServices;
 

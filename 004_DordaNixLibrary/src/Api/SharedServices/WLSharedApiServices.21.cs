@@ -30,7 +30,7 @@ using DordaNix.Library.SellerCloudApi;
 using DordaNix.Library.Types;
 using DordaNix.Library.WLWebApp;
 using DordaNix.Services;
-using DordaNix.WLWebApp.Resources;
+using WLWebApp.Resources;
 using DordaNix.Library.ERP.ECCang;
 
 namespace DordaNix.Library.Api.SharedServices

@@ -365,7 +365,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// </summary>
         /// <param name="customerId">The customer identifier.</param>
         /// <returns>Task&lt;List&lt;CustomerResponse&gt;&gt;.</returns>
-        public async Task<List<CustomerResponse>> GetAllStaffAccountsAsync(string customerId, bool isDesktop) => SharedUtility.CreateTargetsFromSources<CustomerResponse, Customer>(await db.GetAllStaffAccountsAsync(customerId, isDesktop));
+        public async Task<List<CustomerResponse>> GetAllStaffAccountsAsync(string customerId, bool isDesktop) => UtilsType.CreateTargetsFromSources<CustomerResponse, Customer>(await db.GetAllStaffAccountsAsync(customerId, isDesktop));
 
         /// <summary>
         /// Creates the staff account asynchronous.
@@ -392,7 +392,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new Exceptions.SaveToDbException($"{localizer["ErrorUpdating", "staffaccount", customerId].Value}");
             }
 
-            return SharedUtility.CreateTargetFromSource<CustomerResponse, Customer>(model);
+            return UtilsType.CreateTargetFromSource<CustomerResponse, Customer>(model);
         }
 
         /// <summary>
@@ -442,7 +442,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new Exceptions.SaveToDbException($"{localizer.GetString("ErrorUpdating", "staffaccount", model.CustomerId).Value}");
             }
 
-            return SharedUtility.CreateTargetFromSource<CustomerResponse, Customer>(model);
+            return UtilsType.CreateTargetFromSource<CustomerResponse, Customer>(model);
         }
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace DordaNix.Library.Api.SharedServices
                         }
                     }
                 }
-                return SharedUtility.CreateTargetFromSource<CustomerResponse, Customer>(customer);
+                return UtilsType.CreateTargetFromSource<CustomerResponse, Customer>(customer);
             }
             else
             {

@@ -505,7 +505,7 @@ public partial class WLSharedApiServices
 
         // Status is checked on the owner, so a sub-account is blocked whenever its owner is not
         // active, even if the sub-account itself is fine.
-        if (ownerCustomer.Status != (int)CustomerStatus.Active)
+        if (ownerCustomer.Status != (int)AccountStatusEnum.Active)
         {
             throw new InvalidInputDataException(localizer["AccountNotActive", loggedInCustomer.Status].Value);
         }

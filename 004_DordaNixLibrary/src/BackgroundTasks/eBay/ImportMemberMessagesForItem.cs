@@ -7,7 +7,7 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using UTypes = DordaNix.Library.Types.UtilsType;
+using UTypes = DordaNix.Library.UtilsType;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

@@ -11,7 +11,6 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using UtilsType = DordaNix.Library.Utils;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
-using DocumentTypeEnum = DordaNix.Library.Types.DocumentTypeEnum;
+using DocumentTypeEnum = DordaNix.Library.DataAccess.DocumentTypeEnum;
 using MessageService = DordaNix.Library.Workers.MessageService;
 using DordaNix.Library.eBayApi;
 using Listing = DordaNix.Library.DataAccess.Models.Listing;

@@ -10,7 +10,7 @@ using MongoDB.Driver;
 using System.Collections;
 using MongoDB.Bson;
 using Microsoft.Extensions.Logging;
-using static DordaNix.Library.Utils.UtilsType;
+using static DordaNix.Library.UtilsType;
 using DordaNix.Library.Api.Requests;
 
 #endregion

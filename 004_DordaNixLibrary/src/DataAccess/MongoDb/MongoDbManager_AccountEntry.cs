@@ -25,7 +25,7 @@ public partial class MongoDbManager : IDbManager
     private static string connectionString;
     private static MongoDB.Driver.IMongoDatabase mongoDb;
     private static readonly DateTime startDate;
-    private readonly Microsoft.Extensions.Localization.IStringLocalizer<IxneVia.Resources.LocalizedMessages> localizer;
+    private readonly Microsoft.Extensions.Localization.IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer;
     private readonly bool IsDesktop;
     private readonly Helpers helpers;
     private static readonly SemaphoreSlim semaphoreSlim;
