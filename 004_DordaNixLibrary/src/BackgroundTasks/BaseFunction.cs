@@ -750,7 +750,7 @@ namespace DordaNix.Library.BackgroundTasks
 		protected async Task SaveOrdersInDb(string customerId, GetOrdersResponseType getOrdersResponse, bool saveOnlyIfMissingOrModified, string parentMessageId = null)
 		{
 			HashSet<DateTime> uniqueTransactionDates = new HashSet<DateTime>();
-			var helper = new DordaNix.Library.DataAccess.Helpers(db, localizer, apiCredentials);
+			var helper = new global::DordaNix.Library.DataAccess.Helpers(db, localizer, apiCredentials);
 			var salesMgr = new SalesManager(db, localizer, apiCredentials);
 			var automaticFeedbackRuleResponse = await helper.GetFeedbackAutomationRuleSettingsAsync(customerId).ConfigureAwait(false);
 			if (getOrdersResponse.OrderArray != null)

@@ -34,7 +34,7 @@ namespace DordaNix.Library.Api.SharedServices
         private readonly ShopifyProductManager spm;
         private readonly Helpers helpers;
         private readonly string storageConnectionStringForImagesFolder;
-        private readonly Api api;
+        private readonly Core.Api api;
         private eBayApi.ApiCredentials apiCredentials;
 
         private readonly int MaxCharactersAllowedInCell = 32767;
@@ -52,7 +52,7 @@ namespace DordaNix.Library.Api.SharedServices
 
         public WLSharedApiServices(IDbManager dbManager, IStringLocalizer<LocalizedMessages> localizer,
             IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager,
-            Api apiCore)
+            Core.Api apiCore)
         {
             logger = loggerFactory.CreateLogger<WLSharedApiServices>();
 

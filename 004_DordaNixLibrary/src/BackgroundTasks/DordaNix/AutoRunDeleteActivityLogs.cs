@@ -19,7 +19,7 @@ public class AutoRunDeleteActivityLogs : BaseFunction, IWLTimerTriggeredAzureFun
 {
     public AutoRunDeleteActivityLogs(IDbManager db, IStringLocalizer<LocalizedMessages> localizer,
                                      IConfiguration configuration, ILoggerFactory loggerFactory,
-                                     ListingManager listingManager, Api api)
+                                     ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<AutoRunDeleteActivityLogs>();
@@ -56,14 +56,14 @@ public class AutoRunDeleteActivityLogs : BaseFunction, IWLTimerTriggeredAzureFun
                 bool keepLooping = true;
                 while (keepLooping)
                 {
-                    List<DordaNix.Library.DataAccess.Models.ActivityLog> activityLogsToDelete = await db.GetAllActivityLogsThatCanBeDeletedForCustomer(customerId, max).ConfigureAwait(false);
+                    List<global::DordaNix.Library.DataAccess.Models.ActivityLog> activityLogsToDelete = await db.GetAllActivityLogsThatCanBeDeletedForCustomer(customerId, max).ConfigureAwait(false);
                     if ((activityLogsToDelete == null) || (activityLogsToDelete.Count == 0))
                     {
                         break;
                     }
 
                     var tasks = new List<Task>();
-                    foreach (DordaNix.Library.DataAccess.Models.ActivityLog activityLog in activityLogsToDelete)
+                    foreach (global::DordaNix.Library.DataAccess.Models.ActivityLog activityLog in activityLogsToDelete)
                     {
                         tasks.Add(db.DeleteActivityLog(activityLog));
                     }

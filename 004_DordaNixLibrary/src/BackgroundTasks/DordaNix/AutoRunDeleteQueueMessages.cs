@@ -21,7 +21,7 @@ public class AutoRunDeleteQueueMessages : BaseFunction, IWLTimerTriggeredAzureFu
                                       IConfiguration configuration,
                                       ILoggerFactory loggerFactory,
                                       ListingManager listingManager,
-                                      Api api)
+                                      Core.Api api)
                                       : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<AutoRunDeleteQueueMessages>();

@@ -20,7 +20,7 @@ public class AutoRunInsertQueueMessageToComputeFolderCounts : BaseFunction, IWLT
                                                           IConfiguration configuration,
                                                           ILoggerFactory loggerFactory,
                                                           ListingManager listingManager,
-                                                          Api api)
+                                                          Core.Api api)
                                                           : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = loggerFactory.CreateLogger<AutoRunInsertQueueMessageToComputeFolderCounts>();

@@ -17,7 +17,7 @@ public class AutoRunSetNotificationPreferences : BaseFunction, IWLTimerTriggered
 {
     public AutoRunSetNotificationPreferences(IDbManager db, IStringLocalizer<LocalizedMessages> localizer,
                                          IConfiguration configuration, ILoggerFactory loggerFactory,
-                                         ListingManager listingManager, Api api)
+                                         ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<AutoRunSetNotificationPreferences>();
@@ -51,8 +51,8 @@ public class AutoRunSetNotificationPreferences : BaseFunction, IWLTimerTriggered
                 RunTimeEnvironmentEnum runTimeEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);
                 eBayAPIManagerType apiManager = new eBayAPIManagerType(runTimeEnvironment, apiCredentials);
 
-                List<DordaNix.Library.DataAccess.Models.eBaySellerAccount> allSellerAccounts = await db.GetAlleBaySellerAccounts(customerId).ConfigureAwait(false);
-                foreach (DordaNix.Library.DataAccess.Models.eBaySellerAccount sellerAccount in allSellerAccounts)
+                List<global::DordaNix.Library.DataAccess.Models.eBaySellerAccount> allSellerAccounts = await db.GetAlleBaySellerAccounts(customerId).ConfigureAwait(false);
+                foreach (global::DordaNix.Library.DataAccess.Models.eBaySellerAccount sellerAccount in allSellerAccounts)
                 {
                     AuthToken authToken = DbManagerHelper.GetAuthToken(sellerAccount, runTimeEnvironment);
                     await apiManager.SetNotificationPreferences(customerId, sellerAccount.UserId,

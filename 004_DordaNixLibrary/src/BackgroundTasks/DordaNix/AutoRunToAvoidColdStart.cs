@@ -14,7 +14,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix;
 /// </summary>
 public class AutoRunToAvoidColdStart : BaseFunction, IWLTimerTriggeredAzureFunction
 {
-    public AutoRunToAvoidColdStart(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+    public AutoRunToAvoidColdStart(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<AutoRunToAvoidColdStart>();
     }
@@ -31,7 +31,7 @@ public async Task RunAsync()
             string customerId = "72139704";
 
             // The fetched accounts are not used afterwards; the call still runs a database query.
-            List<DordaNix.Library.DataAccess.Models.eBaySellerAccount> allSellerAccounts = await db.GetAlleBaySellerAccounts(customerId).ConfigureAwait(false);
+            List<global::DordaNix.Library.DataAccess.Models.eBaySellerAccount> allSellerAccounts = await db.GetAlleBaySellerAccounts(customerId).ConfigureAwait(false);
 
             _log?.LogInformation("Function {functionName} inserting queue entries for customer Id: {customerId}", "AutoRunToAvoidColdStart", customerId);
             // Without a context, IsInInitialSetup defaults to false.

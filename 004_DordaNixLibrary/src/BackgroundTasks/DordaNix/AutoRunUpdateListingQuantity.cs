@@ -15,7 +15,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix;
 /// </summary>
 public class AutoRunUpdateListingQuantity : BaseFunction, IWLTimerTriggeredAzureFunction
 {
-    public AutoRunUpdateListingQuantity(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+    public AutoRunUpdateListingQuantity(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<AutoRunUpdateListingQuantity>();
     }

@@ -10,7 +10,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
 {
     public class ComputeFolderCountsForCustomer : BaseFunction
     {
-        public ComputeFolderCountsForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, Microsoft.Extensions.Configuration.IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public ComputeFolderCountsForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, Microsoft.Extensions.Configuration.IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = GetLogger<ComputeFolderCountsForCustomer>();

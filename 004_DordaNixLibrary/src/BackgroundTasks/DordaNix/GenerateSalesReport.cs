@@ -16,7 +16,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
     {
         #region Constructor
         public GenerateSalesReport(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory,
-            ListingManager listingManager, Api api)
+            ListingManager listingManager, Core.Api api)
         : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = GetLogger<GenerateSalesReport>();

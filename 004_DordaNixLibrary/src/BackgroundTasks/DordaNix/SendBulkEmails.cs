@@ -18,7 +18,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix;
 public class SendBulkEmails : BaseFunction
 {
     public SendBulkEmails(IDbManager db, IStringLocalizer<LocalizedMessages> localizer,
-        IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
         : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = this.GetLogger<SendBulkEmails>();

@@ -13,7 +13,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
             IStringLocalizer<LocalizedMessages> localizer,
             IConfiguration configuration,
             ILoggerFactory loggerFactory,
-            ListingManager listingManager, Api api) :
+            ListingManager listingManager, Core.Api api) :
             base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<AutoRunProcessAutoListRules>();

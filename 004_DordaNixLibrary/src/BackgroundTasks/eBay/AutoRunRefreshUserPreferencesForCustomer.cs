@@ -22,7 +22,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay {
                             , IConfiguration configuration
                             , ILoggerFactory loggerFactory
                             , ListingManager listingManager
-                            , Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api) {
+                            , Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api) {
             _log = this.GetLogger<AutoRunRefreshUserPreferencesForCustomer>();
         }
         /// <summary>

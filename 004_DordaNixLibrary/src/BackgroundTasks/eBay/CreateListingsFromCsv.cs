@@ -1,4 +1,3 @@
-namespace DordaNix.Library.BackgroundTasks.eBay;
 using Azure.Storage.Sas;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
@@ -20,6 +19,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Web;
+namespace DordaNix.Library.BackgroundTasks.eBay;
 
 
 public class CreateListingsFromCsv : BaseFunction
@@ -57,7 +57,7 @@ public class CreateListingsFromCsv : BaseFunction
         IConfiguration configuration,
         ILoggerFactory loggerFactory,
         ListingManager listingManager,
-        DordaNix.Library.Core.Api api)
+        global::DordaNix.Library.Core.Api api)
         : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<CreateListingsFromCsv>();

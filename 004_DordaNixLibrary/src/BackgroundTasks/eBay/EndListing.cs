@@ -14,7 +14,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 			IConfiguration configuration,
 			ILoggerFactory loggerFactory,
 			ListingManager listingManager,
-			Api api)
+			Core.Api api)
 			: base(db, localizer, configuration, loggerFactory, listingManager, api)
 		{
 			this._log = this.GetLogger<EndListing>();
@@ -55,7 +55,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
 				// Only a status that is exactly "Active" passes, so the Enum.Parse below cannot
 				// fail on this value.
-				if (string.IsNullOrWhiteSpace(listing.ListingStatus) || listing.ListingStatus != $"{DordaNix.Library.eBayApi.eBayNetApi.ListingStatusCodeType.Active}")
+				if (string.IsNullOrWhiteSpace(listing.ListingStatus) || listing.ListingStatus != $"{(global::DordaNix.Library.eBayApi.eBayNetApi.ListingStatusCodeType.Active)}")
 				{
 					this.userError = UtilsType.CreateUserError(this.queueMessage, this.localizer["Listing can not be ended as it is not an active listing"]);
 					return;

@@ -23,7 +23,7 @@ public class GeneratePickListReport : BaseFunction, IWLQueueTriggeredAzureFuncti
         IConfiguration configuration,
         ILoggerFactory loggerFactory,
         ListingManager listingManager,
-        Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+        Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = loggerFactory.CreateLogger<GeneratePickListReport>();
     }

@@ -24,7 +24,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                                        IConfiguration configuration,
                                        ILoggerFactory loggerFactory,
                                        ListingManager listingManager,
-                                       Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+                                       Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<ImportBestOffersForItem>();
         }

@@ -25,7 +25,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private const int maxListingsToImportDuringTrial = 0;
         private const int ThirtyMinutesInMills = 1800000;
 
-        public ImportListingsForUser(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) 
+        public ImportListingsForUser(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) 
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<ImportListingsForUser>();

@@ -13,7 +13,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 {
     public class ImportMemberMessagesForItem: BaseFunction
     {
-        public ImportMemberMessagesForItem(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : base(db, localizer, configuration, loggerFactory,listingManager, api)
+        public ImportMemberMessagesForItem(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : base(db, localizer, configuration, loggerFactory,listingManager, api)
         {
             _log = GetLogger<ImportMemberMessagesForItem>();
         }

@@ -16,7 +16,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 {
     public class RefreshCategoryMappingsForSite : BaseFunction
     {
-        public RefreshCategoryMappingsForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefreshCategoryMappingsForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshCategoryMappingsForSite>();

@@ -26,7 +26,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         /// <summary>
         /// Constructor
         /// </summary>
-        public RefreshCompatibilitiesForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : 
+        public RefreshCompatibilitiesForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : 
             base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             this._log = this.GetLogger<RefreshCompatibilitiesForSite>();

@@ -28,7 +28,7 @@ public class RefreshFeedbackLeftByUser : BaseFunction
                                      IConfiguration configuration,
                                      ILoggerFactory loggerFactory,
                                      ListingManager listingManager,
-                                     Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+                                     Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = this.GetLogger<RefreshFeedbackLeftByUser>();
     }

@@ -16,7 +16,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay;
 
 public class RefreshItemConditionPolicies : BaseFunction
 {
-    public RefreshItemConditionPolicies(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) 
+    public RefreshItemConditionPolicies(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) 
         : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<RefreshItemConditionPolicies>();

@@ -20,7 +20,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
     public class RefreshListing : BaseFunction
     {
         public RefreshListing(IDbManager db, IStringLocalizer<LocalizedMessages> localizer,
-            IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+            IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = GetLogger<RefreshListing>();

@@ -19,7 +19,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
     /// </summary>
     public class RefreshListingsForCustomer : BaseFunction
     {
-        public RefreshListingsForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefreshListingsForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshListingsForCustomer>();

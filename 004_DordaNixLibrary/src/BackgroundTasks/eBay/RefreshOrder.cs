@@ -19,7 +19,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private readonly Helpers helpers;
         private readonly SalesManager sm;
 
-        public RefreshOrder(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefreshOrder(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshOrder>();

@@ -22,7 +22,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private readonly Helpers helpers;
         private readonly SalesManager sm;
 
-        public RefreshOrdersForUser(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefreshOrdersForUser(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshOrdersForUser>();

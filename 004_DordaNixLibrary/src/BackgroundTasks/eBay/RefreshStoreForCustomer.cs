@@ -15,7 +15,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 {
     public class RefreshStoreForCustomer : BaseFunction
     {
-        public RefreshStoreForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory? loggerFactory, ListingManager listingManager, Api api)
+        public RefreshStoreForCustomer(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory? loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshStoreForCustomer>();

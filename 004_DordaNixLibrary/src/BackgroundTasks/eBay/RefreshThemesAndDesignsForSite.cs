@@ -28,7 +28,7 @@ public class RefreshThemesAndDesignsForSite : BaseFunction
         IConfiguration configuration,
         ILoggerFactory loggerFactory,
         ListingManager listingManager,
-        Api api
+        Core.Api api
     ) : base(db, localizer, configuration, loggerFactory, listingManager, api) => _log = this.GetLogger<RefreshThemesAndDesignsForSite>();
 
     public override async Task RunAsync(string mySbMsg)

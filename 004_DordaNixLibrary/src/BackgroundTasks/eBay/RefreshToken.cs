@@ -26,7 +26,7 @@ public class RefreshToken : BaseFunction
         IConfiguration configuration,
         ILoggerFactory loggerFactory,
         ListingManager listingManager,
-        Api api
+        Core.Api api
     ) : base(db, localizer, configuration, loggerFactory, listingManager, api) => _log = this.GetLogger<RefreshToken>();
 
     public override async Task RunAsync(string mySbMsg)

@@ -63,7 +63,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 // empty list completes the message with no eBay calls.
                 var accounts = await db.GetAlleBaySellerAccounts(queueMessage.CustomerId).ConfigureAwait(false);
 
-                var runTimeEnvironment = DordaNix.Library.UtilsType.DetermineRunTimeEnvironmentForCustomer(queueMessage.CustomerId);
+                var runTimeEnvironment = global::DordaNix.Library.UtilsType.DetermineRunTimeEnvironmentForCustomer(queueMessage.CustomerId);
 
                 TradingApiResponse apiResponse;
 

@@ -24,7 +24,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
     /// </summary>
     public class RefresheBayDetailsForSite : BaseFunction
     {
-        public RefresheBayDetailsForSite(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefresheBayDetailsForSite(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             // The logger can be null, so every logging call uses ?. to skip logging rather than

@@ -25,7 +25,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                              IConfiguration configuration,
                              ILoggerFactory loggerFactory,
                              ListingManager listingManager,
-                             Api api)
+                             Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = GetLogger<SubmitListing>();

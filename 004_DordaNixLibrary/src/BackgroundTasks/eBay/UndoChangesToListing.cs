@@ -15,7 +15,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay;
 /// </summary>
 public class UndoChangesToListing : BaseFunction
 {
-    public UndoChangesToListing(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
+    public UndoChangesToListing(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : base(db, localizer, configuration, loggerFactory, listingManager, api)
     {
         _log = GetLogger<UndoChangesToListing>();
     }
