@@ -7,13 +7,13 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using UTypes = DordaNix.Library.Types.UtilsType;
+using UTypes = DordaNix.Library.UtilsType;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
     public class ImportMemberMessagesForItem: BaseFunction
     {
-        public ImportMemberMessagesForItem(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api) : base(db, localizer, configuration, loggerFactory,listingManager, api)
+        public ImportMemberMessagesForItem(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api) : base(db, localizer, configuration, loggerFactory,listingManager, api)
         {
             _log = GetLogger<ImportMemberMessagesForItem>();
         }

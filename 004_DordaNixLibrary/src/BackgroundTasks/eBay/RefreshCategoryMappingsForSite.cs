@@ -11,13 +11,12 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using UtilsType = DordaNix.Library.Utils;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
     public class RefreshCategoryMappingsForSite : BaseFunction
     {
-        public RefreshCategoryMappingsForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Api api)
+        public RefreshCategoryMappingsForSite(IDbManager db, IStringLocalizer<LocalizedMessages> localizer, IConfiguration configuration, ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api api)
             : base(db, localizer, configuration, loggerFactory, listingManager, api)
         {
             _log = this.GetLogger<RefreshCategoryMappingsForSite>();
