@@ -13,16 +13,5 @@ global using System.Net;
 global using System.Timers;
 
 global using DordaNix.Library.DataAccess.Models;
-global using DordaNix.Library.EventConfiguration;
-global using DordaNix.Library.Requests;
 global using DordaNix.Library.Types;
 
-global using static DordaNix.Library.Cmn.CommonEnums;
-
-namespace SharedUserInterface;
-
-/// <summary>
-/// Empty component that exists only so this file compiles alongside the global usings above. It has
-/// no behaviour of its own.
-/// </summary>
-public class _Imports : ComponentBase { }

@@ -1,4 +1,3 @@
-using DordaNix.Library.DTOs;
 
 namespace SharedUserInterface.Models
 {

@@ -186,4 +186,13 @@ namespace SharedUserInterface.Models
 			return subscriptions;
 		}
 	}
+
+	/// <summary>
+	/// One plan in the list: Text is shown, Value (the SubscriptionLevelEnum name) is selected.
+	/// </summary>
+	public class SelectSubscription
+	{
+		public string Text { get; set; } = string.Empty;
+		public string Value { get; set; } = string.Empty;
+	}
 }

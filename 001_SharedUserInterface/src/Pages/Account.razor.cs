@@ -1,8 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using SharedUserInterface.Contract;
 using SharedUserInterface.Shared;
-using SharedUserInterface.Shared.Utilities.MenuUtilities;
-using DordaNix.Library.Code.PublicDataPersisters.SharedObjects.Enums;
 
 namespace SharedUserInterface.Pages;
 

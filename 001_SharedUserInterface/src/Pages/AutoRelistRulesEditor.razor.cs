@@ -5,7 +5,7 @@ using DordaNix.Library.DataAccess.Models;
 namespace SharedUserInterface.Pages
 {
     [Route($"/AutoRelistRulesEditor")]
-    public partial class AutoRelistRulesEditor() : BasePage(isPublicPage: true)
+    public partial class AutoRelistRulesEditor() : BasePage(isRoutablePage: true)
     {
         #region Public Properties
 

@@ -2,13 +2,10 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using SharedUserInterface.Extensions;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
-using DordaNix.Library.Api.Entities;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Responses.Customer;
 
 namespace SharedUserInterface.Pages
 {

@@ -7,7 +7,6 @@ using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
-using DordaNix.Library.Constants;
 using System;
 using static SharedUserInterface.Shared.BasePage;
 

@@ -8,7 +8,6 @@ using DordaNix.Library;
 using DordaNix.Library.Api;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Helpers;
 using DordaNix.Library.Types;
 
 namespace SharedUserInterface.Pages

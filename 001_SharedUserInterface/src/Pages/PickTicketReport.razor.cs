@@ -1,14 +1,11 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using SharedUserInterface.Dialogs;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 using System;
 using System.Collections.Generic;
-using DordaNix.Library.Api.Responses.Shared.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.eBayAPI.Models;
 
 namespace SharedUserInterface.Pages
 {

@@ -1,12 +1,8 @@
 using Microsoft.AspNetCore.Components;
-using DordaNix.Library.Api.Requests.Preferences;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Api.Responses.Enums;
-using DordaNix.Library.Logging;
 using DordaNix.Library.Types;
 using SharedUserInterface.Shared;
 using SharedUserInterface.Helpers;
-using DordaNix.Library.Events;
 using System.Net.Http.Headers;
 using DordaNix.Library.DataAccess.Models;
 

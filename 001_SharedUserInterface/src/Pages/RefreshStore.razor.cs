@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Extensions;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 

@@ -10,7 +10,6 @@ using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 
 using DordaNix.Library.Api.Requests;
-using DordaNix.Library.DataAccess.Invariant;
 
 using SR = DordaNix.Library.DataAccess.Models.SalesReport;
 

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 using DordaNix.Library.Api;
-using DordaNix.Library.Api.Models;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;

@@ -11,9 +11,7 @@ using DordaNix.Library;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using SharedUserInterface.Helpers;
-using static SharedUserInterface.Helpers.SharedSettings;
 using SharedUserInterface.Shared;
-using DordaNix.Library.DataModels;
 
 namespace SharedUserInterface.Pages
 {

@@ -6,7 +6,6 @@ using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
-using static SharedUserInterface.Helpers.SharedSettings;
 
 namespace SharedUserInterface.Pages
 {

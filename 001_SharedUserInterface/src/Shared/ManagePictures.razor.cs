@@ -5,7 +5,6 @@ using SharedUserInterface.Helpers;
 using SharedUserInterface.Models;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Dao;
 using DordaNix.Library;
 namespace SharedUserInterface.Shared
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DordaNix.Library.Api.Requests;
 using SharedUserInterface.Models;
-using DordaNix.Library.Enums;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Messages;
 using DordaNix.Library.Api.Responses;

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using DordaNix.Library.Enums;
-using DordaNix.Library.Helpers;
 using SharedUserInterface.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Extensions;
 using DordaNix.Library.Types;
 using DordaNix.Library.Api;
 

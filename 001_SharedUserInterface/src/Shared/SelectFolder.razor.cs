@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SharedUserInterface.Helpers;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Models.Desktop;
 using DordaNix.Library.Types;
 
 namespace SharedUserInterface.Shared;

@@ -5,11 +5,8 @@ using MudBlazor;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.EnumTypes;
-using DordaNix.Library.DataAccess.Services;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Messages;
-using SharedUserInterface.Pages.Listings;
 using SharedUserInterface.Shared.ListingEditor;
 using DordaNix.Library.Api;
 

@@ -6,7 +6,6 @@ using SharedUserInterface.Helpers;
 using SharedUserInterface.Pages;
 using SharedUserInterface.Pages.Shopify;
 using Syncfusion.Blazor.RichTextEditor;
-using DordaNix.Library.Abstractions;
 
 namespace SharedUserInterface.Shared;
 

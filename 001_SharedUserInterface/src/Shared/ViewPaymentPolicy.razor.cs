@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using SharedUserInterface.Client;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;

@@ -5,7 +5,6 @@ using DordaNix.Library.Api;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using SharedUserInterface.Helpers;
-using SharedUserInterface.Concrete;
 
 namespace SharedUserInterface.Shared
 {

@@ -8,7 +8,6 @@ using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
 using System.Runtime.Versioning;
-using DordaNix.Library.Api.Helpers;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 using DordaNix.Library;

@@ -5,7 +5,6 @@ using System.Web;
 using DordaNix.Library.Api;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.DTOs;
 using DordaNix.Library.Types;
 
 namespace SharedUserInterface.Pages.Shopify

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SharedUserInterface.Messages;
-using SharedUserInterface.Shared.DataRetrieval.Pages;
 using System;
 using System.Collections.Generic;
 using System.Net.Http.Json;

@@ -10,7 +10,6 @@ using SharedUserInterface.Models;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Enums;
 
 namespace SharedUserInterface.Shared.ListingEditor;
 

@@ -9,9 +9,6 @@ using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.DordaNixManagement;
-using DordaNix.Library.Tables;
-using DordaNix.Library.Tables.DataTransfer;
 
 namespace SharedUserInterface.Shared.ListingEditor
 {

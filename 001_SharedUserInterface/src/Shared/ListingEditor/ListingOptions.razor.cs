@@ -5,8 +5,6 @@ using MudBlazor;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Utils;
-using DordaNix.Library.Utils.LogUtils;
 
 namespace SharedUserInterface.Shared.ListingEditor
 {

@@ -4,7 +4,6 @@ using MudBlazor;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
-using static SharedUserInterface.Shared.ListingEditor.Enums;
 
 namespace SharedUserInterface.Shared.ListingEditor;
 

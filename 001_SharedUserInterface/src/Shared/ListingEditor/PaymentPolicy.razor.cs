@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using SharedUserInterface.Pages;
 using DordaNix.Library.Api.Requests;
-using DordaNix.Library.Api.Responses.WorkerApi.Responses;
 using System.Threading.Tasks;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Types;

@@ -4,7 +4,6 @@ using MudBlazor;
 using SharedUserInterface.Models;
 using System;
 using System.Threading.Tasks;
-using static MudBlazor.CategoryTypes;
 
 namespace SharedUserInterface.Shared.ListingEditor
 {

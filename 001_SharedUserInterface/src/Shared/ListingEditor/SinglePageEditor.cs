@@ -14,7 +14,6 @@ using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Messages;
-using DordaNix.Library.Requests;
 using DordaNix.Library.Types;
 
 namespace SharedUserInterface.Shared.ListingEditor;

@@ -13,7 +13,6 @@ using System.Xml.Serialization;
 using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Processing.EBay.Models;
 using DordaNix.Library.Types;
 
 namespace SharedUserInterface.Shared.ListingEditor

@@ -3,7 +3,6 @@ using System.Text.Json.Serialization;
 using DordaNix.Library.Api;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Code.PublicDataPersisters.SharedObjects.Enums;
 
 namespace SharedUserInterface.Shared.ListingEditor;
 

@@ -49,53 +49,53 @@ namespace __Blazor.SharedUserInterface.Pages.AutoRelistRules
         __builder.CloseComponent();
     }
         /// <summary>
-        /// Checkbox with an extra CSS class. Checked is of type T, so T follows whatever value is
+        /// Checkbox with an extra CSS class. Value is of type T, so T follows whatever value is
         /// passed, such as a bool.
         /// </summary>
         public static void CreateMudCheckBox_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.Boolean __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Class), __arg1);
         __builder.AddComponentParameter(__seq2, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg2);
         __builder.CloseComponent();
     }
         /// <summary>
-        /// This and the helpers below pass only Checked and Disabled, with no change callback, so a
+        /// This and the helpers below pass only Value and Disabled, with no change callback, so a
         /// click is not reported back to the caller.
         /// </summary>
         public static void CreateMudCheckBox_2<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg1);
         __builder.CloseComponent();
     }
         public static void CreateMudCheckBox_3<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg1);
         __builder.CloseComponent();
     }
         public static void CreateMudCheckBox_4<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg1);
         __builder.CloseComponent();
     }
         public static void CreateMudCheckBox_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg1);
         __builder.CloseComponent();
     }
         public static void CreateMudCheckBox_6<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.Boolean __arg1)
         {
         __builder.OpenComponent<global::MudBlazor.MudCheckBox<T>>(seq);
-        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Checked), __arg0);
+        __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudCheckBox<T>.Value), __arg0);
         __builder.AddComponentParameter(__seq1, nameof(global::MudBlazor.MudCheckBox<T>.Disabled), __arg1);
         __builder.CloseComponent();
     }
