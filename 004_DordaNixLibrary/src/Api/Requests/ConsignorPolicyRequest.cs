@@ -1,11 +1,9 @@
-using DordaNix.Library.DataAccess.Models;
-
 namespace DordaNix.Library.Api.Requests
 {
     public class ConsignorPolicyRequest
     {
         public decimal? AmountToChargeForEachListing { get; set; }
-        public List<ConsignorPolicyRate> ConsignorPolicyRates { get; set; }
+        public List<ConsignorPolicyRateRequest> ConsignorPolicyRates { get; set; } = new List<ConsignorPolicyRateRequest>();
         public string PolicyName { get; set; }
     }
 }

@@ -48,7 +48,7 @@ namespace DordaNix.Library.Api.Requests
         public decimal? PackageLength { get; set; }
         public decimal? PackageWidth { get; set; }
         public string PaymentProfileId { get; set; }
-        public List<Picture> Pictures { get; set; }
+        public List<PictureRequest> Pictures { get; set; }
         public string PictureVariationSpecificName { get; set; }
         public string PrimaryCategoryId { get; set; }
         public bool PrivateListing { get; set; }
@@ -56,7 +56,7 @@ namespace DordaNix.Library.Api.Requests
         public decimal? ReservePrice { get; set; }
         public string ReturnProfileId { get; set; }
         public string SecondaryCategory_CategoryId { get; set; }
-        public List<ListingShippingCostOverride> ShippingCostOverride { get; set; }
+        public List<ShippingCostOverrideRequest> ShippingCostOverride { get; set; }
         public bool? ShippingIrregular { get; set; }
         public string ShippingPackage { get; set; }
         public string ShippingProfileId { get; set; }
@@ -72,7 +72,7 @@ namespace DordaNix.Library.Api.Requests
         public string UPC { get; set; }
         public bool UseTaxTable { get; set; }
         public List<NameAndValues> ValuesSelectedForEachVariationName { get; set; }
-        public List<ListingVariationPicture> VariationPictures { get; set; }
+        public List<VariationPictureRequest> VariationPictures { get; set; }
         public List<VariationRequest> Variations { get; set; }
         public decimal? VATDetails_VATPercent { get; set; }
         public decimal? WeightMajor { get; set; }
