@@ -2,7 +2,7 @@ namespace DordaNix.Library.Api.Requests
 {
     public class DuplicateListingsRequest
     {
-        public int DuplicationCount { get; set; }
+        public int? DuplicationCount { get; set; }
         public bool IsTemplate { get; set; }
         public bool IsUserInitiated { get; set; }
         public List<long> ListingIds { get; set; }

@@ -7,7 +7,7 @@ namespace DordaNix.Library.Api.Requests
         public List<ColumnProperty> ColumnProperties { get; set; }
         public string ContinuationToken { get; set; }
         public string eBayUserId { get; set; }
-        public long FolderId { get; set; }
+        public long? FolderId { get; set; }
         public bool? IncludeArchived { get; set; }
         public bool IsRuleBasedFolder { get; set; }
         public bool IsSystemFolder { get; set; }

@@ -10,7 +10,7 @@ namespace DordaNix.Library.Api.Requests
         public DateTime? DateTo { get; set; }
         public string eBaySiteId { get; set; }
         public string eBayUserId { get; set; }
-        public long FolderId { get; set; }
+        public long? FolderId { get; set; }
         public bool? IncludeArchived { get; set; }
         public bool IsRuleBasedFolder { get; set; }
         public bool? IsSystemFolder { get; set; }

@@ -3,7 +3,7 @@ namespace DordaNix.Library.DataAccess.Models
     public class PickListReportItem
     {
         public string CityName { get; set; }
-        public decimal CMP_ShippingServiceCost { get; set; }
+        public decimal? CMP_ShippingServiceCost { get; set; }
         public string Country { get; set; }
         public string CountryName { get; set; }
         public string Name { get; set; }
