@@ -20,18 +20,10 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using DordaNix.Library.DataAccess;
-using DordaNix.Library.DataAccess.Cosmos;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.MySQL;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.AccountApi;
-using DordaNix.Library.Http;
-using DordaNix.Library.Http.Contracts;
-using DordaNix.Library.LanguageResource.TranslateService;
-using DordaNix.Library.Shipping;
-using DordaNix.Library.Shipping.DHL;
 using DordaNix.Library.Types;
-using DordaNix.Library.Validation;
 
 namespace DordaNix.Library.Core
 {

@@ -1,13 +1,8 @@
 using System.Linq.Expressions;
 using System.Text;
-using DordaNix.Library.APIServices;
-using DordaNix.Library.Core.Abstract;
-using DordaNix.Library.Core.Helpers;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Enums;
 using DordaNix.Library.Types;
-using DordaNix.Library.Validation;
 
 namespace DordaNix.Library.Core
 {

@@ -7,11 +7,7 @@ using SixLabors.ImageSharp;
 using System.Globalization;
 using System.Text;
 using DordaNix.Library.DataAccess;
-using DordaNix.Library.DataAccess.Logging;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Utils;
-using DordaNix.Library.ServiceHelpers.eBayRestApi;
-using DordaNix.Library.Utils;
 
 public partial class ListingManager
 {

@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using DordaNix.Library.Api.Requests;
-using DordaNix.Library.Core.EbayAccess;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;

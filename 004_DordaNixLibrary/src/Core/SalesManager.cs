@@ -6,9 +6,7 @@ using Microsoft.Extensions.Localization;
 using WLWebApp.Resources;
 
 using DordaNix.Library.Api.Requests;
-using DordaNix.Library.Api.Validations;
 using DordaNix.Library.DataAccess;
-using DordaNix.Library.DataAccess.Clients;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.eBayApi;

@@ -5,7 +5,6 @@ using WLWebApp.Resources;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Models.Shared;
 using DordaNix.Library.Types;
 using Task = System.Threading.Tasks.Task;
 

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
-using DordaNix.Library.Classes;
-using DordaNix.Library.Utilities;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.eBayApi

@@ -4,14 +4,10 @@ using WLWebApp.Resources;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Core;
-using DordaNix.Library.Core.Ebay;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.MPSale;
-using DordaNix.Library.DataAccess.Models.Payloads;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Services.Ebay;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.Api.SharedServices {

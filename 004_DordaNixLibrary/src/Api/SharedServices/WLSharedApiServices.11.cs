@@ -12,7 +12,6 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
-using static DordaNix.Api.CommonServices;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -9,11 +9,9 @@ using DordaNix.Library.Exceptions;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Core;
-using DordaNix.Library.Auth;
 using Microsoft.Extensions.Localization;
 using WLWebApp.Resources;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Helper;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -15,7 +15,6 @@ using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
 using Microsoft.Extensions.Localization;
-using DordaNix.Library.Core.crm;
 using DordaNix.Library.eBayApi.select_requests;
 using System.Linq;
 using static WLWebApp.Resources.LocalizedMessages;

@@ -14,13 +14,8 @@ using DordaNix.Library.Api.Validators;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.EbayAgent.Declarations.Enums;
-using DordaNix.Library.EBaYAgent.Types;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Interfaces;
-using DordaNix.Library.Payments;
 using DordaNix.Library.Types;
-using DordaNix.Library.XSLTransform;
 using WLWebApp.Resources;
 
 namespace DordaNix.Library.Api.SharedServices;

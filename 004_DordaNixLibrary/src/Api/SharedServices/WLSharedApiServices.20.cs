@@ -3,23 +3,16 @@ using Azure.Storage.Blobs;
 using System.Net;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Core.Caching;
-using DordaNix.Library.Core.Caching.Contracts;
-using DordaNix.Library.DataAccess.Contracts;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Core;
 using System.Text;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Constants;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Core.Utils;
 using DordaNix.Library.Types;
 using ShopifySharp;
 using System.Net.Http;
-using DordaNix.Library.Externals.eBay;
 using DordaNix.Library.Core.Api.Ebay.Requests;
-using DordaNix.Library.Services.ebayIntegration.Models.Xml;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -6,16 +6,13 @@ using Microsoft.Extensions.Localization;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using DordaNix.Library.Api.Filters;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.Analytics;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Ebay;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.AccountApi;
 using DordaNix.Library.eBayApi.CommerceNotificationApi;
@@ -24,14 +21,8 @@ using DordaNix.Library.eBayApi.FulfillmentApi;
 using DordaNix.Library.eBayApi.MarketingApi;
 using DordaNix.Library.eBayApi.InventoryApi;
 using DordaNix.Library.eBayApi.MetadataApi;
-using DordaNix.Library.Ebay.Requests;
-using DordaNix.Library.MongoDataAccess;
-using DordaNix.Library.SellerCloudApi;
 using DordaNix.Library.Types;
-using DordaNix.Library.WLWebApp;
-using DordaNix.Services;
 using WLWebApp.Resources;
-using DordaNix.Library.ERP.ECCang;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using MongoDB.Driver;
 using MongoDB.Driver.Core.Connections;
 using ShopifySharp;
-using DordaNix.Library.Api.Request;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Api.Validators;
@@ -14,19 +13,11 @@ using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.ebayApi.api;
-using DordaNix.Library.ExternalShippingLInk.ColornOrder;
-using DordaNix.Library.ExternalShippingLInk.ShopifyOrder;
-using DordaNix.Library.factory;
-using DordaNix.Library.interfaces;
-using DordaNix.Library.Models.Shared;
-using DordaNix.Library.Notification;
 using DordaNix.Library.ShopifyApi;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
 using ShopifyOrder = ShopifySharp.Order;
 using System.Text;
-using FluentValidation.Utils;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -3,8 +3,6 @@ using System.Text;
 using Microsoft.Extensions.Logging;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Utilities;
-using DordaNix.Library.Api.Common;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Api.Requests;
 using ActivityLog = DordaNix.Library.DataAccess.Models.ActivityLog;

@@ -4,20 +4,12 @@ using Newtonsoft.Json.Linq;
 using System.Text;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.BSL.FinderApi;
-using DordaNix.Library.BSL.eBayApi.FinderApi;
-using DordaNix.Library.BSL.WorkerRoles.AiListingMetadata;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.eBayJsonModels;
-using DordaNix.Library.DataAccess.Models.RestModels;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.eBayApi;
-using DordaNix.Library.Extensions;
-using DordaNix.Library.mailimpl;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utilities;
 using System.Dynamic;
 
 namespace DordaNix.Library.Api.SharedServices

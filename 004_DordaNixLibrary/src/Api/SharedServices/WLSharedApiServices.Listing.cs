@@ -1,6 +1,6 @@
-using DordaNix.Library.Utilities;
 #pragma warning disable PH_P008,PH_P005
 namespace DordaNix.Library.Api.SharedServices;
+using Models = DordaNix.Library.DataAccess.Models;
 
 public partial class WLSharedApiServices
 {

@@ -9,11 +9,10 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Helpers;
 using DordaNix.Library.MySqlDb;
 using DordaNix.Library.Types;
 using Feature = DordaNix.Library.Types.Feature;
-using MessageService = DordaNix.Library.Api.Messaging.MessageService;
+using MessageService = DordaNix.Library.MessageService;
 
 namespace DordaNix.Library.Api.SharedServices;
 

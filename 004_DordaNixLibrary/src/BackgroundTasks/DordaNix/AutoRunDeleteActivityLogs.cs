@@ -1,6 +1,5 @@
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library._LEGACY.Utils;
 using DordaNix.Library.Core;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;

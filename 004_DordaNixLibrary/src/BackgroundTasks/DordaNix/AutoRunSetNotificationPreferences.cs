@@ -1,6 +1,4 @@
 using DordaNix.Library.DataAccess;
-using DordaNix.Library.DataAccess.Helpers;
-using DordaNix.Library._LEGACY.Utils;
 using DordaNix.Library.Core;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;

@@ -8,7 +8,6 @@ using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
-using static DordaNix.Library.Types.Constants;
 
 namespace DordaNix.Library.BackgroundTasks.DordaNix
 {

@@ -1,4 +1,3 @@
-using DordaNix.Library.Core.Exceptions;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;

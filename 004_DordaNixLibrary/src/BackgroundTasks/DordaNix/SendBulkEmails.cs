@@ -1,5 +1,4 @@
 using System.Text;
-using DordaNix.Library.Core.Exceptions;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;

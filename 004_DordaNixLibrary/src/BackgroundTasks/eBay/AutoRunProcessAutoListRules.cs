@@ -1,4 +1,10 @@
 using MongoDB.Bson;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using WLWebApp.Resources;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

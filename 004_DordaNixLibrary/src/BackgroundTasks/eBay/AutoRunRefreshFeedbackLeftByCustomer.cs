@@ -1,6 +1,12 @@
 using CommunityToolkit.Mvvm.Messaging;
 using MongoDB.Bson;
 using DordaNix.Library.Messages;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using WLWebApp.Resources;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using WLWebApp.Resources;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
-using DordaNix.Library.Helper;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay {

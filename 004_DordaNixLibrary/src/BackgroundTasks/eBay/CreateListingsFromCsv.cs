@@ -8,7 +8,6 @@ using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utils;
 using ExcelDataReader;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;

@@ -1,5 +1,10 @@
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.Types;
 using DordaNix.Library.Core;
-using static DordaNix.Library.Api.Requests.stripe;
 using WLWebApp.Resources;
 using System.Collections.Generic;
 using System.Threading.Tasks;

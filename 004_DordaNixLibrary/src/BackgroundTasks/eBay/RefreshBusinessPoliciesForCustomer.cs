@@ -8,7 +8,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Localization;
 using Newtonsoft.Json;
 using WLWebApp.Resources;
-using DordaNix.Library.Config;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Exceptions;

@@ -1,10 +1,8 @@
 using System.Text;
-using Solvotor.Library.Functions;
-using Solvotor.Library.Helpers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Newtonsoft.Json;
-using Dordanix.Library.eBayApi;
+using DordaNix.Library.eBayApi;
 using Microsoft.Extensions.Logging;
 using WLWebApp.Resources;
 using DordaNix.Library.Api;
@@ -14,9 +12,6 @@ using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
-using DordaNix.Library.Events.v1.Models;
-using DordaNix.Library.Extensions;
-using DordaNix.Library.Extensions.Types;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay

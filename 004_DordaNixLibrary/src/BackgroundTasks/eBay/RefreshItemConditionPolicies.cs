@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.eBayModels;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.TradingModel.Enums;
 using DordaNix.Library.Types;

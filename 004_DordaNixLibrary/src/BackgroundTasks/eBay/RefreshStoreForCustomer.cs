@@ -7,7 +7,6 @@ using WLWebApp.Resources;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Override;
 using DordaNix.Library.Types;
 using SiteCodeType = DordaNix.Library.eBayApi.eBayTradingAPI.SiteCodeType;
 

@@ -6,12 +6,7 @@ using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
-using DordaNix.Library.XmlData;
 using ShippingPackageDetails = DordaNix.Library.DataAccess.Models.ShippingPackageDetails;
-using DordaNix.Library.DataAccess.Models.JsonObjects;
-using DordaNix.Library.DataAccess.Models.SimpleProfiles;
-using static DordaNix.Library.Types.ActionStateEnum;
-using static DordaNix.Library.Types.MessageStatusEnum;
 using static DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay

@@ -3,11 +3,9 @@ using Microsoft.Azure.Cosmos;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
-using DordaNix.Library.Common;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utility;
 using WLWebApp.Resources;
 using CollectionIds = DordaNix.Library.Types.CollectionIds;
 

@@ -1,7 +1,6 @@
 using Microsoft.Azure.Cosmos;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Services;
 using DordaNix.Library.Types;
 using System.Collections.Generic;
 using System.Linq;

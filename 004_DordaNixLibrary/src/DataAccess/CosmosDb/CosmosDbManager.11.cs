@@ -10,7 +10,7 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
 using DocumentTypeEnum = DordaNix.Library.DataAccess.DocumentTypeEnum;
-using MessageService = DordaNix.Library.Workers.MessageService;
+using MessageService = DordaNix.Library.MessageService;
 using DordaNix.Library.eBayApi;
 using Listing = DordaNix.Library.DataAccess.Models.Listing;
 using Newtonsoft.Json.Linq;

@@ -11,7 +11,6 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utils;
 
 namespace DordaNix.Library.DataAccess.CosmosDb
 {

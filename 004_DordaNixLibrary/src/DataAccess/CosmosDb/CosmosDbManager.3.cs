@@ -1,10 +1,8 @@
 using Microsoft.Azure.Cosmos;
 using System.Text.Json;
-using DordaNix.Library.DataAccess.IDataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
-using DordaNix.Library.Services;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.CosmosDb

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Services;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.CosmosDb

@@ -7,8 +7,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.Shared.eBayAPIModels;
-using DordaNix.Library.Services;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
 

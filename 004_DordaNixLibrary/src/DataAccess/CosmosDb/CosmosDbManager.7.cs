@@ -11,15 +11,9 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Attributes;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Extensions;
-using DordaNix.Library.Functions.Extensions;
-using DordaNix.Library.Providers;
-using DordaNix.Library.Services;
 using DordaNix.Library.Types;
-using DordaNix.Utilities;
 
 namespace DordaNix.Library.DataAccess.CosmosDb;
 public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager

@@ -25,8 +25,6 @@ using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading.Tasks;
-using DordaNix.Library.DataAccess.CosmosDb.Internal.Models;
-using DordaNix.Library.DataAccess.Internal.Models;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;

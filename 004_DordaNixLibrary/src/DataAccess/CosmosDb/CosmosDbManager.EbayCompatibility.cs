@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Interfaces;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.CosmosDb

@@ -5,7 +5,6 @@ using Microsoft.Azure.Cosmos;
 using System.Linq.Expressions;
 using System.Linq;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Helpers;
 using System.Threading.Tasks;
 using DordaNix.Library.Types;
 

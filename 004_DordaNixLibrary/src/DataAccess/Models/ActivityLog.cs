@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using DordaNix.Library.Extensions;
 
 namespace DordaNix.Library.DataAccess.Models
 {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading.Tasks;
-using DordaNix.Library.DataAccess.DataLocal;
 
 
 namespace DordaNix.Library.DataAccess.Models

@@ -13,11 +13,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
     using global::MongoDB.Driver;
     using Newtonsoft.Json;
     using DordaNix.Library.DataAccess.Models;
-    using DordaNix.Library.DataAccess.Models.Listings;
     using DordaNix.Library.DataAccess.Models.Shared;
-    using DordaNix.Library.DataAccess.MongoDb.Models;
     using DordaNix.Library.Types;
-    using DordaNix.Library.Types.Shared;
     using MongoDB.Bson.Serialization;
 
     public partial class MongoDbManager : IDbManager

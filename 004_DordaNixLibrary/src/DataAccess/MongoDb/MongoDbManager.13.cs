@@ -12,24 +12,12 @@ using System.Text.Json;
 using Newtonsoft.Json;
 using System.Linq.Expressions;
 
-using DordaNix.Library.Login.MongoDb;
-using DordaNix.Library.DataAccess.Models.Listings;
-using DordaNix.Library.DataAccess.Models.Logging;
-using DordaNix.Library.DataAccess.MongoDb.Extensions;
 using MongoDB.Driver;
-using DordaNix.Library.DataAccess.MongoDb.Models;
 using static MongoDB.Driver.WriteConcern;
-using DordaNix.Library.DataAccess.Models.Sales;
 using DordaNix.Library.DataAccess.Models.Inventory;
-using DordaNix.Library.DataAccess.Models.Withdrawals;
 using DordaNix.Library.DataAccess.Models;
 using Microsoft.Extensions.Configuration;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.Orders;
-using DordaNix.Library.DataAccess.Models.Fulfillment;
-using DordaNix.Library.DataAccess.Models.Resolution;
-using DordaNix.Library.DataAccess.Models.PreSales;
-using DordaNix.Library.DataAccess.Models.Warehouse;
 
 namespace DordaNix.Library.DataAccess.MongoDb
 {

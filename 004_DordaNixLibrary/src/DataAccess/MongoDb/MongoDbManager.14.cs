@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using DordaNix.Library.Types;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.eBay;
 
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Runtime.Versioning;
 using DordaNix.Library.eBayApi;
-using DordaNix.Library.DataAccess.Interfaces;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utils;
 using WLWebApp.Resources;
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -5,12 +5,9 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using DordaNix.Library.Classes;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
-using static DordaNix.Library.Classes.Constants;
-using static DordaNix.Library.Helpers.CollectionHelpers;
 
 namespace DordaNix.Library.DataAccess.MongoDb
 {

@@ -6,7 +6,6 @@ using MongoDB.Driver;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Shared;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.eBayModels;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

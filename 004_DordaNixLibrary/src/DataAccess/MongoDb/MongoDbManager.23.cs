@@ -5,8 +5,6 @@ using MongoDB.Driver;
 
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.MongoDb.Serializers;
-using DordaNix.Library.Modules.InventoryService.Model;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb;

@@ -8,12 +8,9 @@ using System.Linq.Expressions;
 using System.Text.Json;
 using System.Xml.Serialization;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.Settings;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.Shopify;
 using DordaNix.Library.Models;
 using DordaNix.Library.Types;
-using DordaNix.Library.Shared.Helpers;
 
 namespace DordaNix.Library.DataAccess.MongoDb
 {

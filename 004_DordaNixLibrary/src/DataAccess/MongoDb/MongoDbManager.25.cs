@@ -3,27 +3,17 @@ using Microsoft.Extensions.Logging;
 using MongoDB.Driver;
 using System.Diagnostics;
 using System.Linq.Expressions;
-using DordaNix.Library.Binders;
 using MongoDB.Bson.Serialization.Conventions;
 using System.Text.Json;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using Models = DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Internals;
-using DordaNix.Library.Models.Listing;
 using DordaNix.Library.Api.Requests;
-using DordaNix.Library.Container;
-using DordaNix.Library.Constants;
-using DordaNix.Library.Dtos.Accounts;
-using DordaNix.Library.Dtos.Analytics.Ebay;
-using DordaNix.Library.Dtos.OauthToken;
-using DordaNix.Library.Managers;
 using System.Security.Cryptography;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using MongoDB.Bson.Serialization.Attributes;
-using DordaNix.Library.Extensions;
 
 namespace DordaNix.Library.DataAccess.MongoDb;
 

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Extensions;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -1,5 +1,4 @@
 using MongoDB.Driver;
-using DordaNix.Library.Adaptors;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 

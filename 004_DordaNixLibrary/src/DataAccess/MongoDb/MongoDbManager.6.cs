@@ -3,15 +3,8 @@ using MongoDB.Bson.Serialization.IdGenerators;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using System.Linq.Expressions;
-using DordaNix.Library.DataAccess.MongoDb.Extensions;
-using DordaNix.Library.DataAccess.MongoDb.Models;
-using DordaNix.Library.DataAccess.Serialization.Media;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.DataAccess.Models.eBayShared;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Types;
-using DordaNix.Library.Helpers;
-using DordaNix.Library.Settings;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Helpers.Dictionary;
 using DordaNix.Library.Messages;
 using DordaNix.Library.Types;
 

@@ -3,9 +3,6 @@ using MongoDB.Driver;
 using System.Diagnostics.CodeAnalysis;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.DataAccess.Models.Tax.Filer.Azure.Authentication;
-using DordaNix.Library.DataAccess.Models.Tax.Filer.Azure.ProviderRegistrationStatus;
-using DordaNix.Library.DataAccess.Models.Tax.Filer.Azure.ResourceProvider;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -9,7 +9,6 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
-using DordaNix.Library.Utils;
 
 namespace DordaNix.Library.DataAccess.MongoDb;
 

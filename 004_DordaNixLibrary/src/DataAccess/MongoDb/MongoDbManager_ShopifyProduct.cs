@@ -3,7 +3,6 @@ using MongoDB.Driver.Linq;
 using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Emailing;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Emailing;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

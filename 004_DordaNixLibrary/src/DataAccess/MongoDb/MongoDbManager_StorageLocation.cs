@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Emailing;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System;
 using DordaNix.Library.DataAccess.Models;
-using DordaNix.Library.Emailing;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb

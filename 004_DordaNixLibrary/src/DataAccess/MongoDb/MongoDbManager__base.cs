@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
-using DordaNix.Library.Infrastructure;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.MongoDb
