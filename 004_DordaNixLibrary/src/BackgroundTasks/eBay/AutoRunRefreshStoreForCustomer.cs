@@ -5,6 +5,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using WLWebApp.Resources;
+using DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
