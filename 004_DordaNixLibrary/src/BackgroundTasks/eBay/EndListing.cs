@@ -1,6 +1,11 @@
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using eBayNetApi = DordaNix.Library;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
