@@ -15,6 +15,7 @@ using DordaNix.Library.eBayApi.SellerProfilesManagementService;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.Models;
 using DordaNix.Library.Types;
+using Amount = DordaNix.Library.eBayApi.SellerProfilesManagementService.Amount;
 
 namespace DordaNix.Library.Api.SharedServices
 {

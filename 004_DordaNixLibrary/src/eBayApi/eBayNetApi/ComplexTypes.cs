@@ -838,7 +838,7 @@ namespace DordaNix.Library
         public FeedbackInfoType FeedbackLeft { get; set; }
         public FeedbackInfoType FeedbackReceived { get; set; }
         public OrderType ContainingOrder { get; set; }
-        public AmountType FinalValueFee { get; set; }
+        public double? FinalValueFee { get; set; }
         public SiteCodeType TransactionSiteID { get; set; }
         [XmlIgnore] public bool TransactionSiteIDSpecified { get; set; }
         public string Platform { get; set; }
