@@ -1,6 +1,4 @@
 using Azure.Messaging.ServiceBus;
-using eBay.Service.Call;
-using eBay.Service.Core.Soap;
 using Microsoft.Extensions.Localization;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;

@@ -1,6 +1,5 @@
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
-using eBay.Services;
 using ShopifySharp;
 using System;
 using System.Collections.Generic;
