@@ -125,10 +125,10 @@ public class FeedbackAutomationRules : BasePage
                     itemBuilder.OpenComponent<MudSwitch<bool>>(10);
                     itemBuilder.AddAttribute(11, "Color", Color.Primary);
                     itemBuilder.AddAttribute(12, "Label", "Leave feedback automatically?");
-                    itemBuilder.AddAttribute(13, "Checked", response.LeaveAutomaticFeedback);
+                    itemBuilder.AddAttribute(13, "Value", response.LeaveAutomaticFeedback);
                     // The switches write straight into the loaded response, so unsaved toggles
                     // live only in this object until SaveRule sends them.
-                    itemBuilder.AddAttribute(14, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => response.LeaveAutomaticFeedback = value));
+                    itemBuilder.AddAttribute(14, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => response.LeaveAutomaticFeedback = value));
                     itemBuilder.CloseComponent();
                 }));
                 gridBuilder.CloseComponent();
@@ -141,8 +141,8 @@ public class FeedbackAutomationRules : BasePage
                     itemBuilder.OpenComponent<MudSwitch<bool>>(20);
                     itemBuilder.AddAttribute(21, "Color", Color.Primary);
                     itemBuilder.AddAttribute(22, "Label", "After receiving positive feedback?");
-                    itemBuilder.AddAttribute(23, "Checked", response.AfterReceivingPositiveFeedback);
-                    itemBuilder.AddAttribute(24, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => response.AfterReceivingPositiveFeedback = value));
+                    itemBuilder.AddAttribute(23, "Value", response.AfterReceivingPositiveFeedback);
+                    itemBuilder.AddAttribute(24, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => response.AfterReceivingPositiveFeedback = value));
                     itemBuilder.CloseComponent();
                 }));
                 gridBuilder.CloseComponent();

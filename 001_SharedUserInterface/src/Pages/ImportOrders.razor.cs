@@ -185,18 +185,18 @@ public class ImportOrders : BasePage
 		builder.AddMarkupContent(10, "\r\n\r\n");
 
 		builder.OpenComponent<MudRadioGroup<string>>(11);
-		builder.AddAttribute(12, "SelectedOption", SelectedOption);
-		builder.AddAttribute(13, "SelectedOptionChanged", EventCallback.Factory.Create<string>(this, value => SelectedOption = value));
+		builder.AddAttribute(12, "Value", SelectedOption);
+		builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<string>(this, value => SelectedOption = value));
 		builder.AddAttribute(14, "ChildContent", (RenderFragment)(options =>
 		{
 			options.OpenComponent<MudRadio<string>>(15);
-			options.AddAttribute(16, "Option", "All");
+			options.AddAttribute(16, "Value", "All");
 			options.AddAttribute(17, "Color", Color.Primary);
 			options.AddAttribute(18, "ChildContent", (RenderFragment)(label => label.AddContent(19, "Import all there is to import from eBay")));
 			options.CloseComponent();
 			options.AddMarkupContent(20, "\r\n    ");
 			options.OpenComponent<MudRadio<string>>(21);
-			options.AddAttribute(22, "Option", "WithinDateRange");
+			options.AddAttribute(22, "Value", "WithinDateRange");
 			options.AddAttribute(23, "Color", Color.Secondary);
 			options.AddAttribute(24, "ChildContent", (RenderFragment)(label => label.AddContent(25, "Orders within specified Date range")));
 			options.CloseComponent();

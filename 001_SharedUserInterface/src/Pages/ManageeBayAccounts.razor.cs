@@ -636,7 +636,7 @@ namespace SharedUserInterface.Pages
                     row.AddAttribute(113, "ChildContent", (RenderFragment)(cell =>
                     {
                         cell.OpenComponent<MudCheckBox<bool>>(114);
-                        cell.AddComponentParameter(115, "Checked", boolValue);
+                        cell.AddComponentParameter(115, "Value", boolValue);
                         cell.AddComponentParameter(116, "Disabled", true);
                         cell.AddComponentParameter(117, "Style", "align-items:center");
                         cell.CloseComponent();

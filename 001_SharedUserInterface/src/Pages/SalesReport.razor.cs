@@ -295,8 +295,8 @@ public class SalesReport : BasePage
                 item.OpenComponent<MudCheckBox<bool?>>(54);
                 item.AddAttribute(55, "Class", "ml-n3");
                 item.AddAttribute(56, "Dense", true);
-                item.AddAttribute(57, "Checked", OnlyPaidConsignors);
-                item.AddAttribute(58, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => OnlyPaidConsignors = value));
+                item.AddAttribute(57, "Value", OnlyPaidConsignors);
+                item.AddAttribute(58, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => OnlyPaidConsignors = value));
                 item.AddAttribute(59, "ChildContent", (RenderFragment)(label => label.AddContent(60, "Only Paid Consignors?")));
                 item.CloseComponent();
             }));

@@ -270,10 +270,10 @@ namespace SharedUserInterface.Pages
                             __builder4.OpenComponent<MudSwitch<bool>>(29);
                             __builder4.AddComponentParameter(30, "Color", (object)Color.Primary);
                             __builder4.AddComponentParameter(31, "Label", (object)availableSite.Name);
-                            __builder4.AddComponentParameter(32, "Checked", (object)availableSite.IsSelected);
+                            __builder4.AddComponentParameter(32, "Value", (object)availableSite.IsSelected);
                             // The toggle changes only the local Site object; nothing is sent to
                             // the server until Save is pressed.
-                            __builder4.AddComponentParameter(33, "CheckedChanged", (object)EventCallback.Factory.Create<bool>(this, value => availableSite.IsSelected = value));
+                            __builder4.AddComponentParameter(33, "ValueChanged", (object)EventCallback.Factory.Create<bool>(this, value => availableSite.IsSelected = value));
                             __builder4.CloseComponent();
                         }
                         ));

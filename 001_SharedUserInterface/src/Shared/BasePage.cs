@@ -167,7 +167,7 @@ public abstract class BasePage : ComponentBase
             Position = DialogPosition.TopCenter,
             NoHeader = false,
             CloseOnEscapeKey = true,
-            DisableBackdropClick = false,
+            BackdropClick = true,
         };
     }
 

@@ -81,10 +81,12 @@ namespace SharedUserInterface.Shared
             // not close a dialog.
             __builder.AddComponentParameter(4, "FullWidth", (object)true);
             __builder.AddComponentParameter(5, "Position", (object)(DialogPosition?)DialogPosition.Center);
-            __builder.AddComponentParameter(6, "DisableBackdropClick", (object)true);
+            __builder.AddComponentParameter(6, "BackdropClick", (object)(bool?)false);
             __builder.CloseComponent();
             __builder.AddMarkupContent(7, "\r\n");
             __builder.OpenComponent<MudSnackbarProvider>(8);
+            __builder.CloseComponent();
+            __builder.OpenComponent<MudPopoverProvider>(14);
             __builder.CloseComponent();
             __builder.AddMarkupContent(9, "\r\n\r\n");
             __builder.OpenComponent<MudMainContent>(10);

@@ -98,10 +98,13 @@ namespace SharedUserInterface.Shared
             builder.AddComponentParameter(5, "Position", (DialogPosition?)DialogPosition.Center);
             // With backdrop clicks disabled, a dialog closes only through its own buttons, so
             // callers always get an explicit Ok or Cancel result.
-            builder.AddComponentParameter(6, "DisableBackdropClick", (bool?)true);
+            builder.AddComponentParameter(6, "BackdropClick", (bool?)false);
             builder.CloseComponent();
             builder.AddMarkupContent(7, "\r\n");
             builder.OpenComponent<MudSnackbarProvider>(8);
+            builder.CloseComponent();
+            // Every select, menu, tooltip and picker renders its popup through this provider.
+            builder.OpenComponent<MudPopoverProvider>(20);
             builder.CloseComponent();
             builder.AddMarkupContent(9, "\r\n\r\n");
             builder.OpenComponent<MudLayout>(10);

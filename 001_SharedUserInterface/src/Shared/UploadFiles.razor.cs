@@ -281,17 +281,17 @@ public class UploadFiles : BasePage
             return;
         }
 
-        builder.OpenComponent<MudList>(20);
+        builder.OpenComponent<MudList<string>>(20);
         builder.AddComponentParameter(21, "Style", "padding:2em;width:100%;");
         builder.AddComponentParameter(22, "Dense", true);
         builder.AddAttribute(23, "ChildContent", (RenderFragment)(list =>
         {
             foreach (var file in fileNames)
             {
-                list.OpenComponent<MudListItem>(0);
+                list.OpenComponent<MudListItem<string>>(0);
                 list.AddAttribute(1, "ChildContent", (RenderFragment)(item =>
                 {
-                    item.OpenComponent<MudChip>(0);
+                    item.OpenComponent<MudChip<string>>(0);
                     item.AddComponentParameter(1, "Color", Color.Dark);
                     item.AddComponentParameter(2, "Style", "width:60px; overflow:hidden;");
                     // The chip shows the text after the last dot. A name with no dot shows the

@@ -173,7 +173,7 @@ public class UploadPictures : BasePage
         }
         else
         {
-            builder.OpenComponent<MudList>(29);
+            builder.OpenComponent<MudList<string>>(29);
             builder.AddAttribute(30, "Style", "padding:2em;width:100%;height:100%;overflow:scroll;");
             builder.AddAttribute(31, "Dense", true);
             builder.AddAttribute(32, "ChildContent", (RenderFragment)BuildFileList);
@@ -185,10 +185,10 @@ public class UploadPictures : BasePage
     {
         foreach (var file in files)
         {
-            builder.OpenComponent<MudListItem>(40);
+            builder.OpenComponent<MudListItem<string>>(40);
             builder.AddAttribute(41, "ChildContent", (RenderFragment)(item =>
             {
-                item.OpenComponent<MudChip>(42);
+                item.OpenComponent<MudChip<string>>(42);
                 item.AddAttribute(43, "Color", Color.Dark);
                 item.AddAttribute(44, "Style", "width:60px; overflow:hidden;");
                 // The chip shows the text after the last dot, e.g. "photo.final.jpg" gives "jpg";

@@ -853,7 +853,7 @@ public class ManageShopifyProducts : BasePage
         builder.OpenComponent<MudTable<ShopifyProduct>>(60);
         // The table pulls its rows through Read, so paging, reloads and NavigateTo all go through
         // the continuation-token logic.
-        builder.AddComponentParameter(61, "ServerData", new Func<TableState, Task<TableData<ShopifyProduct>>>(Read));
+        builder.AddComponentParameter(61, "ServerData", new Func<TableState, CancellationToken, Task<TableData<ShopifyProduct>>>((state, token) => Read(state)));
         builder.AddComponentParameter(62, "MultiSelection", true);
         builder.AddComponentParameter(63, "Striped", true);
         builder.AddComponentParameter(64, "RowsPerPage", PageSize);
@@ -1114,8 +1114,8 @@ public class ManageShopifyProducts : BasePage
                         itemBuilder.OpenComponent<MudCheckBox<bool>>(213);
                         itemBuilder.AddComponentParameter(214, "Class", "ml-2");
                         itemBuilder.AddComponentParameter(215, "Label", $"Select all {TotalCount}");
-                        itemBuilder.AddComponentParameter(216, "Checked", AllSelected);
-                        itemBuilder.AddComponentParameter(217, "CheckedChanged", EventCallback.Factory.Create<bool>(this, OnAllSelectedChanged));
+                        itemBuilder.AddComponentParameter(216, "Value", AllSelected);
+                        itemBuilder.AddComponentParameter(217, "ValueChanged", EventCallback.Factory.Create<bool>(this, OnAllSelectedChanged));
                         itemBuilder.CloseComponent();
                     }));
                     gridBuilder.CloseComponent();

@@ -199,11 +199,11 @@ public partial class OptionsEditor : BasePage
 
         foreach (var optionValue in option.Values)
         {
-            builder.OpenComponent<MudChip>(16);
-            builder.AddComponentParameter(17, nameof(MudChip.Color), Color.Dark);
+            builder.OpenComponent<MudChip<string>>(16);
+            builder.AddComponentParameter(17, nameof(MudChip<string>.Color), Color.Dark);
             // Chips are disabled, so they display values only and can't be clicked.
-            builder.AddComponentParameter(18, nameof(MudChip.Disabled), true);
-            builder.AddAttribute(19, nameof(MudChip.ChildContent), (RenderFragment)(chipBuilder => chipBuilder.AddContent(20, optionValue)));
+            builder.AddComponentParameter(18, nameof(MudChip<string>.Disabled), true);
+            builder.AddAttribute(19, nameof(MudChip<string>.ChildContent), (RenderFragment)(chipBuilder => chipBuilder.AddContent(20, optionValue)));
             builder.CloseComponent();
         }
     }

@@ -287,8 +287,8 @@ public class ShopifyEditor : BasePage
         builder.AddComponentParameter(1, "Class", "mb-6");
         builder.AddComponentParameter(2, "Color", Color.Primary);
         builder.AddComponentParameter(3, "Label", label);
-        builder.AddComponentParameter(4, "Checked", value);
-        builder.AddComponentParameter(5, "CheckedChanged", EventCallback.Factory.Create<T>(this, setValue));
+        builder.AddComponentParameter(4, "Value", value);
+        builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<T>(this, setValue));
         builder.CloseComponent();
     };
 

@@ -1299,8 +1299,8 @@ public class SinglePageEditor : BasePage
     {
         builder.OpenComponent<MudExpansionPanel>(0);
         builder.AddComponentParameter(1, "id", $"id{index}");
-        builder.AddComponentParameter(2, "IsExpanded", IsPanelExpanded[index]);
-        builder.AddComponentParameter(3, "IsExpandedChanged", EventCallback.Factory.Create<bool>(this, (bool value) => IsPanelExpanded[index] = value));
+        builder.AddComponentParameter(2, "Expanded", IsPanelExpanded[index]);
+        builder.AddComponentParameter(3, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, (bool value) => IsPanelExpanded[index] = value));
         builder.AddComponentParameter(4, "TitleContent", (RenderFragment)(titleBuilder =>
         {
             titleBuilder.OpenElement(0, "div");
