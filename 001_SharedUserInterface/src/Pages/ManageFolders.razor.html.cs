@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Types;
+using SharedUserInterface.Helpers;
 
 namespace SharedUserInterface.Pages;
 
@@ -219,17 +220,18 @@ public partial class ManageFolders
         __builder4.AddComponentParameter(119, "ActivationEvent", (global::MudBlazor.MouseEvent)(MouseEvent.RightClick));
         __builder4.AddAttribute(120, "ActivatorContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
         __builder5.OpenComponent<MudTreeView<UserManagedFolderData>>(121);
-        __builder5.AddComponentParameter(122, "Items", UserManagedFoldersList);
+        __builder5.AddComponentParameter(122, "Items", UserManagedFoldersList.ToTreeItems());
         __builder5.AddComponentParameter(123, "Hover", (bool)(true));
         // The tree's selection and SelectedFolder are kept in step both ways.
         __builder5.AddComponentParameter(124, "SelectedValue", (DordaNix.Library.Api.Responses.UserManagedFolderData)(SelectedFolder));
         __builder5.AddComponentParameter(125, "SelectedValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => SelectedFolder = __value, SelectedFolder)));
-        __builder5.AddAttribute(126, "ItemTemplate", (Microsoft.AspNetCore.Components.RenderFragment<DordaNix.Library.Api.Responses.UserManagedFolderData>)((context) => (__builder6) => {
+        __builder5.AddAttribute(126, "ItemTemplate", (Microsoft.AspNetCore.Components.RenderFragment<TreeItemData<DordaNix.Library.Api.Responses.UserManagedFolderData>>)((item) => (__builder6) => {
+            var context = item.Value!;
             __builder6.OpenComponent<MudTreeViewItem<UserManagedFolderData>>(127);
             __builder6.AddComponentParameter(128, "Text", context.Title);
             // Each item renders its own children, so the whole depth shows up and every item is
             // expanded.
-            __builder6.AddComponentParameter(129, "Items", GetUserManagedSubFolders(context));
+            __builder6.AddComponentParameter(129, "Items", GetUserManagedSubFolders(context).ToTreeItems());
             __builder6.AddComponentParameter(130, "Value", context);
             __builder6.AddComponentParameter(131, "Expanded", true);
             __builder6.AddAttribute(132, "draggable", "true");

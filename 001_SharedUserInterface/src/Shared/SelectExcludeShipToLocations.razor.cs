@@ -239,20 +239,21 @@ namespace SharedUserInterface.Shared
             builder.AddAttribute(4, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<MudTreeView<Location>>(5);
-                column.AddComponentParameter(6, "Items", items);
+                column.AddComponentParameter(6, "Items", items.ToTreeItems());
                 // When IsEnabled is false the trees still render saved choices but can't be
                 // changed.
-                column.AddComponentParameter(7, "CanSelect", IsEnabled);
-                column.AddComponentParameter(8, "MultiSelection", true);
-                column.AddComponentParameter(9, "SelectedValuesChanged", EventCallback.Factory.Create<HashSet<Location>>(this, onSelectedChanged));
+                column.AddComponentParameter(7, "ReadOnly", !IsEnabled);
+                column.AddComponentParameter(8, "SelectionMode", SelectionMode.MultiSelection);
+                column.AddComponentParameter(9, "SelectedValuesChanged", EventCallback.Factory.Create<IReadOnlyCollection<Location>>(this, values => onSelectedChanged(values.ToHashSet())));
                 column.AddComponentParameter(10, "Dense", true);
-                column.AddAttribute(11, "ItemTemplate", (RenderFragment<Location>)(context => node =>
+                column.AddAttribute(11, "ItemTemplate", (RenderFragment<TreeItemData<Location>>)(item => node =>
                 {
+                    var context = item.Value!;
                     node.OpenComponent<MudTreeViewItem<Location>>(12);
                     // Child nodes come from ContainsLocations, which is null for a location the
                     // API sends without sub-locations; new HashSet throws on null, so every
                     // rendered node must carry a list.
-                    node.AddComponentParameter(13, "Items", new HashSet<Location>(context.ContainsLocations));
+                    node.AddComponentParameter(13, "Items", new HashSet<Location>(context.ContainsLocations).ToTreeItems());
                     node.AddComponentParameter(14, "Text", context.Description);
                     node.AddComponentParameter(15, "Value", context);
                     // Selection is looked up by name against the policy's saved exclusions, so a

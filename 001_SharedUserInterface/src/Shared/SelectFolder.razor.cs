@@ -489,16 +489,17 @@ public class SelectFolder : BasePage
                 drawerBuilder.OpenComponent<MudTreeView<UserManagedFolderData>>(23);
                 // A fresh HashSet is made on each render, so duplicate folders that compare equal
                 // appear only once at this level.
-                drawerBuilder.AddAttribute(24, "Items", GetUserManagedFolders());
+                drawerBuilder.AddAttribute(24, "Items", GetUserManagedFolders().ToTreeItems());
                 drawerBuilder.AddAttribute(25, "Color", Color.Primary);
                 drawerBuilder.AddAttribute(26, "SelectedValue", SelectedUserManagedFolder);
                 drawerBuilder.AddAttribute(27, "SelectedValueChanged", EventCallback.Factory.Create<UserManagedFolderData>(this, OnSelectedUserManagedFolder));
                 drawerBuilder.AddAttribute(28, "Style", "overflow:revert;");
-                drawerBuilder.AddAttribute(29, "ItemTemplate", (RenderFragment<UserManagedFolderData>)(context => itemBuilder =>
+                drawerBuilder.AddAttribute(29, "ItemTemplate", (RenderFragment<TreeItemData<UserManagedFolderData>>)(item => itemBuilder =>
                 {
+                    var context = item.Value!;
                     itemBuilder.OpenComponent<MudTreeViewItem<UserManagedFolderData>>(0);
                     itemBuilder.AddAttribute(1, "Text", GetTitleToDisplay(context));
-                    itemBuilder.AddAttribute(2, "Items", GetUserManagedSubFolders(context));
+                    itemBuilder.AddAttribute(2, "Items", GetUserManagedSubFolders(context).ToTreeItems());
                     itemBuilder.AddAttribute(3, "Value", context);
                     // The icon is passed as raw SVG path markup; MudBlazor renders such a string
                     // inside an svg element instead of treating it as an icon name.
@@ -531,16 +532,17 @@ public class SelectFolder : BasePage
             if (AvailableSystemFolders != null)
             {
                 drawerBuilder.OpenComponent<MudTreeView<SystemFolderData>>(35);
-                drawerBuilder.AddAttribute(36, "Items", GetSystemFolders());
+                drawerBuilder.AddAttribute(36, "Items", GetSystemFolders().ToTreeItems());
                 drawerBuilder.AddAttribute(37, "Color", Color.Primary);
                 drawerBuilder.AddAttribute(38, "SelectedValue", SelectedSystemFolder);
                 drawerBuilder.AddAttribute(39, "SelectedValueChanged", EventCallback.Factory.Create<SystemFolderData>(this, OnSelectedSystemFolder));
                 drawerBuilder.AddAttribute(40, "Style", "overflow:revert;");
-                drawerBuilder.AddAttribute(41, "ItemTemplate", (RenderFragment<SystemFolderData>)(context => itemBuilder =>
+                drawerBuilder.AddAttribute(41, "ItemTemplate", (RenderFragment<TreeItemData<SystemFolderData>>)(item => itemBuilder =>
                 {
+                    var context = item.Value!;
                     itemBuilder.OpenComponent<MudTreeViewItem<SystemFolderData>>(0);
                     itemBuilder.AddAttribute(1, "Text", GetTitleToDisplay(context));
-                    itemBuilder.AddAttribute(2, "Items", GetSystemSubFolders(context));
+                    itemBuilder.AddAttribute(2, "Items", GetSystemSubFolders(context).ToTreeItems());
                     itemBuilder.AddAttribute(3, "Value", context);
                     itemBuilder.AddAttribute(4, "Icon", FolderIconPath);
                     itemBuilder.AddAttribute(5, "IconColor", Color.Primary);
