@@ -36,7 +36,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
             // Taken outside the try, so a failure to acquire never reaches the finally block that
             // releases the lock.
-            await MongoDbManager.AcquireLock(collectionName);
+            await MongoDbManager.AcquireLock(collectionName, false);
 
             try
             {
@@ -83,7 +83,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 // Released in finally so an exception or early return never leaves the collection
                 // locked for later callers.
-                MongoDbManager.ReleaseLock(collectionName);
+                MongoDbManager.ReleaseLock(collectionName, false);
 
                 var endTime = DateTime.Now;
 
