@@ -182,7 +182,7 @@ namespace DordaNix.Library.Core
 
         public async Task<string> GetWhereClauseForUserManagedFolderAsync(string customerId, bool isTemplate, long folderId)
         {
-            var folderContents = await db.GetAllFolderContentsInFolderAsync(customerId, folderId, isTemplate ? ContentTypeEnum.TL : ContentTypeEnum.SL).ConfigureAwait(false);
+            var folderContents = await db.GetAllFolderContentsInFolderAsync(customerId, folderId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.SL).ConfigureAwait(false);
             ICollection<long> listingIds = new List<long>();
             foreach(var folderContent in folderContents)
             {

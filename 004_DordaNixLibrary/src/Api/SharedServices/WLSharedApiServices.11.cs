@@ -201,7 +201,7 @@ namespace DordaNix.Library.Api.SharedServices
             }
             if (string.IsNullOrWhiteSpace(request.eBayUserId))
             {
-                request.eBayUserId = await GetLastUsedeBayUserIdForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.Template : ViewTypeEnum.Listing).ConfigureAwait(false);
+                request.eBayUserId = await GetLastUsedeBayUserIdForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView).ConfigureAwait(false);
             }
             else
             {
@@ -210,13 +210,13 @@ namespace DordaNix.Library.Api.SharedServices
                 if (request.eBayUserId == "all")
                     request.eBayUserId = null;
                 
-                if (!isCSLoggedIn) await SaveLastUsedeBayUserIdForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.Template : ViewTypeEnum.Listing, request.eBayUserId).ConfigureAwait(false);
+                if (!isCSLoggedIn) await SaveLastUsedeBayUserIdForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView, request.eBayUserId).ConfigureAwait(false);
             }
             if (string.IsNullOrWhiteSpace(request.Site))
             {
                 // The default site is not saved, so the remembered choice stays empty until the
                 // user picks a site.
-                request.Site = await GetLastUsedSiteForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.Template : ViewTypeEnum.Listing).ConfigureAwait(false);
+                request.Site = await GetLastUsedSiteForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView).ConfigureAwait(false);
                 //no need to save the default
             }
             else
@@ -226,7 +226,7 @@ namespace DordaNix.Library.Api.SharedServices
                 if (request.Site == "all")
                     request.Site = null;
 
-                if (!isCSLoggedIn) await SaveLastUsedSiteForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.Template : ViewTypeEnum.Listing, request.Site).ConfigureAwait(false);
+                if (!isCSLoggedIn) await SaveLastUsedSiteForViewAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView, request.Site).ConfigureAwait(false);
             }
 
             request.IsSystemView = IsSystemView(request.ViewName);

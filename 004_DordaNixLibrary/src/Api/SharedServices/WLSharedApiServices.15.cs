@@ -455,7 +455,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 continue;
 
             //Delete any existing scheduled message
-            if (submissionMode == SubmissionModeEnum.Upload || submissionMode == SubmissionModeEnum.Relist)
+            if (submissionMode == SubmissionModeEnum.Add || submissionMode == SubmissionModeEnum.Relist)
             {
                 if (listing.SubmitSequenceNumber != null && listing.SubmitSequenceNumber.HasValue)
                 {
@@ -525,7 +525,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
             }
 
             //Update Listing With Schedule Message SequenceNumber
-            if (submissionMode == SubmissionModeEnum.Upload || submissionMode == SubmissionModeEnum.Relist)
+            if (submissionMode == SubmissionModeEnum.Add || submissionMode == SubmissionModeEnum.Relist)
             {
                 listing.SubmitSequenceNumber = scheduleSeqNumber;
                 // Clearing WaitingToUpload keeps the listing out of the immediate upload path now
@@ -595,7 +595,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
             var listingNeedsToBeSaved = false;
 
             //Cancel message if it is scheduled already
-            if (submissionMode == SubmissionModeEnum.Upload || submissionMode == SubmissionModeEnum.Relist)
+            if (submissionMode == SubmissionModeEnum.Add || submissionMode == SubmissionModeEnum.Relist)
             {
                 if (listing.SubmitSequenceNumber != null)
                 {

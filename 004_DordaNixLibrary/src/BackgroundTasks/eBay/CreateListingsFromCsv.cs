@@ -281,7 +281,7 @@ public class CreateListingsFromCsv : BaseFunction
             this.mapOfSearchNameByInternalColumnNameLower = new Dictionary<string, string>();
             this.mapOfCompatibilityValueBySearchName = new Dictionary<string, string>();
             this.ListingCompatibilities = new List<ListingCompatibility>();
-            this.folders = await db.GetAllUserManagedFoldersAsync(queueMessage.CustomerId, queueMessage.IsTemplate ? ViewTypeEnum.Templates : ViewTypeEnum.Listings).ConfigureAwait(false);
+            this.folders = await db.GetAllUserManagedFoldersAsync(queueMessage.CustomerId, queueMessage.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView).ConfigureAwait(false);
 
             eBaySiteResponse marketplaceResponse = new eBaySiteResponse();
             Dictionary<string, List<string>> AvailableCurrenciesBySite = marketplaceResponse.AvailableCurrenciesBySite;

@@ -201,7 +201,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 mapOfCompatibilityValueBySearchName = new Dictionary<string, string>();
                 ListingCompatibilities = new List<ListingCompatibility>();
 
-                folders = await db.GetAllUserManagedFoldersAsync(queueMessage.CustomerId, queueMessage.IsTemplate ? ViewTypeEnum.Templates : ViewTypeEnum.Listings).ConfigureAwait(false);
+                folders = await db.GetAllUserManagedFoldersAsync(queueMessage.CustomerId, queueMessage.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView).ConfigureAwait(false);
 
                 // Check App Restrictions
                 foreach (System.Data.DataRow dr in dataTable.Rows)

@@ -237,7 +237,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         private async Task<(string ViewName, List<Models.Shared.ColumnProperty> ColumnProperties)> BuildColumnProperties(string customerId, Library.Api.Requests.ShowListingsRequest request)
         {
             // Load all columns Id associated with the view to be displayed.
-            var view = await GetViewDetailsAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplate : ViewTypeEnum.Listing, request.ViewName).ConfigureAwait(false);
+            var view = await GetViewDetailsAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView, request.ViewName).ConfigureAwait(false);
             if (view == null)
             {
                 // An unknown view name stops the whole request rather than falling back to default

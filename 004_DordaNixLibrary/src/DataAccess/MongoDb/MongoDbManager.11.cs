@@ -239,7 +239,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
             // request.IsTemplate decides whether template or listing contents are read. The same
             // FolderId would refer to different content in each case.
-            var folderContents = await GetAllFolderContentsInFolderAsync(customerId, request.FolderId.Value, request.IsTemplate ? ContentTypeEnum.Template : ContentTypeEnum.Listing).ConfigureAwait(false);
+            var folderContents = await GetAllFolderContentsInFolderAsync(customerId, request.FolderId.Value, request.IsTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI).ConfigureAwait(false);
             var listingIds = new List<long>();
             foreach (var folderContent in folderContents)
             {

@@ -502,10 +502,10 @@ namespace DordaNix.Library.DataAccess.MongoDb
         {
             var saveTasks = new List<Task>();
             // grab each user's folders
-            var userFolders = await GetAllUserManagedFoldersAsync(customerId, isTemplate ? ViewTypeEnum.TemplateView : ViewTypeEnum.ActiveView).ConfigureAwait(false);
+            var userFolders = await GetAllUserManagedFoldersAsync(customerId, isTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView).ConfigureAwait(false);
             foreach (var userFolder in userFolders)
             {
-                var folderContents = await GetAllFolderContentsAsync(customerId, userFolder.FolderId, isTemplate ? ContentTypeEnum.Template : ContentTypeEnum.Listing).ConfigureAwait(false);
+                var folderContents = await GetAllFolderContentsAsync(customerId, userFolder.FolderId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI).ConfigureAwait(false);
                 foreach (var folderContent in folderContents)
                 {
                     // Entries whose ContentId is not numeric, is zero, or points to no existing
@@ -531,7 +531,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     }
                 }
                 // get the count
-                var count = await GetCountOfFolderContentsInFolderAsync(customerId, userFolder.FolderId, isTemplate ? ContentTypeEnum.Template : ContentTypeEnum.Listing).ConfigureAwait(false);
+                var count = await GetCountOfFolderContentsInFolderAsync(customerId, userFolder.FolderId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI).ConfigureAwait(false);
                 var folderCount = new FolderCount
                 {
                     CustomerId = customerId,
