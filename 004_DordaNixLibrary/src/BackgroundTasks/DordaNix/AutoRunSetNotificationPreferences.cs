@@ -52,7 +52,7 @@ public class AutoRunSetNotificationPreferences : BaseFunction, IWLTimerTriggered
                 List<global::DordaNix.Library.DataAccess.Models.eBaySellerAccount> allSellerAccounts = await db.GetAlleBaySellerAccounts(customerId).ConfigureAwait(false);
                 foreach (global::DordaNix.Library.DataAccess.Models.eBaySellerAccount sellerAccount in allSellerAccounts)
                 {
-                    AuthToken authToken = DbManagerHelper.GetAuthToken(sellerAccount, runTimeEnvironment);
+                    AuthToken authToken = Helpers.GetAuthToken(sellerAccount, runTimeEnvironment);
                     await apiManager.SetNotificationPreferences(customerId, sellerAccount.UserId,
                                                         authToken, Enum.Parse<SiteCodeType>(sellerAccount.Site)).ConfigureAwait(false);
                 }

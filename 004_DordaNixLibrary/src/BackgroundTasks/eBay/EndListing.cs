@@ -3,6 +3,7 @@ using DordaNix.Library.Types;
 using eBayNetApi = DordaNix.Library;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
+using DordaNix.Library.eBayApi;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;

@@ -145,6 +145,16 @@ namespace DordaNix.Library
     }
 
     [XmlType(Namespace = "urn:ebay:apis:eBLBaseComponents")]
+    public partial class GetItemRequestType : AbstractRequestType
+    {
+        public string ItemID { get; set; }
+        public bool IncludeWatchCount { get; set; }
+        [XmlIgnore] public bool IncludeWatchCountSpecified { get; set; }
+        public bool IncludeItemSpecifics { get; set; }
+        [XmlIgnore] public bool IncludeItemSpecificsSpecified { get; set; }
+    }
+
+    [XmlType(Namespace = "urn:ebay:apis:eBLBaseComponents")]
     public partial class GetItemResponseType : AbstractResponseType
     {
         public ItemType Item { get; set; }
