@@ -70,7 +70,11 @@ namespace DordaNix.Library.BackgroundTasks
 		/// </summary>
 		private static readonly SemaphoreSlim tokenSemaphore = new(1, 1);
 		protected ActivityLog? activityLog;
-		public abstract Task RunAsync(string body);
+		/// <summary>
+		/// Queue functions override this. The timer functions (IWLTimerTriggeredAzureFunction) run
+		/// through RunAsync(DesktopContext); handed a message body, they run that same job.
+		/// </summary>
+		public virtual Task RunAsync(string body) => ((IWLTimerTriggeredAzureFunction)this).RunAsync(null);
 
 		public BaseFunction(IDbManager db, IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer, IConfiguration configuration,
 			ILoggerFactory loggerFactory, ListingManager listingManager, Core.Api apiCore)

@@ -24,13 +24,6 @@ public interface IDbManager
     IAsyncEnumerable<T> ExecuteSQLStreamAsync<T>(string sql, CollectionIds customerData, PaginationOption paginationOption);
 
     /// <summary>
-    ///     Download relevant listings from eBay and insert into db before the FulfillOnePage() method is invoked
-    ///     for a given page of listings.
-    ///     This is to eliminate possible race conditions.
-    /// </summary>
-    Task<bool> InsertListingsDownloadedViaApi(ListingsDownloadedViaApi model);
-
-    /// <summary>
     ///     Inserts or updates one or more rows in the database.
     /// </summary>
     /// <param name="modelToSave">
@@ -168,10 +161,9 @@ public interface IDbManager
     /// </summary>
     Task<bool> SaveListingAsync(string customerId, Listing listing);
     /// <summary>
-    /// Returns the count together with an eBay item id, which can be null. Callers take both from
-    /// the tuple.
+    /// Returns the count together with the query that selects the ids of the same listings.
     /// </summary>
-    Task<(long, string? eBayItemId)> GetCountOfListingsAsync(string customerId, ShowListingsRequest request);
+    Task<(long count, string? idsSql)> GetCountOfListingsAsync(string customerId, ShowListingsRequest request);
     /// <summary>
     /// Takes the same request type as GetCountOfListingsAsync, so the count and the page can be
     /// built from one request.
@@ -191,12 +183,6 @@ public interface IDbManager
         bool onlyUnsold, bool onlyFixedPrice, bool excludeVariationListings, DateTime? fromDate = null,
         string? eBayUserId = null, string? eBaySiteId = null, List<string>? propertiesToFetch = default,
         PaginationOption? paginationOption = default);
-
-    /// <summary>
-    ///     Used by the desktop app's weekly pull routine remove ended listing from WL, if town on eBay.
-    /// </summary>
-    Task<List<long>> GetAllEndedListingIdsOlderThanSpecifiedDate(string customerId, DateTime? maxEndDate = null,
-        PaginationOption? paginationOption = null);
 
     /// <summary>
     ///     Used by the Web app. Accepts a skip parameter to enable the web client to page through the
@@ -220,10 +206,10 @@ public interface IDbManager
     /// </summary>
     Task<bool> SaveTransaction(string customerId, Transaction transaction);
     /// <summary>
-    /// Returns the count together with a nullable string, in the same tuple shape as
-    /// GetCountOfListingsAsync.
+    /// Returns the count together with the query that selects the ids of the same orders, in the
+    /// same tuple shape as GetCountOfListingsAsync.
     /// </summary>
-    Task<(long, string?)> GetCountOfOrdersAsync(string customerId, ShowSalesRequest request);
+    Task<(long count, string? idsSql)> GetCountOfOrdersAsync(string customerId, ShowSalesRequest request);
     /// <summary>
     /// Overloads the listing GetAllAsync. The request type decides whether listings or transactions
     /// come back.
@@ -512,26 +498,13 @@ public interface IDbManager
     /// </summary>
     Task<bool> DeletePaymentReceived(string customerId, PaymentReceived model);
     /// <summary>
-    /// Takes no customer id. The Stripe event id alone identifies the payment.
-    /// </summary>
-    Task<PaymentReceived?> GetPaymentReceivedByStripeEventId(string stripeEventId);
-    /// <summary>
     /// The customer id is passed separately from the payment record.
     /// </summary>
     Task<bool> SavePaymentReceived(string customerId, PaymentReceived paymentReceived);
     /// <summary>
-    /// Looks up by the Stripe invoice id, with no customer scope. Returns null when nothing
-    /// matches.
-    /// </summary>
-    Task<PaymentReceived?> GetPaymentReceivedByStripeInvoiceId(string id);
-    /// <summary>
     /// Returns a list because one transaction id can have several records with the same status.
     /// </summary>
     Task<List<PaymentReceived>> GetPaymentReceivedByTxnIdAndStatus(string txn_id, string payment_status);
-    /// <summary>
-    /// Looks up by the Stripe charge id. Returns null when nothing matches.
-    /// </summary>
-    Task<PaymentReceived?> GetPaymentReceivedByStripeChargeId(string id);
     /// <summary>
     /// Takes two password inputs besides the email or user id. The result is null when no customer
     /// matches.
@@ -1596,10 +1569,10 @@ public interface IDbManager
     /// </summary>
     FolderTypeEnum GetFolderTypeFromViewType(ViewTypeEnum viewType);
     /// <summary>
-    /// Returns two maps: counts for user folders and counts for reserved folders.
+    /// Returns two maps: counts for system folders and counts for user folders.
     /// </summary>
-    Task<(Dictionary<long, long> userFolderCounts,
-        Dictionary<long, long> reservedFolderCounts)> GetFolderCountForSpecifiedFolderTypeAsync(string customerId, FolderTypeEnum folderTypeEnum, string site, string eBayUserId);
+    Task<(Dictionary<long, long> systemFolderCounts,
+        Dictionary<long, long> userFolderCounts)> GetFolderCountForSpecifiedFolderTypeAsync(string customerId, FolderTypeEnum folderTypeEnum, string site, string eBayUserId);
     /// <summary>
     /// Saves a list of entries in one call.
     /// </summary>
@@ -1693,10 +1666,10 @@ public interface IDbManager
     #endregion ListOfPossibleConditionsForCategory
 
     /// <summary>
-    /// Returns the count with a nullable string in a tuple. The filters are the same as in the
-    /// paged member below.
+    /// Returns the count with the query that selects the same logs. The filters are the same as in
+    /// the paged member below.
     /// </summary>
-    Task<(int count, string? connectionString)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType);
+    Task<(int totalRecords, string? activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType);
     /// <summary>
     /// Same filters as the count member above, plus sorting and a required pagination option.
     /// </summary>

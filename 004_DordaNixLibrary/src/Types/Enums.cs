@@ -276,6 +276,7 @@ namespace DordaNix.Library.Types
         Preferences,
         PromotedListing,
         Promotion,
+        QuantitySoldForListing,
         QueueMessage,
         SalesReport,
         Setting,

@@ -2,6 +2,7 @@ namespace DordaNix.Library.DataAccess.Models
 {
     public class QuantitySoldForListing : BaseModel
     {
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public bool IsProcessed { get; set; }
         public long ListingId { get; set; }
         public DateTime ProcessedAt { get; set; }

@@ -126,7 +126,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             return listingIds;
         }
 
-        public async Task<(long count, string viewName)> GetCountOfListingsAsync(string customerId, Library.Api.Requests.ShowListingsRequest request)
+        public async Task<(long count, string? idsSql)> GetCountOfListingsAsync(string customerId, Library.Api.Requests.ShowListingsRequest request)
         {
             var columnData = await BuildColumnProperties(customerId, request).ConfigureAwait(false);
             var viewName = columnData.ViewName;
@@ -141,7 +141,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // CustomerId match that GetAllAsync adds.
             var count = await this.Count<Library.DataAccess.Models.Listing>(MongoCollectionNames.Listing, filter);
 
-            return (count, viewName);
+            // The ids query comes back encrypted as the request's Query, from which GetAllIds
+            // selects the same listings.
+            return (count, GetIdsSql(MongoCollectionNames.Listing, filter));
         }
 
         public Task<long> GetCountOfActiveListingsAsync(string customerId)

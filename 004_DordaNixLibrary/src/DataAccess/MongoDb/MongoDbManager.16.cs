@@ -520,10 +520,9 @@ public partial class MongoDbManager : IDbManager
         try
         {
             await AcquireLock(collectionName, false);
-            // The match is by Id, and ModifiedCount is 1 only when a document was found and
-            // actually changed. Saving an unchanged or missing document therefore returns false.
-            var res = await GetCollection<T>(collectionName).ReplaceOneAsync(x => x.Id == modelToSave.Id, modelToSave).ConfigureAwait(false);
-            return res.ModifiedCount == 1;
+            // The match is by id; a document not stored yet is inserted (upsert).
+            var res = await GetCollection<T>(collectionName).ReplaceOneAsync(x => x.id == modelToSave.id, modelToSave, new ReplaceOptions { IsUpsert = true }).ConfigureAwait(false);
+            return res.IsAcknowledged && (res.MatchedCount == 1 || res.UpsertedId != null);
         }
         catch (Exception ex)
         {

@@ -71,16 +71,14 @@ namespace DordaNix.Library.DataAccess.MongoDb
             model.CustomerId = customerId;
         }
 
-        public async Task<(long Count, string SaleRecordNumbers)> GetCountOfOrdersAsync(string customerId, ShowSalesRequest request)
+        public async Task<(long count, string? idsSql)> GetCountOfOrdersAsync(string customerId, ShowSalesRequest request)
         {
             var filter = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
-            var transactionCollection = GetMongoCollection<Transaction>(MongoCollectionNames.Transaction);
-            // Distinct and CountDocuments are two separate queries. Count is the number of
-            // line-item documents, while the joined list holds each SaleRecordNumber once. For
-            // example, three line items under two records give a count of 3 and a list like "A,B".
-            var saleRecordNumbers = await transactionCollection.Distinct<string>("SaleRecordNumber", filter).ToListAsync().ConfigureAwait(false);
-            var count = await transactionCollection.Find(filter).CountDocumentsAsync().ConfigureAwait(false);            
-            return (count, string.Join(",", saleRecordNumbers));
+            var transactionCollection = GetCollection<Transaction>(MongoCollectionNames.Transaction);
+            var count = await transactionCollection.Find(filter).CountDocumentsAsync().ConfigureAwait(false);
+            // The ids query comes back encrypted as the request's Query, from which GetAllIds
+            // selects the same order line items.
+            return (count, GetIdsSql(MongoCollectionNames.Transaction, filter));
         }
 
         private async Task<FilterDefinition<Transaction>> BuildWhereClauseAsync(string customerId, ShowSalesRequest request)

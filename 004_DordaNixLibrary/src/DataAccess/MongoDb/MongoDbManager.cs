@@ -568,7 +568,7 @@ public partial class MongoDbManager : IDbManager
 
     public async Task<List<string>> GetAllUniqueCustomerIds()
     {
-        var allListingItems = await SearchAsync<Customer>(MongoCollectionNames.Customer).ConfigureAwait(false);
+        var allListingItems = await SearchAsync<Customer>(MongoCollectionNames.Customer, Builders<Customer>.Filter.Empty).ConfigureAwait(false);
 
         if (allListingItems == null || allListingItems.Count == 0)
         {

@@ -10,7 +10,7 @@ public partial class MongoDbManager : IDbManager
     /// Builds a JSON parameter string that mirrors the filter in GetAllActivityLogsForCustomer, so
     /// the count and the list should agree.
     /// </summary>
-    public Task<(int totalRecords, string activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string activityType)
+    public async Task<(int totalRecords, string? activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string activityType)
     {
         // Bump 'To' by one day to ensure that all records are included.
         to ??= DateTime.UtcNow;
@@ -20,26 +20,23 @@ public partial class MongoDbManager : IDbManager
         // With no start date, the range begins seven days before the adjusted end date.
         from ??= (to ?? DateTime.UtcNow).AddDays(7 * -1);
 
-        // Dates are sent as yyyyMMdd text; for example 5 March 2024 becomes "20240305".
-        string fromDateStr = from.Value.Year.ToString("00") + from.Value.Month.ToString("00") + from.Value.Day.ToString("00");
-        string toDateStr = to.Value.Year.ToString("00") + to.Value.Month.ToString("00") + to.Value.Day.ToString("00");
+        // Same equality fields and date range as GetAllActivityLogsForCustomer.
+        var filter = new Dictionary<string, object>
+        {
+            { "CustomerId", customerId }
+        };
+        if (onlyCompleted.HasValue) filter.Add("IsCompleted", onlyCompleted.Value);
+        if (!string.IsNullOrWhiteSpace(activityType)) filter.Add("ActivityType", activityType);
+        filter.Add("IsUserInitiated", true);
+        if (IsDesktop) filter.Add("ComputerName", Environment.MachineName);
 
-        const string storedProc = StoredProcedures.GetCountOfActivityLogs;
-        string parmsAsJson = "{";
-        parmsAsJson += $"\"CustomerId\": {System.Text.Json.JsonSerializer.Serialize(customerId)}";
-        parmsAsJson += $",\"FromDate\": \"{fromDateStr}\"";
-        parmsAsJson += $",\"ToDate\": \"{toDateStr}\"";
-        // A bool interpolates as "True" or "False"; whatever runs the stored procedure has to
-        // accept that capitalisation.
-        if (onlyCompleted.HasValue) parmsAsJson += $",\"OnlyCompleted\" : {onlyCompleted.Value}";
-        if (!string.IsNullOrWhiteSpace(activityType)) parmsAsJson += $",\"ActivityType\" : {System.Text.Json.JsonSerializer.Serialize(activityType)}";
-        // The interpolated true also renders as "True", matching the literal filter in the list
-        // query.
-        parmsAsJson += $",\"IsUserInitiated\" : {true}";
-        if (IsDesktop) parmsAsJson += $",\"ComputerName\" : {System.Text.Json.JsonSerializer.Serialize(Environment.MachineName)}";
-        parmsAsJson += "}";
+        var filterDefinition = CreateFilterDefinition<ActivityLog>(filter);
+        filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Gte(nameof(ActivityLog.ProcessingStartTime), from.Value);
+        filterDefinition &= MongoDB.Driver.Builders<ActivityLog>.Filter.Lte(nameof(ActivityLog.ProcessingEndTime), to.Value);
 
-        return ExecuteStorProcAsync<int, string>(Types.MongoCollectionNames.ActivityLog, storedProc, parmsAsJson);
+        var count = await Count<ActivityLog>(Types.MongoCollectionNames.ActivityLog, filterDefinition).ConfigureAwait(false);
+        // The query is handed back (encrypted) for GetAllActivityLogIdsForCustomer.
+        return ((int)count, GetIdsSql(Types.MongoCollectionNames.ActivityLog, filterDefinition));
     }
 
     public async Task<List<ActivityLog>> GetAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string activityType, string sortColumn, bool? sortAscending, PaginationOption paginationOption)

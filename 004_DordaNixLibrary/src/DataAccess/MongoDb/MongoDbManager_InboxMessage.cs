@@ -50,6 +50,20 @@ public partial class MongoDbManager
         return await DeleteAsync<InboxMessage>(MongoCollectionNames.InboxMessage, model.id).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// Every customer gets a document of its own: the message takes a new id before each save.
+    /// </summary>
+    public async Task DeliverInboxMessageToAllActiveCustomers(string senderCustomerId, InboxMessage model)
+    {
+        model.SenderCustomerId = senderCustomerId;
+
+        foreach (var customerId in await GetAllUniqueCustomerIds().ConfigureAwait(false))
+        {
+            model.id = (await GetNextId().ConfigureAwait(false)).ToString();
+            await SaveInboxMessage(customerId, model).ConfigureAwait(false);
+        }
+    }
+
     private static void SetStandardFields(string customerId, InboxMessage model)
     {
         model.CustomerId = customerId;
