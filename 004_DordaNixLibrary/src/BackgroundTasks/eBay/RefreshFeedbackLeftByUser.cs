@@ -73,8 +73,8 @@ public class RefreshFeedbackLeftByUser : BaseFunction
                                                                                              queueMessage.eBayUserId,
                                                                                              authToken,
                                                                                              siteCode,
-                                                                                             mapp_itemIdsOrLineIds: null,
-                                                                                             pageNumber: pageNumber).ConfigureAwait(false);
+                                                                                             orderLineItemID: null,
+                                                                                             pageNbr: pageNumber).ConfigureAwait(false);
                 if (await ProcessApiResponse(apiResponse).ConfigureAwait(false))
                 {
                     var resp = (GetFeedbackResponseType)apiResponse.Response;
