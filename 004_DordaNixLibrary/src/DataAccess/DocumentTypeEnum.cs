@@ -89,6 +89,7 @@ namespace DordaNix.Library.DataAccess
         ListingsDownloadedViaApi,
         WLItemConditionPolicy,
         DesktopCustomer,
-        ListingEndedLog
+        ListingEndedLog,
+        BackgroundTask
     }
 }

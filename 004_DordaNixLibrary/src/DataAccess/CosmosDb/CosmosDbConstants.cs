@@ -1,3 +1,5 @@
+using DordaNix.Library.Types;
+
 namespace DordaNix.Library.DataAccess.CosmosDb
 {
     /// <summary>

@@ -250,7 +250,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             sql += $" ORDER BY c.{CosmosDbConstants.ViewName}";
             // pk is passed as null even though the SQL filters on the partition key.
             // ExecuteSQLAsync is used the same way in GetAllUserViewsAsync.
-            List<View> views = await ExecuteSQLAsync<View>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: null).ConfigureAwait(false);
+            List<View> views = await ExecuteSQLAsync<View>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: null).ConfigureAwait(false);
             return views;
         }
 
@@ -263,7 +263,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 sql += $" AND c.{CosmosDbConstants.ViewType} = '{viewType}'";
             }
             sql += $" ORDER BY c.{CosmosDbConstants.ViewName}";
-            List<View> views = await ExecuteSQLAsync<View>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: null).ConfigureAwait(false);
+            List<View> views = await ExecuteSQLAsync<View>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: null).ConfigureAwait(false);
             return views;
         }
 
@@ -439,7 +439,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             string sql = $"SELECT * FROM c WHERE " +
                 $"c.{CosmosDbConstants.PK} = '{pk}' " +
                 $"ORDER BY c.{CosmosDbConstants.PolicyName}";
-            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: pk).ConfigureAwait(false);
+            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: pk).ConfigureAwait(false);
 
             if (CachingService != null)
             {
@@ -477,7 +477,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{CosmosDbConstants.PK} = '{pk}' AND " +
                 $"c.{CosmosDbConstants.eBayUserId} = '{EscapeQueryValue(eBayUserId)}' " +
                 $"ORDER BY c.{CosmosDbConstants.PolicyName}";
-            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: pk).ConfigureAwait(false);
+            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: pk).ConfigureAwait(false);
 
             if (CachingService != null)
             {
@@ -505,7 +505,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{CosmosDbConstants.eBayUserId} = '{EscapeQueryValue(eBayUserId)}' AND " +
                 $"c.{CosmosDbConstants.SiteId} = '{EscapeQueryValue(siteId)}' " +
                 $"ORDER BY c.{CosmosDbConstants.PolicyName}";
-            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: pk).ConfigureAwait(false);
+            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: pk).ConfigureAwait(false);
 
             if (CachingService != null)
             {
@@ -579,7 +579,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{CosmosDbConstants.SiteId} = '{EscapeQueryValue(siteId)}' AND " +
                 $"c.{CosmosDbConstants.PolicyName} = '{EscapeQueryValue(profileName)}'";
 
-            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, pk: pk).ConfigureAwait(false);
+            List<WLFulfillmentPolicy> models = await ExecuteSQLAsync<WLFulfillmentPolicy>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: pk).ConfigureAwait(false);
             if ((models != null) && (models.Count > 0))
             {
                 return models[0];

@@ -448,7 +448,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{PARTITION_KEY_NAME} = '{EscapeQueryValue(MakePartitionKey(customerId, DocumentTypeEnum.CustomField))}' AND " +
                 $"c.{nameof(CustomField.CFType)} = '{cfType}'";
 
-            var models = await ExecuteSQLAsync<CustomField>(searchSql);
+            var models = await ExecuteSQLAsync<CustomField>(searchSql, CollectionIds.CustomerData);
 
             if (CachingService != null)
             {
@@ -475,7 +475,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{nameof(CustomField.CFType)} = '{EscapeQueryValue(cfType)}' AND " +
                 $"c.{nameof(CustomField.CFName)} = '{EscapeQueryValue(cfName)}'";
 
-            var customFields = await ExecuteSQLAsync<CustomField>(searchSql);
+            var customFields = await ExecuteSQLAsync<CustomField>(searchSql, CollectionIds.CustomerData);
             if (customFields != null && customFields.Count > 0)
             {
                 return customFields[0];
@@ -523,7 +523,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 $"c.{PARTITION_KEY_NAME} = '{EscapeQueryValue(MakePartitionKey(customerId, DocumentTypeEnum.CustomFieldGroup))}' AND " +
                 $"c.{nameof(CustomFieldGroup.CFGroupName)} = '{EscapeQueryValue(cfGroupName)}'";
 
-            var customFieldGroups = await ExecuteSQLAsync<CustomFieldGroup>(searchSql);
+            var customFieldGroups = await ExecuteSQLAsync<CustomFieldGroup>(searchSql, CollectionIds.CustomerData);
             if (customFieldGroups != null && customFieldGroups.Count > 0)
             {
                 return customFieldGroups[0];

@@ -64,7 +64,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
         // MaxItemsToFetch of -1 is passed so the whole date range comes back rather than a single
         // page.
         return this.ExecuteSQLAsync<SalesReportLineItem>(sqlcmd,
-            parameters, collectionId: CollectionIds.CustomerData,
+            parameters, containerId: CollectionIds.CustomerData,
             new PaginationOption { MaxItemsToFetch = -1 });
     }
 
@@ -104,7 +104,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
         }
 
         return this.ExecuteSQLAsync<SalesReportLineItem>(sqlcmd,
-            parameters, collectionId: CollectionIds.CustomerData,
+            parameters, containerId: CollectionIds.CustomerData,
             new PaginationOption { MaxItemsToFetch = -1 });
     }
 

@@ -583,7 +583,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
 		var sql = $"SELECT value(c.{nameof(Transaction.OrderLineItemId)}) FROM c WHERE " +
 			$"c.{partitionKeyFieldName} = '{partitionKey}'";
 
-		return ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKeyValue: partitionKey);
+		return ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: partitionKey);
 	}
 
 	public async Task<List<DateTime>> GetAllUniqueTransactionDates(string customerId, DateTime startDate, DateTime endDate)
@@ -718,7 +718,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
 			$"c.{nameof(Transaction.CreatedDate)} >= '{minSaleDate:O}' AND " +
 			$"c.{nameof(Transaction.CreatedDate)} < '{maxSaleDate:O}'";
 
-		return await ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKeyValue: partitionKey).ConfigureAwait(false);
+		return await ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: partitionKey).ConfigureAwait(false);
 	}
 
 	public async Task<List<string>> GetAllPaidNotShippedOrderIds(string customerId)
@@ -736,7 +736,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
 		var sql = $"SELECT VALUE (c.{nameof(Transaction.OrderId)}) FROM c where " +
 			$"c.{partitionKeyFieldName} = '{partitionKey}' AND {filter}";
 
-		var list = await ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKeyValue: partitionKey).ConfigureAwait(false);
+		var list = await ExecuteSQLAsync<string>(sql, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption, partitionKey: partitionKey).ConfigureAwait(false);
 
 		var distinctOrderIds = new HashSet<string>();
 		foreach (var item in list)

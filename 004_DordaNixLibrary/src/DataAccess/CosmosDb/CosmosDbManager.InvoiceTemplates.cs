@@ -30,7 +30,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             string sql = $"SELECT * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey(customerId, DocumentTypeEnum.UserInvoiceTemplate)}' " +
                 $"AND c.{"IsDefault"} = true";
 
-            List<InvoiceTemplate> models = await ExecuteSQLAsync<InvoiceTemplate>(sql);
+            List<InvoiceTemplate> models = await ExecuteSQLAsync<InvoiceTemplate>(sql, CollectionIds.CustomerData);
             if (models != null && models.Count > 0)
             {
                 return models[0];
@@ -39,7 +39,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             //get the system one
             sql = $"SELECT * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey("0", DocumentTypeEnum.SystemInvoiceTemplate)}'";
 
-            models = await ExecuteSQLAsync<InvoiceTemplate>(sql);
+            models = await ExecuteSQLAsync<InvoiceTemplate>(sql, CollectionIds.CustomerData);
             // Indexes without a count check, so this throws when no system template exists.
             return models[0];
 
@@ -64,12 +64,12 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             string sql = $"SELECT * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey(customerId, DocumentTypeEnum.SystemInvoiceTemplate)}' " +
                 $"AND c.{"Title"} = '{EscapeSqlStringLiteral(title)}'";
 
-            List<InvoiceTemplate> models = await ExecuteSQLAsync<InvoiceTemplate>(sql).ConfigureAwait(false);
+            List<InvoiceTemplate> models = await ExecuteSQLAsync<InvoiceTemplate>(sql, CollectionIds.CustomerData).ConfigureAwait(false);
 
             sql = $"SELECT * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey(customerId, DocumentTypeEnum.UserInvoiceTemplate)}' " +
                 $"AND c.{"Title"} = '{EscapeSqlStringLiteral(title)}'";
 
-            List<InvoiceTemplate> models1 = await ExecuteSQLAsync<InvoiceTemplate>(sql).ConfigureAwait(false);
+            List<InvoiceTemplate> models1 = await ExecuteSQLAsync<InvoiceTemplate>(sql, CollectionIds.CustomerData).ConfigureAwait(false);
 
             models.AddRange(models1);
 
@@ -82,14 +82,14 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             // Tags appear in template HTML as "[[name]]"; the name is escaped so a quote or
             // backslash in it cannot end the query string early.
             string tagSQL = $"SELECT TOP 1 * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey(customerId, DocumentTypeEnum.UserInvoiceTemplate)}' AND CONTAINS(c.{"HTMLContent"}, '[[{EscapeSqlStringLiteral(tagName)}]]')";
-            List<InvoiceTemplate> results = await ExecuteSQLAsync<InvoiceTemplate>(tagSQL);
+            List<InvoiceTemplate> results = await ExecuteSQLAsync<InvoiceTemplate>(tagSQL, CollectionIds.CustomerData);
             if (results != null && results.Count > 0)
             {
                 return true;
             }
 
             tagSQL = $"SELECT TOP 1 * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey("0", DocumentTypeEnum.SystemInvoiceTemplate)}' AND CONTAINS(c.{"HTMLContent"}, '[[{EscapeSqlStringLiteral(tagName)}]]')";
-            results = await ExecuteSQLAsync<InvoiceTemplate>(tagSQL);
+            results = await ExecuteSQLAsync<InvoiceTemplate>(tagSQL, CollectionIds.CustomerData);
             if (results != null && results.Count > 0)
             {
                 return true;
@@ -163,7 +163,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
         public async Task<bool> IsInvoiceTemplateTagNameAnExistingUserTagNameAsync(string customerId, string tagName)
         {
             string tagSQL = $"SELECT TOP 1 * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey(customerId, DocumentTypeEnum.UserInvoiceTemplateTag)}' AND c.{"TagName"} = '{EscapeSqlStringLiteral(tagName)}'";
-            List<InvoiceTemplateTag> results = await ExecuteSQLAsync<InvoiceTemplateTag>(tagSQL);
+            List<InvoiceTemplateTag> results = await ExecuteSQLAsync<InvoiceTemplateTag>(tagSQL, CollectionIds.CustomerData);
             if (results != null && results.Count > 0)
             {
                 return true;
@@ -174,7 +174,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
         public async Task<bool> IsInvoiceTemplateTagNameAnExistingSystemTagNameAsync(string customerId, string tagName)
         {
             string tagSQL = $"SELECT TOP 1 * FROM c WHERE c.{"PartitionKey"} = '{MakePartitionKey("0", DocumentTypeEnum.SystemInvoiceTemplateTag)}' AND c.{"TagName"} = '{EscapeSqlStringLiteral(tagName)}'";
-            List<InvoiceTemplateTag> results = await ExecuteSQLAsync<InvoiceTemplateTag>(tagSQL);
+            List<InvoiceTemplateTag> results = await ExecuteSQLAsync<InvoiceTemplateTag>(tagSQL, CollectionIds.CustomerData);
             if (results != null && results.Count > 0)
             {
                 return true;

@@ -47,7 +47,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     + $"c.{nameof(ListingCompatibility.IsTemplate)} = false";
             }
 
-            return ExecuteCountSQLAsync(sql);
+            return ExecuteCountSQLAsync(sql, CollectionIds.CustomerData);
         }
 
         public async Task<List<ListingCompatibility>> GetListingCompatibilitiesByIdAsync(
@@ -102,7 +102,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             List<ListingCompatibility> compatibilitiesToRetain = RemoveDuplicateValues(compatibilities);
 
             // Just making sure the count of compatibilities is not emssing on the listing.
-            Listing listing = await GetListingByIdAsync(customerId, listingId, isTemplate).ConfigureAwait(false);
+            Listing listing = await GetListingByIdAsync(customerId, listingId, isTemplate, null, null, null).ConfigureAwait(false);
             // NumCompatibilities on the listing is brought into line with the de-duplicated count,
             // e.g. 5 stored rows with 2 duplicates set it to 3.
             if (listing != null && listing.NumCompatibilities != compatibilitiesToRetain.Count)
