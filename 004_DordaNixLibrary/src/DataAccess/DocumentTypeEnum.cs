@@ -90,6 +90,7 @@ namespace DordaNix.Library.DataAccess
         WLItemConditionPolicy,
         DesktopCustomer,
         ListingEndedLog,
-        ListingImport
+        ListingImport,
+        BackgroundTask
     }
 }
