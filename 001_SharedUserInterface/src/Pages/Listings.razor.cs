@@ -49,7 +49,7 @@ public partial class Listings : BasePage, IDisposable
 
     [Inject] private ComputeFolderCountsTimerService FolderCountsTimer { get; set; } = null!;
 
-    private ViewTypeEnum ViewType => IsTemplate ? ViewTypeEnum.ListingTemplate : ViewTypeEnum.Listing;
+    private ViewTypeEnum ViewType => IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView;
     private FolderTypeEnum FolderType => IsTemplate ? FolderTypeEnum.ListingTemplates : FolderTypeEnum.Listings;
     private string Title => IsTemplate ? "Listing Templates" : "Listings";
 

@@ -45,7 +45,7 @@ public partial class Sales : BasePage, IDisposable
 
     [Inject] private ComputeFolderCountsTimerService FolderCountsTimer { get; set; } = null!;
 
-    private ViewTypeEnum ViewType => ViewTypeEnum.Transaction;
+    private ViewTypeEnum ViewType => ViewTypeEnum.TransactionView;
     private string Title => "Sales";
 
     private FoldersViewResponse? Folders { get; set; }
