@@ -488,9 +488,9 @@ public partial class Sales : BasePage, IDisposable
     private void OnAllSelectedChanged(bool allSelected)
     {
         AllSelected = allSelected;
-        if (AllSelected && table!.Items != null)
+        if (AllSelected && Models != null)
         {
-            selectedItems = [.. table.Items];
+            selectedItems = [.. Models];
         }
     }
 
@@ -533,9 +533,17 @@ public partial class Sales : BasePage, IDisposable
         }
     }
 
+    /// <summary>
+    /// Reloads the page shown. Tokens from this page on may no longer hold after the change, so
+    /// they are dropped and fetched again.
+    /// </summary>
     private async Task RefreshAsync()
     {
-        _mapOfContinuationTokenByPageNumber.Remove(PageNumber);
+        foreach (int pageno in _mapOfContinuationTokenByPageNumber.Keys.Where(pageno => pageno >= PageNumber).ToList())
+        {
+            _mapOfContinuationTokenByPageNumber.Remove(pageno);
+        }
+
         await ReloadTable(table!).ConfigureAwait(false);
     }
 
