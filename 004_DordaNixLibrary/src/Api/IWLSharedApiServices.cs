@@ -175,10 +175,11 @@ public interface IWLSharedApiServices
         string activityLogId);
     Task<DataAccess.Models.ShopifyStore> GetShopifyAccessToken(string customerId, Requests.GetShopifyStoreAccessTokenRequest request);
     /// <summary>
-    /// The result carries the page of logs, a filteredCount as int and an activityLogId string.
+    /// The result carries the page of logs, the total count as int and the continuation token or
+    /// last watermark.
     /// </summary>
-    Task<(List<DataAccess.Models.ActivityLog> logs, 
-        int filteredCount, string activityLogId)> GetAllActivityLogsAsync(
+    Task<(List<DataAccess.Models.ActivityLog>, 
+        int TotalItems, string ContinuationOrLastWatermark)> GetAllActivityLogsAsync(
         string customerId, Library.Api.Requests.GetActivityLogsRequest request);
     Task<List<DataAccess.Models.AutoListRule>> GetAutoListRulesAsync(string customerId);
     Task<List<DataAccess.Models.AutoRelistRule>> GetAutoRelistRulesAsync(string customerId);
@@ -226,11 +227,6 @@ public interface IWLSharedApiServices
     Task<List<DataAccess.Models.WLFulfillmentPolicy>> GetFulfillmentPoliciesForeBayUserIdAndSiteIdAsync(string customerId, string eBayUserId, string siteId, bool includeCounts);
     Task<List<DordaNix.Library.Api.Responses.eBayShippingServiceResponse>> GetAllShippingServicesForSite(string customerId, string siteId, bool forDomestic);
     Task<Dictionary<string, List<DataAccess.NameAndValue>>> GetAllShipToLocations(string customerId, string siteId);
-    /// <summary>
-    /// GetAllShopifyProductsAsync is overloaded. The single-argument form returns an untyped
-    /// object. The form with a ShowShopifyProductsRequest returns an ApiResponse.
-    /// </summary>
-    Task<object> GetAllShopifyProductsAsync(string customerId);
     Task<DordaNix.Library.Api.Responses.ApiResponse> GetAllShopifyProductsAsync(
         string customerId, DordaNix.Library.Api.Requests.ShowShopifyProductsRequest request);
     Task<List<DordaNix.Library.Api.Responses.CustomerResponse>> GetAllStaffAccountsAsync(string customerId, bool isDesktop);
@@ -258,21 +254,20 @@ public interface IWLSharedApiServices
         DateTime? startDate, DateTime? endDate, string eBayUserId, long? consignorId, bool? onlyPaidConsignors);
     /// <summary>
     /// The two GetCustomerById overloads differ only by forCustomerId. Both return the customer
-    /// response paired with a versionInUse string.
+    /// response paired with the customer id of the account owner.
     /// </summary>
     Task<(DordaNix.Library.Api.Responses.CustomerResponse customer, 
-        string versionInUse)> GetCustomerById(string customerId, 
+        string ownerCustomerId)> GetCustomerById(string customerId, 
             string forCustomerId, bool isDesktop);
     Task<(DordaNix.Library.Api.Responses.CustomerResponse customer,
-        string versionInUse)> GetCustomerById(string customerId, bool isDesktop);
+        string ownerCustomerId)> GetCustomerById(string customerId, bool isDesktop);
 
     Task<DataAccess.Models.CustomField> GetCustomFieldByTypeAndNameAsync(string customerId, CustomFieldTypeEnum type, string name);
     Task<DataAccess.Models.CustomFieldGroup> GetCustomFieldGroupByGroupNameAsync(string customerId, string groupName);
     Task<DataAccess.Models.DescriptionTemplate> GetDescriptionTemplateByIdAsync(string customerId, long id);
     Task<DataAccess.Models.DescriptionTemplateTag> GetDescriptionTemplateTagByTagNameAsync(string customerId, string tagName);
     /// <summary>
-    /// This member takes a versionInUse string alongside the customerId. That is the same kind of
-    /// value GetCustomerById returns.
+    /// This member takes a versionInUse string alongside the customerId.
     /// </summary>
     Task<DataAccess.Models.Customer> GetDesktopCustomerByIdAsync(string customerId,
         string versionInUse);
@@ -354,12 +349,12 @@ public interface IWLSharedApiServices
     Task<List<DataAccess.Models.Shared.WLBlobItem>> ListFilesInBlobStorage(string customerId);
     /// <summary>
     /// LoginAsync takes no customerId and returns a four-part tuple. That tuple is the login
-    /// response, the isCSLoggedIn flag, and eBayProductionUserIds and eBayProductionTokens as
-    /// strings.
+    /// response, the IsUserInitiated flag (false when support logged in), and the owner's
+    /// CustomerId and the logged-in EmployeeCustomerId.
     /// </summary>
-    Task<(DordaNix.Library.Api.Responses.LoginResponse loginResponse,
-        bool isCSLoggedIn, string eBayProductionUserIds, 
-        string eBayProductionTokens)> LoginAsync(DordaNix.Library.Api.Requests.LoginRequest request, string csPwd);
+    Task<(DordaNix.Library.Api.Responses.LoginResponse LoginResponse,
+        bool IsUserInitiated, string CustomerId, 
+        string EmployeeCustomerId)> LoginAsync(DordaNix.Library.Api.Requests.LoginRequest request, string csPwd);
     Task MarkOrderAsPaid(string customerId, RunTimeEnvironmentEnum runTimeEnvironment, string orderId, 
         decimal amountPaid, string paymentMethod, string activityLogId);
     Task MarkOrderAsShipped(string customerId, RunTimeEnvironmentEnum runTimeEnvironment, string orderId, 
@@ -512,11 +507,6 @@ public interface IWLSharedApiServices
     Task<DordaNix.Library.Api.Responses.ViewResponse> UpdateViewAsync(string customerId,
         DordaNix.Library.Types.ViewTypeEnum viewType, string viewName,
         DordaNix.Library.Api.Requests.ViewRequest request);
-    /// <summary>
-    /// The runTimeEnvironment parameter is a string here as well.
-    /// </summary>
-    Task UploadExcelFilesToBlobStorage(string customerId, string employeeCustomerId, string runTimeEnvironment, 
-        List<IWLFormFile> files);
     Task<DordaNix.Library.Api.Responses.UploadFileResponse> UploadFilesToBlobStorage(string customerId, 
         DordaNix.Library.Api.Requests.UploadFileRequest request);
     Task<DordaNix.Library.Api.Responses.UploadPictureResponse> UploadImage(string customerId, 
@@ -551,7 +541,6 @@ public interface IWLSharedApiServices
     /// </summary>
     Task ComputeFolderCountsAsync(string customerId, DordaNix.Library.Api.Requests.ComputeFolderCountsRequest? request, 
         string activityLogId);
-    Task<DataAccess.Models.WLVersionInfo> GetLatestVersionInfo();
     Task<long> AddListingsToWaitingToUploadFolderAsync(string customerId, DordaNix.Library.Api.Requests.AddListingsToFolderRequest request);
     /// <summary>
     /// The first parameter is named v here, in the position where most members take the customerId.

@@ -569,7 +569,7 @@ namespace DordaNix.Library.Api.SharedServices
         {
             var validationError = request.LocationID != 0 ?
                 $"{localizer["Location ID must be zero for creating a new storage location"]}" :
-                await ValidateAsync(customerId, request, isRequestForUpdate: false).ConfigureAwait(false);
+                await ValidateAsync(customerId, request, forUpdate: false).ConfigureAwait(false);
 
             if (!string.IsNullOrWhiteSpace(validationError))
             {

@@ -301,7 +301,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// <returns></returns>
         /// <exception cref="ArgumentException"></exception>
         /// <exception cref="NotFoundException"></exception>
-        public async Task<(CustomerResponse, string)> GetCustomerDetails(string customerId, bool isDesktop)
+        public async Task<(CustomerResponse, string)> GetCustomerById(string customerId, bool isDesktop)
         {
             // isDesktop chooses between the desktop and the online customer tables, and the same
             // id may exist in both.

@@ -337,7 +337,7 @@ public partial class WLSharedApiServices
     /// <summary>
     /// Support-only overload that looks up another customer by forCustomerId.
     /// </summary>
-    public Task<(CustomerResponse? customer, string message)> GetCustomerById(string customerId, string forCustomerId, bool isDesktop)
+    public Task<(CustomerResponse? customer, string ownerCustomerId)> GetCustomerById(string customerId, string forCustomerId, bool isDesktop)
     {
         if (!SharedNonUIConstants.CustomerIdsOfSupport.ContainsKey(customerId))
         {
