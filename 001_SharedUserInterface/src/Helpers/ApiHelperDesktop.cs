@@ -811,6 +811,46 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         return WLWebApiClient.CreateAsync("/Customer/Subscription", request, _token);
     }
 
+    public Task<ApiResponse> CancelSubscription(SubscriptionCancellationRequest request)
+    {
+        return WLWebApiClient.UpdateAsync("/Customer/Subscription", request, _token);
+    }
+
+    public Task<ApiResponse> EndTrial(EndTrialRequest request)
+    {
+        return WLWebApiClient.UpdateAsync("/Customer/Subscription/EndTrial", request, _token);
+    }
+
+    public Task<ApiResponse> GetAllStripeSubscriptions()
+    {
+        return WLWebApiClient.GetAsync("/Customer/StripeSubscriptions", _token!);
+    }
+
+    public async Task<ApiResponse> GetSalePromotions()
+    {
+        try
+        {
+            return CreateOkResponse<SalePromotionResponse, Promotion>(await Db.GetAllPromotionsAsync(SharedAppState.CustomerId!, false, false).ConfigureAwait(false));
+        }
+        catch (Exception ex)
+        {
+            return HandleException(ex);
+        }
+    }
+
+    /// <summary>
+    /// Sale promotions are set up on eBay; the desktop app only lists the ones stored locally.
+    /// </summary>
+    public Task<ApiResponse> SaveSalePromotion(RunTimeEnvironmentEnum runTimeEnvironment, SalePromotionRequest req)
+    {
+        return Task.FromResult(CreateBadRequestResponse(localizer["Sale promotions can't be changed from the desktop app"].Value));
+    }
+
+    public Task<ApiResponse> DeleteSalePromotion(RunTimeEnvironmentEnum runTimeEnvironment, string eBayUserId, long promotionalSaleId)
+    {
+        return Task.FromResult(CreateBadRequestResponse(localizer["Sale promotions can't be changed from the desktop app"].Value));
+    }
+
     public Task<ApiResponse> GetVersionInfo()
     {
         return WLWebApiClient.GetAsync("/Customer/Desktop/LatestVersionInfo", null!, _token!);
@@ -1141,6 +1181,52 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             return CreateOkResponse(await SharedAppState.WLSharedApiService.GetEbayOAuthLoginUrl(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, false, SharedAppState.IsDesktop).ConfigureAwait(false));
+        }
+        catch (Exception ex)
+        {
+            return HandleException(ex);
+        }
+    }
+
+    public async Task<ApiResponse> HandleEbayOauthAccepted(string state, string code)
+    {
+        ActivityLog? activityLog = null;
+        try
+        {
+            activityLog = new ActivityLog(ActivityTypeEnum.OAuthAcceptedCallbackUrl, SharedAppState.CustomerId!)
+            { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
+            var response = await SharedAppState.WLSharedApiService.OAuthAcceptedCallbackUrl(state, code, activityLog).ConfigureAwait(false);
+            activityLog.IsSuccessful = true;
+            return CreateOkResponse(response);
+        }
+        catch (Exception ex)
+        {
+            activityLog?.Errors.Add(ex.Message);
+            return HandleException(ex);
+        }
+        finally
+        {
+            await Db.SaveActivityLog(activityLog).ConfigureAwait(false);
+        }
+    }
+
+    public async Task<ApiResponse> GetCloudinaryAccount()
+    {
+        try
+        {
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetAllCloudinaryAccountsAsync(SharedAppState.CustomerId!).ConfigureAwait(false));
+        }
+        catch (Exception ex)
+        {
+            return HandleException(ex);
+        }
+    }
+
+    public async Task<ApiResponse> CreateCloudinaryAccount(CloudinaryAccountRequest request)
+    {
+        try
+        {
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.SaveCloudinaryAccountAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false));
         }
         catch (Exception ex)
         {
@@ -1862,7 +1948,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
             }
-            var qInfo = await SharedAppState.WLSharedApiService.SaveListingAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
+            var qInfo = await SharedAppState.WLSharedApiService.SaveListingAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(qInfo);
         }
@@ -2015,7 +2101,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
-            var qInfo = await SharedAppState.WLSharedApiService.EndListingsAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
+            var qInfo = await SharedAppState.WLSharedApiService.EndListingsAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(qInfo);
         }
@@ -2058,7 +2144,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetListingByIdAsync(SharedAppState.CustomerId!, 0, false, eBayItemId).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetListingByIdAsync(SharedAppState.CustomerId!, 0, false, eBayItemId, null, null, false).ConfigureAwait(false));
         }
         catch (Exception ex)
         {
@@ -2104,6 +2190,22 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         catch (Exception ex)
         {
             return Task.FromResult(HandleException(ex));
+        }
+    }
+
+    /// <summary>
+    /// Each template is returned as an object holding its "title", as the web API does.
+    /// </summary>
+    public async Task<ApiResponse> GetListingTemplates()
+    {
+        try
+        {
+            var templates = await Db.GetAllListingsForCustomer(SharedAppState.CustomerId!, true, paginationOption: PaginationOption.MaxPaginationOption).ConfigureAwait(false);
+            return CreateOkResponse(templates.Select(t => new Newtonsoft.Json.Linq.JObject { ["title"] = t.Title }).ToList());
+        }
+        catch (Exception ex)
+        {
+            return HandleException(ex);
         }
     }
 
@@ -2363,7 +2465,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
-            var qResponse = await SharedAppState.WLSharedApiService.SaveListingAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
+            var qResponse = await SharedAppState.WLSharedApiService.SaveListingAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(qResponse);
         }
@@ -2622,7 +2724,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreatePaymentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreatePaymentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
 
         }
         catch (Exception ex)
@@ -2635,7 +2737,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdatePaymentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdatePaymentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
         }
         catch (Exception ex)
         {
@@ -2810,7 +2912,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreateReturnPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreateReturnPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
 
         }
         catch (Exception ex)
@@ -2823,7 +2925,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdateReturnPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdateReturnPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
 
         }
         catch (Exception ex)
@@ -3447,7 +3549,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreateFulfillmentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.CreateFulfillmentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
 
         }
         catch (Exception ex)
@@ -3460,7 +3562,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdateFulfillmentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.UpdateFulfillmentPolicy(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, runTimeEnvironment, policy, null).ConfigureAwait(false));
 
         }
         catch (Exception ex)
@@ -3550,6 +3652,28 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         }
     }
 
+    public async Task<ApiResponse> SendToShopify(SendToShopifyRequest request)
+    {
+        ActivityLog? activityLog = null;
+        try
+        {
+            activityLog = new ActivityLog(ActivityTypeEnum.SendToShopify, SharedAppState.CustomerId!);
+            activityLog.InputData.Add("request", request);
+            var results = await SharedAppState.WLSharedApiService.SendToShopifyAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
+            activityLog.IsSuccessful = true;
+            return CreateOkResponse(results);
+        }
+        catch (Exception ex)
+        {
+            activityLog?.Errors.Add(ex.Message);
+            return HandleException(ex);
+        }
+        finally
+        {
+            await Db.SaveActivityLog(activityLog);
+        }
+    }
+
     public async Task<ApiResponse> GetListOfSortFieldsForShopifyView()
     {
         try
@@ -3614,7 +3738,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetShopifyStoresAsync(SharedAppState.CustomerId!).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetShopifyStoresAsync(SharedAppState.CustomerId!, null).ConfigureAwait(false));
         }
         catch (Exception ex)
         {
@@ -3778,7 +3902,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetAllViewsForViewTypeAsync(SharedAppState.CustomerId!, viewType).ConfigureAwait(false));
+            return CreateOkResponse(await SharedAppState.WLSharedApiService.GetAllViewsForViewTypeAsync(SharedAppState.CustomerId!, viewType, null).ConfigureAwait(false));
         }
         catch (Exception ex)
         {

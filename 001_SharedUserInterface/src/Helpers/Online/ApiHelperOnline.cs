@@ -727,6 +727,24 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     }
 
     /// <summary>
+    /// The count comes from the customer details, which the server refreshes from the database.
+    /// </summary>
+    public async Task<ApiResponse> GetTotalNumberOfActiveListings()
+    {
+        var response = await GetCustomer().ConfigureAwait(false);
+        if (response.IsSuccessful)
+        {
+            response.Data = JTokenToDotNetObject.Convert<CustomerResponse>(response)!.NumActiveListings;
+        }
+        return response;
+    }
+
+    public Task<ApiResponse> GetVersionInfo()
+    {
+        return WLWebApiClient.GetAsync("/Customer/Desktop/LatestVersionInfo", _token);
+    }
+
+    /// <summary>
     /// This call is sent without a token.
     /// </summary>
     public Task<ApiResponse> CreateCustomer(RegisterRequest request)
