@@ -110,7 +110,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
     private async Task SendListingToShopifyAsync(string customerId, long listingId)
     {
-        var stores= await db.GetShopifyStore(customerId).ConfigureAwait(false);
+        var stores= await db.GetShopifyStore(customerId, null).ConfigureAwait(false);
 
         // If the customer has no Shopify store, the method returns without doing anything.
         if (stores == null || stores.Count ==0)

@@ -455,7 +455,7 @@ namespace DordaNix.Library.Api.SharedServices
         {
             if (string.IsNullOrWhiteSpace(imageUrl))
             {
-                throw new InvalidInputDataException(null);
+                throw new InvalidInputDataException((string?)null);
             }
             // The URL must contain the customer id as a whole path segment, so one customer cannot
             // delete blobs stored under another customer's container path.

@@ -686,7 +686,7 @@ namespace DordaNix.Library.Api.SharedServices
             List<TransactionResponse> responses = UtilsType.CreateTargetsFromSources<TransactionResponse, Transaction>(allTransactionsForOrder);
             return new ApiResponse()
             {
-                StatusCode = System.Net.HttpStatusCode.OK,
+                StatusCode = (int)System.Net.HttpStatusCode.OK,
                 Data = responses,
                 ColumnProperties = GetColumnPropertiesForTransactions(),
             };

@@ -22,6 +22,7 @@ using DordaNix.Library.eBayApi.MarketingApi;
 using DordaNix.Library.eBayApi.InventoryApi;
 using DordaNix.Library.eBayApi.MetadataApi;
 using DordaNix.Library.Types;
+using Permission = DordaNix.Library.Types.Permission;
 using WLWebApp.Resources;
 
 namespace DordaNix.Library.Api.SharedServices

@@ -272,7 +272,7 @@ namespace DordaNix.Library.Api.SharedServices
 
         public async Task<List<ShopifyProduct>> PublishShopifyProduct(string customerId, PublishShopifyProductsRequest req)
         {
-            var shopifyStores = await db.GetShopifyStore(customerId).ConfigureAwait(false);
+            var shopifyStores = await db.GetShopifyStore(customerId, null).ConfigureAwait(false);
             if (shopifyStores == null || shopifyStores.Count == 0)
             {
                 throw new Exceptions.InvalidInputDataException($"{localizer["No Shopify store"]}");
@@ -295,7 +295,7 @@ namespace DordaNix.Library.Api.SharedServices
 
         private async Task UpdateProductsOnShopify(string customerId, List<ShopifyProduct> shopifyProducts)
         {
-            var shopifyStores = await db.GetShopifyStore(customerId).ConfigureAwait(false);
+            var shopifyStores = await db.GetShopifyStore(customerId, null).ConfigureAwait(false);
             if(shopifyStores==null || shopifyStores.Count == 0)
             {
                 return;
@@ -497,7 +497,7 @@ namespace DordaNix.Library.Api.SharedServices
             var staffAccount = new Customer
             {
                 DateCreated = DateTime.UtcNow,
-                SALT = request.Password.Encrypt(),
+                SALT = UtilsType.Encrypt(request.Password),
                 IsDesktop = request.IsDesktop
             };
             UpdateModelFromRequest(staffAccount, request);

@@ -348,11 +348,11 @@ namespace DordaNix.Library.Api.SharedServices
 
         protected void SetStripeConfiguration(string customerId)
         {
-            SetStripeConfiguration(customerId.DetermineRunTimeEnvironmentForCustomer());
+            SetStripeConfiguration(UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId));
         }
 
         /// <summary>
-        /// Sets the process-wide Stripe API key from the "Stripe" section. Dev uses TestSecretKey,
+        /// Sets the process-wide Stripe API key from the "Stripe" section. Sandbox uses TestSecretKey,
         /// and every other environment uses ProdSecretKey. Being static, the key affects every
         /// Stripe call made afterwards.
         /// </summary>
@@ -360,7 +360,7 @@ namespace DordaNix.Library.Api.SharedServices
         {
             IConfigurationSection stripeConfigSection = this.configuration.GetSection("Stripe");
 
-            if (environment == RunTimeEnvironmentEnum.Dev)
+            if (environment == RunTimeEnvironmentEnum.Sandbox)
             {
                 //Sandbox mode is desired
                 Stripe.StripeConfiguration.ApiKey = stripeConfigSection["TestSecretKey"];

@@ -412,7 +412,7 @@ namespace DordaNix.Library.Api.SharedServices
             response.StripeCheckoutPageUrl = await this.CreateStripeSubscriptionAsync(customer,
                     subscriptionRequest)
                     .ConfigureAwait(false);
-            response.Token = this.CreateToken(customer, false);
+            response.Token = CreateToken(customer, false);
             return response;
         }
 

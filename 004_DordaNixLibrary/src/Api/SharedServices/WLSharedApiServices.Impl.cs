@@ -309,7 +309,7 @@ namespace DordaNix.Library.Api.SharedServices
                 // The boolean flag is the only difference from CreateTemplatesFromListings, which
                 // passes false. Only the first duplicate's id is kept, and listings that yield no
                 // duplicate are silently left out of the result.
-                var dupResults = await lm.DuplicateAsync(customerId, listingIds[i], true, 1, true).ConfigureAwait(false);
+                var dupResults = await lm.DuplicateAsync(customerId, listingIds[i], true, 1, true, true).ConfigureAwait(false);
                 if (dupResults != null && dupResults.Count > 0)
                 {
                     newListingIds.Add(dupResults[0].NewListingId);
@@ -326,7 +326,7 @@ namespace DordaNix.Library.Api.SharedServices
 
             for(var i = 0; i < listingIds.Count; i++)
             {
-                var dupResults = await lm.DuplicateAsync(customerId, listingIds[i], false, 1, true).ConfigureAwait(false);
+                var dupResults = await lm.DuplicateAsync(customerId, listingIds[i], false, 1, true, true).ConfigureAwait(false);
                 if(dupResults != null && dupResults.Count > 0)
                 {
                     newListingIds.Add(dupResults[0].NewListingId);

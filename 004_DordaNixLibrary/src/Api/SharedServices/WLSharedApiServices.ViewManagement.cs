@@ -152,7 +152,7 @@ namespace DordaNix.Library.Api.SharedServices
 
         public async Task<List<ViewResponse>> GetAllViewsAsync(string customerId)
         {
-            List<View> viewsForViewType = await db.GetAllViewsForViewTypeAsync(customerId).ConfigureAwait(false);
+            List<View> viewsForViewType = await db.GetAllViewsForViewTypeAsync(customerId, null, null).ConfigureAwait(false);
             return UtilsType.CreateTargetsFromSources<ViewResponse, View>(viewsForViewType);
         }
 
