@@ -358,12 +358,12 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
         // Only top-level virtual folders are walked. Blobs at the container root are never
         // returned.
-        await foreach (BlobHierarchyItem item in blobContainerClient.GetBlobsByHierarchyAsync(traits: BlobTraits.All, states: BlobStates.None, prefix: null, delimiter: "/"))
+        await foreach (BlobHierarchyItem item in blobContainerClient.GetBlobsByHierarchyAsync(traits: BlobTraits.All, states: BlobStates.None, prefix: null, delimiter: "/", cancellationToken: default))
         {
             if (item.IsPrefix)
             {
                 // Item is a folder
-                await foreach (BlobItem blobItem in blobContainerClient.GetBlobsAsync(traits: BlobTraits.All, states: BlobStates.None, prefix: item.Prefix))
+                await foreach (BlobItem blobItem in blobContainerClient.GetBlobsAsync(traits: BlobTraits.All, states: BlobStates.None, prefix: item.Prefix, cancellationToken: default))
                 {
                     var wlBlobItem = new DordaNix.Library.DataAccess.Models.Shared.WLBlobItem()
                     {

@@ -152,7 +152,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices {
         }
         else {
             // Only an explicitly chosen folder is remembered; the fallback above is never saved.
-            await SaveLastUsedFolderAsync(customerId, request.FolderId.Value, request.IsSystemFolder).ConfigureAwait(false);
+            await SaveLastUsedFolderAsync(customerId, request.FolderId.Value, request.IsSystemFolder == true).ConfigureAwait(false);
         }
 
         // if viewName is not provided then use from the last used then default
@@ -162,7 +162,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices {
             request.ViewName = await GetLastUsedViewNameOrDefaultForTransactionFolderAsync(customerId, request.FolderId.Value, request.IsSystemFolder).ConfigureAwait(false);
         }
         else {
-            await SaveLastUsedViewNameForTransactionFolderAsync(customerId, request.FolderId.Value, request.IsSystemFolder, request.ViewName).ConfigureAwait(false);
+            await SaveLastUsedViewNameForTransactionFolderAsync(customerId, request.FolderId.Value, request.IsSystemFolder == true, request.ViewName).ConfigureAwait(false);
         }
 
         if (string.IsNullOrWhiteSpace(request.eBayUserId)) {
@@ -225,7 +225,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices {
             Data = models,
             ContinuationToken = request.ContinuationToken,
             FolderId = request.FolderId,
-            IsSystemFolder = request.IsSystemFolder,
+            IsSystemFolder = request.IsSystemFolder == true,
             SortColumn = request.SortColumn,
             SortAscending = request.SortAscending,
             ViewName = request.ViewName,
