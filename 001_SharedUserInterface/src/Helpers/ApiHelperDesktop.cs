@@ -123,12 +123,12 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
 
     }
     /// <summary>
-    /// Single-model form of the mapping above; the two extra arguments are passed as null.
+    /// Single-model form of the mapping above.
     /// </summary>
     private static ApiResponse CreateOkResponse<TResponse, TSource>(TSource model)
         where TResponse : class
     {
-        var settings = UtilsType.CreateTargetFromSource<TResponse, TSource>(model, null, null);
+        var settings = UtilsType.CreateTargetFromSource<TResponse, TSource>(model);
 
         return new ApiResponse { Data = settings, StatusCode = (int)HttpStatusCode.OK };
 
@@ -213,7 +213,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateAutoListRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateAutoListRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", req);
             var ruleResponse = await SharedAppState.WLSharedApiService.CreateAutoListRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, req).ConfigureAwait(false);
@@ -240,7 +240,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateAutoListRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateAutoListRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", req);
             var ruleResponse = await SharedAppState.WLSharedApiService.UpdateAutoListRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, ruleId, req).ConfigureAwait(false);
@@ -263,7 +263,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteAutoListRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteAutoListRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("ruleId", ruleId.ToString());
             var ruleResponse = await SharedAppState.WLSharedApiService.DeleteAutoListRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, ruleId).ConfigureAwait(false);
@@ -297,7 +297,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateAutoRelistRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateAutoRelistRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", req);
             var ruleResponse = await SharedAppState.WLSharedApiService.CreateAutoRelistRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!,  req).ConfigureAwait(false);
@@ -321,7 +321,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateAutoRelistRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateAutoRelistRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", req);
             var ruleResponse = await SharedAppState.WLSharedApiService.UpdateAutoRelistRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, ruleId, req).ConfigureAwait(false);
@@ -345,7 +345,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteAutoRelistRuleApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteAutoRelistRule, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("ruleId", ruleId.ToString());
             var ruleResponse = await SharedAppState.WLSharedApiService.DeleteAutoRelistRuleAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, ruleId).ConfigureAwait(false);
@@ -383,7 +383,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateCompatibilitySetApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateCompatibilitySet, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var response = await SharedAppState.WLSharedApiService.CreateCompatibilitySetAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -437,14 +437,14 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // Both branches assign activityLog, so it is non-null when IsSuccessful is set below.
             if (consignorPolicyId == 0)
             {
-                activityLog = new ActivityLog(ActivityTypeEnum.CreateConsignorPolicyApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(ActivityTypeEnum.CreateConsignorPolicy, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
                 response = await SharedAppState.WLSharedApiService.CreateConsignorPolicyAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             }
             else
             {
-                activityLog = new ActivityLog(ActivityTypeEnum.UpdateConsignorPolicyApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(ActivityTypeEnum.UpdateConsignorPolicy, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
                 activityLog.InputData.Add("consignorPolicyId", consignorPolicyId.ToString());
@@ -469,7 +469,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteConsignorPolicyApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteConsignorPolicy, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("consignorPolicyId", consignorPolicyId.ToString());
             var consignorPolicy = await SharedAppState.WLSharedApiService.DeleteConsignorPolicyAsync(SharedAppState.CustomerId!, consignorPolicyId).ConfigureAwait(false);
@@ -491,7 +491,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GetConsignorReport, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.ViewConsignorReport, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("startDate", request.StartDate);
             activityLog.InputData.Add("endDate", request.EndDate);
@@ -601,14 +601,14 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             Consignor? consignor = null;
             if (consignorId == 0)
             {
-                activityLog = new ActivityLog(ActivityTypeEnum.CreateConsignorApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(ActivityTypeEnum.CreateConsignor, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
                 consignor = await SharedAppState.WLSharedApiService.CreateConsignorAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             }
             else
             {
-                activityLog = new ActivityLog(ActivityTypeEnum.UpdateConsignorApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(ActivityTypeEnum.UpdateConsignor, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
                 activityLog.InputData.Add("consignorId", consignorId.ToString());
@@ -633,7 +633,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteConsignorApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteConsignor, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
 
             activityLog.InputData.Add("consignorId", consignorId.ToString());
@@ -720,7 +720,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshFeedbackLeftApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshFeedbackLeftByUser, SharedAppState.CustomerId!);
             // The service receives this log's id so it can link its own records to the entry saved
             // in finally.
             var response = await SharedAppState.WLSharedApiService.RefreshFeedbackLeftByUser(SharedAppState.CustomerId!, eBayUserId, runTimeEnvironment.ToString(), activityLog.id).ConfigureAwait(false);
@@ -743,7 +743,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshFeedbackReceivedApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshFeedbackReceivedByUser, SharedAppState.CustomerId!);
             var response = await SharedAppState.WLSharedApiService.RefreshFeedbackReceivedByUser(SharedAppState.CustomerId!, eBayUserId, runTimeEnvironment.ToString(), activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(response);
@@ -764,7 +764,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshUserPreferencesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshUserPreferences, SharedAppState.CustomerId!);
             var response = await SharedAppState.WLSharedApiService.RefreshUserPreferences(SharedAppState.CustomerId!, runTimeEnvironment.ToString(), activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(response);
@@ -787,7 +787,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             // Marked as user-initiated. Unlike most logs here, no EmployeeCustomerId is set.
-            activityLog = new ActivityLog(ActivityTypeEnum.RespondToMemberMessageApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.RespondToMemberMessage, SharedAppState.CustomerId!)
             { IsUserInitiated = true };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.RespondToMemberMessage(SharedAppState.CustomerId!, request, activityLog.id)
@@ -873,7 +873,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateCustomFieldGroupApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateCustomFieldGroup, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var response = await SharedAppState.WLSharedApiService.CreateCustomFieldGroupAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -897,7 +897,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateCustomFieldGroupApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateCustomFieldGroup, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var response = await SharedAppState.WLSharedApiService.UpdateCustomFieldGroupAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -920,7 +920,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteCustomFieldGroupApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteCustomFieldGroup, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("cfGroupName", cfGroupName);
             var response = await SharedAppState.WLSharedApiService.DeleteCustomFieldGroupAsync(SharedAppState.CustomerId!, cfGroupName).ConfigureAwait(false);
@@ -968,7 +968,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateCustomFieldApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateCustomField, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("cfType", cfType);
             activityLog.InputData.Add("cfName", cfName);
@@ -995,7 +995,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateCustomFieldApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateCustomField, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("cfType", cfType);
             activityLog.InputData.Add("cfName", cfName);
@@ -1020,7 +1020,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.DeleteCustomFieldApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.DeleteCustomField, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("cfType", cfType);
             activityLog.InputData.Add("cfName", cfName);
@@ -1251,7 +1251,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ImportBestOffersApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ImportBestOffersForUser, SharedAppState.CustomerId!);
             activityLog.InputData.Add("eBayUserId", eBayUserId);
             var response = await SharedAppState.WLSharedApiService.ImportBestOffers(SharedAppState.CustomerId!, eBayUserId, runTimeEnvironment, activityLog.id).ConfigureAwait(false);
             
@@ -1273,7 +1273,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefresheBayFeesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefresheBayFees, SharedAppState.CustomerId!);
             activityLog.InputData.Add("eBayUserId", req.eBayUserId);
             activityLog.InputData.Add("startDate", req.StartDate);
             activityLog.InputData.Add("endDate", req.EndDate);
@@ -1310,7 +1310,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            return CreateOkResponse((await SharedAppState.WLSharedApiService.QueryeBayCategoriesForSiteAndIdAsync(SharedAppState.CustomerId!, QueryTypeEnum.GetChildren, siteId, categoryId).ConfigureAwait(false)));
+            return CreateOkResponse((await SharedAppState.WLSharedApiService.QueryeBayCategoriesForSiteAndIdAsync(SharedAppState.CustomerId!, QueryTypeEnum.Children, siteId, categoryId).ConfigureAwait(false)));
         }
         catch (Exception ex)
         {
@@ -1324,7 +1324,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         {
             // Only the first element of the query result is returned. An empty result throws at
             // the index, and the exception goes through HandleException like any other failure.
-            return CreateOkResponse((await SharedAppState.WLSharedApiService.QueryeBayCategoriesForSiteAndIdAsync(SharedAppState.CustomerId!, QueryTypeEnum.GetInformation, siteId, categoryId).ConfigureAwait(false))[0]);
+            return CreateOkResponse((await SharedAppState.WLSharedApiService.QueryeBayCategoriesForSiteAndIdAsync(SharedAppState.CustomerId!, QueryTypeEnum.Details, siteId, categoryId).ConfigureAwait(false))[0]);
         }
         catch (Exception ex)
         {
@@ -1445,7 +1445,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefresheBayDetailsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.RefresheBayDetails, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("eBaySiteId", eBaySiteId);
             var response = await SharedAppState.WLSharedApiService.RefresheBayDetailsAsync(eBaySiteId, activityLog.id).ConfigureAwait(false);
@@ -1517,7 +1517,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshStoreCategoriesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshStore, SharedAppState.CustomerId!);
             var resp = await SharedAppState.WLSharedApiService.RefreshStoreCategoriesFromEbay(SharedAppState.CustomerId!, runTimeEnvironment, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(resp);
@@ -1586,22 +1586,22 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     /// </summary>
     public Task<ApiResponse> GetFoldersForListingView()
     {
-        return GetFolders(ViewTypeEnum.Listing);
+        return GetFolders(ViewTypeEnum.ListingView);
     }
 
     public Task<ApiResponse> GetFoldersForListingTemplateView()
     {
-        return GetFolders(ViewTypeEnum.ListingTemplate);
+        return GetFolders(ViewTypeEnum.ListingTemplateView);
     }
 
     public Task<ApiResponse> GetFoldersForSalesView()
     {
-        return GetFolders(ViewTypeEnum.Transaction);
+        return GetFolders(ViewTypeEnum.TransactionView);
     }
 
     public Task<ApiResponse> GetListOfFoldersForShopifyView()
     {
-        return GetFolders(ViewTypeEnum.Shopify);
+        return GetFolders(ViewTypeEnum.ShopifyProductsView);
     }
 
     public Task<ApiResponse> GetListOfFoldersForView(ViewTypeEnum viewType)
@@ -1614,7 +1614,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateFolderApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateFolder, SharedAppState.CustomerId!);
             var folder = await SharedAppState.WLSharedApiService.CreateFolderAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(folder);
@@ -1784,7 +1784,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // IsTemplate is false here. AddTemplatesToFolder builds the same request type with
             // true.
             var request = new AddListingsToFolderRequest { FolderId = folderId, IsTemplate = false, ListingIds = objIds, ProcessAllEligible = allSelected, Query = query };
-            activityLog = new ActivityLog(ActivityTypeEnum.AddListingsToFolderApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.AddListingsToFolder, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var totatlItems = await SharedAppState.WLSharedApiService.AddListingsToFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -1815,13 +1815,13 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // folders. Callers cannot choose another folder.
             var request = new AddListingsToFolderRequest
             {
-                FolderId = isTemplate ? (long)SystemFolderEnum.WaitingToUploadTemplates : (long)SystemFolderEnum.WaitingToUploadListings,
+                FolderId = isTemplate ? SharedNonUIConstants.SYS_FOLDER_LISTING_TEMPLATE_WAITING_TO_UPLOAD : SharedNonUIConstants.SYS_FOLDER_LISTING_WAITING_TO_UPLOAD,
                 IsTemplate = isTemplate,
                 ListingIds = objIds,
                 ProcessAllEligible = allSelected,
                 Query = query
             };
-            activityLog = new ActivityLog(ActivityTypeEnum.AddListingsToWaitingToUploadFolderApi,
+            activityLog = new ActivityLog(ActivityTypeEnum.AddListingsToWaitingToUploadFolder,
                 SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
@@ -1851,13 +1851,13 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // when adding.
             var request = new AddListingsToFolderRequest
             {
-                FolderId = isTemplate ? (long)SystemFolderEnum.WaitingToUploadTemplates : (long)SystemFolderEnum.WaitingToUploadListings,
+                FolderId = isTemplate ? SharedNonUIConstants.SYS_FOLDER_LISTING_TEMPLATE_WAITING_TO_UPLOAD : SharedNonUIConstants.SYS_FOLDER_LISTING_WAITING_TO_UPLOAD,
                 IsTemplate = isTemplate,
                 ListingIds = objIds,
                 ProcessAllEligible = allSelected,
                 Query = query
             };
-            activityLog = new ActivityLog(ActivityTypeEnum.RemoveListingsFromWaitingToUploadFolderApi,
+            activityLog = new ActivityLog(ActivityTypeEnum.RemoveListingsFromWaitingToUploadFolder,
                 SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
@@ -1886,7 +1886,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             var request = new AddListingsToFolderRequest { FolderId = folderId, IsTemplate = true, ListingIds = objIds, ProcessAllEligible = allSelected, Query = query };
-            activityLog = new ActivityLog(ActivityTypeEnum.AddTemplatesToFolderApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.AddListingTemplatesToFolder, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.AddListingsToFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -1909,7 +1909,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.BulkChangeTemplatesApi : ActivityTypeEnum.BulkChangeListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.BulkChangeListingTemplates : ActivityTypeEnum.BulkChangeListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
 
             activityLog.InputData.Add("request", request);
@@ -1938,13 +1938,13 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // the edit path. Both paths call the same SaveListingAsync.
             if (request.ListingId > 0)
             {
-                activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplateApi : ActivityTypeEnum.UpdateListingApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplate : ActivityTypeEnum.UpdateListing, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
             }
             else
             {
-                activityLog = new ActivityLog(ActivityTypeEnum.CreateListingApi, SharedAppState.CustomerId!)
+                activityLog = new ActivityLog(ActivityTypeEnum.CreateListing, SharedAppState.CustomerId!)
                 { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
                 activityLog.InputData.Add("request", request);
             }
@@ -1967,7 +1967,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateListingsFromTemplates, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var listingIds = await SharedAppState.WLSharedApiService.CreateListingsFromTemplates(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -1990,7 +1990,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.CreateListingTemplatesFromCsvApi : ActivityTypeEnum.CreateListingsFromCsvApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.CreateListingTemplatesFromCsv : ActivityTypeEnum.CreateListingsFromCsv, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2014,7 +2014,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.CreateListingTemplatesApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.CreateTemplatesFromListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var listingTemplateIds = await SharedAppState.WLSharedApiService.CreateTemplatesFromListings(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -2037,7 +2037,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.DeleteListingTemplatesApi : ActivityTypeEnum.DeleteListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.DeleteListingTemplates : ActivityTypeEnum.DeleteListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2072,7 +2072,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.DuplicateTemplatesApi : ActivityTypeEnum.DuplicateListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.DuplicateListingTemplates : ActivityTypeEnum.DuplicateListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.DuplicateListingsAsync(SharedAppState.CustomerId!, request, activityLog.id).ConfigureAwait(false);
@@ -2097,7 +2097,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.EndListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.EndListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2121,7 +2121,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ListingsExportToExcelApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.ExportToExcel, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var listingIds = await SharedAppState.WLSharedApiService.ExportToExcelAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -2302,7 +2302,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ImportListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.ImportListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.ImportListingsAsync(SharedAppState.CustomerId!, request, activityLog.id).ConfigureAwait(false);
@@ -2325,7 +2325,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshUserSpecifiedListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var resp = await SharedAppState.WLSharedApiService.RefreshUserSpecifiedListingsAsync(SharedAppState.CustomerId!, request, activityLog.id).ConfigureAwait(false);
@@ -2365,7 +2365,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // When allSelected is true, the explicit id list is replaced by null, so the items to
             // remove come from Query, not from objIds.
             var request = new RemoveListingsFromFolderRequest { FolderId = folderId, IsTemplate = isTemplate, ListingIds = allSelected ? null! : objIds, ProcessAllEligible = allSelected, Query = query };
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.RemoveTemplatesFromFolderApi : ActivityTypeEnum.RemoveListingsFromFolderApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.RemoveListingTemplatesFromFolder : ActivityTypeEnum.RemoveListingsFromFolder, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
 
             activityLog.InputData.Add("request", request);
@@ -2389,7 +2389,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.SubmitListingTemplatesApi : ActivityTypeEnum.SubmitListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.SubmitListingTemplates : ActivityTypeEnum.SubmitListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2415,7 +2415,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.TweetListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.TweetListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.TweetListingsAsync(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
@@ -2438,7 +2438,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RevertChangesToListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.UndoChangesToListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var results = await SharedAppState.WLSharedApiService.UndoChangesToListingsAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
@@ -2461,7 +2461,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplateApi : ActivityTypeEnum.UpdateListingApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplate : ActivityTypeEnum.UpdateListing, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2485,7 +2485,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdatePicturesinTemplatesApi : ActivityTypeEnum.UpdatePicturesInListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdatePicturesForTemplate : ActivityTypeEnum.UpdatePicturesForListing, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.UpdatePictures(SharedAppState.CustomerId!, request, activityLog.id).ConfigureAwait(false);
@@ -2509,7 +2509,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplatesFromCsvApi : ActivityTypeEnum.UpdateListingsFromCsvApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.UpdateListingTemplatesFromCsv : ActivityTypeEnum.UpdateListingsFromCsv, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2533,7 +2533,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.VerifyListingTemplatesApi : ActivityTypeEnum.VerifyListingsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(request.IsTemplate ? ActivityTypeEnum.VerifyListingTemplates : ActivityTypeEnum.VerifyListings, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2557,7 +2557,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GenerateBarCodesApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.GenerateBarCodes, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
 
@@ -2581,7 +2581,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.BestOfferResponseApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.RespondToBestOffer, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
             var resp = await SharedAppState.WLSharedApiService.RespondToBestOffer(SharedAppState.CustomerId!, SharedAppState.EmployeeCustomerId!, request).ConfigureAwait(false);
@@ -2628,7 +2628,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ComputeFolderCountsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.ComputeFolderCounts, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
 
             activityLog.InputData.Add("request", request);
@@ -2787,7 +2787,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshPoliciesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshBusinessPolicies, SharedAppState.CustomerId!);
             var queueInfo = await SharedAppState.WLSharedApiService.RefreshBusinessPoliciesAsync(SharedAppState.CustomerId!, runTimeEnvironment, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(queueInfo);
@@ -2808,7 +2808,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.OptInToBusinessPoliciesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.OptInToBusinessPolicies, SharedAppState.CustomerId!);
             await SharedAppState.WLSharedApiService.OptInToBusinessPolicies(SharedAppState.CustomerId!, eBayUserId, runTimeEnvironment).ConfigureAwait(false);
             return CreateOkResponse(null!);
         }
@@ -2852,7 +2852,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.FindProductsApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.FindProducts, SharedAppState.CustomerId!);
             var response = await SharedAppState.WLSharedApiService.FindProducts(SharedAppState.CustomerId!, request, activityLog).ConfigureAwait(false);
             // Success is taken from the eBay response itself, so a call that returns without
             // throwing can still be logged as failed. The whole ActivityLog object is passed to
@@ -3001,7 +3001,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GetSalesReport, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.ViewSalesReport, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("startDate", request.StartDate!);
             activityLog.InputData.Add("endDate", request.EndDate!);
@@ -3042,7 +3042,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             var request = new AddTransactionsToFolderRequest { FolderId = folderId, OrderLineItemIds = objIds, AllSelected = allSelected, Query = query };
-            activityLog = new ActivityLog(ActivityTypeEnum.AddTransactionsToFolderApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.AddTransactionsToFolder, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.AddTransactionsToFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3080,7 +3080,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ImportOrdersApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ImportOrdersForUser, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", request);
             var queueMsgs = await SharedAppState.WLSharedApiService.ImportOrdersAsync(SharedAppState.CustomerId!, request, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3105,7 +3105,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             // ProcessAllEligible with Query selects orders when allSelected is true; OrderIds is
             // still sent as given.
             var req = new RefreshSalesRequest { OrderIds = orderIds, RunTimeEnvironment = runTimeEnvironment, ProcessAllEligible = allSelected, Query = query };
-            activityLog = new ActivityLog(ActivityTypeEnum.RefreshOrdersApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshOrdersForUser, SharedAppState.CustomerId!);
             activityLog.InputData.Add("req", req);
             await SharedAppState.WLSharedApiService.RefreshOrdersAsync(SharedAppState.CustomerId!, req, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3129,7 +3129,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         {
             // toArchive sets the direction: true archives the orders, false unarchives them.
             var req = new ArchiveOrdersRequest { OrderIds = orderIds, ProcessAllEligible = allSelected, Query = query , IsArchived = toArchive};
-            activityLog = new ActivityLog(ActivityTypeEnum.ArchiveOrdersApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ArchiveOrders, SharedAppState.CustomerId!);
             activityLog.InputData.Add("req", req);
             await SharedAppState.WLSharedApiService.ArchiveOrders(SharedAppState.CustomerId!, req).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3151,7 +3151,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.MarkOrderAsPaidApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.MarkOrderAsPaid, SharedAppState.CustomerId!);
             activityLog.InputData.Add("BuyerPaymentMethodCodeType", paymentMethod);
             activityLog.InputData.Add("orderId", orderId);
             activityLog.InputData.Add("amountPaid", amountPaid);
@@ -3176,7 +3176,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.MarkOrderAsShippedApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.MarkOrderAsShipped, SharedAppState.CustomerId!);
             activityLog.InputData.Add("orderId", orderId);
             activityLog.InputData.Add("dateShipped", dateShipped);
             await SharedAppState.WLSharedApiService.MarkOrderAsShipped(SharedAppState.CustomerId!, runTimeEnvironment, orderId, dateShipped, activityLog.id).ConfigureAwait(false);
@@ -3223,7 +3223,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateTrackingInfoApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateTrackingInfo, SharedAppState.CustomerId!);
             activityLog.InputData.Add("orderLineItemId", orderLineItemId);
             // Tracking numbers and carriers are logged as comma-joined strings, and only when the
             // list is present. An empty list is logged as an empty string.
@@ -3255,7 +3255,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ListingsExportToExcelApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ExportToExcel, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", request);
             var transactionIds = await SharedAppState.WLSharedApiService.ExportToExcelAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3307,7 +3307,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GeneratePickListApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.CreatePickList, SharedAppState.CustomerId!);
             await SharedAppState.WLSharedApiService.GeneratePickListAsync(SharedAppState.CustomerId!, activityLog.id).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(null!);
@@ -3332,7 +3332,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GenerateInvoicesApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.GenerateInvoices, SharedAppState.CustomerId!);
             // Order ids are logged only when given. An empty list is logged as an empty string.
             if (req.OrderIds is not null)
             {
@@ -3372,7 +3372,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.LeaveFeedbackApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.LeaveFeedback, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.LeaveFeedback(SharedAppState.CustomerId!, request, activityLog).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3395,7 +3395,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             var request = new RemoveTransactionsFromFolderRequest { FolderId = folderId, OrderLineItemIds = objIds, AllSelected = allSelected, Query = query };
-            activityLog = new ActivityLog(ActivityTypeEnum.RemoveTransactionsFromFolderApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.RemoveTransactionsFromFolder, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", request);
             await SharedAppState.WLSharedApiService.RemoveTransactionsFromFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3417,7 +3417,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdateActualCostsApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateActualCosts, SharedAppState.CustomerId!);
             activityLog.InputData.Add("orderId", orderId);
             activityLog.InputData.Add("actualShippingCost", actualShippingCost);
             activityLog.InputData.Add("actualHandlingCost", actualHandlingCost);
@@ -3441,7 +3441,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.GetSalesTaxReport, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ViewSalesTaxReport, SharedAppState.CustomerId!);
             activityLog.InputData.Add("startDate", request.StartDate!);
             activityLog.InputData.Add("endDate", request.EndDate!);
             var response = await SharedAppState.WLSharedApiService.GetSalesTaxReportAsync(SharedAppState.CustomerId!, request.StartDate, request.EndDate).ConfigureAwait(false);
@@ -3613,7 +3613,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.ImportShopifyProductsApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.ImportShopifyProducts, SharedAppState.CustomerId!);
             await SharedAppState.WLSharedApiService.ImportShopifyProductsAsync(SharedAppState.CustomerId!).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             return CreateOkResponse(null!);
@@ -3635,7 +3635,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.PublishShopifyProductApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.PublishShopifyProduct, SharedAppState.CustomerId!);
             activityLog.InputData.Add("request", req);
             var results = await SharedAppState.WLSharedApiService.PublishShopifyProduct(SharedAppState.CustomerId!, req).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
@@ -3763,7 +3763,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.UpdatePicturesInShopifyProductsApi, SharedAppState.CustomerId!);
+            activityLog = new ActivityLog(ActivityTypeEnum.UpdateShopifyProductPictures, SharedAppState.CustomerId!);
             await SharedAppState.WLSharedApiService.UpdateShopifyProductPicturesAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
 
@@ -3866,7 +3866,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         ActivityLog? activityLog = null;
         try
         {
-            activityLog = new ActivityLog(ActivityTypeEnum.RefresheBayThemesAndDesignsApi, SharedAppState.CustomerId!)
+            activityLog = new ActivityLog(ActivityTypeEnum.RefreshThemes, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("eBaySiteId", eBaySiteId);
             var queueMsg = await SharedAppState.WLSharedApiService.RefresheBayThemesAndDesigns(eBaySiteId, activityLog.id).ConfigureAwait(false);
@@ -3916,22 +3916,22 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     /// </summary>
     public Task<ApiResponse> GetListOfLayoutsForListingView()
     {
-        return GetListOfLayoutsForViewType(ViewTypeEnum.Listing);
+        return GetListOfLayoutsForViewType(ViewTypeEnum.ListingView);
     }
 
     public Task<ApiResponse> GetLayoutsForListingTemplateView()
     {
-        return GetListOfLayoutsForViewType(ViewTypeEnum.ListingTemplate);
+        return GetListOfLayoutsForViewType(ViewTypeEnum.ListingTemplateView);
     }
 
     public Task<ApiResponse> GetLayoutsForTransactionView()
     {
-        return GetListOfLayoutsForViewType(ViewTypeEnum.Transaction);
+        return GetListOfLayoutsForViewType(ViewTypeEnum.TransactionView);
     }
 
     public Task<ApiResponse> GetListOfLayoutsForShopifyView()
     {
-        return GetListOfLayoutsForViewType(ViewTypeEnum.Shopify);
+        return GetListOfLayoutsForViewType(ViewTypeEnum.ShopifyProductsView);
     }
 
     /// <summary>
@@ -3943,17 +3943,17 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         try
         {
             var columnProps = new List<ColumnProperty>();
-            if (viewType == ViewTypeEnum.Listing)
+            if (viewType == ViewTypeEnum.ListingView)
             {
                 // The third argument separates listings (false) from listing templates (true); the
                 // second is false for every view here.
                 columnProps = await SharedAppState.WLSharedApiService.GetListOfAvailablePropertiesForListingViewAsync(SharedAppState.CustomerId!, false, false);
             }
-            else if(viewType == ViewTypeEnum.ListingTemplate)
+            else if(viewType == ViewTypeEnum.ListingTemplateView)
             {
                 columnProps = await SharedAppState.WLSharedApiService.GetListOfAvailablePropertiesForListingViewAsync(SharedAppState.CustomerId!, false, true);
             }
-            else if (viewType == ViewTypeEnum.Transaction)
+            else if (viewType == ViewTypeEnum.TransactionView)
             {
                 columnProps = await SharedAppState.WLSharedApiService.GetListOfAvailablePropertiesForTransactionViewAsync(SharedAppState.CustomerId!, false);
             }

@@ -106,7 +106,7 @@ namespace SharedUserInterface.Pages
         private void BuildListOfColumns()
         {
             // rule id
-            var columnProperty = new ColumnProperty { PropertyName = nameof(AutoListRule.RuleId), ColumnTitle = Localizer["Rule Id"], DataType = DataTypeEnum.LongValue };
+            var columnProperty = new ColumnProperty { PropertyName = nameof(AutoListRule.RuleId), ColumnTitle = Localizer["Rule Id"], DataType = DataTypeEnum.Number };
             // AvailableColumns is never cleared, so each call of ShowRules appends another seven
             // columns; after one save the list holds fourteen.
             AvailableColumns.Add(columnProperty);
@@ -124,7 +124,7 @@ namespace SharedUserInterface.Pages
             AvailableColumns.Add(columnProperty);
 
             // frequency
-            columnProperty = new ColumnProperty { PropertyName = nameof(AutoListRule.ExecutionIntervalInDays), ColumnTitle = Localizer["Execution Frequency (in days)"], DataType = DataTypeEnum.LongValue };
+            columnProperty = new ColumnProperty { PropertyName = nameof(AutoListRule.ExecutionIntervalInDays), ColumnTitle = Localizer["Execution Frequency (in days)"], DataType = DataTypeEnum.Number };
             AvailableColumns.Add(columnProperty);
 
             // disabled

@@ -78,7 +78,7 @@ public class ConsignorPolicies : BasePage
         {
             PropertyName = nameof(ConsignorPolicy.ConsignorPolicyId),
             ColumnTitle = Localizer["Consignor Policy Id"],
-            DataType = DataTypeEnum.Int
+            DataType = DataTypeEnum.Number
         };
         AvailableColumns.Add(id);
 
@@ -94,7 +94,7 @@ public class ConsignorPolicies : BasePage
         {
             PropertyName = nameof(ConsignorPolicy.AmountToChargeForEachListing),
             ColumnTitle = Localizer["Amount per listing"],
-            DataType = DataTypeEnum.Cost
+            DataType = DataTypeEnum.Amount
         };
 
         AvailableColumns.Add(amountToCharge);

@@ -70,7 +70,7 @@ public partial class Consignors : BasePage
         {
             PropertyName = nameof(Consignor.ConsignorId),
             ColumnTitle = Localizer["Consignor Id"],
-            DataType = DataTypeEnum.Int
+            DataType = DataTypeEnum.Number
         };
         AvailableColumns.Add(cp);
 

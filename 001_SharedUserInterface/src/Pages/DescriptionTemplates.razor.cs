@@ -90,14 +90,14 @@ namespace SharedUserInterface.Pages
             {
                 PropertyName = "Title",
                 ColumnTitle = Localizer["Title"],
-                DataType = DordaNix.Library.Types.DataTypeEnum.Text
+                DataType = DordaNix.Library.Types.DataTypeEnum.String
             };
             AvailableColumns.Add(column);
             column = new ColumnProperty()
             {
                 PropertyName = "TemplateId",
                 ColumnTitle = Localizer["Id"],
-                DataType = DordaNix.Library.Types.DataTypeEnum.Text
+                DataType = DordaNix.Library.Types.DataTypeEnum.String
             };
             AvailableColumns.Add(column);
             

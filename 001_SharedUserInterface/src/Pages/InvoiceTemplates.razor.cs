@@ -81,7 +81,7 @@ public class InvoiceTemplates : BasePage
         {
             PropertyName = "Title",
             ColumnTitle = Localizer["Title"],
-            DataType = DataTypeEnum.TEXT
+            DataType = DataTypeEnum.String
         };
 
         AvailableColumns.Add(column1);

@@ -79,7 +79,7 @@ namespace SharedUserInterface.Pages
             await SetPreferences().ConfigureAwait(false);
             // This assignment already starts one fetch through the setter, and the next line
             // starts a second one; both ask for the Listing folders.
-            SelectedViewType = ViewTypeEnum.Listing;
+            SelectedViewType = ViewTypeEnum.ListingView;
             await FetchFolders().ConfigureAwait(false);
         }
 

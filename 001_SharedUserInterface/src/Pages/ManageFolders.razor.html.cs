@@ -65,7 +65,7 @@ public partial class ManageFolders
             __builder4.AddComponentParameter(32, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => SelectedViewType = __value, SelectedViewType)));
             __builder4.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                 __builder5.OpenComponent<MudSelectItem<ViewTypeEnum>>(34);
-                __builder5.AddComponentParameter(35, "Value", DordaNix.Library.Types.ViewTypeEnum.ListingTemplate);
+                __builder5.AddComponentParameter(35, "Value", DordaNix.Library.Types.ViewTypeEnum.ListingTemplateView);
                 __builder5.AddAttribute(36, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                     __builder6.AddContent(37, "Listing Template");
                 }
@@ -73,7 +73,7 @@ public partial class ManageFolders
                 __builder5.CloseComponent();
                 __builder5.AddMarkupContent(38, "\r\n                    ");
                 __builder5.OpenComponent<MudSelectItem<ViewTypeEnum>>(39);
-                __builder5.AddComponentParameter(40, "Value", DordaNix.Library.Types.ViewTypeEnum.Listing);
+                __builder5.AddComponentParameter(40, "Value", DordaNix.Library.Types.ViewTypeEnum.ListingView);
                 __builder5.AddAttribute(41, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                     __builder6.AddContent(42, "Listing");
                 }
@@ -81,7 +81,7 @@ public partial class ManageFolders
                 __builder5.CloseComponent();
                 __builder5.AddMarkupContent(43, "\r\n                    ");
                 __builder5.OpenComponent<MudSelectItem<ViewTypeEnum>>(44);
-                __builder5.AddComponentParameter(45, "Value", DordaNix.Library.Types.ViewTypeEnum.Sales);
+                __builder5.AddComponentParameter(45, "Value", DordaNix.Library.Types.ViewTypeEnum.TransactionView);
                 __builder5.AddAttribute(46, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
                     __builder6.AddContent(47, "Sales");
                 }

@@ -105,7 +105,7 @@ namespace SharedUserInterface.Pages
                 {
                     PropertyName = nameof(WLPaymentPolicy.CountofListings),
                     ColumnTitle = Localizer["# of Active Listings"],
-                    DataType = DataTypeEnum.Int
+                    DataType = DataTypeEnum.Number
                 };
                 availableColumns.Add(column);
             }
@@ -122,7 +122,7 @@ namespace SharedUserInterface.Pages
             {
                 PropertyName = nameof(WLPaymentPolicy.ImmediatePay),
                 ColumnTitle = Localizer["Immediate Pay?"],
-                DataType = DataTypeEnum.Bool
+                DataType = DataTypeEnum.Boolean
             };
             availableColumns.Add(column);
 

@@ -292,7 +292,7 @@ public class ReturnPolicies : BasePage
         // fetch passes the same flag, so the data carries the counts the column shows.
         if (IncludeCounts)
         {
-            column = new ColumnProperty() { PropertyName = nameof(WLReturnPolicy.CountofListings), ColumnTitle = Localizer["# of Active Listings"], DataType = DataTypeEnum.Integer };
+            column = new ColumnProperty() { PropertyName = nameof(WLReturnPolicy.CountofListings), ColumnTitle = Localizer["# of Active Listings"], DataType = DataTypeEnum.Number };
             availableColumns.Add(column);
         }
 

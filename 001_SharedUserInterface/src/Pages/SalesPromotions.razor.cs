@@ -47,7 +47,7 @@ public class SalesPromotions : BasePage
         {
             PropertyName = "eBayUserId",
             ColumnTitle = Localizer["eBay account"],
-            DataType = DataTypeEnum.Id
+            DataType = DataTypeEnum.String
         };
         AvailableColumns.Add(property);
 
@@ -55,7 +55,7 @@ public class SalesPromotions : BasePage
         {
             PropertyName = "PromotionalSaleStartTime",
             ColumnTitle = Localizer["Start time"],
-            DataType = DataTypeEnum.Id
+            DataType = DataTypeEnum.String
         };
         AvailableColumns.Add(property);
 
@@ -63,14 +63,14 @@ public class SalesPromotions : BasePage
         {
             PropertyName = "PromotionalSaleEndTime",
             ColumnTitle = Localizer["End time"],
-            DataType = DataTypeEnum.Id
+            DataType = DataTypeEnum.String
         };
         AvailableColumns.Add(property);
         property = new()
         {
             PropertyName = "Status",
             ColumnTitle = Localizer["Status"],
-            DataType = DataTypeEnum.Id
+            DataType = DataTypeEnum.String
         };
         AvailableColumns.Add(property);
 

@@ -223,7 +223,7 @@ public partial class SalesReportDetails : BasePage
             {
                 PropertyName = nameof(AccountEntry.NetDetailAmount),
                 ColumnTitle = "Amount",
-                DataType = DataTypeEnum.Currency
+                DataType = DataTypeEnum.Amount
             },
             new()
             {

@@ -113,7 +113,7 @@ namespace SharedUserInterface.Pages
             {
                 PropertyName = nameof(WLFulfillmentPolicy.DomesticPackagingHandlingCosts),
                 ColumnTitle = Localizer["Domestic Packaging Handling Costs"],
-                DataType = DataTypeEnum.Currency
+                DataType = DataTypeEnum.Amount
             };
             availableColumns.Add(col);
             col = new ColumnProperty()
@@ -134,7 +134,7 @@ namespace SharedUserInterface.Pages
             {
                 PropertyName = nameof(WLFulfillmentPolicy.InternationalPackagingHandlingCosts),
                 ColumnTitle = Localizer["International Packaging Handling Costs"],
-                DataType = DataTypeEnum.Currency
+                DataType = DataTypeEnum.Amount
             };
             availableColumns.Add(col);
             col = new ColumnProperty()

@@ -119,7 +119,7 @@ public partial class ShowSalesReport : BasePage
 		{
 			PropertyName = "Quantity",
 			ColumnTitle = "Quantity",
-			DataType = DataTypeEnum.Integer
+			DataType = DataTypeEnum.Number
 		};
 		SalesReportColumns.Add(co);
 		
@@ -283,7 +283,7 @@ public partial class ShowSalesReport : BasePage
 		{
 			PropertyName = "IsConsignorPaid",
 			ColumnTitle = "Is Consignor Paid?",
-			DataType = DataTypeEnum.YesNo
+			DataType = DataTypeEnum.Boolean
 		};
 		SalesReportColumns.Add(co);
 
@@ -351,7 +351,7 @@ public partial class ShowSalesReport : BasePage
 		{
 			PropertyName = "Quantity",
 			ColumnTitle = "Quantity",
-			DataType = DataTypeEnum.Integer
+			DataType = DataTypeEnum.Number
 		};
 		RegionWiseSalesReportColumns.Add(co);
 		
@@ -486,7 +486,7 @@ public partial class ShowSalesReport : BasePage
 		{
 			PropertyName = "Quantity",
 			ColumnTitle = "Quantity",
-			DataType = DataTypeEnum.Integer
+			DataType = DataTypeEnum.Number
 		};
 		CurrencyWiseSalesReportColumns.Add(co);
 		

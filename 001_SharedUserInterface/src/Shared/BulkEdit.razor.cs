@@ -367,9 +367,9 @@ namespace SharedUserInterface.Shared
                 DisplayError("Change Option must be selected");
                 return;
             }
-            if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchAndReplace.ToString())
-                || string.Equals(selectedChangeOption, TextFieldChangeOption.AppendAfter.ToString())
-                || string.Equals(selectedChangeOption, TextFieldChangeOption.PrependBefore.ToString())
+            if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchContaining.ToString())
+                || string.Equals(selectedChangeOption, TextFieldChangeOption.SearchEndingWith.ToString())
+                || string.Equals(selectedChangeOption, TextFieldChangeOption.SearchStartingWith.ToString())
             )
             {
                 if (string.IsNullOrWhiteSpace(textToSearchFor))
@@ -409,9 +409,9 @@ namespace SharedUserInterface.Shared
         {
             get
             {
-                if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchAndReplace.ToString())) return true;
-                if (string.Equals(selectedChangeOption, TextFieldChangeOption.AppendAfter.ToString())) return true;
-                if (string.Equals(selectedChangeOption, TextFieldChangeOption.PrependBefore.ToString())) return true;
+                if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchContaining.ToString())) return true;
+                if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchEndingWith.ToString())) return true;
+                if (string.Equals(selectedChangeOption, TextFieldChangeOption.SearchStartingWith.ToString())) return true;
                 return false;
             }
         }
@@ -834,7 +834,7 @@ namespace SharedUserInterface.Shared
                 }));
                 builder.CloseComponent();
             }
-            else if (SelectedColumnProperty.DataType == DataTypeEnum.Price)
+            else if (SelectedColumnProperty.DataType == DataTypeEnum.Amount)
             {
                 builder.OpenComponent<MudItem>(34);
                 builder.AddAttribute(35, "xs", 12);
@@ -962,7 +962,7 @@ namespace SharedUserInterface.Shared
                     builder.CloseComponent();
                 }
             }
-            else if (SelectedColumnProperty.DataType == DataTypeEnum.Percent)
+            else if (SelectedColumnProperty.DataType == DataTypeEnum.Percentage)
             {
                 builder.OpenComponent<MudItem>(121);
                 builder.AddAttribute(122, "xs", 12);
@@ -1400,9 +1400,9 @@ namespace SharedUserInterface.Shared
                     {
                         builder3.AddContent(25, context.QuantityChangeMode);
                     }
-                    else if (context.ChangeOption == TextFieldChangeOption.SearchAndReplace
-                        || context.ChangeOption == TextFieldChangeOption.AppendAfter
-                        || context.ChangeOption == TextFieldChangeOption.PrependBefore)
+                    else if (context.ChangeOption == TextFieldChangeOption.SearchContaining
+                        || context.ChangeOption == TextFieldChangeOption.SearchEndingWith
+                        || context.ChangeOption == TextFieldChangeOption.SearchStartingWith)
                     {
                         builder3.AddContent(26, $"{context.ChangeOption} - '{context.TextToSearch}' [Match case - {context.MatchCase}]");
                     }

@@ -330,39 +330,39 @@ public class SelectSearchFields : BasePage
         // Fields with a fixed value list, and Bool fields, only offer equality and presence
         // checks, because the value comes from a closed set. The value list is checked first, so
         // it wins over the data type.
-        if ((columnProperty.AvailableValues != null && columnProperty.AvailableValues.Count > 0) || columnProperty.DataType == DataTypeEnum.Bool)
+        if ((columnProperty.AvailableValues != null && columnProperty.AvailableValues.Count > 0) || columnProperty.DataType == DataTypeEnum.Boolean)
         {
             AddOperator(OperationEnum.EqualTo);
             AddOperator(OperationEnum.NotEqualTo);
-            AddOperator(OperationEnum.HasNoValue);
-            AddOperator(OperationEnum.HasAnyValue);
+            AddOperator(OperationEnum.IsNull);
+            AddOperator(OperationEnum.IsNotNull);
         }
-        else if (columnProperty.DataType == DataTypeEnum.Int32
+        else if (columnProperty.DataType == DataTypeEnum.Number
             || columnProperty.DataType == DataTypeEnum.DateTime
-            || columnProperty.DataType == DataTypeEnum.DateOnly
-            || columnProperty.DataType == DataTypeEnum.Float
+            || columnProperty.DataType == DataTypeEnum.Date
+            || columnProperty.DataType == DataTypeEnum.Decimal
             || columnProperty.DataType == DataTypeEnum.Guid
             || columnProperty.DataType == DataTypeEnum.Decimal
-            || columnProperty.DataType == DataTypeEnum.Currency)
+            || columnProperty.DataType == DataTypeEnum.Amount)
         {
             AddOperator(OperationEnum.EqualTo);
             AddOperator(OperationEnum.NotEqualTo);
             AddOperator(OperationEnum.Between);
             AddOperator(OperationEnum.GreaterThan);
-            AddOperator(OperationEnum.GreaterThanOrEqualTo);
+            AddOperator(OperationEnum.GreaterThanEqualTo);
             AddOperator(OperationEnum.LessThan);
-            AddOperator(OperationEnum.LessThanOrEqualTo);
-            AddOperator(OperationEnum.HasNoValue);
-            AddOperator(OperationEnum.HasAnyValue);
+            AddOperator(OperationEnum.LessThanEqualTo);
+            AddOperator(OperationEnum.IsNull);
+            AddOperator(OperationEnum.IsNotNull);
         }
         else
         {
             AddOperator(OperationEnum.EqualTo);
-            AddOperator(OperationEnum.StartsWith);
-            AddOperator(OperationEnum.EndsWith);
+            AddOperator(OperationEnum.StartingWith);
+            AddOperator(OperationEnum.EndingWith);
             AddOperator(OperationEnum.Contains);
-            AddOperator(OperationEnum.HasNoValue);
-            AddOperator(OperationEnum.HasAnyValue);
+            AddOperator(OperationEnum.IsNull);
+            AddOperator(OperationEnum.IsNotNull);
         }
     }
 
@@ -389,7 +389,7 @@ public class SelectSearchFields : BasePage
                 // select only offers names produced by AddOperator.
                 OperationEnum operation = Enum.Parse<OperationEnum>(selectedOperator);
                 // Presence operators take no value, so every value input stays hidden.
-                if (operation == OperationEnum.HasNoValue || operation == OperationEnum.HasAnyValue)
+                if (operation == OperationEnum.IsNull || operation == OperationEnum.IsNotNull)
                 {
                     return;
                 }
@@ -406,7 +406,7 @@ public class SelectSearchFields : BasePage
                     return;
                 }
 
-                if (columnProperty.DataType == DataTypeEnum.Bool)
+                if (columnProperty.DataType == DataTypeEnum.Boolean)
                 {
                     AvailableValues = new List<string> { true.ToString(), false.ToString() };
                     SelectedValueVisibility = VISIBLE;
@@ -504,15 +504,15 @@ public class SelectSearchFields : BasePage
             CaseSensitiveSearch = CaseSensitiveSearch,
             StartingFieldValue = operation switch
             {
-                OperationEnum.HasAnyValue or OperationEnum.HasNoValue => null,
+                OperationEnum.IsNotNull or OperationEnum.IsNull => null,
                 OperationEnum.Between => StartingValue,
                 _ => columnProperty.AvailableValues != null && columnProperty.AvailableValues.Count > 0
                     ? columnProperty.AvailableValues.First(nv => nv.Name == SelectedValue).Value
-                    : columnProperty.DataType ==  DataTypeEnum.Bool ? SelectedValue : Value,
+                    : columnProperty.DataType ==  DataTypeEnum.Boolean ? SelectedValue : Value,
             },
             EndingFieldValue = operation switch
             {
-                OperationEnum.HasAnyValue or OperationEnum.HasNoValue => null,
+                OperationEnum.IsNotNull or OperationEnum.IsNull => null,
                 OperationEnum.Between => EndingValue,
                 _ => string.Empty,
             },
@@ -534,7 +534,7 @@ public class SelectSearchFields : BasePage
         {
             var columnProperty = GetColumnProperty(SelectedSearchField);
             var operation = Enum.Parse<OperationEnum>(SelectedOperator);
-            if (operation == OperationEnum.HasAnyValue || operation == OperationEnum.HasNoValue)
+            if (operation == OperationEnum.IsNotNull || operation == OperationEnum.IsNull)
             {
                 return true;
             }
@@ -551,7 +551,7 @@ public class SelectSearchFields : BasePage
                 {
                     message = "Please enter ending value to search";
                 }
-                else if (columnProperty.DataType == DataTypeEnum.Int32 || columnProperty.DataType == DataTypeEnum.Float || columnProperty.DataType == DataTypeEnum.Guid || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Currency)
+                else if (columnProperty.DataType == DataTypeEnum.Number || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Guid || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Amount)
                 {
                     if (!decimal.TryParse(StartingValue, out var startingValue))
                     {
@@ -566,7 +566,7 @@ public class SelectSearchFields : BasePage
                         message = "Ending value must be greater than starting value";
                     }
                 }
-                else if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.DateOnly)
+                else if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.Date)
                 {
                     if (!DateTime.TryParse(StartingValue, out var startDate))
                     {
@@ -584,7 +584,7 @@ public class SelectSearchFields : BasePage
             }
             else if (columnProperty.AvailableValues == null || columnProperty.AvailableValues.Count == 0)
             {
-                if (columnProperty.DataType == DataTypeEnum.Bool)
+                if (columnProperty.DataType == DataTypeEnum.Boolean)
                 {
                     if (string.IsNullOrWhiteSpace(SelectedValue))
                     {
@@ -597,14 +597,14 @@ public class SelectSearchFields : BasePage
                     {
                         message = "Please enter value to search";
                     }
-                    else if (columnProperty.DataType == DataTypeEnum.Int32 || columnProperty.DataType == DataTypeEnum.Float || columnProperty.DataType == DataTypeEnum.Guid || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Currency)
+                    else if (columnProperty.DataType == DataTypeEnum.Number || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Guid || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Amount)
                     {
                         if (!decimal.TryParse(Value, out var number))
                         {
                             message = "Please enter a numeric value";
                         }
                     }
-                    else if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.DateOnly)
+                    else if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.Date)
                     {
                         if (!DateTime.TryParse(Value, out var date))
                         {
@@ -646,23 +646,23 @@ public class SelectSearchFields : BasePage
     {
         mapOfOperationEnumValueByItsName = new()
         {
-            { OperationEnum.AllWordsInAnyOrder, "All words in any order" },
-            { OperationEnum.AnyWordInAnyOrder, "Any word in any order" },
+            { OperationEnum.AllWordsAnyOrder, "All words in any order" },
+            { OperationEnum.AnyWordAnyOrder, "Any word in any order" },
             { OperationEnum.Between, "Between" },
             { OperationEnum.Contains, "Contains" },
             { OperationEnum.DoesNotContain, "Does not contain" },
-            { OperationEnum.EndsWith, "Ending with" },
+            { OperationEnum.EndingWith, "Ending with" },
             { OperationEnum.EqualTo, "Equal to" },
             { OperationEnum.GreaterThan, "Greater than" },
-            { OperationEnum.GreaterThanOrEqualTo, "Greater than or equal to" },
-            { OperationEnum.HasAnyValue, "Has any value" },
-            { OperationEnum.HasNoValue, "Has no value" },
+            { OperationEnum.GreaterThanEqualTo, "Greater than or equal to" },
+            { OperationEnum.IsNotNull, "Has any value" },
+            { OperationEnum.IsNull, "Has no value" },
             { OperationEnum.LessThan, "Less than" },
-            { OperationEnum.LessThanOrEqualTo, "Less than or equal to" },
-            { OperationEnum.NotEndsWith, "Not ending with" },
+            { OperationEnum.LessThanEqualTo, "Less than or equal to" },
+            { OperationEnum.NotEndingWith, "Not ending with" },
             { OperationEnum.NotEqualTo, "Not equal to" },
-            { OperationEnum.NotStartsWith, "Not starting with" },
-            { OperationEnum.StartsWith, "Starting with" },
+            { OperationEnum.NotStartingWith, "Not starting with" },
+            { OperationEnum.StartingWith, "Starting with" },
         };
     }
 
@@ -829,7 +829,7 @@ public class SelectSearchFields : BasePage
 
         CaseSensitiveSearch = rc.CaseSensitiveSearch;
         var cp = SelectedSearchColumnProperty;
-        if (cp.DataType == DataTypeEnum.DateTime || cp.DataType == DataTypeEnum.DateOnly)
+        if (cp.DataType == DataTypeEnum.DateTime || cp.DataType == DataTypeEnum.Date)
         {
             if (DateTime.TryParse(rc.StartingFieldValue, out var startingValue))
             {
@@ -993,7 +993,7 @@ public class SelectSearchFields : BasePage
         bool isDate = false;
         if (columnProperty != null)
         {
-            if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.DateOnly)
+            if (columnProperty.DataType == DataTypeEnum.DateTime || columnProperty.DataType == DataTypeEnum.Date)
             {
                 isDate = true;
                 valueLabel = "Enter date in yyyy-mm-dd format";

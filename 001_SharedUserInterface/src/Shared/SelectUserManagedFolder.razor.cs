@@ -19,7 +19,7 @@ namespace SharedUserInterface.Shared
         }
 
         [Parameter]
-        public ViewTypeEnum ForViewType { get; set; } = ViewTypeEnum.Listing;
+        public ViewTypeEnum ForViewType { get; set; } = ViewTypeEnum.ListingView;
 
         [Parameter]
         public List<UserManagedFolderData>? AvailableUserManagedFolders { get; set; }

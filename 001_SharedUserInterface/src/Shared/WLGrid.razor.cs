@@ -270,7 +270,7 @@ namespace SharedUserInterface.Shared
                         AddCell(builder, 64, "white-space:nowrap;text-align:right;", columnProperty.ColumnTitle, amount.ToString("N2"));
                     }
                 }
-                else if (columnProperty.DataType == DataTypeEnum.Integer)
+                else if (columnProperty.DataType == DataTypeEnum.Number)
                 {
                     if (string.IsNullOrWhiteSpace(propertyValue))
                     {

@@ -398,7 +398,8 @@ namespace DordaNix.Library.Types
     {
         ProductView, ListingTemplateView, ListingView, TransactionView, AmznTransactionView, ShopifyProductsView, 
         ExportProducts, ExportListingTemplates, ExportListings, ExportSales, 
-        ExportProductsNameMapper, ExportListingTemplatesNameMapper, ExportListingsNameMapper, ExportSalesNameMapper
+        ExportProductsNameMapper, ExportListingTemplatesNameMapper, ExportListingsNameMapper, ExportSalesNameMapper,
+        Rule, Item, SavedSearch
     }
 
     /// <summary>

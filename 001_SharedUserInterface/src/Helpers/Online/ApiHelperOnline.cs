@@ -73,7 +73,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> GetListOfLayoutsForListingView()
     {
         // The enum is written by name, so renaming an enum member changes the request path.
-        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.Listing}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.ListingView}", _token);
     }
 
     public Task<ApiResponse> GetListOfLayoutsForViewType(ViewTypeEnum viewType)
@@ -95,12 +95,12 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> GetLayoutsForListingTemplateView()
     { 
-        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.ListingTemplate}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.ListingTemplateView}", _token);
     }
 
     public Task<ApiResponse> GetLayoutsForTransactionView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.Sales}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.TransactionView}", _token);
     }
 
     #endregion
@@ -108,17 +108,17 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region Folders
     public Task<ApiResponse> GetFoldersForListingView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.Listing}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.ListingView}", _token);
     }
 
     public Task<ApiResponse> GetFoldersForListingTemplateView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.ListingTemplate}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.ListingTemplateView}", _token);
     }
 
     public Task<ApiResponse> GetFoldersForSalesView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.Sales}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.TransactionView}", _token);
     }
 
     public Task<ApiResponse> GetListOfFoldersForView(ViewTypeEnum viewType)
@@ -391,7 +391,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     { 
         // The query type enum name selects specific details rather than children on the same route
         // pattern.
-        return WLWebApiClient.GetAsync($"/Customer/eBayCategories/{QueryTypeEnum.Specific}/{siteId}/{categoryId}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/eBayCategories/{QueryTypeEnum.Details}/{siteId}/{categoryId}", _token);
     }
 
     public Task<ApiResponse> GetCategoryChildren(string siteId, string categoryId)
@@ -1114,7 +1114,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region Folder
     public Task<ApiResponse> GetListOfFoldersForShopifyView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.ShopifyProduct}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Folders/forViewType/{ViewTypeEnum.ShopifyProductsView}", _token);
     }
     #endregion
 
@@ -1129,7 +1129,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region View
     public Task<ApiResponse> GetListOfLayoutsForShopifyView()
     {
-        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.ShopifyProduct}", _token);
+        return WLWebApiClient.GetAsync($"/Customer/Views/{ViewTypeEnum.ShopifyProductsView}", _token);
     }
     #endregion
 

@@ -801,7 +801,7 @@ public class ManageShopifyProducts : BasePage
             gridBuilder.AddComponentParameter(9, "ChildContent", (RenderFragment)(itemBuilder =>
             {
                 itemBuilder.OpenComponent<SelectFolder>(10);
-                itemBuilder.AddComponentParameter(11, "ViewType", ViewTypeEnum.Shopify);
+                itemBuilder.AddComponentParameter(11, "ViewType", ViewTypeEnum.ShopifyProductsView);
                 itemBuilder.AddComponentParameter(12, "Folders", Folders);
                 itemBuilder.AddComponentParameter(13, "ShowFolders", true);
                 itemBuilder.AddComponentParameter(14, "OnSystemFolderSelected", EventCallback.Factory.Create<SystemFolderData>(this, OnSystemFolderSelectedAsync));
@@ -987,7 +987,7 @@ public class ManageShopifyProducts : BasePage
                 // Currency is shown with two decimals and group separators in the current culture.
                 // For example, 1234.5 becomes "1,234.50" under en-US. An empty value is shown as
                 // it is, without a conversion.
-                if (columnProperty.DataType == DataTypeEnum.Currency)
+                if (columnProperty.DataType == DataTypeEnum.Amount)
                 {
                     if (string.IsNullOrWhiteSpace(propertyValue))
                     {

@@ -229,7 +229,7 @@ public partial class MainDetails : BasePage
         builder.AddAttribute(89, "class", "col-12 mb-6");
         builder.OpenComponent<SelectUserManagedFolder>(90);
         builder.AddComponentParameter(91, "AvailableUserManagedFolders", Listing.EditorSupport.AvailableUserManagedFolders);
-        builder.AddComponentParameter(92, "ForViewType", ViewTypeEnum.Listings);
+        builder.AddComponentParameter(92, "ForViewType", ViewTypeEnum.ListingView);
         builder.AddComponentParameter(93, "SelectedUserManagedFolderId", Listing.FolderId);
         builder.AddComponentParameter(94, "SelectedUserManagedFolderIdChanged", EventCallback.Factory.Create<long?>(this, value => Listing.FolderId = value));
         builder.CloseComponent();

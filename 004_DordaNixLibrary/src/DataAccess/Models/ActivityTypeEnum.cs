@@ -179,5 +179,6 @@ public enum ActivityTypeEnum
 	/// <summary>
 	/// Last member; append new activity kinds after this one to keep existing values stable.
 	/// </summary>
-	GenerateConsignorStatement
+	GenerateConsignorStatement,
+	RefresheBayFees
 }
