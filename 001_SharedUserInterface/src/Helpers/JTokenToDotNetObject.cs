@@ -10,7 +10,7 @@ namespace SharedUserInterface.Helpers
         /// Null response or null Data yields default(T). A JToken is deserialized; anything else
         /// must already be a T or the cast throws.
         /// </summary>
-        public static T? Convert<T>(DordaNix.Library.Api.Responses.ApiResponse apiResponse)
+        public static T? Convert<T>(this DordaNix.Library.Api.Responses.ApiResponse apiResponse)
         {
             if (apiResponse == null || apiResponse.Data == null) { return default; }
             if (apiResponse.Data is JToken token) { return token.ToObject<T>(); }

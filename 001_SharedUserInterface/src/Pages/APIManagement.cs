@@ -28,7 +28,7 @@ public partial class APIManagement : BasePage
         {
             // Tiers below Enterprise are told to upgrade; Enterprise and above without a key are
             // sent to support instead.
-            if (customer.CurrentSubscriptionLevel < Level.Enterprise)
+            if (customer.CurrentSubscriptionLevel < SubscriptionLevelEnum.Enterprise125)
             {
                 await DisplayErrorMessage("To get API access, you must have an Enterprise subscription").ConfigureAwait(false);
             }

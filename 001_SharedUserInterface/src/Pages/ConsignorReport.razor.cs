@@ -291,13 +291,13 @@ namespace SharedUserInterface.Pages
             builder.OpenComponent<MudButton>(0);
             builder.AddComponentParameter(1, "Class", "mr-auto align-self-start");
             builder.AddComponentParameter(2, "OnClick",
-                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Clear(true)));
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.ClearAsync(true)));
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(0, "Clear")));
             builder.CloseComponent();
 
             builder.OpenComponent<MudButton>(4);
             builder.AddComponentParameter(5, "OnClick",
-                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close(false)));
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync(false)));
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(0, "Cancel")));
             builder.CloseComponent();
 
@@ -306,7 +306,7 @@ namespace SharedUserInterface.Pages
             // Close(true) applies the selection, which raises DateRangeChanged and updates
             // _dateRange.
             builder.AddComponentParameter(9, "OnClick",
-                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close(true)));
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync(true)));
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(0, "Ok")));
             builder.CloseComponent();
         }

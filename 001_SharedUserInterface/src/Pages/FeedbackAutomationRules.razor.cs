@@ -21,7 +21,7 @@ public class FeedbackAutomationRules : BasePage
     [Parameter]
     public EventCallback<bool> OnClose { get; set; }
     private ObservableCollection<string> comments { get; set; }
-    public FeedbackAutomationRules() : base(isSecure: true)
+    public FeedbackAutomationRules() : base(true)
     { }
 
 

@@ -29,7 +29,7 @@ public class GenerateBarCodes : SharedUserInterface.Shared.BasePage
     [Parameter]
     public string? Query { get; set; }
 
-    public GenerateBarCodes() : base(isSecure: true) { }
+    public GenerateBarCodes() : base(true) { }
 
     protected override async Task OnInitializedAsync()
     {

@@ -18,12 +18,12 @@ public class GetSubscriptionCancellationReason : SharedUserInterface.Shared.Base
     public Dictionary<CancelationReasonEnum, string> AvailableReasons { get; set; } = new Dictionary<CancelationReasonEnum, string>();
     private SubscriptionCancellationRequest request { get; set; } = new SubscriptionCancellationRequest();
 
-    public GetSubscriptionCancellationReason() : base(isSecure: true)
+    public GetSubscriptionCancellationReason() : base(false)
     {
         AvailableReasons.Add(CancelationReasonEnum.DifficultToUse, "Difficult to use");
         AvailableReasons.Add(CancelationReasonEnum.Expensive, "Expensive");
         AvailableReasons.Add(CancelationReasonEnum.MissingNeededFeatures, "Missing needed features");
-        AvailableReasons.Add(CancelationReasonEnum.PoorCustomerService, "Poor customer support");
+        AvailableReasons.Add(CancelationReasonEnum.PoorCustomerSupport, "Poor customer support");
         AvailableReasons.Add(CancelationReasonEnum.Slow, "Slow");
         AvailableReasons.Add(CancelationReasonEnum.Other, "Other");
     }

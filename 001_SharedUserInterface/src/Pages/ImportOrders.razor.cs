@@ -224,18 +224,18 @@ public class ImportOrders : BasePage
 				actions.AddAttribute(38, "Class", "mr-auto align-self-start");
 				// Clear(true) and Close(true) commit the change to the bound range. Close(false)
 				// discards the pending selection.
-				actions.AddAttribute(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Clear(true)));
+				actions.AddAttribute(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.ClearAsync(true)));
 				actions.AddAttribute(40, "ChildContent", (RenderFragment)(text => text.AddContent(41, "Clear")));
 				actions.CloseComponent();
 				actions.AddMarkupContent(42, "\r\n                ");
 				actions.OpenComponent<MudButton>(43);
-				actions.AddAttribute(44, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close(false)));
+				actions.AddAttribute(44, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync(false)));
 				actions.AddAttribute(45, "ChildContent", (RenderFragment)(text => text.AddContent(46, "Cancel")));
 				actions.CloseComponent();
 				actions.AddMarkupContent(47, "\r\n                ");
 				actions.OpenComponent<MudButton>(48);
 				actions.AddAttribute(49, "Color", Color.Primary);
-				actions.AddAttribute(50, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close(true)));
+				actions.AddAttribute(50, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync(true)));
 				actions.AddAttribute(51, "ChildContent", (RenderFragment)(text => text.AddContent(52, "Ok")));
 				actions.CloseComponent();
 			}));

@@ -52,7 +52,7 @@ public partial class ListMemberMessages : BasePage
         // property name, and CreationDate is typed Date so the row template shows it through
         // AsLocalTime.
         ColumnProperties = [
-            new ColumnProperty { DocumentType = DocumentTypeEnum.MemberMessage, PropertyName = "CreationDate", ColumnTitle = "Date", DataType = Library.Types.DataTypeEnum.Date },
+            new ColumnProperty { DocumentType = DocumentTypeEnum.MemberMessage, PropertyName = "CreationDate", ColumnTitle = "Date", DataType = DataTypeEnum.Date },
             new ColumnProperty { DocumentType = DocumentTypeEnum.MemberMessage, PropertyName = "Subject", ColumnTitle = "Subject" },
             new ColumnProperty { DocumentType = DocumentTypeEnum.MemberMessage, PropertyName = "Body", ColumnTitle = "Message" },
             new ColumnProperty { DocumentType = DocumentTypeEnum.MemberMessage, PropertyName = "SenderUserId", ColumnTitle = "Sender's eBayId" },

@@ -96,7 +96,7 @@ namespace SharedUserInterface.Pages
                 return;
             }
 
-            Preferences preferences = JTokenToDotNetObject.Convert<Preferences>(response);
+            var preferences = JTokenToDotNetObject.Convert<DordaNix.Library.DataAccess.Models.Preferences>(response);
             AllowFolderSeparation = preferences.FolderBehavior.AllowFolderSeparation;
         }
 

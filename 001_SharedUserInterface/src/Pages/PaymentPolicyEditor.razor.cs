@@ -25,7 +25,7 @@ namespace SharedUserInterface.Pages
 
         private bool isInitialized = false;
 
-        public PaymentPolicyEditor() : base(redirectToLandingPageIfSubscriptionIsNotValid: true)
+        public PaymentPolicyEditor() : base(true)
         {
 
         }

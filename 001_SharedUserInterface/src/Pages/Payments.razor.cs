@@ -14,7 +14,7 @@ namespace SharedUserInterface.Pages
 
         private bool isInitialized = false;
 
-        public Payments() : base(redirectToLandingPageIfSubscriptionIsNotValid: true)
+        public Payments() : base(true)
         {
 
         }

@@ -22,7 +22,7 @@ namespace SharedUserInterface.Pages
 
         private bool isInitialized { get; set; } = false;
 
-        public PickTicketReport() : base(redirectToLandingPageIfSubscriptionIsNotValid: true)
+        public PickTicketReport() : base(true)
         {
 
         }

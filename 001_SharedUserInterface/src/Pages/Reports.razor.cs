@@ -8,7 +8,7 @@ namespace SharedUserInterface.Pages;
 [Route("/Reports")]
 public class Reports : BasePage
 {
-    public Reports() : base(IsHeader: true) { }
+    public Reports() : base(true) { }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {

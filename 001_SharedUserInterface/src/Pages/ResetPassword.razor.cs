@@ -19,7 +19,7 @@ public class ResetPassword : BasePage
     private bool IsEmailEditable = true;
 
 
-    public ResetPassword() : base(IsHeader: true)
+    public ResetPassword() : base(true)
     {
         ResetPasswordRequest = new ResetPasswordRequest() { IsDesktop = SharedAppState.IsDesktop };
     }
@@ -33,10 +33,10 @@ public class ResetPassword : BasePage
     {
         if (string.IsNullOrWhiteSpace(ResetPasswordRequest.EmailAddress))
         {
-            DisplayError(message: Localizer["Please Enter Email"]);
+            DisplayError(msg: Localizer["Please Enter Email"]);
             return;
         }
-        DisplayInfo(message: $"Sending email with OTP...");
+        DisplayInfo(msg: $"Sending email with OTP...");
 
         ResetPasswordOTPRequest request = new() { EmailAddress = ResetPasswordRequest.EmailAddress };
         ApiResponse response = await ApiHelper.ResetPasswordOTP(request: request);
@@ -44,13 +44,13 @@ public class ResetPassword : BasePage
         if (response.IsSuccessful)
         {
             otpResponse = JTokenToDotNetObject.Convert<ResetPasswordOTPResponse>(response);
-            DisplaySuccess(message: $"An email has been sent containing an OTP to reset your password");
+            DisplaySuccess(msg: $"An email has been sent containing an OTP to reset your password");
             IsEmailEditable = false;
             await InvokeAsync(StateHasChanged);
         }
         else
         {
-            DisplayError(message: response.GetErrorMessages());
+            DisplayError(msg: response.GetErrorMessages());
         }
     }
 
@@ -58,24 +58,24 @@ public class ResetPassword : BasePage
     {
         if (string.IsNullOrWhiteSpace(ResetPasswordRequest.EmailAddress))
         {
-            DisplayError(message: Localizer["Please Enter Email"]);
+            DisplayError(msg: Localizer["Please Enter Email"]);
             return;
         }
         if (Otp != otpResponse.Otp)
         {
-            DisplayError(message: Localizer["OTP entered is incorrect"]);
+            DisplayError(msg: Localizer["OTP entered is incorrect"]);
             return;
         }
-        DisplayInfo(message: $"Sending email with new password...");
+        DisplayInfo(msg: $"Sending email with new password...");
         ApiResponse response = await ApiHelper.ResetPassword(request: ResetPasswordRequest);
         if (response.IsSuccessful)
         {
-            DisplaySuccess(message: $"An email has been sent containing your new password");
+            DisplaySuccess(msg: $"An email has been sent containing your new password");
             NavigationManager.NavigateTo(uri: "/login");
         }
         else
         {
-            DisplayError(message: response.GetErrorMessages());
+            DisplayError(msg: response.GetErrorMessages());
         }
     }
 

@@ -13,7 +13,7 @@ public class RespondToMemberMessage : BasePage
     [Parameter] public string Question { get; set; }
     public string Response { get; set; }
 
-    public RespondToMemberMessage() : base(IsHeader: true) { }
+    public RespondToMemberMessage() : base(true) { }
 
     protected override async Task OnInitializedAsync()
     {

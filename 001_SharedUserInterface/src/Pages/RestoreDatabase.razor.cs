@@ -10,7 +10,7 @@ namespace SharedUserInterface.Pages;
 [Route("/RestoreDatabase")]
 public class RestoreDatabase : BasePage
 {
-    public RestoreDatabase() : base(IsHeader: true) { }
+    public RestoreDatabase() : base(true) { }
 
     protected override async Task OnInitializedAsync()
     {

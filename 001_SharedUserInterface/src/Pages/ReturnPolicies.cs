@@ -48,7 +48,7 @@ public class ReturnPolicies : BasePage
     /// Property metadata is read once per page instance and reused by GetValue for every cell and
     /// every sort, rather than reflecting on each render.
     /// </summary>
-    public ReturnPolicies() : base(quiet: true) { props = typeof(WLReturnPolicy).GetProperties(); }
+    public ReturnPolicies() : base(true) { props = typeof(WLReturnPolicy).GetProperties(); }
 
     #endregion Constructors
 

@@ -239,12 +239,12 @@ public class SalesReport : BasePage
                     // _picker is set by the reference capture below, and these buttons exist only
                     // once the picker has rendered, so the null-forgiving access depends on that
                     // capture.
-                    actions.AddAttribute(20, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.Clear(true)));
+                    actions.AddAttribute(20, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.ClearAsync(true)));
                     actions.AddAttribute(21, "ChildContent", (RenderFragment)(content => content.AddContent(22, "Clear")));
                     actions.CloseComponent();
 
                     actions.OpenComponent<MudButton>(24);
-                    actions.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.Close(false)));
+                    actions.AddAttribute(25, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.CloseAsync(false)));
                     actions.AddAttribute(26, "ChildContent", (RenderFragment)(content => content.AddContent(27, "Cancel")));
                     actions.CloseComponent();
 
@@ -252,7 +252,7 @@ public class SalesReport : BasePage
                     actions.AddAttribute(30, "Color", Color.Primary);
                     // Closes the picker and keeps the chosen range; Cancel above closes it and
                     // discards the choice.
-                    actions.AddAttribute(31, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.Close(true)));
+                    actions.AddAttribute(31, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker!.CloseAsync(true)));
                     actions.AddAttribute(32, "ChildContent", (RenderFragment)(content => content.AddContent(33, "Ok")));
                     actions.CloseComponent();
                 }));

@@ -13,7 +13,7 @@ public partial class ShowConsignorReport : BasePage
 {
     [Parameter]
     public SalesReportRequest? Request { get; set; }
-    private SalesReport? Report { get; set; }
+    private DordaNix.Library.DataAccess.Models.SalesReport? Report { get; set; }
 
     List<ColumnProperty> SalesReportColumns = [];
     List<ColumnProperty> CurrencyWiseSalesReportColumns = [];
@@ -174,7 +174,7 @@ public partial class ShowConsignorReport : BasePage
         var response = await ApiHelper.GetConsignorReport(Request!).ConfigureAwait(false);
         // On failure Report stays null and the markup shows only the heading.
         if (!ProcessResponse(response)) return;
-        Report = JTokenToDotNetObject.Convert<SalesReport>(response);
+        Report = JTokenToDotNetObject.Convert<DordaNix.Library.DataAccess.Models.SalesReport>(response);
         foreach (var line in Report.SalesReportLineItems)
         {
             // Sale dates are treated as UTC and shown in local time. SpecifyKind relabels the

@@ -13,7 +13,7 @@ namespace SharedUserInterface.Pages;
 [Route("/ShowSalesReport")]
 public partial class ShowSalesReport : BasePage
 {
-	public ShowSalesReport() : base(loginRequired: true)
+	public ShowSalesReport() : base(true)
 	{
 		// All three column lists are built in the constructor, before the first render, because
 		// the markup iterates SalesReportColumns directly and has no null check on it.
@@ -30,7 +30,7 @@ public partial class ShowSalesReport : BasePage
 	private List<ColumnProperty> SalesReportColumns;
 	private List<ColumnProperty> RegionWiseSalesReportColumns;
 	private List<ColumnProperty> CurrencyWiseSalesReportColumns;
-	private SalesReport? Report { get; set; }
+	private DordaNix.Library.DataAccess.Models.SalesReport? Report { get; set; }
 	readonly PropertyInfo[] props;
 	private SalesReportLineItem? SelectedReportLineItem { get; set; }
 	private MudTable<SalesReportLineItem>? table;
@@ -58,7 +58,7 @@ public partial class ShowSalesReport : BasePage
 		// Report is assigned only after ProcessResponse accepts the response, so the markup
 		// renders nothing until a usable report arrives, and a failed fetch leaves any previous
 		// report as it was.
-		Report = JTokenToDotNetObject.Convert<SalesReport>(response);
+		Report = JTokenToDotNetObject.Convert<DordaNix.Library.DataAccess.Models.SalesReport>(response);
 		// Sorting ascending by SaleDate gives the Date-Wise tab its order; the other tabs bind to
 		// the summary lists, which this does not reorder. Only this list is sorted, so a change
 		// here leaves region and currency totals in whatever order the report delivered them.

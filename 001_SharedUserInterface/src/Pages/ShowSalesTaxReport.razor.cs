@@ -21,7 +21,7 @@ public partial class ShowSalesTaxReport : BasePage
     /// <summary>
     /// Stays null until the API call succeeds, and the markup renders the tabs only once it is set.
     /// </summary>
-    private SalesTaxReport Report { get; set; }
+    private DordaNix.Library.DataAccess.Models.SalesTaxReport Report { get; set; }
     private List<ColumnProperty> SalesTaxReportColumns = new();
     private List<ColumnProperty> CurrencyWiseSalesTaxReportColumns = new();
 
@@ -112,7 +112,7 @@ public partial class ShowSalesTaxReport : BasePage
             return;
         }
 
-        Report = JTokenToDotNetObject.Convert<SalesTaxReport>(apiResponse)!;
+        Report = JTokenToDotNetObject.Convert<DordaNix.Library.DataAccess.Models.SalesTaxReport>(apiResponse)!;
         
         foreach (SalesTaxReportLineItem item in Report.SalesTaxReportLineItems)
         {

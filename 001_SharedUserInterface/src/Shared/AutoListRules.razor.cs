@@ -57,7 +57,7 @@ public class AutoListRulesEditor : BasePage
     [Parameter]
     public EventCallback<bool> OnClose { get; set; }
 
-    public AutoListRulesEditor() : base(needUserInterfaceServices: true)
+    public AutoListRulesEditor() : base(false)
     {
     }
 

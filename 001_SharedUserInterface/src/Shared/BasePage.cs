@@ -591,7 +591,7 @@ public abstract class BasePage : ComponentBase
             }
             else
             {
-                ApiHelper = new Helpers.Online.ApiHelperOnline(Token);
+                ApiHelper = new SharedUserInterface.Helpers.Online.ApiHelperOnline(Token);
                 SharedAppState.ApiHelperForFrontEnd = ApiHelper;
             }
         }
@@ -1433,7 +1433,7 @@ public abstract class BasePage : ComponentBase
     protected static void SetEnvironment(bool isDevEnvironment)
     {
         IsDevEnvironment = isDevEnvironment;
-        RunTimeEnvironment = IsDevEnvironment ? RunTimeEnvironmentEnum.Development : RunTimeEnvironmentEnum.Production;
+        RunTimeEnvironment = IsDevEnvironment ? RunTimeEnvironmentEnum.Sandbox : RunTimeEnvironmentEnum.Production;
     }
 
     protected async Task<(int, int)> GetNumberOfeBayAccountsAsync()

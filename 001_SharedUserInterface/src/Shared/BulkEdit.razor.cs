@@ -33,7 +33,7 @@ namespace SharedUserInterface.Shared
         /// is used.
         /// </summary>
         public BulkEdit()
-            : base(forceAuthenticationCheck: true)
+            : base(false)
         {
         }
 
@@ -84,7 +84,7 @@ namespace SharedUserInterface.Shared
         {
             get
             {
-                var ret = AvailableBulkEditFields[BulkEditGroupEnum.Common.ToString()];
+                var ret = AvailableBulkEditFields[BulkEditGroupEnum.CommonFields.ToString()];
                 ret.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
                 return ret;
             }
@@ -98,7 +98,7 @@ namespace SharedUserInterface.Shared
         {
             get
             {
-                var ret = AvailableBulkEditFields[BulkEditGroupEnum.Text.ToString()];
+                var ret = AvailableBulkEditFields[BulkEditGroupEnum.TextFields.ToString()];
                 ret.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
                 return ret;
             }
@@ -110,7 +110,7 @@ namespace SharedUserInterface.Shared
         {
             get
             {
-                var ret = AvailableBulkEditFields[BulkEditGroupEnum.Picture.ToString()];
+                var ret = AvailableBulkEditFields[BulkEditGroupEnum.Pictures.ToString()];
                 ret.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
                 return ret;
             }
@@ -140,7 +140,7 @@ namespace SharedUserInterface.Shared
         {
             get
             {
-                var ret = AvailableBulkEditFields[BulkEditGroupEnum.ItemSpecific.ToString()];
+                var ret = AvailableBulkEditFields[BulkEditGroupEnum.ItemSpecifics.ToString()];
                 ret.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
                 return ret;
             }
@@ -851,15 +851,15 @@ namespace SharedUserInterface.Shared
                     builder2.AddAttribute(45, "ChildContent", new RenderFragment(builder3 =>
                     {
                         builder3.OpenComponent<MudSelectItem<PriceChangeModeEnum?>>(46);
-                        builder3.AddAttribute(47, "Value", PriceChangeModeEnum.IncreaseDecreaseByAmount);
+                        builder3.AddAttribute(47, "Value", PriceChangeModeEnum.PlusMinusBySpecifiedAmount);
                         builder3.AddAttribute(48, "ChildContent", new RenderFragment(builder4 => builder4.AddContent(49, "+/- by fixed amount")));
                         builder3.CloseComponent();
                         builder3.OpenComponent<MudSelectItem<PriceChangeModeEnum?>>(50);
-                        builder3.AddAttribute(51, "Value", PriceChangeModeEnum.IncreaseDecreaseByPercentage);
+                        builder3.AddAttribute(51, "Value", PriceChangeModeEnum.PlusMinusBySpecifiedPercentage);
                         builder3.AddAttribute(52, "ChildContent", new RenderFragment(builder4 => builder4.AddContent(53, "+/- by fixed percentage")));
                         builder3.CloseComponent();
                         builder3.OpenComponent<MudSelectItem<PriceChangeModeEnum?>>(54);
-                        builder3.AddAttribute(55, "Value", PriceChangeModeEnum.FixedAmount);
+                        builder3.AddAttribute(55, "Value", PriceChangeModeEnum.SetToSpecifiedValue);
                         builder3.AddAttribute(56, "ChildContent", new RenderFragment(builder4 => builder4.AddContent(57, "Fixed amount")));
                         builder3.CloseComponent();
                     }));
@@ -917,11 +917,11 @@ namespace SharedUserInterface.Shared
                     builder2.AddAttribute(90, "ChildContent", new RenderFragment(builder3 =>
                     {
                         builder3.OpenComponent<MudSelectItem<QuantityChangeModeEnum?>>(91);
-                        builder3.AddAttribute(92, "Value", QuantityChangeModeEnum.IncreaseDecreaseByAmount);
+                        builder3.AddAttribute(92, "Value", QuantityChangeModeEnum.PlusMinusSpecifiedValue);
                         builder3.AddAttribute(93, "ChildContent", new RenderFragment(builder4 => builder4.AddContent(94, "+/- by fixed amount")));
                         builder3.CloseComponent();
                         builder3.OpenComponent<MudSelectItem<QuantityChangeModeEnum?>>(95);
-                        builder3.AddAttribute(96, "Value", QuantityChangeModeEnum.FixedAmount);
+                        builder3.AddAttribute(96, "Value", QuantityChangeModeEnum.SetToSpecifiedValue);
                         builder3.AddAttribute(97, "ChildContent", new RenderFragment(builder4 => builder4.AddContent(98, "Fixed amount")));
                         builder3.CloseComponent();
                     }));

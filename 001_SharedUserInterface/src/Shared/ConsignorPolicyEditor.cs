@@ -61,9 +61,9 @@ public class ConsignorPolicyEditor : BasePage
     {
         (PolicyTypeEnum.FixedAmount, "Fixed amount"),
         (PolicyTypeEnum.FixedAmountPlusExpenses, "Fixed amount plus expenses"),
-        (PolicyTypeEnum.FixedPercent, "Fixed %"),
-        (PolicyTypeEnum.FixedPercentPlusExpenses, "Fixed % plus expenses"),
-        (PolicyTypeEnum.FixedPercentOfTotalSaleValuePlusExpenses, "Fixed % of total sale value plus expenses")
+        (PolicyTypeEnum.FixedPercentage, "Fixed %"),
+        (PolicyTypeEnum.FixedPercentagePlusExpenses, "Fixed % plus expenses"),
+        (PolicyTypeEnum.FixedPercentageOfTotalSaleValePlusExpenses, "Fixed % of total sale value plus expenses")
     };
 
     [Parameter]

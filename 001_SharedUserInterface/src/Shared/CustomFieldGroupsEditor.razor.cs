@@ -89,7 +89,7 @@ namespace SharedUserInterface.Shared;
         /// Type names come from the enum at construction, so the type dropdown lists exactly the
         /// CustomFieldTypeEnum members in declaration order.
         /// </summary>
-        public CustomFieldGroupsEditor() : base(customUserInterface: true)
+        public CustomFieldGroupsEditor() : base(false)
         {
             // populate available custom field types
             var names = Enum.GetNames(typeof(CustomFieldTypeEnum));

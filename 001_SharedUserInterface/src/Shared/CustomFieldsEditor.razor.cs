@@ -68,7 +68,7 @@ namespace SharedUserInterface.Shared;
         /// Type choices are the CustomFieldTypeEnum member names in declaration order. CFType
         /// stores the chosen name as a string.
         /// </summary>
-        public CustomFieldsEditor() : base(customUserInterface: true)
+        public CustomFieldsEditor() : base(false)
         {
             // populate available custom field types
             var names = Enum.GetNames(typeof(CustomFieldTypeEnum));

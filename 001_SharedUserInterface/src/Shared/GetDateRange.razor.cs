@@ -78,20 +78,20 @@ public class GetDateRange : BasePage
                         actions.AddAttribute(29, "Class", "mr-auto align-self-start");
                         // _picker is set by the reference capture, which only happens after the
                         // first render, so this lambda must not run before then.
-                        actions.AddAttribute(30, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Clear()));
+                        actions.AddAttribute(30, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.ClearAsync()));
                         actions.AddAttribute(31, "ChildContent", (RenderFragment)(text => text.AddContent(32, "Clear")));
                         actions.CloseComponent();
 
                         actions.OpenComponent<MudButton>(33);
                         // Passing false closes the picker without submitting the selection, so
                         // _dateRange keeps its previous value.
-                        actions.AddAttribute(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close(false)));
+                        actions.AddAttribute(34, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync(false)));
                         actions.AddAttribute(35, "ChildContent", (RenderFragment)(text => text.AddContent(36, "Cancel")));
                         actions.CloseComponent();
 
                         actions.OpenComponent<MudButton>(37);
                         actions.AddAttribute(38, "Color", Color.Primary);
-                        actions.AddAttribute(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.Close()));
+                        actions.AddAttribute(39, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _picker.CloseAsync()));
                         actions.AddAttribute(40, "ChildContent", (RenderFragment)(text => text.AddContent(41, "Ok")));
                         actions.CloseComponent();
                     }));

@@ -42,7 +42,7 @@ namespace SharedUserInterface.Shared
             palette.ActionDisabledBackground = "rgba(0, 0, 0, 0.12)";
             palette.Surface = "#ffffff";
             palette.Background = "#ffffff";
-            palette.BackgroundGrey = "#F5F5F5";
+            palette.BackgroundGray = "#F5F5F5";
             palette.DrawerBackground = "#FFFFFF";
             palette.DrawerText = "#424242";
             palette.DrawerIcon = "#616161";
@@ -58,7 +58,7 @@ namespace SharedUserInterface.Shared
             palette.GrayLighter = "#E0E0E0";
             palette.GrayDark = "#757575";
             palette.GrayDarker = "#616161";
-            theme.Palette = palette;
+            theme.PaletteLight = palette;
             // Drawer widths only matter to drawers placed inside this theme provider. They are set
             // here so all pages using the layout get the same widths.
             theme.LayoutProperties = new LayoutProperties

@@ -16,7 +16,7 @@ namespace SharedUserInterface.Shared
         // https://coolors.co/aeaab1-8f8b85-ff9800-1ec8a5-f7f6f5-f0f0f0-5e5e5e-5c75b8
         MudTheme WLCustomTheme = new()
         {
-            Palette = new PaletteLight()
+            PaletteLight = new PaletteLight()
             {
                 //main color
                 Secondary = "#52b44a",
@@ -47,7 +47,7 @@ namespace SharedUserInterface.Shared
                 // Background Color
                 Surface = "#ffffff",
                 Background = "#ffffff",
-                BackgroundGrey = "#F5F5F5",
+                BackgroundGray = "#F5F5F5",
 
                 // Navigation Drawer Background Color
                 DrawerBackground = "#FFFFFF",

@@ -50,7 +50,7 @@ public partial class MarkOrderAsPaid : BasePage
         if (Transactions != null && Transactions.Count > 0)
         {
             OrderId = Transactions[0].OrderId;
-            Amount = Transactions[0].Total;
+            Amount = Transactions[0].Total ?? 0;
             apiResponse = await ApiHelper.GetPaymentOptionsForSite(Transactions[0].SiteId).ConfigureAwait(false);
 
             if (ProcessResponse(apiResponse))

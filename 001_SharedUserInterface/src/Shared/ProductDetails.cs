@@ -32,7 +32,7 @@ namespace SharedUserInterface.Shared
         private List<Consignor>? AvailableConsignors { get; set; }
         private List<ConsignorPolicy>? AvailableConsignorPolicies { get; set; }
 
-        public ProductDetails() : base(useAuth: true)
+        public ProductDetails() : base(false)
         {
             AvailableMeasurementSystems = new() { "English", "Metric" };
         }

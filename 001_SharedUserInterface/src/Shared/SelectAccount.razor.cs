@@ -59,7 +59,7 @@ namespace SharedUserInterface.Shared
 		#endregion Private Properties
 
 		#region Protected Methods
-		public SelectAccount() : base(showToolbar: false)
+		public SelectAccount() : base(true)
 		{
 
 		}

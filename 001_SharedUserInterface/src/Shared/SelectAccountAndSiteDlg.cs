@@ -12,7 +12,7 @@ namespace SharedUserInterface.Shared
 	/// </summary>
 	public class SelectAccountAndSiteDlg : BasePage
 	{
-		public SelectAccountAndSiteDlg() : base(showToolbar: true)
+		public SelectAccountAndSiteDlg() : base(false)
 		{
 		}
 

@@ -65,7 +65,7 @@ namespace SharedUserInterface.Shared
         /// Tells the base page to show an error when the component is used before it is
         /// initialized.
         /// </summary>
-        public SelectDomesticShippingServices() : base(showErrorWhenNotInitialized: true)
+        public SelectDomesticShippingServices() : base(false)
         { }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace SharedUserInterface.Shared
             }
 
             var firstShippingService = Model.DomesticShipping.ShippingServices?.FirstOrDefault(t => t.SortOrder == 1);
-            return firstShippingService != null && firstShippingService.FreeShipping;
+            return firstShippingService != null && firstShippingService.FreeShipping == true;
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ public class SelectIntlShippingServices : BasePage
     /// </summary>
     private bool IsIntlShippingAvailable()
     {
-        if (Model.Policy.FreightShipping || Model.Policy.LocalPickup)
+        if (Model.Policy.FreightShipping == true || Model.Policy.LocalPickup == true)
         {
             return false;
         }

@@ -140,7 +140,7 @@ public class SelectPaymentPolicy : BasePage
                 // Cached entries are compared against "Europe" when the site is "UK", so a UK
                 // listing can reuse policies stored under Europe.
                 if (siteId == SiteCodeType.UK.ToString())
-                    siteToUse = $"{SiteCodeType.Europe}";
+                    siteToUse = "Europe";
                 
                 // The cache is trusted only if its first entry has the same seller and site, which
                 // assumes every entry in the list shares them. An empty cached list always causes
@@ -154,7 +154,7 @@ public class SelectPaymentPolicy : BasePage
                 }
                 
                 // The raw siteId is sent to the API, not siteToUse.
-                var apiResponse = await ApiHelper.GetPaymentPoliciesForSeller(eBayUserId, siteId).ConfigureAwait(false);
+                var apiResponse = await ApiHelper.GetPaymentPoliciesForSeller(eBayUserId, siteId, false).ConfigureAwait(false);
                 // On failure AvailablePolicies keeps its previous contents and only the error is
                 // shown.
                 if (!ProcessResponse(apiResponse))

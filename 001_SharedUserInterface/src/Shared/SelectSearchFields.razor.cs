@@ -185,7 +185,7 @@ public class SelectSearchFields : BasePage
             ApiResponse response = await ApiHelper.GetListOfFoldersForView(ViewType).ConfigureAwait(false);
             if (ProcessResponse(response))
             {
-                Folders = Convert<FoldersViewResponse>(response);
+                Folders = response.Convert<FoldersViewResponse>();
             }
         }
         AvailableRuleBasedFolders = Folders?.RuleBasedFolders;
@@ -256,7 +256,7 @@ public class SelectSearchFields : BasePage
         }
         if (ProcessResponse(response))
         {
-            var model = Convert<SearchModel>(response);
+            var model = response.Convert<SearchModel>();
             if (model != null)
             {
                 MustSatisfyAllConditions = model.MustSatisfyAllConditions;
@@ -754,7 +754,7 @@ public class SelectSearchFields : BasePage
             {
                 // A newly created folder's id is stored, so a second Save updates that folder
                 // instead of creating another.
-                var folder = Convert<Folder>(response);
+                var folder = response.Convert<Folder>();
                 SelectedFolderId = folder.FolderId;
             }
             // The folder list is reloaded so that the saved title and conditions appear in the

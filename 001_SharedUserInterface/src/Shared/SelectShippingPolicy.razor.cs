@@ -8,6 +8,7 @@ using DordaNix.Library.DataAccess.Models;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Messages;
 using SharedUserInterface.Shared.ListingEditor;
+using DordaNix.Library;
 using DordaNix.Library.Api;
 
 namespace SharedUserInterface.Shared;
@@ -153,7 +154,7 @@ public class SelectShippingPolicy : BasePage
 			}
 
 			// The API call still receives the raw site id, not the mapped marketplace.
-			var response = await ApiHelper.GetShippingPoliciesForSeller(eBayUserId, siteId).ConfigureAwait(false);
+			var response = await ApiHelper.GetShippingPoliciesForSeller(eBayUserId, siteId, false).ConfigureAwait(false);
 			if (ProcessResponse(response) == false)
 			{
 				DisplayError(response.GetErrorMessages());

@@ -17,7 +17,7 @@ namespace SharedUserInterface.Shared
     /// </summary>
     public class SelectStoreCategory : BasePage
     {
-        public SelectStoreCategory() : base(isDialog: false)
+        public SelectStoreCategory() : base(false)
         {
             // Every instance hears every account change, so the handler acts only when the message
             // is for this listing; Listing is dereferenced without a null check, so a message

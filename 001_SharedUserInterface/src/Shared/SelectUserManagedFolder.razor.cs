@@ -14,7 +14,7 @@ namespace SharedUserInterface.Shared
     /// </summary>
     public class SelectUserManagedFolder : BasePage
     {
-        public SelectUserManagedFolder() : base(isDialog: false)
+        public SelectUserManagedFolder() : base(false)
         {
         }
 

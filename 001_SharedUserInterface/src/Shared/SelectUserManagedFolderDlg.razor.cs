@@ -14,7 +14,7 @@ namespace SharedUserInterface.Shared;
 /// </summary>
 public class SelectUserManagedFolderDlg : BasePage
 {
-    public SelectUserManagedFolderDlg() : base(isDialog: true)
+    public SelectUserManagedFolderDlg() : base(false)
     {
     }
 

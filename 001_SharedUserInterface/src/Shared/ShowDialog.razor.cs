@@ -26,7 +26,7 @@ namespace SharedUserInterface.Shared
         public Dictionary<string, object>? ComponentParameters { get; set; }
 
 
-        public ShowDialog() : base(isDialog: true)
+        public ShowDialog() : base(false)
         {
         }
 

@@ -142,7 +142,7 @@ public partial class TopAppbar : BasePage
 
     private async Task ShowTestMudSelectDialog() => await ShowComponentAsDialog(typeof(TestMudSelect), "Test Mud Select").ConfigureAwait(false);
 
-    private async Task ShowPreferencesDialog() => await ShowComponentAsDialog(typeof(Preferences), "Preferences").ConfigureAwait(false);
+    private async Task ShowPreferencesDialog() => await ShowComponentAsDialog(typeof(Pages.Preferences), "Preferences").ConfigureAwait(false);
 
     private async Task ShoweBaySitesDialog() => await ShowComponentAsDialog(typeof(EBaySites), "eBay Sites").ConfigureAwait(false);
 

@@ -11,7 +11,7 @@ namespace SharedUserInterface.Shared
     {
         private List<NameAndValue>? AvailableReturnsWithinDetails;
 
-        public ViewReturnPolicy() : base(autoNavigateToHomePageIfNotLoggedIn: false)
+        public ViewReturnPolicy() : base(false)
         {
 
         }

@@ -13,7 +13,7 @@ namespace SharedUserInterface.Shared
         [Parameter][Required]
         public eBayCategory? SelectedCategory { get; set; } 
 
-        public ViewSelectedCategories() : base(autoNavigateToHomePageIfNotLoggedIn: false)
+        public ViewSelectedCategories() : base(false)
         {
 
         }

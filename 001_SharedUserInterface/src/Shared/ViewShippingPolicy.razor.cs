@@ -205,7 +205,7 @@ public class ViewShippingPolicy : BasePage
 
                     // International services are hidden whenever local pickup or freight shipping
                     // is set. Only when both flags are false is the international editor shown.
-                    if (!SelectedModel.Policy.LocalPickup && !SelectedModel.Policy.FreightShipping)
+                    if (SelectedModel.Policy.LocalPickup != true && SelectedModel.Policy.FreightShipping != true)
                     {
                         grid.OpenComponent<MudItem>(37);
                         grid.AddComponentParameter(38, "xs", 12);

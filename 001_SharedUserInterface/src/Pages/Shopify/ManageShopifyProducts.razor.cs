@@ -276,7 +276,7 @@ public class ManageShopifyProducts : BasePage
         //Create a shopify product with Id == 0
         Dictionary<string, object?> param = new()
         {
-            { nameof(DordaNix.Library.Types.Parameters.SelectedProductIds), 0 }
+            { nameof(ShopifyEditor.SelectedProductIds), "0" }
         };
 
         await ShowComponentAsDialog(typeof(ShopifyEditor), "Shopify Editor", param).ConfigureAwait(false);
@@ -291,10 +291,10 @@ public class ManageShopifyProducts : BasePage
             return;
         }
         // Several selected products are handed to the editor as one comma-separated string of ids.
-        string csvIds = UtilsType.CollectionToCSV(selectedIds)!;
+        string csvIds = UtilsType.CollectionToCSV(selectedIds, false, true)!;
         Dictionary<string, object?> param = new()
         {
-            { nameof(DordaNix.Library.Types.Parameters.SelectedProductIds), csvIds }
+            { nameof(ShopifyEditor.SelectedProductIds), csvIds }
         };
 
         await ShowComponentAsDialog(typeof(ShopifyEditor), "Shopify Editor", param).ConfigureAwait(false);

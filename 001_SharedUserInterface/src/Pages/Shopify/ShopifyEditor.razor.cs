@@ -374,7 +374,7 @@ public class ShopifyEditor : BasePage
             // relies on the variant count being unchanged.
             AddItem(items, 0, TextField<decimal?>("Price", spv!.Price, value => spv!.Price = value), "md", 6);
             AddItem(items, 1, TextField<decimal?>("Compare at price", spv!.CompareAtPrice, value => spv!.CompareAtPrice = value), "md", 6);
-            AddItem(items, 2, Switch<bool?>("Charge tax on this product", spv!.Taxable, value => spv!.Taxable = value), "md", 6);
+            AddItem(items, 2, Switch<bool>("Charge tax on this product", spv!.Taxable, value => spv!.Taxable = value), "md", 6);
         });
     }
 
@@ -393,7 +393,7 @@ public class ShopifyEditor : BasePage
     {
         AddGrid(builder, items =>
         {
-            AddItem(items, 0, Switch<bool?>("This is a physical product?", spv!.RequiresShipping, value => spv!.RequiresShipping = value), "sm", 3);
+            AddItem(items, 0, Switch<bool>("This is a physical product?", spv!.RequiresShipping, value => spv!.RequiresShipping = value), "sm", 3);
             AddItem(items, 1, TextField<decimal?>("Weight", spv!.Weight, value => spv!.Weight = value), "sm", 2);
             AddItem(items, 2, BuildWeightUnitSelect, "sm", 2);
         });

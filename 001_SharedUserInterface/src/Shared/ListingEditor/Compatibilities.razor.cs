@@ -71,7 +71,7 @@ public partial class Compatibilities : BasePage
     private bool IsKTypeSupported => Listing.EditorSupport.PrimaryCategoryDetails?.SupportsKTypes ?? false;
 
     #endregion Private Properties
-    public Compatibilities() : base(throwExIfUserProfileNotAvail: false)
+    public Compatibilities() : base(false)
     {
         // Register the message handler that receives PrimaryCategoryDetailsChanged messages. The handler is a simple lambda function
         WeakReferenceMessenger.Default.Register<PrimaryCategoryDetailsChangedMessage>(this, async (r, m) =>

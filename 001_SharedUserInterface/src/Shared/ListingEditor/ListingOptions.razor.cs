@@ -2,6 +2,7 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
+using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;

@@ -36,7 +36,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         /// Messages for other listings are ignored; a match only re-renders, so the account/site
         /// prompts and the grid switch without reloading locations or package types.
         /// </summary>
-        public ShippingPolicy() : base(allowGuest: false)
+        public ShippingPolicy() : base(false)
         {
             // All services/rows should follow the parent which in this case is the site.
             WeakReferenceMessenger.Default.Register<SiteChangedMessage>(this, async (r, m) =>

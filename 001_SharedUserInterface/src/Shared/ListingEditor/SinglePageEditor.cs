@@ -217,7 +217,7 @@ public class SinglePageEditor : BasePage
             {
                 _narrative1 = $"Listing Id: {Listing.ListingId}, Status: Not yet sent to eBay";
             }
-            else if (Listing.ListingStatus == ListingStatusEnum.Active.ToString())
+            else if (Listing.ListingStatus == ListingStatusCodeType.Active.ToString())
             {
                 _narrative1 = $"Listing Id: {Listing.ListingId}, Status: Active on eBay, Saving will send changes to eBay";
             }
@@ -379,12 +379,12 @@ public class SinglePageEditor : BasePage
         #endregion Variations
 
         #region ItemSpecifics
-        request.ItemSpecifics = new List<NameAndValue>();
+        request.ItemSpecifics = new List<ListingItemSpecific>();
         if (Listing.ItemSpecifics != null)
         {
             foreach (var cc in Listing.ItemSpecifics)
             {
-                var a = new NameAndValue()
+                var a = new ListingItemSpecific()
                 {
                     Name = cc.Name,
                     Value = cc.Value

@@ -44,5 +44,7 @@ namespace DordaNix.Library.Api.Responses
         public decimal? Total { get; set; }
         public string TransactionId { get; set; }
         public decimal TransactionPrice { get; set; }
+        public string ItemId { get; set; }
+        public string Sku { get; set; }
     }
 }

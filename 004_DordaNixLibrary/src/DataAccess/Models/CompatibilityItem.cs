@@ -2,7 +2,7 @@ namespace DordaNix.Library.DataAccess.Models
 {
     public class CompatibilityItem
     {
-        public string CompatibilityId { get; set; }
+        public long CompatibilityId { get; set; }
         public string KType { get; set; }
         public string Notes { get; set; }
         public string PropertyValue1 { get; set; }

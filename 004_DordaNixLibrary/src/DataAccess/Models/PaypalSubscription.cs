@@ -8,5 +8,7 @@ namespace DordaNix.Library.DataAccess.Models
         public bool IsDesktop { get; set; }
         public string Item_Number { get; set; }
         public string Status { get; set; }
+        public string Subscr_Id { get; set; }
+        public string Period3 { get; set; }
     }
 }

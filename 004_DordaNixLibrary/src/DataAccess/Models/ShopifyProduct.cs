@@ -16,5 +16,6 @@ namespace DordaNix.Library.DataAccess.Models
         public string vendor { get; set; }
         public bool IsLocallyEdited { get; set; }
         public string SubmissionError { get; set; }
+        public int NumVariants { get; set; }
     }
 }

@@ -16,5 +16,10 @@ namespace DordaNix.Library.DataAccess.Models
         public string Sku { get; set; }
         public bool Taxable { get; set; }
         public string Title { get; set; }
+        public decimal? CompareAtPrice { get; set; }
+        public bool TrackQuantity { get; set; }
+        public bool ContinueSellingWhenOutofStock { get; set; }
+        public decimal? Weight { get; set; }
+        public string WeightUnit { get; set; }
     }
 }

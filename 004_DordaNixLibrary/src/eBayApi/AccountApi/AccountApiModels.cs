@@ -114,6 +114,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
         [JsonProperty("shippingCarrierCode")] public string ShippingCarrierCode { get; set; }
         [JsonProperty("shippingCost")] public Amount ShippingCost { get; set; }
         [JsonProperty("shippingServiceCode")] public string ShippingServiceCode { get; set; }
+        [JsonProperty("shipToLocations")] public RegionSet ShipToLocations { get; set; }
         [JsonProperty("sortOrder")] public int? SortOrder { get; set; }
     }
 
