@@ -33,7 +33,7 @@ namespace DordaNix.Library
 
         #region Queue messages and errors
 
-        public static UserError CreateUserError(QueueMessage? queueMessage, string errorMessage)
+        public static UserError CreateUserError(this QueueMessage? queueMessage, string errorMessage)
         {
             return CreateUserError(queueMessage, new List<string> { errorMessage });
         }

@@ -522,7 +522,7 @@ namespace DordaNix.Library.BackgroundTasks
 			{
 				if (apiResponse.Response == null)
 				{
-					userError = UtilsType.CreateUserError(queueMessage, new() { apiResponse.ErrorMessage ?? "Null response from eBay" });
+					userError = UtilsType.CreateUserError(queueMessage, new List<string>() { apiResponse.ErrorMessage ?? "Null response from eBay" });
 					return false;
 				}
 				else if (!eBayAPIManagerType.IsSuccessful(apiResponse.Response))

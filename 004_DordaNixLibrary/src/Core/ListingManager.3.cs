@@ -593,7 +593,7 @@ namespace DordaNix.Library.Core
         {
             string? errorMessage = null;
 
-            var listing = await db.GetListingByIdAsync(customerId, listingID, isTemplate).ConfigureAwait(false);
+            var listing = await db.GetListingByIdAsync(customerId, listingID, isTemplate, null, null, null).ConfigureAwait(false);
 
             if (listing is null)
             {

@@ -283,7 +283,7 @@ namespace DordaNix.Library.Core
                 Dictionary<string, long> mapOfListingIdByeBayItemId = new Dictionary<string, long>();
                 foreach (var eBayItemId in itemIds)
                 {
-                    var listing = await db.GetListingByIdAsync(customerId, 0, false, eBayItemId, cached: true).ConfigureAwait(false);
+                    var listing = await db.GetListingByIdAsync(customerId, 0, false, eBayItemId, null, null).ConfigureAwait(false);
                     if (listing != null)
                     {
                         mapOfListingIdByeBayItemId.Add(eBayItemId, listing.ListingId);
@@ -413,7 +413,7 @@ namespace DordaNix.Library.Core
             string errorMessages = String.Empty;
             foreach (var listingId in listingIds)
             {
-                var listing = await db.GetListingByIdAsync(customerId, listingId, cached: true).ConfigureAwait(false);
+                var listing = await db.GetListingByIdAsync(customerId, listingId, false, null, null, null).ConfigureAwait(false);
                 if (listing == null)
                 {
                     errorMessages += "<br/>" + localizer["Listing Id: {0} is invalid", listingId];

@@ -51,7 +51,7 @@ public class AutoRunUpdateListingQuantity : BaseFunction, IWLTimerTriggeredAzure
                     await refreshListingHandler.RunAsync(queueMessage).ConfigureAwait(false);
 
                     // refresh in local db 
-                    var customerListing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId.Value, false).ConfigureAwait(false);
+                    var customerListing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId.Value, false, null, null, null).ConfigureAwait(false);
                     if (customerListing == null)
                     {
                         listingItem.ProcessingResult =  $"No such listing exists in db";

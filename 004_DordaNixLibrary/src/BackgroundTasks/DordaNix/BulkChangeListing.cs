@@ -773,7 +773,7 @@ public class BulkChangeListing: BaseFunction
             if (newNumber > 0)
             {
                 // Make sure set Id is valid
-                var pList = await db.GetAllPromotionsAsync(customerId, true).ConfigureAwait(false);
+                var pList = await db.GetAllPromotionsAsync(customerId, true, false).ConfigureAwait(false);
                 foreach (var promotion in pList)
                 {
                     if (promotion.PromotionalSaleId == newNumber)
@@ -1157,7 +1157,7 @@ public class BulkChangeListing: BaseFunction
     /// </summary>
     private static int GetNewQuantity(int currentQty, QuantityChangeModeEnum qtyChangeMode, int changedQty)
     {
-        if (qtyChangeMode == QuantityChangeModeEnum.PlusMinusBySpecifiedAmount)
+        if (qtyChangeMode == QuantityChangeModeEnum.PlusMinusSpecifiedValue)
         {
             currentQty += changedQty;
         }

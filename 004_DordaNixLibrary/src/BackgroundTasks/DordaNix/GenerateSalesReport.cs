@@ -162,8 +162,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
                 consignorPolicy = _consignorPolicy;
 
             // If item is not found in eBay Account database, skip this and move on.
-            listing = await db.GetListingByIdAsync(customerId, eBayAccountId: 0, includeMultiSkuVariations: false, eBayItemId: itemId, includeDescription: null, wlId: null,
-                includePriceOverride: true).ConfigureAwait(false);
+            listing = await db.GetListingByIdAsync(customerId, 0, false, itemId, null, null).ConfigureAwait(false);
             // Every field computed below depends on the listing, so a transaction with no listing
             // in the database yields no line item.
             if (listing == null)
@@ -562,8 +561,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
             Listing? listing;
             while (true)
             {
-                listing = await db.GetListingByIdAsync(customerId, eBayAccountId: 0, includeMultiSkuVariations: false, eBayItemId: itemId,
-                    includeDescription: null, wlId: null, includePriceOverride: true)
+                listing = await db.GetListingByIdAsync(customerId, 0, false, itemId, null, null)
                     .ConfigureAwait(false);
                 // The chain is followed through RelistedItemId until a listing is missing or has
                 // none. Each link counts as one relist.

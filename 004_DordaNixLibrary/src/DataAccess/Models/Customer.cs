@@ -68,6 +68,11 @@ namespace DordaNix.Library.DataAccess.Models
         public bool HasSubscribedForNoLogo { get; set; }
         public bool HasSubscribedForDataExport { get; set; }
         public bool IsInsertionOfWLLogoAllowed { get; set; }
+        public bool IsInsertionOfWLLogoPermitted { get; set; }
+        public bool ParticipatesInEmailMktg { get; set; }
+        public bool IsUseTrialWithoutPayPalGranted { get; set; }
+        public bool StopFlagging { get; set; }
+        public int MinElapseTimeBetweenFlaggingInSecs { get; set; }
         public List<string> AvailableFeaures { get; set; } = new List<string>();
         public long NumActiveListings { get; set; }
         public int NumSites { get; set; }

@@ -30,6 +30,11 @@ namespace DordaNix.Library.DataAccess.Models
         public bool IsCustomerInTrialPeriod { get; set; }
         public bool IsScheduled { get; set; }
         public bool Hide { get; set; }
+        /// <summary>
+        /// A desktop message is run only by the computer that created it.
+        /// </summary>
+        public bool ProcessOnlyOnCreationComputer { get; set; }
+        public string CreationComputerName { get; set; } = Environment.MachineName;
 
         public bool IsLocked { get; set; }
         public string? LockedBy { get; set; }

@@ -12,6 +12,7 @@ namespace DordaNix.Library.DataAccess.Models
         public decimal CMP_ShippingServiceCost { get; set; }
         public decimal CMP_TotaleBayFees { get; set; }
         public decimal ConsignorCommission { get; set; }
+        public string Currency { get; set; }
         public decimal ItemCost { get; set; }
         public decimal NetReceipt { get; set; }
         public decimal OrderSubTotal { get; set; }

@@ -50,8 +50,17 @@ namespace DordaNix.Library.DataAccess.Models
         public string Street { get; set; }
         public string Street1 { get; set; }
         public string Street2 { get; set; }
-        public decimal TotalInExcludingTaxes { get; set; }
-        public decimal TotalOut { get; set; }
+        /// <summary>
+        /// Receipts: the sale, the buyer-paid shipping, the sales tax and any adjustment.
+        /// </summary>
+        public decimal TotalIn => OrderSubTotal + CMP_ShippingServiceCost + CMP_SalesTaxAmount + CMP_AdjustmentAmount;
+        public decimal TotalInExcludingTaxes => TotalIn - CMP_SalesTaxAmount;
+        /// <summary>
+        /// Expenses: eBay fees (the final value fee is part of them), PayPal fees, handling and
+        /// shipping spent by the seller, and the item cost.
+        /// </summary>
+        public decimal TotalOut => CMP_TotaleBayFees + CMP_PayPalFees + CMP_HandlingCostToSeller + CMP_ShippingCostToSeller + ItemCost;
+        public decimal NetReceipt => TotalIn - TotalOut;
         public string TransactionId { get; set; }
     }
 }

@@ -5,6 +5,7 @@ namespace DordaNix.Library.DataAccess.Models
     public class ShopifyProduct : BaseModel
     {
         public string BodyHtml { get; set; }
+        public bool IsArchived { get; set; }
         public List<ShopifyProductImage> Images { get; set; } = new List<ShopifyProductImage>();
         public List<ShopifyMetafield> metafields { get; set; } = new List<ShopifyMetafield>();
         public List<ShopifyProductOption> Options { get; set; } = new List<ShopifyProductOption>();
