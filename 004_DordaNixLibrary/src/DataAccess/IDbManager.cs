@@ -1675,6 +1675,23 @@ public interface IDbManager
     /// </summary>
     Task<List<ActivityLog>?> GetAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType, string? sortColumn, bool? sortAscending, PaginationOption paginationOption);
     /// <summary>
+    /// One page of the customer's activity logs, newest first; afterwards TotalItems holds the count of
+    /// all of them and ContinuationOrLastWatermark where the next page starts (null after the last).
+    /// </summary>
+    Task<List<ActivityLog>> GetAllActivityLogs(string customerId, PaginationOption paginationOption, CustomerDataQueryBuilder? queryBuilder);
+    /// <summary>
+    /// All of the customer's activity logs, newest first.
+    /// </summary>
+    Task<List<ActivityLog>> GetAllActivityLogs(string customerId, CustomerDataQueryBuilder? queryBuilder);
+    /// <summary>
+    /// Count of all items matched by the last paged GetAllActivityLogs.
+    /// </summary>
+    long TotalItems { get; }
+    /// <summary>
+    /// Where the page after the last paged GetAllActivityLogs starts; null when there is none.
+    /// </summary>
+    string? ContinuationOrLastWatermark { get; }
+    /// <summary>
     /// Deletes a single activity log record.
     /// </summary>
     Task<bool> DeleteActivityLog(ActivityLog activityLogToDelete);

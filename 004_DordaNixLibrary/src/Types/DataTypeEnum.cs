@@ -18,5 +18,6 @@ public enum DataTypeEnum
 	Amount,
 	Quantity,
 	Percentage,
-	TimeSpan
+	TimeSpan,
+	List
 }

@@ -14,7 +14,6 @@ using System.Linq.Expressions;
 
 using MongoDB.Driver;
 using static MongoDB.Driver.WriteConcern;
-using DordaNix.Library.DataAccess.Models.Inventory;
 using DordaNix.Library.DataAccess.Models;
 using Microsoft.Extensions.Configuration;
 using DordaNix.Library.DataAccess.Models.Shared;

@@ -352,11 +352,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 nbrRead += listings.Count;
                 foreach (var listing in listings)
                 {
-                    if (listing.ListingStatus == Types.ListingStatusCodeType.Ended.ToString())
+                    if (listing.ListingStatus == ListingStatusCodeType.Ended.ToString())
                     {
                         continue;
                     }
-                    if (listing.ListingStatus == Types.ListingStatusCodeType.Completed.ToString())
+                    if (listing.ListingStatus == ListingStatusCodeType.Completed.ToString())
                     {
                         continue;
                     }

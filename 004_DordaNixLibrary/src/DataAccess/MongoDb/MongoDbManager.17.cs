@@ -23,9 +23,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 filterFields.Add("IsLocked", false);
             }
-            FilterDefinition<QueueMessage> queuedMessagesFilter = CreateFilterDefinition(filterFields);
+            FilterDefinition<QueueMessage> queuedMessagesFilter = CreateFilterDefinition<QueueMessage>(filterFields);
             queuedMessagesFilter = queuedMessagesFilter & Builders<QueueMessage>.Filter.Ne("ActivityLogId", (string)null);
-            var sortDefinition = CreateSortDefinition(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
+            var sortDefinition = CreateSortDefinition<QueueMessage>(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
 
             List<QueueMessage> queueMessages = await SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, queuedMessagesFilter, sortDefinition, new PaginationOption
             {
@@ -81,8 +81,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 filterFields.Add("IsLocked", false);
             }
-            FilterDefinition<QueueMessage> queuedMessagesFilter = CreateFilterDefinition(filterFields);
-            var sortDefinition = CreateSortDefinition(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
+            FilterDefinition<QueueMessage> queuedMessagesFilter = CreateFilterDefinition<QueueMessage>(filterFields);
+            var sortDefinition = CreateSortDefinition<QueueMessage>(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
 
             List<QueueMessage> queueMessages = await SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, queuedMessagesFilter, sortDefinition, new PaginationOption
             {
@@ -115,11 +115,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public async Task ResetLock(string customerId)
         {
-            FilterDefinition<QueueMessage> filter = CreateFilterDefinition(new Dictionary<string, object> {
+            FilterDefinition<QueueMessage> filter = CreateFilterDefinition<QueueMessage>(new Dictionary<string, object> {
                 { "CustomerId", customerId },
                 { "IsLocked", true }
                 });
-            var sortDefinition = CreateSortDefinition(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
+            var sortDefinition = CreateSortDefinition<QueueMessage>(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
             List<QueueMessage> queueMessages = await SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, filter, sortDefinition, new PaginationOption
             {
                 MaxItemsToFetch = -1
@@ -141,7 +141,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public async Task ResetLockIfExpired(string customerId)
         {
-            FilterDefinition<QueueMessage> filter = CreateFilterDefinition(new Dictionary<string, object> {
+            FilterDefinition<QueueMessage> filter = CreateFilterDefinition<QueueMessage>(new Dictionary<string, object> {
                 { "CustomerId", customerId },
                 { "IsLocked", true }
                 });
@@ -149,7 +149,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             filter &= Builders<QueueMessage>.Filter.In("Status", new List<String> { $"{ProcessingStatusEnum.Queued}", $"{ProcessingStatusEnum.InProgress}" });
             filter &= Builders<QueueMessage>.Filter.Lt("LockedUntil", DateTime.UtcNow);
 
-            var sortDefinition = CreateSortDefinition(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
+            var sortDefinition = CreateSortDefinition<QueueMessage>(new List<SortField>(1) { new SortField { FieldName = "id", IsAscending = true } });
             List<QueueMessage> queueMessages = await SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, filter, sortDefinition, new PaginationOption
             {
                 MaxItemsToFetch = -1
@@ -184,7 +184,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public async Task<(bool, HashSet<string>)> IsInInitialSetup(string customerId)
         {
-            FilterDefinition<QueueMessage> filter = CreateFilterDefinition(new Dictionary<string, object> {
+            FilterDefinition<QueueMessage> filter = CreateFilterDefinition<QueueMessage>(new Dictionary<string, object> {
                 { "CustomerId", customerId },
                 });
             filter &= Builders<QueueMessage>.Filter.In("Status", new List<String> { $"{ProcessingStatusEnum.Queued}", $"{ProcessingStatusEnum.InProgress}" });
@@ -225,7 +225,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public Task<long> GetCountOfAllInCompleteMessagesForActivityLogId(string customerId, string activityLogId)
         {
-            FilterDefinition<QueueMessage> filter = CreateFilterDefinition(new Dictionary<string, object> {
+            FilterDefinition<QueueMessage> filter = CreateFilterDefinition<QueueMessage>(new Dictionary<string, object> {
                 { "CustomerId", customerId },
                 { "ActivityLogId", activityLogId }
                 });
@@ -252,7 +252,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "ActivityLogId", activityLogId },
                 };
 
-            var sortDefinition = CreateSortDefinition(new List<SortField>(1) { new SortField { FieldName = "ProcessingEndTime", IsAscending = false } });
+            var sortDefinition = CreateSortDefinition<QueueMessage>(new List<SortField>(1) { new SortField { FieldName = "ProcessingEndTime", IsAscending = false } });
             var paginationOption = new PaginationOption
             {
                 MaxItemsToFetch = 1,
@@ -321,7 +321,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public async Task<bool> DeleteMessages(string customerId, List<string> messageIds)
         {
-            FilterDefinition<QueueMessage> filter = CreateFilterDefinition(new Dictionary<string, object> {
+            FilterDefinition<QueueMessage> filter = CreateFilterDefinition<QueueMessage>(new Dictionary<string, object> {
                 { "CustomerId", customerId }
                 });
             filter = filter & Builders<QueueMessage>.Filter.In("id", messageIds);

@@ -184,7 +184,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public async Task<bool> DeleteMessage(QueueMessage model)
         {
             await SetStandardFields(model).ConfigureAwait(false);
-            return await DeleteAsync(MongoCollectionNames.QueueMessage, model.id).ConfigureAwait(false);
+            return await DeleteAsync<QueueMessage>(MongoCollectionNames.QueueMessage, model.id).ConfigureAwait(false);
         }
 
         public async Task<bool> SaveAndSendMessage(QueueMessage model)
@@ -318,7 +318,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 var existingRecords = await GetSalesReportForCustomer(customerId, orderLineItemId, eBayUserId, consignorId, onlyPaidConsignors).ConfigureAwait(false);
                 foreach (var existingRecord in existingRecords)
                 {
-                    tasks.Add(DeleteAsync(MongoCollectionNames.SalesReport, existingRecord.id));
+                    tasks.Add(DeleteAsync<SalesReportLineItem>(MongoCollectionNames.SalesReport, existingRecord.id));
                 }
             }
 
@@ -559,14 +559,14 @@ namespace DordaNix.Library.DataAccess.MongoDb
             var record = await GetSettingByNameAsync(customerId, settingName).ConfigureAwait(false);
             if (record != null)
             {
-                record.SettingValue = CollectionToCSV(folderIds);
+                record.SettingValue = UtilsType.CollectionToCSV(folderIds, false, true);
             }
             else
             {
                 record = new Setting
                 {
                     SettingName = settingName,
-                    SettingValue = CollectionToCSV(folderIds)
+                    SettingValue = UtilsType.CollectionToCSV(folderIds, false, true)
                 };
             }
 
@@ -608,7 +608,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public async Task<bool> DeleteSettingAsync(string customerId, Setting model)
         {
             await SetStandardFields(customerId, model).ConfigureAwait(false);
-            return await DeleteAsync(MongoCollectionNames.Setting, model.id).ConfigureAwait(false);
+            return await DeleteAsync<Setting>(MongoCollectionNames.Setting, model.id).ConfigureAwait(false);
         }
 
 

@@ -30,8 +30,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // Cancelled and cancel-pending orders are left out even when paid, so they are not
             // reported as waiting to ship.
             filter = filter &
-                Builders<Transaction>.Filter.Ne(t => t.OrderStatus, OrderStatusCodeType.Cancelled) &
-                Builders<Transaction>.Filter.Ne(t => t.OrderStatus, OrderStatusCodeType.CancelPending);
+                Builders<Transaction>.Filter.Ne(t => t.OrderStatus, OrderStatusCodeType.Cancelled.ToString()) &
+                Builders<Transaction>.Filter.Ne(t => t.OrderStatus, OrderStatusCodeType.CancelPending.ToString());
             // One order can have several line-item transactions, so the HashSet keeps each OrderId
             // once. The order of the returned list is not defined.
             var transactions = await SearchAsync<Transaction>(MongoCollectionNames.Transaction, filter).ConfigureAwait(false);
@@ -110,7 +110,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 filter = filter & BuildWhereClauseForTransactionsSearch(request.SearchParams, request.IncludeArchived);
                 if (request.SearchParams.SearchWithinFolder)
                 {
-                    if (request.IsSystemFolder)
+                    if (request.IsSystemFolder == true)
                         filter = filter & await GetTransactionsWhereClauseForSystemFolderAsync(customerId, request.FolderId.Value).ConfigureAwait(false);
                     else
                         filter = filter & await GetTransactionsWhereClauseForUserManagedFolderAsync(customerId, request).ConfigureAwait(false);
@@ -125,7 +125,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
             // Without search conditions, the folder filter is always applied. Here "All" has no
             // special meaning, so it is matched literally as a seller or site id.
-            if (request.IsSystemFolder)
+            if (request.IsSystemFolder == true)
                 filter = filter & await GetTransactionsWhereClauseForSystemFolderAsync(customerId, request.FolderId.Value).ConfigureAwait(false);
             else
                 filter = filter & await GetTransactionsWhereClauseForUserManagedFolderAsync(customerId, request).ConfigureAwait(false);

@@ -167,13 +167,13 @@ public partial class MongoDbManager : IDbManager
                 // This persists the caller's choice for this folder and view before querying, so a
                 // later request without SortColumn reads it back. A descending sort is stored with
                 // a ":desc" suffix, matching the parsing in the branch below.
-                await this.SaveSortColumnForTransactionViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, viewName, sortAscending ? sortColumn : sortColumn + ":desc").ConfigureAwait(false);
+                await this.SaveSortColumnForTransactionViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder == true, viewName, sortAscending ? sortColumn : sortColumn + ":desc").ConfigureAwait(false);
             }
             else
             {
                 // This branch is reached when no sort column is supplied. The saved value is
                 // written back onto the request so the caller sees the sort actually applied.
-                sortColumn = await this.GetSortColumnForTransactionViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, viewName).ConfigureAwait(false);
+                sortColumn = await this.GetSortColumnForTransactionViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder == true, viewName).ConfigureAwait(false);
                 sortColumn = sortColumn.Trim();
                 sortAscending = true;
 
@@ -206,11 +206,11 @@ public partial class MongoDbManager : IDbManager
             IsAscending = sortAscending
         };
         List<SortField> sortFields = new List<SortField>(1) { sortField };
-        SortDefinition<Transaction> sortDefinition = this.CreateSortDefinition<Transaction>(sortFields);
+        SortDefinition<Transaction> sortDefinition = CreateSortDefinition<Transaction>(sortFields);
 
         // Every query is restricted to the caller's CustomerId. Any additional conditions are
         // ANDed on, so they can only narrow the results, never widen them.
-        FilterDefinition<Transaction> filter = this.CreateFilterDefinition<Transaction>(new Dictionary<string, object>() { { "CustomerId", customerId } });
+        FilterDefinition<Transaction> filter = CreateFilterDefinition<Transaction>(new Dictionary<string, object>() { { "CustomerId", customerId } });
 
         FilterDefinition<Transaction> additionalFilter = await this.BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
         filter = filter & additionalFilter;

@@ -207,7 +207,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 filter = GetFilterForDashboardActivities(from, to, customerId, onlyCompleted, activityType);
 
-                long count = await GetCollection<ActivityLog>(MongoCollectionNames.ActivityLogs).CountDocumentsAsync(filter).ConfigureAwait(false);
+                long count = await GetCollection<ActivityLog>(MongoCollectionNames.ActivityLog).CountDocumentsAsync(filter).ConfigureAwait(false);
                 // The activity text is always empty. Only the count carries data.
                 string activities = string.Empty;
                 // The count goes through its string form to become an int. A count above
@@ -224,6 +224,22 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
 
             return new(0, string.Empty);
+        }
+
+        /// <summary>
+        /// The customer's activity logs, narrowed by completion, activity type and start time when given.
+        /// </summary>
+        private FilterDefinition<ActivityLog> GetFilterForDashboardActivities(DateTime? from, DateTime? to, string customerId, bool? onlyCompleted, string activityType)
+        {
+            var fields = new Dictionary<string, object> { { nameof(ActivityLog.CustomerId), customerId } };
+            if (onlyCompleted == true) fields.Add(nameof(ActivityLog.IsCompleted), true);
+            if (!string.IsNullOrWhiteSpace(activityType)) fields.Add(nameof(ActivityLog.ActivityType), activityType);
+            if (IsDesktop) fields.Add(nameof(ActivityLog.ComputerName), Environment.MachineName);
+
+            var filter = CreateFilterDefinition<ActivityLog>(fields);
+            if (from.HasValue) filter &= Builders<ActivityLog>.Filter.Gte(nameof(ActivityLog.ProcessingStartTime), from.Value);
+            if (to.HasValue) filter &= Builders<ActivityLog>.Filter.Lte(nameof(ActivityLog.ProcessingStartTime), to.Value);
+            return filter;
         }
     }
 }

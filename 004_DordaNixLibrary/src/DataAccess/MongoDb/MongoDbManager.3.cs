@@ -20,7 +20,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "SiteId", siteId },
                 { "PropertyValues", propertyValues }
             };
-            var results = await SearchAsync(
+            var results = await SearchAsync<eBayCompatibilitySearchValue>(
                 MongoCollectionNames.eBayCompatibilitySearchValue, dictionary)
                 .ConfigureAwait(false);
             // Only the first match is returned; if several records share the same PropertyValues
@@ -39,7 +39,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "SiteId", siteId },
                 { "CompatibleVehicleType", compatibleVehicleType }
             };
-            return SearchAsync(
+            return SearchAsync<eBayCompatibilitySearchValue>(
                 MongoCollectionNames.eBayCompatibilitySearchValue, dictionary);
         }
 
@@ -54,7 +54,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "SiteId", siteId },
                 { "CompatibleVehicleType", compatibleVehicleType }
             };
-            var items = await SearchAsync(
+            var items = await SearchAsync<eBayCompatibilitySearchValue>(
                 MongoCollectionNames.eBayCompatibilitySearchValue, dictionary)
                 .ConfigureAwait(false);
             // A set removes duplicates, since many records share the same first-level value.

@@ -50,7 +50,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "SiteId", siteId },
                 { "TemplateId", templateId }
             };
-            var results = await SearchAsync(
+            var results = await SearchAsync<eBayDescTemplate>(
                 MongoCollectionNames.eBayDescTemplate, dictionary)
                 .ConfigureAwait(false);
             // If several designs share the same site and TemplateId, only the first one found is
@@ -106,7 +106,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 { "SiteId", siteId },
                 { "GroupId", groupId }
             };
-            var results = await SearchAsync(
+            var results = await SearchAsync<eBayDescTemplateGroup>(
                 MongoCollectionNames.eBayDescTemplateGroup, dictionary)
                 .ConfigureAwait(false);
             if (results.Count > 0)

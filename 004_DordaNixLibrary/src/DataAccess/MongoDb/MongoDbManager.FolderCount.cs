@@ -182,7 +182,7 @@ public partial class MongoDbManager
         var folderCounts = await GetAllFolderCountsForCustomerAsync(customerId, null).ConfigureAwait(false);    
         foreach (var folderCount in folderCounts)
         {
-            tasks.Add(DeleteAsync(MongoCollectionNames.FolderCount, folderCount.id));
+            tasks.Add(DeleteAsync<FolderCount>(MongoCollectionNames.FolderCount, folderCount.id));
         }
         await Task.WhenAll(tasks).ConfigureAwait(false);
     }

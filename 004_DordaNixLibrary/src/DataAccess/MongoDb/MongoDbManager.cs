@@ -391,9 +391,36 @@ public partial class MongoDbManager : IDbManager
         return await SaveAsync(MongoCollectionNames.Customer, model).ConfigureAwait(false);
     }
 
-    public Task<bool> SaveStaffAccountAsync(Customer model)
+    public async Task<bool> SaveStaffAccountAsync(Customer model)
     {
-        return SaveAsync(MongoCollectionNames.Customer, model);
+        // A new staff account without an id gets a generated one, as in the Cosmos store.
+        if (string.IsNullOrWhiteSpace(model.CustomerId))
+        {
+            model.CustomerId = (await GenerateCustomerIdAsync().ConfigureAwait(false)).ToString();
+        }
+
+        return await SaveAsync(MongoCollectionNames.Customer, model).ConfigureAwait(false);
+    }
+
+    private async Task<int> GenerateCustomerIdAsync()
+    {
+        await semaphoreSlim.WaitAsync().ConfigureAwait(false);
+        try
+        {
+            Random rand = new();
+            while (true)
+            {
+                int tryCustomerId = rand.Next(100000, 99999999);
+                if (await GetDesktopCustomerById(tryCustomerId.ToString()).ConfigureAwait(false) == null)
+                {
+                    return tryCustomerId;
+                }
+            }
+        }
+        finally
+        {
+            semaphoreSlim.Release();
+        }
     }
 
     public async Task<Customer> GetCustomerByStripeCustomerIdAsync(string stripeCustomerId)

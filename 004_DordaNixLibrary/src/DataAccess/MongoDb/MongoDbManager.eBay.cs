@@ -74,7 +74,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 				new SortField{ FieldName = nameof(eBayCategory.CategoryName), IsAscending = true }
 			};
 
-			var sortDefinition = base.CreateSortDefinition<eBayCategory>(sortFields);
+			var sortDefinition = CreateSortDefinition<eBayCategory>(sortFields);
 
 			return SearchAsync<eBayCategory>(MongoCollectionNames.eBayCategory, filter, sortDefinition);
 
@@ -83,7 +83,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
 		public Task<List<eBayCategory>> GetAllChildreneBayCategoriesForSiteAsync(string siteId, string parentCategoryId)
 		{
-			var filter = base.CreateFilterDefinition<eBayCategory>(new Dictionary<string, object> { { nameof(eBayCategory.SiteId), siteId }, { nameof(eBayCategory.CategoryParentId), parentCategoryId } });
+			var filter = CreateFilterDefinition<eBayCategory>(new Dictionary<string, object> { { nameof(eBayCategory.SiteId), siteId }, { nameof(eBayCategory.CategoryParentId), parentCategoryId } });
 			// Root categories list themselves as their own parent; this filter keeps a root out of
 			// its own child list.
 			filter &= Builders<eBayCategory>.Filter.Ne(nameof(eBayCategory.CategoryId), parentCategoryId );
@@ -92,7 +92,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 				new SortField{ FieldName = nameof(eBayCategory.CategoryName), IsAscending = true }
 			};
 
-			var sortDefinition = base.CreateSortDefinition<eBayCategory>(sortFields);
+			var sortDefinition = CreateSortDefinition<eBayCategory>(sortFields);
 
 			return SearchAsync<eBayCategory>(MongoCollectionNames.eBayCategory, filter, sortDefinition);
 
@@ -472,7 +472,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
 		public async Task<List<string>> GetAllCompatibleVehicleTypesAsync(string siteId)
 		{
-			var filter = base.CreateFilterDefinition<eBayCategoryFeature>(new Dictionary<string, object> { { nameof(eBayCategoryFeature.SiteId), siteId }, { nameof(eBayCategoryFeature.ItemCompatibilityEnabled), "ByApplication" } });
+			var filter = CreateFilterDefinition<eBayCategoryFeature>(new Dictionary<string, object> { { nameof(eBayCategoryFeature.SiteId), siteId }, { nameof(eBayCategoryFeature.ItemCompatibilityEnabled), "ByApplication" } });
 
 
 			var items = await SearchAsync<eBayCategoryFeature>(MongoCollectionNames.eBayCategoryFeature, filter).ConfigureAwait(false);
@@ -498,7 +498,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
 		public async Task<List<string>> GetCategoryIdsForCompatibleVehicleTypeAsync(string siteId, string compatibleVehicleType)
 		{
-			var filter = base.CreateFilterDefinition<eBayCategoryFeature>(new Dictionary<string, object> { { nameof(eBayCategoryFeature.SiteId), siteId }, { nameof(eBayCategoryFeature.CompatibleVehicleType), compatibleVehicleType }, { nameof(eBayCategoryFeature.ItemCompatibilityEnabled), "ByApplication" } });
+			var filter = CreateFilterDefinition<eBayCategoryFeature>(new Dictionary<string, object> { { nameof(eBayCategoryFeature.SiteId), siteId }, { nameof(eBayCategoryFeature.CompatibleVehicleType), compatibleVehicleType }, { nameof(eBayCategoryFeature.ItemCompatibilityEnabled), "ByApplication" } });
 
 
 			var items = await SearchAsync<eBayCategoryFeature>(MongoCollectionNames.eBayCategoryFeature, filter).ConfigureAwait(false);

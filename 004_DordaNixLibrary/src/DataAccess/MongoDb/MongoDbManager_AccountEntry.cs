@@ -168,7 +168,7 @@ public partial class MongoDbManager : IDbManager
         // delete.
         SetStandardFields(customerId, model);
 
-        return DeleteAsync(Types.MongoCollectionNames.AccountEntry, model.id);
+        return DeleteAsync<AccountEntry>(Types.MongoCollectionNames.AccountEntry, model.id);
     }
 
     /// <summary>

@@ -99,6 +99,45 @@ public partial class MongoDbManager : IDbManager
         return activityLogs;
     }
 
+    public long TotalItems { get; private set; }
+    public string? ContinuationOrLastWatermark { get; private set; }
+
+    public Task<List<ActivityLog>> GetAllActivityLogs(string customerId, CustomerDataQueryBuilder? queryBuilder)
+    {
+        return SearchAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, GetFilterForAllActivityLogs(customerId), NewestActivityLogsFirst());
+    }
+
+    public async Task<List<ActivityLog>> GetAllActivityLogs(string customerId, PaginationOption paginationOption, CustomerDataQueryBuilder? queryBuilder)
+    {
+        // The watermark carries the number of the page to read next.
+        if (int.TryParse(paginationOption.ContinuationOrLastWatermark, out var pageNumber))
+        {
+            paginationOption.PageNumber = pageNumber;
+        }
+
+        var filterDefinition = GetFilterForAllActivityLogs(customerId);
+        TotalItems = await Count<ActivityLog>(Types.MongoCollectionNames.ActivityLog, filterDefinition).ConfigureAwait(false);
+        var activityLogs = await SearchAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, filterDefinition, NewestActivityLogsFirst(), paginationOption).ConfigureAwait(false);
+        var pageSize = paginationOption.MaxItemsToFetch;
+        ContinuationOrLastWatermark = pageSize > 0 && (long)Math.Max(paginationOption.PageNumber, 1) * pageSize < TotalItems
+            ? $"{Math.Max(paginationOption.PageNumber, 1) + 1}"
+            : null;
+        return activityLogs;
+    }
+
+    private MongoDB.Driver.FilterDefinition<ActivityLog> GetFilterForAllActivityLogs(string customerId)
+    {
+        var filter = new Dictionary<string, object> { { "CustomerId", customerId } };
+        // If desktop, filter by computer name.
+        if (IsDesktop) { filter.Add("ComputerName", Environment.MachineName); }
+        return CreateFilterDefinition<ActivityLog>(filter);
+    }
+
+    private static MongoDB.Driver.SortDefinition<ActivityLog> NewestActivityLogsFirst()
+    {
+        return CreateSortDefinition<ActivityLog>(new List<SortField> { new SortField { FieldName = "CreatedAt", IsAscending = false } });
+    }
+
     public async Task<List<string>> GetAllActivityLogIdsForCustomer(string customerId, string findFluent)
     {
         // All we need are ids.
@@ -403,7 +442,7 @@ public partial class MongoDbManager : IDbManager
     {
         SetStandardFields(model.CustomerId, model);
 
-        return DeleteAsync(Types.MongoCollectionNames.ActivityLog, model.id);
+        return DeleteAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, model.id);
     }
 
     private static void SetStandardFields(string customerId, ActivityLog model)

@@ -53,7 +53,7 @@ public partial class MongoDbManager : IDbManager
     {
         await SetStandardFields(customerId, model).ConfigureAwait(false);
 
-        return await DeleteAsync(Types.MongoCollectionNames.AutoListRule, model.id)
+        return await DeleteAsync<AutoListRule>(Types.MongoCollectionNames.AutoListRule, model.id)
             .ConfigureAwait(false);
     }
 

@@ -490,15 +490,15 @@ namespace DordaNix.Library.DataAccess.MongoDb
         #region Helper methods for Listings (ExtractListingIds, UpdateListingQuantityFieldsFromVariations, ...)
         public async Task<string> GetUnusedUUIDAsync(string customerId)
         {
-            // This tries at most 1000 fresh GUIDs, each with a "WL-" prefix. A result of 0 from
-            // GetByUUID means the value is not in use, so it is returned. If all tries fail,
+            // This tries at most 1000 fresh GUIDs, each with a "WL-" prefix. A count of 0 listings
+            // with that UUID means the value is not in use, so it is returned. If all tries fail,
             // InvalidOperationException is thrown.
             for (int i = 0; i < 1000; i++)
             {
                 Guid guid = Guid.NewGuid();
                 string uUID = "WL-" + guid;
 
-                var ruleId = DataAccess.instance.GetByUUID(customerId, uUID);
+                var ruleId = await Count<Listing>(MongoCollectionNames.Listing, new Dictionary<string, object> { { "CustomerId", customerId }, { nameof(Listing.UUID), uUID } }).ConfigureAwait(false);
                 if (ruleId == 0)
                 {
                     return uUID;

@@ -16,7 +16,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public Task<bool> DeleteShopifyProduct(string customerId, ShopifyProduct model)
         {
             SetStandardFields(customerId, model);
-            return DeleteAsync(MongoCollectionNames.ShopifyProduct, model.id);
+            return DeleteAsync<ShopifyProduct>(MongoCollectionNames.ShopifyProduct, model.id);
         }
 
         private static void SetStandardFields(string customerId, ShopifyProduct model)

@@ -42,7 +42,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public Task<bool> DeleteShopifyStore(string customerId, ShopifyStore model)
         {
             SetStandardFields(customerId, model);
-            return DeleteAsync(MongoCollectionNames.ShopifyStore, model.id);
+            return DeleteAsync<ShopifyStore>(MongoCollectionNames.ShopifyStore, model.id);
         }
 
         private static void SetStandardFields(string customerId, ShopifyStore model)

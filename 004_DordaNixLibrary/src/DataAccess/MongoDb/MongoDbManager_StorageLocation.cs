@@ -111,7 +111,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public async Task<bool> DeleteStorageLocationAsync(string customerId, StorageLocation model)
         {
             await SetStandardFields(customerId, model).ConfigureAwait(false);
-            return await DeleteAsync(MongoCollectionNames.StorageLocation, model.id).ConfigureAwait(false);
+            return await DeleteAsync<StorageLocation>(MongoCollectionNames.StorageLocation, model.id).ConfigureAwait(false);
         }
 
         private async Task SetStandardFields(string customerId, StorageLocation model)

@@ -151,7 +151,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public Task<bool> DeleteStoreCategory(string customerId, StoreCategory model)
         {
             SetStandardFields(customerId, model);
-            return DeleteAsync(MongoCollectionNames.StoreCategory, model.id);
+            return DeleteAsync<StoreCategory>(MongoCollectionNames.StoreCategory, model.id);
         }
 
         private static void SetStandardFields(string customerId, StoreCategory model)

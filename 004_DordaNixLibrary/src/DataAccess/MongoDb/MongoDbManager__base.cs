@@ -238,7 +238,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public Task CreateIndexes<T>(MongoCollectionNames collectionName,
                                      IReadOnlyCollection<string> indexFieldnames,
-                                     bool isUniqueIndex,
+                                     bool isUniqueIndex = true,
                                      FilterDefinition<T> partialFilterExpression = null)
             where T : BaseModel
         {
@@ -250,6 +250,20 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
 
             return CreateIndexes(collectionName, indexFields, isUniqueIndex, partialFilterExpression);
+        }
+
+        public async Task CreateIndexes<T>(MongoCollectionNames collectionName,
+                                           List<IndexKey> indexFields,
+                                           bool isUniqueIndex,
+                                           FilterDefinition<T> partialFilterExpression)
+            where T : BaseModel
+        {
+            var keys = Builders<T>.IndexKeys.Combine(indexFields.Select(indexField => indexField.IsAscending
+                ? Builders<T>.IndexKeys.Ascending(indexField.Fieldname)
+                : Builders<T>.IndexKeys.Descending(indexField.Fieldname)));
+            var options = new CreateIndexOptions<T> { Unique = isUniqueIndex, PartialFilterExpression = partialFilterExpression };
+
+            await GetCollection<T>(collectionName).Indexes.CreateOneAsync(new CreateIndexModel<T>(keys, options)).ConfigureAwait(false);
         }
 
         /// <summary>

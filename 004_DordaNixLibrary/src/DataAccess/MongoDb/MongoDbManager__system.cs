@@ -85,7 +85,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                         IsAscending = sortAscending
                     }
                 });
-            return SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, filter, sort: sort, paginationOption: paginationOption);
+            return SearchAsync<QueueMessage>(MongoCollectionNames.QueueMessage, filter, sortDefinition: sort, paginationOption: paginationOption);
         }
 
         /// <summary>
