@@ -5,7 +5,7 @@ namespace DordaNix.Library.Api.Requests
 {
     public class ViewRequest
     {
-        public List<ViewColumn> Columns { get; set; }
+        public List<ViewColumnRequest> Columns { get; set; } = new();
         public int? NumOfFrozenColumns { get; set; }
         public string ViewName { get; set; }
         public ViewTypeEnum ViewType { get; set; }

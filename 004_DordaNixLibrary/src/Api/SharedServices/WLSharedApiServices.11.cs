@@ -258,7 +258,7 @@ namespace DordaNix.Library.Api.SharedServices
             // Folder counts use the resolved site and seller account, so null, which means "all",
             // counts across every site or account.
             var (mapOfCountsBySystemFolderId, mapOfCountsByUserFolderId) =
-                await db.GetFolderCountForSpecifiedFolderTypeAsync(customerId, request.IsTemplate ? FolderTypeEnum.Template : FolderTypeEnum.Listing
+                await db.GetFolderCountForSpecifiedFolderTypeAsync(customerId, request.IsTemplate ? FolderTypeEnum.ListingTemplates : FolderTypeEnum.Listings
                 , request.Site, request.eBayUserId).ConfigureAwait(false);
 
             await ConvertIdsToDescriptions(customerId, models, request.ColumnProperties).ConfigureAwait(false);

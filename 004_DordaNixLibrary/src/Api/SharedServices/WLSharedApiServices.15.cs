@@ -441,7 +441,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
         foreach (var listingId in listingIds)
         {
-            var listing = await db.GetListingByIdAsync(customerId, listingId, isTemplate, pictureServiceEnabled: true).ConfigureAwait(false);
+            var listing = await db.GetListingByIdAsync(customerId, listingId, isTemplate, null, null, null).ConfigureAwait(false);
             if (listing == null) //Listing does not exists
             {
                 errorMessages.Add(localizer["Listing can not be submitted as it does not exist"]);
@@ -465,7 +465,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                     }
                     else
                     {
-                        messageService ??= new MessageService();
+                        messageService ??= new MessageService(null);
                     }
                     // Any message already scheduled for this listing is cancelled first, so
                     // re-scheduling does not leave two pending submissions.
@@ -482,7 +482,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                     }
                     else
                     {
-                        messageService ??= new MessageService();
+                        messageService ??= new MessageService(null);
                     }
                     await messageService.CancelMessageAsync((long)listing.ReviseSequenceNumber).ConfigureAwait(false); //Revise
                 }
@@ -510,7 +510,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 }
                 else
                 {
-                    messageService ??= new MessageService();
+                    messageService ??= new MessageService(null);
                 }
                 // Scheduling happens before the listing is updated. On failure, the listing keeps
                 // its old fields and the error is collected.
@@ -580,7 +580,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
         foreach (var listingId in listingIds)
         {
-            var listing = await db.GetListingByIdAsync(customerId, listingId, isTemplate, pictureServiceEnabled: true).ConfigureAwait(false);
+            var listing = await db.GetListingByIdAsync(customerId, listingId, isTemplate, null, null, null).ConfigureAwait(false);
             if (listing == null) //Listing does not exists
             {
                 errorMessages.Add(localizer["Listing can not be submitted as it does not exist"]);
@@ -605,7 +605,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                     }
                     else
                     {
-                        messageService ??= new MessageService();
+                        messageService ??= new MessageService(null);
                     }
                     // The old scheduled message is cancelled and its sequence number cleared, so
                     // only the immediate message below submits the listing.
@@ -631,7 +631,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                     }
                     else
                     {
-                        messageService ??= new MessageService();
+                        messageService ??= new MessageService(null);
                     }
                     await messageService.CancelMessageAsync((long)listing.ReviseSequenceNumber);
                     listing.ReviseSequenceNumber = null;

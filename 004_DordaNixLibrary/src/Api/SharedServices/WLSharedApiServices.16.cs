@@ -17,7 +17,6 @@ using DordaNix.Library.Exceptions;
 using DordaNix.Library.ShopifyApi;
 using DordaNix.Library.Types;
 using static System.Net.Mime.MediaTypeNames;
-using Category = DordaNix.Library.eBayApi.Category;
 using Environment = System.Environment;
 
 namespace DordaNix.Library.Api.SharedServices;
@@ -118,7 +117,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
             return;
         }
 
-        var listing = await db.GetListingByIdAsync(customerId, listingId, related:true).ConfigureAwait(false);
+        var listing = await db.GetListingByIdAsync(customerId, listingId, false, null, null, null).ConfigureAwait(false);
 
         if (listing == null)
         {
@@ -448,7 +447,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 // ProcessingResult.
                 await RefreshListing(customerId, listingId).ConfigureAwait(false);
 
-                var listing = await db.GetListingByIdAsync(customerId, listingId, related:true).ConfigureAwait(false);
+                var listing = await db.GetListingByIdAsync(customerId, listingId, false, null, null, null).ConfigureAwait(false);
 
                 if (listing == null)
                 {
@@ -507,7 +506,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
     public async Task RefreshListing(string customerId, long listingId)
     {
-        var listing = await db.GetListingByIdAsync(customerId, listingId, related:true).ConfigureAwait(false) ?? throw new InvalidInputDataException(localizer["Specified listing does not exist"]);
+        var listing = await db.GetListingByIdAsync(customerId, listingId, false, null, null, null).ConfigureAwait(false) ?? throw new InvalidInputDataException(localizer["Specified listing does not exist"]);
 
         if (!Enum.TryParse(listing.Site, out SiteCodeType siteCode))
         {
@@ -565,7 +564,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
         if (shouldReplaceCompatibility)
         {
-            var listingCompatibilitiesInDb = await db.GetListingCompatibilitiesByIdAsync(listing.CustomerId, listing.ListingId).ConfigureAwait(false);
+            var listingCompatibilitiesInDb = await db.GetListingCompatibilitiesByIdAsync(listing.CustomerId, listing.ListingId, listing.IsTemplate).ConfigureAwait(false);
 
             if(listingCompatibilitiesInDb != null && listingCompatibilitiesInDb.Count > 0)
             {
@@ -649,7 +648,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 }
             }
 
-            var listingNewOrExisting = await lm.CreateListingFromItemAsync(listing.CustomerId, getItemResponse.Item, getItemResponse.Timestamp).ConfigureAwait(false);
+            var listingNewOrExisting = await lm.CreateListingFromItemAsync(listing.CustomerId, getItemResponse.Item, getItemResponse.Timestamp, false).ConfigureAwait(false);
 
             // If no listing could be built from the item, nothing is saved and false is returned.
             if (listingNewOrExisting == null)
@@ -687,7 +686,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
             // retries turned off. A second failure returns false instead of looping.
             if (retryEnabled)
             {
-                listing = await db.GetListingByIdAsync(listing.CustomerId, listing.ListingId, related:true).ConfigureAwait(false);
+                listing = await db.GetListingByIdAsync(listing.CustomerId, listing.ListingId, listing.IsTemplate, null, null, null).ConfigureAwait(false);
                 ok = await UpdateListingFromApiResponse(listing, apiResponse, false).ConfigureAwait(false);
             }
         }

@@ -14,7 +14,6 @@ using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
 using WLWebApp.Resources;
 using Microsoft.Extensions.Localization;
-using DordaNix.Library.eBayApi.select_requests;
 using System.Linq;
 using static WLWebApp.Resources.LocalizedMessages;
 using MimeKit;
@@ -231,7 +230,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// </summary>
         public async Task<List<ColumnProperty>> GetListOfAvailableSearchPropertiesForTransactionViewAsync(string customerId)
         {
-            List<ColumnProperty> availableProperties = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, verbose: true)
+            List<ColumnProperty> availableProperties = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, populateAvailableValues: true)
                 .ConfigureAwait(false);
 
             List<ColumnProperty> searchableProperties = new();
@@ -253,7 +252,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// </summary>
         public async Task<List<ColumnProperty>> GetListOfAvailableSortPropertiesForTransactionViewAsync(string customerId)
         {
-            List<ColumnProperty> availableProperties = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, verbose: true)
+            List<ColumnProperty> availableProperties = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, populateAvailableValues: true)
                 .ConfigureAwait(false);
 
             List<ColumnProperty> sortableProperties = new();
@@ -392,8 +391,8 @@ namespace DordaNix.Library.Api.SharedServices
                 // can land even when a later entry throws.
                 if (consignorInfo.ConsignorId != null || consignorInfo.ConsignorPolicyId != null)
                 {
-                    Listing? listing = await db.GetListingByIdAsync(customerId, listingId: 0, 
-                        bypassCache: false, transaction.ItemId).ConfigureAwait(false);
+                    Listing? listing = await db.GetListingByIdAsync(customerId, 0, 
+                        false, transaction.ItemId, null, null).ConfigureAwait(false);
 
                     if (listing != null)
                     {
@@ -525,7 +524,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new ApplicationException(localizer["At least one OrderLineItemId must be specified"]);
             }
 
-            UserFolder userFolder = await db.GetUserFolderByIdAsync(customerId, request.FolderId).ConfigureAwait(false)
+            Folder userFolder = await db.GetUserFolderByIdAsync(customerId, request.FolderId).ConfigureAwait(false)
                 ?? throw new ApplicationException(localizer["There is no user folder with the specified FolderId"]);
 
             if (userFolder.IsRuleBased)
@@ -598,7 +597,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new ApplicationException(localizer["At least one Order Id must be specified"]);
             }
 
-            UserFolder userFolder = await db.GetUserFolderByIdAsync(customerId, request.FolderId).ConfigureAwait(false);
+            Folder userFolder = await db.GetUserFolderByIdAsync(customerId, request.FolderId).ConfigureAwait(false);
             if (userFolder == null)
             {
                 throw new ApplicationException(localizer["There is no user folder with the specified FolderId"]);

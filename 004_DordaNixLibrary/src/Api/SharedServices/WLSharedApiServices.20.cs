@@ -12,7 +12,6 @@ using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using ShopifySharp;
 using System.Net.Http;
-using DordaNix.Library.Core.Api.Ebay.Requests;
 
 namespace DordaNix.Library.Api.SharedServices
 {

@@ -15,11 +15,6 @@ using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Exceptions;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.AccountApi;
-using DordaNix.Library.eBayApi.CommerceNotificationApi;
-using DordaNix.Library.eBayApi.FundsApi;
-using DordaNix.Library.eBayApi.FulfillmentApi;
-using DordaNix.Library.eBayApi.MarketingApi;
-using DordaNix.Library.eBayApi.InventoryApi;
 using DordaNix.Library.eBayApi.MetadataApi;
 using DordaNix.Library.Types;
 using Permission = DordaNix.Library.Types.Permission;
@@ -34,7 +29,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// </summary>
         public async Task<string> ExportToExcelAsync(string customerId, ExportTransactionsRequest req)
         {
-            var availableColumns = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId).ConfigureAwait(false);
+            var availableColumns = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, false).ConfigureAwait(false);
             var workbook = new XLWorkbook();
             var worksheet = workbook.Worksheets.Add("Transactions");
             int rowno = 1; // Excel starts with 1
@@ -187,7 +182,7 @@ namespace DordaNix.Library.Api.SharedServices
             startDate = startDate.HasValue ? startDate.Value : new DateTime(endDate.Value.Year, endDate.Value.Month,1,0,0,0, DateTimeKind.Utc);
             startDate = DateTime.SpecifyKind(startDate.Value, DateTimeKind.Utc);
             endDate = DateTime.SpecifyKind(endDate.Value, DateTimeKind.Utc);
-            var salesReport = await db.GetSalesReportForCustomer(customerId, startDate.Value, endDate.Value).ConfigureAwait(false);
+            var salesReport = await db.GetSalesReportForCustomer(customerId, startDate.Value, endDate.Value, null, false, null, null).ConfigureAwait(false);
             var salesTaxReport = new SalesTaxReport();
             // key is currency, value is SaleTaxReportSummaryByCurrency
             Dictionary<string, SaleTaxReportSummaryByCurrency> summaryByCurrency = new();

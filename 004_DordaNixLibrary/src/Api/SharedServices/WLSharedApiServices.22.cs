@@ -331,7 +331,7 @@ namespace DordaNix.Library.Api.SharedServices
         public async Task<List<ColumnProperty>> GetListOfAvailableSortPropertiesForShopifyProductsViewAsync(string customerId)
         {
             var sortableProperties = new List<ColumnProperty>();
-            var allSearchableFields = await spm.GetListOfAvailablePropertiesAsync(customerId);
+            var allSearchableFields = await spm.GetListOfAvailablePropertiesAsync(customerId, false);
             foreach (var item in allSearchableFields)
             {
                 if (item.IsSortable == true)

@@ -511,7 +511,7 @@ namespace DordaNix.Library.Api.SharedServices
                           Enum.Parse<SubscriptionLevelEnum>(request.InitialSubscriptionLevel), 
                            isDesktop);
             string paypalBillingPageUrl;
-            if (request.RunTimeEnvironment== Types.DataTypes.RunTimeEnvironmentEnum.Sandbox)
+            if (request.RunTimeEnvironment== RunTimeEnvironmentEnum.Sandbox)
             {
                 paypalBillingPageUrl = $"https://www.sandbox.paypal.com/cgi-bin/webscr?cmd=_s-xclick&hosted_button_id={payPalSubscriptionSetupUrl}&custom={customerId}";
             }
@@ -533,6 +533,185 @@ namespace DordaNix.Library.Api.SharedServices
                 c = await this.db.GetOnlineCustomerById(customerId).ConfigureAwait(false)
                        ?? throw new NotFoundException(localizer["Invalid customer"]);
             return await this.CreateStripeSubscriptionAsync(c,request).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Opens a Stripe Checkout session for the level asked for and returns the address of the
+        /// checkout page. A customer still eligible for a trial gets the default trial period.
+        /// </summary>
+        private async Task<string> CreateStripeSubscriptionAsync(Customer customer, SubscriptionRequest request)
+        {
+            SetStripeConfiguration(customer.CustomerId);
+            var options = new Stripe.Checkout.SessionCreateOptions
+            {
+                Mode = "subscription",
+                LineItems = [new Stripe.Checkout.SessionLineItemOptions { Price = GetStripePriceId(request.SubscriptionLevel, StripeApiSandboxMode), Quantity = 1 }],
+                ClientReferenceId = (request.IsDesktop ? SharedNonUIConstants.StripeClientReferenceIdPrefixForDesktop : "") + customer.CustomerId,
+                SuccessUrl = $"{request.RedirectUri}?session_id={{CHECKOUT_SESSION_ID}}",
+                CancelUrl = request.RedirectUri,
+                SubscriptionData = customer.IsEligibleForTrial ? new Stripe.Checkout.SessionSubscriptionDataOptions { TrialPeriodDays = SharedNonUIConstants.DEFAULT_TRIAL_PERIOD_IN_DAYS } : null
+            };
+            if (!string.IsNullOrWhiteSpace(customer.StripeCustomerId))
+            {
+                options.Customer = customer.StripeCustomerId;
+            }
+            else
+            {
+                options.CustomerEmail = customer.EmailAddress;
+            }
+            var session = await new Stripe.Checkout.SessionService().CreateAsync(options).ConfigureAwait(false);
+            return session.Url;
+        }
+
+        private string GetStripePriceId(SubscriptionLevelEnum level, bool sandboxMode) => level switch
+        {
+            SubscriptionLevelEnum.Beginner => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Beginner : SharedNonUIConstants.Prod_PriceId_V4_Beginner,
+            SubscriptionLevelEnum.Bronze => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Bronze : SharedNonUIConstants.Prod_PriceId_V4_Bronze,
+            SubscriptionLevelEnum.Silver => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Silver : SharedNonUIConstants.Prod_PriceId_V4_Silver,
+            SubscriptionLevelEnum.Gold => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Gold : SharedNonUIConstants.Prod_PriceId_V4_Gold,
+            SubscriptionLevelEnum.Platinum => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Platinum : SharedNonUIConstants.Prod_PriceId_V4_Platinum,
+            SubscriptionLevelEnum.Diamond => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Diamond : SharedNonUIConstants.Prod_PriceId_V4_Diamond,
+            SubscriptionLevelEnum.Enterprise125 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V3_Ent125 : SharedNonUIConstants.Prod_PriceId_V3_Ent125,
+            SubscriptionLevelEnum.Enterprise150 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent150 : SharedNonUIConstants.Prod_PriceId_V4_Ent150,
+            SubscriptionLevelEnum.Enterprise200 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent200 : SharedNonUIConstants.Prod_PriceId_V4_Ent200,
+            SubscriptionLevelEnum.Enterprise250 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent250 : SharedNonUIConstants.Prod_PriceId_V4_Ent250,
+            SubscriptionLevelEnum.Enterprise300 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent300 : SharedNonUIConstants.Prod_PriceId_V4_Ent300,
+            SubscriptionLevelEnum.Enterprise400 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent400 : SharedNonUIConstants.Prod_PriceId_V4_Ent400,
+            SubscriptionLevelEnum.Enterprise500 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent500 : SharedNonUIConstants.Prod_PriceId_V4_Ent500,
+            SubscriptionLevelEnum.Enterprise1000 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent1000 : SharedNonUIConstants.Prod_PriceId_V4_Ent1000,
+            SubscriptionLevelEnum.Enterprise1500 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent1500 : SharedNonUIConstants.Prod_PriceId_V4_Ent1500,
+            SubscriptionLevelEnum.Enterprise2000 => sandboxMode ? SharedNonUIConstants.Sbox_PriceId_V4_Ent2000 : SharedNonUIConstants.Prod_PriceId_V4_Ent2000,
+            _ => throw new InvalidInputDataException(localizer["Subscription level {0} cannot be purchased", level])
+        };
+
+        /// <summary>
+        /// The PayPal hosted button id of each subscription level (keyed by level name), with or
+        /// without the trial period.
+        /// </summary>
+        private static Dictionary<string, string> GetPayPalSubscriptionButtonIds(RunTimeEnvironmentEnum runTimeEnvironment, bool withTrial)
+        {
+            bool sbox = runTimeEnvironment == RunTimeEnvironmentEnum.Sandbox;
+            return new Dictionary<string, string>
+            {
+                { $"{SubscriptionLevelEnum.Beginner}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_BEGINNER_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_BEGINNER_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_BEGINNER_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_BEGINNER_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Bronze}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_BRONZE_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_BRONZE_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_BRONZE_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_BRONZE_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Silver}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_SILVER_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_SILVER_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_SILVER_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_SILVER_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Gold}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_GOLD_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_GOLD_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_GOLD_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_GOLD_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Platinum}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_PLATINUM_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_PLATINUM_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_PLATINUM_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_PLATINUM_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Diamond}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_DIAMOND_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_DIAMOND_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_DIAMOND_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_DIAMOND_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise125}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE125_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE125_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE125_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE125_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise150}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE150_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE150_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE150_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE150_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise200}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE200_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE200_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE200_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE200_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise250}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE250_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE250_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE250_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE250_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise300}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE300_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE300_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE300_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE300_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise400}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE400_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE400_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE400_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE400_NO_TRIAL) },
+                { $"{SubscriptionLevelEnum.Enterprise500}", sbox ? (withTrial ? SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE500_WITH_TRIAL : SharedNonUIConstants.SBOX_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE500_NO_TRIAL) : (withTrial ? SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE500_WITH_TRIAL : SharedNonUIConstants.PROD_PAYPAL_HOSTED_BUTTON_ID_ENTERPRISE500_NO_TRIAL) },
+            };
+        }
+
+        /// <summary>
+        /// The PayPal hosted button id a newly registered customer subscribes with: the button of
+        /// the chosen level with the trial period. The same buttons serve desktop and online.
+        /// </summary>
+        private string GetPayPalSubscriptionSetupUrl(RunTimeEnvironmentEnum runTimeEnvironment, SubscriptionLevelEnum subscriptionLevel, bool isDesktop)
+        {
+            return GetPayPalSubscriptionButtonIds(runTimeEnvironment, true).TryGetValue($"{subscriptionLevel}", out var buttonId)
+                ? buttonId
+                : throw new InvalidInputDataException(localizer["Subscription level {0} cannot be purchased", subscriptionLevel]);
+        }
+
+        /// <summary>
+        /// A random customer id that is not in use yet, online or on desktop (the two share one id
+        /// space), between 100000 and 99999998.
+        /// </summary>
+        private async Task<long> GenerateDesktopCustomerIdAsync()
+        {
+            while (true)
+            {
+                long tryCustomerId = System.Security.Cryptography.RandomNumberGenerator.GetInt32(100000, 99999999);
+                if (await db.GetOnlineCustomerById($"{tryCustomerId}").ConfigureAwait(false) == null &&
+                    await db.GetDesktopCustomerById($"{tryCustomerId}").ConfigureAwait(false) == null)
+                {
+                    return tryCustomerId;
+                }
+            }
+        }
+
+        private Customer CreateModelFromRequest(RegisterRequest request)
+        {
+            return new Customer
+            {
+                IsDesktop = request.IsDesktop,
+                FirstName = request.FirstName,
+                MiddleInitial = request.MiddleInitial,
+                LastName = request.LastName,
+                EmailAddress = request.EmailAddress,
+                CompanyName = request.CompanyName,
+                TelephoneNumber = request.TelephoneNumber,
+                DateCreated = DateTime.UtcNow,
+                DateModified = DateTime.UtcNow,
+                SALT = UtilsType.Encrypt(request.Password),
+                SubscriptionLevel = request.InitialSubscriptionLevel ?? ""
+            };
+        }
+
+        private static void UpdateModelFromRequest(Customer model, UpdateCustomerRequest request)
+        {
+            model.EmailAddress = request.EmailAddress;
+            model.FirstName = request.FirstName;
+            model.MiddleInitial = request.MiddleInitial;
+            model.LastName = request.LastName;
+            model.TelephoneNumber = request.TelephoneNumber;
+            model.DateModified = DateTime.UtcNow;
+        }
+
+        private static string GeneratePassword()
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz23456789";
+            return System.Security.Cryptography.RandomNumberGenerator.GetString(chars, 10);
+        }
+
+        private static string GenerateOtp()
+        {
+            return System.Security.Cryptography.RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
+        }
+
+        private Task SendPasswordChangedEmailToCustomer(Customer customer)
+        {
+            return SendAccountEmailToCustomer(customer, "DordaNix account password changed",
+                "The password of your DordaNix account was changed. If you did not change it, please contact us immediately.<p/>");
+        }
+
+        private Task SendPasswordResetEmailToCustomer(Customer customer, string newPassword)
+        {
+            return SendAccountEmailToCustomer(customer, "DordaNix account password reset",
+                $"Your DordaNix account password was reset. Your new password is: {newPassword} <p/>Please change it after you log in.<p/>");
+        }
+
+        private Task SendAccountEmailToCustomer(Customer customer, string subject, string messageBody)
+        {
+            var emailRequest = new SendEmailRequest
+            {
+                From = "support@listing-app.example",
+                To = customer.EmailAddress!,
+                Subject = subject,
+                IsHtml = true
+            };
+            var sb = new StringBuilder();
+            sb.Append("<html><body><table width='500px' align='center' border='1' bordercolor='blue'><tr><td>");
+            sb.Append("<div style='text-align:center;' >");
+            sb.Append("<img src='https://listing-app.example/images/logo.png' /><p/><hr/>");
+            sb.Append("</div>");
+            sb.Append("<div style='background-color: wheat;padding:20px;'>");
+            sb.Append($"Hello <strong> {customer.FirstName} </strong>,<p/><p/>");
+            sb.Append(messageBody);
+            sb.Append($"This message is intended for {emailRequest.To}. If you are not the intended receipient, please delete this email immediately.<p/>");
+            sb.Append("-DordaNix Support Team<p/>");
+            sb.Append("<a href='https://listing-app.example'>DordaNix Website</a><p/>");
+            sb.Append("</div>");
+            sb.Append("</td></tr></table></body></html>");
+            emailRequest.MessageBody = sb.ToString();
+            return UtilsType.SendEmail(emailRequest);
         }
     }
 }

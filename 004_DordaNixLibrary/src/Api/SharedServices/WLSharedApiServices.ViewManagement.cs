@@ -453,7 +453,7 @@ namespace DordaNix.Library.Api.SharedServices
 
         public async Task<ViewTypeResponse> GetAllAvailableViewTypes(string customerId)
         {
-            return await Task.FromResult(new ViewTypeResponse() { AvailableViewTypes = UtilsType.GetAvailableViewTypes() });
+            return await Task.FromResult(new ViewTypeResponse() { AvailableViewTypes = UtilsType.GetAvailableViewTypes().ConvertAll(v => $"{v}") });
         }
     }
 }
