@@ -400,9 +400,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
         {
             { "@pk", partitionkey },
         };
-        // The partition key property name is taken from SalesOrderHeader. The query relies on that
-        // property being named the same on ShopifyProduct.
-        string sqlcmd = $"SELECT * FROM c WHERE c.{nameof(SalesOrderHeader.PartitionKey)} = @pk";
+        string sqlcmd = $"SELECT * FROM c WHERE c.{nameof(ShopifyProduct.PartitionKey)} = @pk";
         return await ExecuteSQLAsync<ShopifyProduct>(sqlcmd, parameters, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption).ConfigureAwait(false);
     }
 
@@ -414,7 +412,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
             { "@pk", partitionkey },
             { "@shopifyProductId", shopifyProductId },
         };
-        string sqlcmd = $"SELECT * FROM c WHERE c.{nameof(SalesOrderHeader.PartitionKey)} = @pk AND " +
+        string sqlcmd = $"SELECT * FROM c WHERE c.{nameof(ShopifyProduct.PartitionKey)} = @pk AND " +
                 $"c.{nameof(Setting.id)} = @shopifyProductId";
         List<ShopifyProduct> models = await this.ExecuteSQLAsync<ShopifyProduct>(sqlcmd, parameters, CollectionIds.CustomerData, PaginationOption.MaxPaginationOption).ConfigureAwait(false);
         if (models == null || models.Count == 0)

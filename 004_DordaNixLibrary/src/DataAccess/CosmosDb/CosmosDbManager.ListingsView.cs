@@ -1,5 +1,8 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Logging.Abstractions;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.DataAccess.CosmosDb
@@ -55,14 +58,74 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             { 4, " AND c.IsArchived = true" },
         };
 
+        private static readonly string[] mandatoryListingFields = ["ListingId", "eBayItemId", "ListingType", "ListingStatus", "eBayUserId", "StartPrice", "ListingDuration", "QuantityAvailable", "Site", "Sku", "Title", "ViewItemURL", "SubmissionError", "IsLocallyEdited", "Pictures", "HasUnansweredQuestions"];
+        private static readonly string[] mandatoryListingTemplateFields = ["ListingId", "ListingType", "eBayUserId", "StartPrice", "ListingDuration", "QuantityAvailable", "Site", "Sku", "Title", "SubmissionError", "Pictures"];
+
         /// <summary>
-        /// WHERE conditions (after the partition key) for a listings view request: template flag,
-        /// system or user-managed folder, seller and site.
+        /// The grid columns of the request's view, as in the desktop manager: the view's columns the grid
+        /// can show, then the mandatory listing fields the view lacks, as hidden columns.
+        /// </summary>
+        private async Task<(string viewName, List<ColumnProperty> columnProperties)> BuildColumnPropertiesAsync(string customerId, ShowListingsRequest request)
+        {
+            var view = await GetViewDetailsAsync(customerId, request.IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView, request.ViewName).ConfigureAwait(false)
+                       ?? throw new Exception(localizer["The specified view {0} does not exist", request.ViewName]);
+            // One view column can map to several comma-separated listing fields; each field is taken once.
+            var mapOfFieldNameByJsonName = Helpers.CreateMapOfFieldNameByJsonName(typeof(Listing).GetProperties());
+            var propertiesToFetch = view.Columns.Where(column => mapOfFieldNameByJsonName.ContainsKey(column.ColumnName))
+                .SelectMany(column => mapOfFieldNameByJsonName[column.ColumnName].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                .Distinct().ToList();
+            var mandatoryProperties = (request.IsTemplate ? mandatoryListingTemplateFields : mandatoryListingFields).Except(propertiesToFetch);
+
+            // The available listing columns are the ones the listing manager offers online.
+            var listingManager = new Core.ListingManager(this, localizer, new ConfigurationBuilder().Build(), NullLoggerFactory.Instance);
+            var availablePropertiesByName = await listingManager.BuildMapOfAvailablePropertiesByNameAsync(customerId, request.IsTemplate).ConfigureAwait(false);
+            var columnProperties = propertiesToFetch
+                .Select(name => availablePropertiesByName.GetValueOrDefault($"{DocumentTypeEnum.Listing}_{name}"))
+                .Where(property => property?.IsAvailableInGridLayout == true).Select(property => property!).ToList();
+            foreach (var name in mandatoryProperties)
+            {
+                if (availablePropertiesByName.TryGetValue($"{DocumentTypeEnum.Listing}_{name}", out var property))
+                {
+                    property.IsHidden = true;
+                    columnProperties.Add(property);
+                }
+            }
+            return (view.ViewName, columnProperties);
+        }
+
+        /// <summary>
+        /// WHERE conditions (after the partition key) for a listings view request: template flag, then
+        /// the search conditions (a rule-based folder's rules become the search), and the system or
+        /// user-managed folder, seller and site, which apply with a search only when searching within
+        /// the folder.
         /// </summary>
         private async Task<(string conditions, Dictionary<string, object> parameters)> BuildWhereClauseAsync(string customerId, ShowListingsRequest request)
         {
             var parameters = new Dictionary<string, object> { { "@isTemplate", request.IsTemplate }, { "@now", DateTime.UtcNow } };
             var conditions = $" AND c.{nameof(Listing.IsTemplate)} = @isTemplate";
+            if (request.IsRuleBasedFolder)
+            {
+                // A missing folder, or one without rules, leaves only the template filter.
+                var folder = await GetUserFolderByIdAsync(customerId, request.FolderId!.Value).ConfigureAwait(false);
+                if (folder?.RuleConditions == null)
+                {
+                    return (conditions, parameters);
+                }
+                request.SearchParams = new SearchModel
+                {
+                    MustSatisfyAllConditions = folder.AllRuleConditionsMustBeTrue,
+                    SearchWithinFolder = folder.SearchWithinFolder,
+                    SearchConditions = new List<RuleCondition>(folder.RuleConditions)
+                };
+            }
+            if (request.SearchParams?.SearchConditions?.Count > 0)
+            {
+                conditions += BuildSearchConditions(request.SearchParams, request.IncludeArchived, true, parameters);
+                if (!request.SearchParams.SearchWithinFolder)
+                {
+                    return (conditions, parameters);
+                }
+            }
             if (request.FolderId != null)
             {
                 if (request.IsSystemFolder)
@@ -92,14 +155,19 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             return (conditions, parameters);
         }
 
-        public async Task<(long, string? eBayItemId)> GetCountOfListingsAsync(string customerId, ShowListingsRequest request)
+        /// <summary>
+        /// The query takes its values as parameters, so no self-contained ids query comes back.
+        /// </summary>
+        public async Task<(long count, string? idsSql)> GetCountOfListingsAsync(string customerId, ShowListingsRequest request)
         {
+            request.ColumnProperties = (await BuildColumnPropertiesAsync(customerId, request).ConfigureAwait(false)).columnProperties;
             var (conditions, parameters) = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
-            return (await CountPartitionAsync(customerId, DocumentTypeEnum.Listing, conditions, parameters).ConfigureAwait(false), request.ViewName);
+            return (await CountPartitionAsync(customerId, DocumentTypeEnum.Listing, conditions, parameters).ConfigureAwait(false), null);
         }
 
         public async Task<List<Listing>> GetAllAsync(string customerId, ShowListingsRequest request)
         {
+            (var viewName, request.ColumnProperties) = await BuildColumnPropertiesAsync(customerId, request).ConfigureAwait(false);
             string? sortColumn = request.SortColumn;
             bool sortAscending = request.SortAscending;
             if (request.FolderId != null)
@@ -108,11 +176,11 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 // (":desc" suffix for descending) is used and written back to the request.
                 if (!string.IsNullOrWhiteSpace(sortColumn))
                 {
-                    await SaveSortColumnForListingViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, request.IsTemplate, request.ViewName, sortAscending ? sortColumn : sortColumn + ":desc").ConfigureAwait(false);
+                    await SaveSortColumnForListingViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, request.IsTemplate, viewName, sortAscending ? sortColumn : sortColumn + ":desc").ConfigureAwait(false);
                 }
                 else
                 {
-                    sortColumn = (await GetSortColumnForListingViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, request.IsTemplate, request.ViewName).ConfigureAwait(false)).Trim();
+                    sortColumn = (await GetSortColumnForListingViewOrDefaultAsync(customerId, request.FolderId.Value, request.IsSystemFolder, request.IsTemplate, viewName).ConfigureAwait(false)).Trim();
                     sortAscending = !(sortColumn.EndsWith(":DESC") || sortColumn.EndsWith(":desc"));
                     sortColumn = sortColumn.Replace(":DESC", "").Replace(":desc", "");
                     request.SortColumn = sortColumn;

@@ -275,7 +275,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 
         #region Activity logs and ids from a query
 
-        public async Task<(int count, string? connectionString)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType)
+        public async Task<(int totalRecords, string? activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType)
         {
             // "to" moves to the next midnight UTC so the whole last day is included; without a
             // start date the range begins seven days earlier. Only user-initiated logs are counted.
