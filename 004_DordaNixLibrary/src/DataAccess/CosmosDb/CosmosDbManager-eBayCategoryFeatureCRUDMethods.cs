@@ -99,7 +99,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 // corrupted data. The first one is still used.
                 if (models.Count > 1)
                 {
-                    await Utils.SendCorruptedDataInCollectionEmailToSupport(DocumentTypeEnum.eBayCategoryFeature, new List<string> { siteId, categoryId }, models.Count).ConfigureAwait(false);
+                    await UtilsType.SendCorruptedDataInCollectionEmailToSupport(DocumentTypeEnum.eBayCategoryFeature, new List<string> { siteId, categoryId }, models.Count).ConfigureAwait(false);
                 }
 
                 if (CachingService != null)

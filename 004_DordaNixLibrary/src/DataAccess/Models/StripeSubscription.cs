@@ -6,5 +6,6 @@ namespace DordaNix.Library.DataAccess.Models
         public int Interval_Count { get; set; }
         public string Plan { get; set; }
         public string Status { get; set; }
+        public DateTime Created { get; set; }
     }
 }
