@@ -19,5 +19,6 @@ public enum DataTypeEnum
 	Quantity,
 	Percentage,
 	TimeSpan,
-	List
+	List,
+	Guid
 }
