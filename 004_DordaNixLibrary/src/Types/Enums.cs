@@ -372,7 +372,9 @@ namespace DordaNix.Library.Types
         ListingLastSingleSearchModel,
         ListingTemplateLastSingleSearchModel,
         SalesLastSingleSearchModel,
-        ExpandedFolders
+        ExpandedFolders,
+        LastInvocationTimeOfBackupMongoDatabase,
+        LastVersionCheckCompletedOnUtc
     }
 
     public enum ListingCreationMode
@@ -385,7 +387,7 @@ namespace DordaNix.Library.Types
     /// </summary>
     public enum ProcessingStatusEnum
     {
-        Queued, InProgress, CompletedSuccessfully, CompletedWithErrors
+        Queued, InProgress, CompletedSuccessfully, CompletedWithErrors, Failed
     }
 
     public enum TimeRangeTypeEnum
