@@ -248,7 +248,7 @@ public static class Program
         WeakReferenceMessenger.Default.Register<ListOfSitesChangedMessage>(messageRecipient, async (r, m) =>
         {
             var autoRunRefreshPoliciesForCustomer = serviceProvider.GetRequiredService<AutoRunRefreshPoliciesForCustomer>();
-            await autoRunRefreshPoliciesForCustomer.RunAsync(DesktopContext.CreateFor(SharedAppState.CustomerId, isInInitialSetup: true));
+            await autoRunRefreshPoliciesForCustomer.RunAsync(DesktopContext.CreateFor(SharedAppState.CustomerId, true));
             if (!string.IsNullOrWhiteSpace(m.SiteAdded))
             {
                 IDbManager db = serviceProvider.GetRequiredService<IDbManager>();

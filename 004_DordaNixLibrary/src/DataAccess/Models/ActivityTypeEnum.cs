@@ -177,7 +177,8 @@ public enum ActivityTypeEnum
 	AddListingTemplatesToWaitingToUploadFolder,
 	RemoveListingTemplatesFromWaitingToUploadFolder,
 	/// <summary>
-	/// Last member; append new activity kinds after this one to keep existing values stable.
+	/// Append new activity kinds at the end to keep existing values stable.
 	/// </summary>
-	GenerateConsignorStatement
+	GenerateConsignorStatement,
+	AutoReloadPolicies
 }
