@@ -58,9 +58,9 @@ public static class Program
 
     public static async Task Main(string[] args)
     {
-        // App.OnStartup
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-        Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+        // App.OnStartup sets en-US on the UI thread, where the BlazorWebView renders; here circuits render on pool threads.
+        CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
+        CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
 
         // MainWindowViewModel.ReadCommandLineParameters and IsFirstRunOnLocalMachine
         SetupFileName = args.FirstOrDefault(arg => arg.StartsWith("/pfn=", StringComparison.CurrentCultureIgnoreCase))?.Replace("/pfn=", "")
