@@ -23,7 +23,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         private ListingResponse Listing => SinglePageEditor.Listing;
 
         [Parameter]
-        public List<StorageLocation> AvailableStoargeLocations { get; set; }
+        public List<DordaNix.Library.DataAccess.Models.StorageLocation> AvailableStoargeLocations { get; set; }
 
         private List<string> AvailablePackageTypes { get; set; }
 
@@ -90,7 +90,7 @@ namespace SharedUserInterface.Shared.ListingEditor
                 if (!ProcessResponse(response))
                     return;
 
-                AvailableStoargeLocations = response.Convert<List<StorageLocation>>();
+                AvailableStoargeLocations = response.Convert<List<DordaNix.Library.DataAccess.Models.StorageLocation>>();
                 ConsoleWriteLine($"# of available storage locations: {AvailableStoargeLocations.Count}");
             }
         }

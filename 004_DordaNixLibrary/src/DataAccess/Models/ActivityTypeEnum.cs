@@ -177,8 +177,9 @@ public enum ActivityTypeEnum
 	AddListingTemplatesToWaitingToUploadFolder,
 	RemoveListingTemplatesFromWaitingToUploadFolder,
 	/// <summary>
-	/// Last member; append new activity kinds after this one to keep existing values stable.
+	/// Append new activity kinds at the end to keep existing values stable.
 	/// </summary>
 	GenerateConsignorStatement,
-	RefresheBayFees
+	RefresheBayFees,
+	AutoReloadPolicies
 }

@@ -27,5 +27,6 @@ namespace DordaNix.Library.DataAccess.Models
         public string Txn_id { get; set; }
         public string Txn_type { get; set; }
         public string Verify_sign { get; set; }
+        public string InvoicePdf { get; set; }
     }
 }

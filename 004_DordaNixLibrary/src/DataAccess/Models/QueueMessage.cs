@@ -30,6 +30,11 @@ namespace DordaNix.Library.DataAccess.Models
         public bool IsCustomerInTrialPeriod { get; set; }
         public bool IsScheduled { get; set; }
         public bool Hide { get; set; }
+        /// <summary>
+        /// A desktop message is run only by the computer that created it.
+        /// </summary>
+        public bool ProcessOnlyOnCreationComputer { get; set; }
+        public string CreationComputerName { get; set; } = Environment.MachineName;
 
         public bool IsLocked { get; set; }
         public string? LockedBy { get; set; }
@@ -73,7 +78,9 @@ namespace DordaNix.Library.DataAccess.Models
         public string? Subject { get; set; }
         public string? MessageBody { get; set; }
         public bool IsHtml { get; set; }
-        public string? ComputeCountsForFolderType { get; set; }
+        public FolderTypeEnum? ComputeCountsForFolderType { get; set; }
+        public bool ProcessOnlyOnCreationComputer { get; set; }
+        public string CreationComputerName { get; set; } = Environment.MachineName;
 
         public List<string> Errors { get; set; } = new List<string>();
         public List<string> InfoMessages { get; set; } = new List<string>();
