@@ -550,7 +550,7 @@ namespace DordaNix.Library.Api.SharedServices
             }
             // Collections are assigned again afterwards. Only non-null ones replace what the copy
             // step produced.
-            var response = UtilsType.CreateTargetFromSource<ListingResponse, Listing>(model, null, null);
+            var response = UtilsType.CreateTargetFromSource<ListingResponse, Listing>(model);
             if (model.Pictures != null)
             {
                 response.Pictures = model.Pictures;

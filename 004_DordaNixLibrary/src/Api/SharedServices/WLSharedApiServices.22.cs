@@ -180,8 +180,21 @@ namespace DordaNix.Library.Api.SharedServices
             
             request.IsSystemView = this.IsShopifySystemView(request.ViewName);
             request.MaxItemsToFetch = request.MaxItemsToFetch > 0 ? (request.MaxItemsToFetch) : 50;
-            var (countOfListings, idsSql) =  await spm.GetCountAsync(customerId, request);            
-            var products = await spm.GetAllAsync(customerId, request).ConfigureAwait(false);
+            long countOfListings;
+            string idsSql;
+            List<ShopifyProduct> products;
+            // Desktop reads the products from the database, while other hosts go through spm.
+            if (IsDesktop)
+            {
+                products = await db.GetAllShopifyProducts(customerId, request).ConfigureAwait(false);
+                countOfListings = products.Count;
+                idsSql = new MongoDB.Bson.BsonDocument(nameof(ShopifyProduct.CustomerId), customerId).ToString();
+            }
+            else
+            {
+                (countOfListings, idsSql) = await spm.GetCountAsync(customerId, request);
+                products = await spm.GetAllAsync(customerId, request).ConfigureAwait(false);
+            }
             return new ApiResponse
             {
                 StatusCode = 200,
@@ -346,7 +359,14 @@ namespace DordaNix.Library.Api.SharedServices
         {
             if (ProcessAllEligible)
             {
-                ids = await db.ExecuteSQLAsync<string>(Query.DecryptString(customerId), CollectionIds.CustomerData, new PaginationOption { MaxItemsToFetch = Int32.MaxValue }).ConfigureAwait(false);
+                if (!IsDesktop)
+                {
+                    ids = await db.ExecuteSQLAsync<string>(Query.DecryptString(customerId), CollectionIds.CustomerData, new PaginationOption { MaxItemsToFetch = Int32.MaxValue }).ConfigureAwait(false);
+                }
+                else
+                {
+                    ids = await db.GetAllIds<ShopifyProduct>($"{MongoCollectionNames.ShopifyProduct}", Query.DecryptString(customerId), typeof(ShopifyProduct).GetProperty("id")).ConfigureAwait(false);
+                }
             }
             return ids ?? new List<string>();
         }

@@ -508,7 +508,7 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 if (apiKeyInRequest != wlOnlineApiKey)
                 {
-                    if (customer.CurrentSubscriptionLevel < SubscriptionLevelEnum.Enterprise)
+                    if (customer.CurrentSubscriptionLevel < SubscriptionLevelEnum.Enterprise125)
                     {
                         throw new InvalidInputDataException(localizer["For API access, you must have a minimum of Enterprise subscription"].Value);
                     }
@@ -520,7 +520,7 @@ namespace DordaNix.Library.Api.SharedServices
                 }
                 else
                 {
-                    if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Enterprise)
+                    if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Enterprise125)
                     {
                         //This is used for calls from WLOnline
                         if (string.IsNullOrWhiteSpace(ownerCustomer.ApiKey) & isCSLoggedIn)

@@ -498,7 +498,7 @@ public partial class WLSharedApiServices
         if (!ownerCustomer.BillingPlanId.HasValue)
         {
             ownerCustomer.BillingPlanId = ownerCustomer.BillingMethod;
-            ownerCustomer.BillingMethod = (int)BillingMethodEnum.Subscription;
+            ownerCustomer.BillingMethod = (int)BillingMethodEnum.BasedOnSubscriptionLevel;
             forceUpdateSubscriptionData = true;
         }
 
@@ -653,8 +653,8 @@ public partial class WLSharedApiServices
     }
 
     /// <summary>
-    /// Features are cumulative by level: base features for every level, six more from Starter25
-    /// upward and Consignor from Advanced50 upward. The list is cleared first so repeated calls
+    /// Features are cumulative by level: base features for every level, six more from Silver (25)
+    /// upward and Consignor from Gold (50) upward. The list is cleared first so repeated calls
     /// never duplicate entries.
     /// </summary>
     private static void AddFeaturesForPlan(Customer customer)
@@ -667,7 +667,7 @@ public partial class WLSharedApiServices
             customer.AvailableFeaures.Add(Feature.Folders.ToString());
             customer.AvailableFeaures.Add(Feature.CSVImport.ToString());
             customer.AvailableFeaures.Add(Feature.TwitterIntegration.ToString());
-            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Starter25)
+            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Silver)
             {
                 customer.AvailableFeaures.Add(Feature.CustomFields.ToString());
                 customer.AvailableFeaures.Add(Feature.WLScheduling.ToString());
@@ -677,7 +677,7 @@ public partial class WLSharedApiServices
                 customer.AvailableFeaures.Add(Feature.SalesPromotion.ToString());
             }
 
-            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Advanced50)
+            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Gold)
             {
                 customer.AvailableFeaures.Add(Feature.Consignor.ToString());
             }
@@ -689,7 +689,7 @@ public partial class WLSharedApiServices
             customer.AvailableFeaures.Add(Feature.Folders.ToString());
             customer.AvailableFeaures.Add(Feature.CSVImport.ToString());
             customer.AvailableFeaures.Add(Feature.TwitterIntegration.ToString());
-            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Starter25)
+            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Silver)
             {
                 customer.AvailableFeaures.Add(Feature.CustomFields.ToString());
                 customer.AvailableFeaures.Add(Feature.WLScheduling.ToString());
@@ -699,7 +699,7 @@ public partial class WLSharedApiServices
                 customer.AvailableFeaures.Add(Feature.SalesPromotion.ToString());
             }
 
-            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Advanced50)
+            if (customer.CurrentSubscriptionLevel >= SubscriptionLevelEnum.Gold)
             {
                 customer.AvailableFeaures.Add(Feature.Consignor.ToString());
             }
