@@ -129,8 +129,8 @@ public interface IDbManager
     /// uuid. Pass false for validateIdRequired to allow a lookup without a numeric id. The result
     /// is null when nothing matches.
     /// </summary>
-    Task<Listing?> GetListingByIdAsync(string customerId, long listingId, bool isTemplate, string eBayItemId,
-        string? applicationData, string? uuid, bool validateIdRequired = true);
+    Task<Listing?> GetListingByIdAsync(string customerId, long listingId, bool isTemplate, string? eBayItemId = null,
+        string? applicationData = null, string? uuid = null, bool validateIdRequired = true);
 
     /// <summary>
     /// Returns a list because a SKU is not unique. GetListOfDuplicateSkusAsync reports SKUs that

@@ -135,7 +135,7 @@ namespace DordaNix.Library.Types
 
     public enum RunTimeEnvironmentEnum
     {
-        Sandbox, Production
+        Sandbox, Production, Unknown
     }
 
     /// <summary>

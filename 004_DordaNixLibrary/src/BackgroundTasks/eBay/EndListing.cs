@@ -21,7 +21,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 			IConfiguration configuration,
 			ILoggerFactory loggerFactory,
 			ListingManager listingManager,
-			Api api)
+			Core.Api api)
 			: base(db, localizer, configuration, loggerFactory, listingManager, api)
 		{
 			this._log = this.GetLogger<EndListing>();

@@ -232,8 +232,8 @@ public class GeneratePickListReport : BaseFunction, IWLQueueTriggeredAzureFuncti
 
         foreach (var transaction in transactions)
         {
-            var listing = await db.GetListingByIdAsync(customerId: customerId, recycleBinItemId: 0, isActiveListing: false,
-                itemId: transaction.ItemId, dontLoadOptions: true).ConfigureAwait(false);
+            var listing = await db.GetListingByIdAsync(customerId, 0, false,
+                transaction.ItemId, null, null, true).ConfigureAwait(false);
 
             eBayShippingService? selectedShippingService = null;
             if (!string.IsNullOrWhiteSpace(transaction.ShippingServiceSelected))

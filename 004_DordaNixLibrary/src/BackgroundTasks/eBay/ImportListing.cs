@@ -81,7 +81,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 var response = (GetItemResponseType)apiResponse.Response;
                 // The response timestamp is passed along with the item to the save.
-                await SaveItemInDbFromeBaysResponse(response.Item, response.Timestamp).ConfigureAwait(false);
+                await SaveItemInDbFromeBaysResponse(response.Item, response.Timestamp, true).ConfigureAwait(false);
             }
             catch (Exception e)
             {

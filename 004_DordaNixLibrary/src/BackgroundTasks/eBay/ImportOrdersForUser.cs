@@ -29,7 +29,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         }
 
         public async override Task RunAsync([ServiceBusTrigger(queueName: "%ServiceBusQueueName%",
-            Connection = "WLConnection", AutoCompleteMessages = true)] string mySbMsg)
+            Connection = "WLConnection")] string mySbMsg)
         {
             _log?.LogInformation("QueueMessage: {mySbMsg}", mySbMsg);
             QueueMessage? qm = JsonConvert.DeserializeObject<QueueMessage>(mySbMsg);
@@ -86,8 +86,8 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     queueMessage.StartDate, queueMessage.EndDate, false, false, pageNumber).ConfigureAwait(false);
 
                 // The response is kept in lastResponse before processing, and the orders are read
-                // from that field below.
-                lastResponse = res;
+                // from it below.
+                var lastResponse = res;
 
                 (var isSuccess, var errorCodes) = await ProcessApiResponseReturningAllErrorCodes(lastResponse).ConfigureAwait(false);
 
@@ -126,7 +126,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 try
                 {
-                    await SaveOrdersInDb(queueMessage.CustomerId, response).ConfigureAwait(false);
+                    await SaveOrdersInDb(queueMessage.CustomerId, response, false).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {

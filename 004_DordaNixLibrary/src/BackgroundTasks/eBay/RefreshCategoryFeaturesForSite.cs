@@ -84,7 +84,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                             var customerEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);
                             var apiEnvironment = customerEnvironment;
 
-                            if (customerEnvironment == RunTimeEnvironmentEnum.Prod)
+                            if (customerEnvironment == RunTimeEnvironmentEnum.Production)
                             {
                                 // A queue message may target Prod while the seller account is stored in UAT,
                                 // because the UI might not be able to tell whether it's a UAT or EMU user.

@@ -67,9 +67,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 // A customer without a resolvable environment gets a substitute customer/eBay user
                 // for this site-wide call. The queue message is rewritten so the seller-account
                 // lookup and the completion status use the substituted ids.
-                if (env == RunTimeEnvironmentEnum.NotExist)
+                if (env == RunTimeEnvironmentEnum.Unknown)
                 {
-                    (customerId, eBayUserId) = await DetermineUserIdToUseForeBaySpecificApiCall().ConfigureAwait(false);
+                    (customerId, eBayUserId) = await DetermineUserIdToUseForeBaySpecificApiCall(null).ConfigureAwait(false);
                     env = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);
 
                     queueMessage.CustomerId = customerId;

@@ -86,7 +86,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 // A customer with no runtime environment borrows another user id chosen by the
                 // base class. The message is updated too, so the later API calls and the status
                 // record use the borrowed identity.
-                if (runTimeEnvironment == RunTimeEnvironmentEnum.NA)
+                if (runTimeEnvironment == RunTimeEnvironmentEnum.Unknown)
                 {
                     (customerId, eBayUserId) = await this.DetermineUserIdToUseForeBaySpecificApiCall(default).ConfigureAwait(false);
                     runTimeEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);

@@ -8,7 +8,6 @@ using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
-using DordaNix.Library.eBayApi.TradingModel.Enums;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay;
@@ -46,7 +45,7 @@ public class RefreshItemConditionPolicies : BaseFunction
             // When the customer has no known environment, the call is made under a substitute
             // account; the queue message is rewritten so the seller lookup, the API call and the
             // status record all use that account.
-            if (runTimeEnvironment == RunTimeEnvironmentEnum.NotFound)
+            if (runTimeEnvironment == RunTimeEnvironmentEnum.Unknown)
             {
                 (customerId, eBayUserId) = await DetermineUserIdToUseForeBaySpecificApiCall(null).ConfigureAwait(false);
                 runTimeEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);

@@ -7,7 +7,7 @@ using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.eBayApi;
 using ShippingPackageDetails = DordaNix.Library.DataAccess.Models.ShippingPackageDetails;
-using static DordaNix.Library.Types;
+using DordaNix.Library.Types;
 
 namespace DordaNix.Library.BackgroundTasks.eBay
 {
@@ -721,7 +721,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
             // Delete all existing Shipping Services for the site
             await db.DeleteeBayShippingServicesForSiteAsync(siteCode.ToString()).ConfigureAwait(false);
-            var existingShippingServices = await db.GetAllShippingServicesForSiteAsync(siteCode.ToString());
+            var existingShippingServices = await db.GetAllShippingServicesForSiteAsync(siteCode.ToString(), null);
 
             // Dictionary.Add throws on a duplicate ShippingServiceId. Stored services must
             // therefore be unique per id within a site.

@@ -57,8 +57,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 Listing? originalListing = await db.GetListingByIdAsync(queueMessage.CustomerId, 
                                                                         queueMessage.ListingId!.Value, 
-                                                                        queueMessage.IsTemplate, 
-                                                                        includeStockLocation:true).ConfigureAwait(false);
+                                                                        queueMessage.IsTemplate).ConfigureAwait(false);
                 if (originalListing == null)
                 {
                     userError = UtilsType.CreateUserError(queueMessage, localizer["Listing Id: {0} can not be submitted as it does not exist", queueMessage.ListingId!.Value]);
@@ -98,7 +97,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     // From here on, originalListing is the new non-template copy, not the
                     // template. Submission modes and saves act on the copy, and the template is
                     // reloaded by ListingId at the end.
-                    originalListing = await db.GetListingByIdAsync(queueMessage.CustomerId, newListingId, false, includeStockLocation:true).ConfigureAwait(false);
+                    originalListing = await db.GetListingByIdAsync(queueMessage.CustomerId, newListingId, false).ConfigureAwait(false);
                     if (originalListing == null)
                     {
                         codingError = UtilsType.CreateCodingError(queueMessage, localizer["Listing template was not be submitted because the listing created was not found in db"]);
@@ -143,7 +142,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         userError = UtilsType.CreateUserError(queueMessage, localizer["Listing could not be duplicated for Relisting, please try again after some time."]);
                         return;
                     }
-                    listing = await db.GetListingByIdAsync(queueMessage.CustomerId, duplicationResult.NewListingId, queueMessage.IsTemplate, includeStockLocation:true).ConfigureAwait(false);
+                    listing = await db.GetListingByIdAsync(queueMessage.CustomerId, duplicationResult.NewListingId, queueMessage.IsTemplate).ConfigureAwait(false);
 
                     // The copy keeps the original's schedule time only if it is more than one
                     // minute in the future; a time that is past or due within the minute becomes
@@ -304,7 +303,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     if (queueMessage.IsTemplate)
                     {
                         await db.DeleteListingAsync(queueMessage.CustomerId, listing).ConfigureAwait(false);
-                        listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, isTemplate:true, includeStockLocation:true).ConfigureAwait(false);
+                        listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, isTemplate:true).ConfigureAwait(false);
                         listing.eBayItemId = string.Empty;
                         if (userError != null) { listing.SubmissionError = string.Join(Environment.NewLine, userError.Errors); }
                     }
@@ -395,7 +394,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     // was used.
                     if (queueMessage.IsTemplate)
                     {
-                        listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, isTemplate:true, includeStockLocation:true).ConfigureAwait(false);
+                        listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, isTemplate:true).ConfigureAwait(false);
                         listing.eBayItemId = string.Empty;
                         listing.StartTime = null;
                         listing.EndTime = null;
@@ -469,7 +468,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (ex.StatusCode == HttpStatusCode.PreconditionFailed)
                 {
                     // get the latest listing and then save only the flag for the submission error since the listing may also have a eBayItemId if revise was done
-                    Listing? dbListing = await db.GetListingByIdAsync(queueMessage.CustomerId, listing.ListingId, listing.IsTemplate, includeStockLocation:true).ConfigureAwait(false);
+                    Listing? dbListing = await db.GetListingByIdAsync(queueMessage.CustomerId, listing.ListingId, listing.IsTemplate).ConfigureAwait(false);
                     if (dbListing != null)
                     {
                         dbListing.IsLocallyEdited = false;

@@ -41,7 +41,7 @@ public class UndoChangesToListing : BaseFunction
             // ListingId is dereferenced with .Value here; ValidateRequest only rejects
             // non-positive values, so a message without a ListingId throws and is recorded as a
             // coding error.
-            var listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, false, includeNotes:true).ConfigureAwait(false);
+            var listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, false).ConfigureAwait(false);
             if (listing is null)
             {
                 userError = UtilsType.CreateUserError(queueMessage, localizer["Cannot undo changes as listing does not exist"]);
