@@ -79,8 +79,6 @@ namespace DordaNix.Library.DataAccess.Models
         public string? MessageBody { get; set; }
         public bool IsHtml { get; set; }
         public FolderTypeEnum? ComputeCountsForFolderType { get; set; }
-        public bool ProcessOnlyOnCreationComputer { get; set; }
-        public string CreationComputerName { get; set; } = Environment.MachineName;
 
         public List<string> Errors { get; set; } = new List<string>();
         public List<string> InfoMessages { get; set; } = new List<string>();
