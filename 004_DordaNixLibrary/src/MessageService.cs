@@ -1,4 +1,3 @@
-using Azure.Amqp.Framing;
 using Azure.Messaging.ServiceBus;
 using MongoDB.Bson;
 using Newtonsoft.Json;

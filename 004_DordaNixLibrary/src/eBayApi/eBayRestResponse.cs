@@ -4,5 +4,6 @@ namespace DordaNix.Library.eBayApi
     {
         public string ApiUrl { get; set; }
         public T ResponseData { get; set; }
+        public string Error { get; set; }
     }
 }
