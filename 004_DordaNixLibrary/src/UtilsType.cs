@@ -13,6 +13,7 @@ using MailKit.Security;
 using MimeKit;
 using Newtonsoft.Json;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Advanced;
 using SixLabors.ImageSharp.Processing;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess;
@@ -26,7 +27,7 @@ namespace DordaNix.Library
     /// <summary>
     /// Helpers shared by the library, the background services and the screens.
     /// </summary>
-    public static class UtilsType
+    public static partial class UtilsType
     {
         // The constant the keys of Encrypt and EncryptString are derived from.
         private const string EncryptionKeySeed = "DordaNix.Library.UtilsType";
@@ -218,8 +219,8 @@ namespace DordaNix.Library
                     var value = field[(idx + 1)..];
                     switch (field[..idx])
                     {
-                        case "ShipmentTrackingNumber": trackingInfo.ShipmentTrackingNumber = value; break;
-                        case "ShippingCarrierUsed": trackingInfo.ShippingCarrierUsed = value; break;
+                        case "ShipmentTrackingNumber": trackingInfo.TrackingNumber = value; break;
+                        case "ShippingCarrierUsed": trackingInfo.ShippingCarrier = value; break;
                     }
                 }
                 trackingInfos.Add(trackingInfo);

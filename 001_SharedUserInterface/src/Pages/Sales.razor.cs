@@ -254,7 +254,11 @@ public partial class Sales : BasePage, IDisposable
             return;
         }
 
-        ApiResponse response = await ApiHelper.LeaveFeedback((LeaveFeedbackRequest)result.Data).ConfigureAwait(false);
+        var request = (LeaveFeedbackRequest)result.Data;
+        request.OrderLineItemId = transaction.OrderLineItemId;
+        request.TransactionId = transaction.TransactionId;
+        request.TargetUser = transaction.BuyerUserId;
+        ApiResponse response = await ApiHelper.LeaveFeedback(request).ConfigureAwait(false);
         if (ProcessResponse(response))
         {
             DisplaySuccess("Feedback successfully left");

@@ -152,7 +152,7 @@ namespace DordaNix.Library.Core
 					throw new Exception($"Specified description template Id: {listing.AdTemplateId.Value} does not exist");
 				}
 
-				item.Description = await ExpandDescriptionTemplateAsync(db: db, customerId: customerId, descriptionTemplate: descriptionTemplate.HTMLContent, listing: listing).ConfigureAwait(continueOnCapturedContext: false);
+				item.Description = await ExpandDescriptionTemplateAsync(db: db, customerId: customerId, htmlContent: descriptionTemplate.HTMLContent, listing: listing).ConfigureAwait(continueOnCapturedContext: false);
 			}
 			else
 			{
@@ -473,11 +473,11 @@ namespace DordaNix.Library.Core
 					{
 						foreach (AccountApi.ShippingService service in policy.DomesticShipping.ShippingServices)
 						{
-							if (!domesticPrioritiesOverriden.Contains(service.SortOrder))
+							if (!domesticPrioritiesOverriden.Contains(service.SortOrder.GetValueOrDefault()))
 							{
 								ShippingServiceCostOverrideType singleOverride = new ShippingServiceCostOverrideType
 								{
-									ShippingServicePriority = service.SortOrder,
+									ShippingServicePriority = service.SortOrder.GetValueOrDefault(),
 									ShippingServicePrioritySpecified = true,
 									ShippingServiceType = ShippingServiceType.Domestic,
 									ShippingServiceTypeSpecified = true,
@@ -500,11 +500,11 @@ namespace DordaNix.Library.Core
 					{
 						foreach (AccountApi.ShippingService service in policy.IntlShipping.ShippingServices)
 						{
-							if (!intlPrioritiesOverriden.Contains(service.SortOrder))
+							if (!intlPrioritiesOverriden.Contains(service.SortOrder.GetValueOrDefault()))
 							{
 								ShippingServiceCostOverrideType singleOverride = new ShippingServiceCostOverrideType
 								{
-									ShippingServicePriority = service.SortOrder,
+									ShippingServicePriority = service.SortOrder.GetValueOrDefault(),
 									ShippingServicePrioritySpecified = true,
 									ShippingServiceType = ShippingServiceType.International,
 									ShippingServiceTypeSpecified = true,

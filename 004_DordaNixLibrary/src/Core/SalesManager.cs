@@ -37,14 +37,14 @@ namespace DordaNix.Library.Core
         {
             var whereClause = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
             var sql = $"SELECT VALUE COUNT(1) FROM c where " +
-                      $"c.{nameof(ItemParam.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
+                      $"c.{nameof(Transaction.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
             {
                 sql += " AND (" + whereClause + ")";
             }
 
             var sqlForPagination = $"SELECT VALUE c.{nameof(Transaction.OrderLineItemId)} FROM c where " +
-                                   $"c.{nameof(ItemParam.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
+                                   $"c.{nameof(Transaction.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
             {
                 sqlForPagination += " AND (" + whereClause + ")";
@@ -73,13 +73,13 @@ namespace DordaNix.Library.Core
                     sortColumn = request.SortColumn;
                     sortAscending = request.SortAscending;
                     await db.SaveSortColumnForTransactionViewOrDefaultAsync(customerId, request.FolderId.Value,
-                        request.IsSystemFolder, view.ViewName,
+                        request.IsSystemFolder == true, view.ViewName,
                         sortAscending ? sortColumn : sortColumn + ":desc").ConfigureAwait(false);
                 }
                 else
                 {
                     sortColumn = await db.GetSortColumnForTransactionViewOrDefaultAsync(customerId,
-                        request.FolderId.Value, request.IsSystemFolder, view.ViewName);
+                        request.FolderId.Value, request.IsSystemFolder == true, view.ViewName);
                     sortAscending = true;
                     if (sortColumn.EndsWith(":DESC") || sortColumn.EndsWith(":desc"))
                     {
@@ -171,7 +171,7 @@ namespace DordaNix.Library.Core
             };
 
             var sql = $"SELECT {fieldsToFetch} FROM c where " +
-                      $"c.{nameof(ItemParam.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
+                      $"c.{nameof(Transaction.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Transaction)}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
             {
                 sql += " AND (" + whereClause + ")";
@@ -274,7 +274,7 @@ namespace DordaNix.Library.Core
                 return GetWhereClauseForSalesSystemFolderAsync(customerId, request);
             }
 
-            if ((!request.IsSystemFolder && !request.IsRuleBasedFolder))
+            if ((request.IsSystemFolder != true && !request.IsRuleBasedFolder))
             {
                 if (request.FolderId != null)
                 {
@@ -866,7 +866,7 @@ namespace DordaNix.Library.Core
             {
                 if (order.MonetaryDetails.Payments != null)
                 {
-                    foreach (var m in order.MonetaryDetails.Payments)
+                    foreach (var m in order.MonetaryDetails.Payments.Payment ?? [])
                     {
                         if (m.PaymentAmount != null)
                         {
@@ -882,7 +882,7 @@ namespace DordaNix.Library.Core
 
                 if (order.MonetaryDetails.Refunds != null)
                 {
-                    foreach (var r in order.MonetaryDetails.Refunds)
+                    foreach (var r in order.MonetaryDetails.Refunds.Refund ?? [])
                     {
                         if (r.RefundAmount != null)
                         {
@@ -969,7 +969,7 @@ namespace DordaNix.Library.Core
         }
 
         public async Task InsertLeaveAutomaticFeedbackIfNeededAsync(Transaction transaction,
-            Api.Responses.FeedbackAutomationRuleResponse automaticFeedbackRuleResponse, string parentMessageId = null)
+            DordaNix.Library.Api.Responses.FeedbackAutomationRuleResponse automaticFeedbackRuleResponse, string parentMessageId = null)
         {
             if (transaction is not {FeedbackLeft: false})
             {

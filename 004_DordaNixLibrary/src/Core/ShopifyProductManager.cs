@@ -114,12 +114,12 @@ namespace DordaNix.Library.Core
             var partitionKey = db.MakePartitionKey(customerId, DocumentTypeEnum.ShopifyProduct);
 
             var sql = $"SELECT VALUE COUNT(1) FROM c where " +
-                $"c.{nameof(Document.PartitionKey)} = '{partitionKey}'";
+                $"c.{nameof(ShopifyProduct.PartitionKey)} = '{partitionKey}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
                 sql += " AND (" + whereClause + ")";
 
             var sqlWithProperties = $"SELECT VALUE c.id FROM c where " +
-                $"c.{nameof(Document.PartitionKey)} = '{partitionKey}'";
+                $"c.{nameof(ShopifyProduct.PartitionKey)} = '{partitionKey}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
                 sqlWithProperties += " AND (" + whereClause + ")";
 
@@ -228,7 +228,7 @@ namespace DordaNix.Library.Core
             var partitionKey = db.MakePartitionKey(customerId, DocumentTypeEnum.ShopifyProduct);
 
             var sql = $"SELECT {fieldsToFetch} FROM c where " +
-                $"c.{nameof(Document.PartitionKey)} = '{partitionKey}'";
+                $"c.{nameof(ShopifyProduct.PartitionKey)} = '{partitionKey}'";
             if (!string.IsNullOrWhiteSpace(whereClause))
                 sql += " AND (" + whereClause + ")";
             sql += " ORDER BY " + sortColumn + " " + (sortAscending ? "" : "desc");

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Net;
 using System.Threading.Tasks;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
@@ -508,6 +509,52 @@ namespace DordaNix.Library.DataAccess
                 Comments = (automaticFeedbackCommentsSetting?.SettingValue ?? string.Empty)
                     .Split(SharedNonUIConstants.FIELD_DELIMITER, StringSplitOptions.RemoveEmptyEntries)
             };
+        }
+
+        /// <summary>
+        /// Leaves the seller's feedback for the buyer of one order line (Sales page). Returns the
+        /// HTTP-like status (200 on success, 400 on an eBay or input error), the error text, the
+        /// first eBay error code and the URL of the call. On success the transaction is marked.
+        /// </summary>
+        public async Task<(int, string, string, string)> LeaveFeedback(string customerId, LeaveFeedbackRequest request)
+        {
+            var transaction = await db.GetTransactionByOrderLineItemIdAsync(customerId, request.OrderLineItemId).ConfigureAwait(false);
+            if (transaction == null)
+            {
+                return ((int)HttpStatusCode.BadRequest, localizer["Order line item {0} not found", request.OrderLineItemId ?? ""].Value, null, null);
+            }
+            var account = await db.GeteBaySellerAccountAsync(customerId, transaction.SellerUserId).ConfigureAwait(false);
+            if (account == null)
+            {
+                return ((int)HttpStatusCode.BadRequest, localizer["Invalid eBay User Id: {0}", transaction.SellerUserId].Value, null, null);
+            }
+            if (!Enum.TryParse(request.CommentType, out CommentTypeCodeType commentType))
+            {
+                commentType = CommentTypeCodeType.Positive;
+            }
+            var runTimeEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);
+            var authToken = GetAuthToken(account, runTimeEnvironment);
+            var api = new eBayAPIManagerType(runTimeEnvironment, apiCredentials);
+            var apiResponse = await api.LeaveFeedbackForTransactionAsync(customerId, account.UserId, authToken, Enum.Parse<SiteCodeType>(account.Site),
+                string.IsNullOrWhiteSpace(request.TargetUser) ? transaction.BuyerUserId : request.TargetUser,
+                string.IsNullOrWhiteSpace(request.ItemId) ? transaction.ItemId : request.ItemId,
+                string.IsNullOrWhiteSpace(request.TransactionId) ? transaction.TransactionId : request.TransactionId,
+                request.CommentText, commentType).ConfigureAwait(false);
+            var apiUrl = apiResponse.ResponseUri?.AbsoluteUri ?? apiResponse.ApiUrl;
+            if (apiResponse.Response == null)
+            {
+                return ((int)HttpStatusCode.BadRequest, apiResponse.ErrorMessage, null, apiUrl);
+            }
+            if (!eBayAPIManagerType.IsSuccessful(apiResponse.Response))
+            {
+                return ((int)HttpStatusCode.BadRequest, string.Join(", ", eBayAPIManagerType.GetAllMessages(apiResponse.Response, true)),
+                    apiResponse.Response.Errors?.FirstOrDefault()?.ErrorCode, apiUrl);
+            }
+            transaction.FeedbackLeft = true;
+            transaction.FeedbackLeft_CommentText = request.CommentText;
+            transaction.FeedbackLeft_CommentType = $"{commentType}";
+            await db.SaveTransaction(customerId, transaction).ConfigureAwait(false);
+            return ((int)HttpStatusCode.OK, null, null, apiUrl);
         }
 
         public async Task<FeedbackAutomationRuleResponse> GetFeedbackAutomationRuleSettingsAsync(string customerId)

@@ -4,5 +4,9 @@ namespace DordaNix.Library.Api.Requests
     {
         public string CommentText { get; set; }
         public string CommentType { get; set; }
+        public string OrderLineItemId { get; set; }
+        public string ItemId { get; set; }
+        public string TransactionId { get; set; }
+        public string TargetUser { get; set; }
     }
 }

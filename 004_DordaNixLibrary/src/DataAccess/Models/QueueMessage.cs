@@ -78,7 +78,7 @@ namespace DordaNix.Library.DataAccess.Models
         public string? Subject { get; set; }
         public string? MessageBody { get; set; }
         public bool IsHtml { get; set; }
-        public string? ComputeCountsForFolderType { get; set; }
+        public FolderTypeEnum? ComputeCountsForFolderType { get; set; }
 
         public List<string> Errors { get; set; } = new List<string>();
         public List<string> InfoMessages { get; set; } = new List<string>();

@@ -20,7 +20,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
     public partial class TimeDuration
     {
         [JsonProperty("unit")] public string Unit { get; set; }
-        [JsonProperty("value")] public int? Value { get; set; }
+        [JsonProperty("value")] public int Value { get; set; }
     }
 
     public partial class PaymentPolicy
@@ -29,7 +29,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
         [JsonProperty("deposit")] public Deposit Deposit { get; set; }
         [JsonProperty("description")] public string Description { get; set; }
         [JsonProperty("fullPaymentDueIn")] public TimeDuration FullPaymentDueIn { get; set; }
-        [JsonProperty("immediatePay")] public bool? ImmediatePay { get; set; }
+        [JsonProperty("immediatePay")] public bool ImmediatePay { get; set; }
         [JsonProperty("marketplaceId")] public string MarketplaceId { get; set; }
         [JsonProperty("name")] public string Name { get; set; }
         [JsonProperty("paymentInstructions")] public string PaymentInstructions { get; set; }
@@ -69,7 +69,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
         [JsonProperty("returnMethod")] public string ReturnMethod { get; set; }
         [JsonProperty("returnPeriod")] public TimeDuration ReturnPeriod { get; set; }
         [JsonProperty("returnPolicyId")] public string ReturnPolicyId { get; set; }
-        [JsonProperty("returnsAccepted")] public bool? ReturnsAccepted { get; set; }
+        [JsonProperty("returnsAccepted")] public bool ReturnsAccepted { get; set; }
         [JsonProperty("returnShippingCostPayer")] public string ReturnShippingCostPayer { get; set; }
         [JsonExtensionData] public IDictionary<string, object> AdditionalProperties { get; set; } = new Dictionary<string, object>();
     }
@@ -86,11 +86,11 @@ namespace DordaNix.Library.eBayApi.AccountApi
     {
         [JsonProperty("categoryTypes")] public List<CategoryType> CategoryTypes { get; set; }
         [JsonProperty("description")] public string Description { get; set; }
-        [JsonProperty("freightShipping")] public bool? FreightShipping { get; set; }
+        [JsonProperty("freightShipping")] public bool FreightShipping { get; set; }
         [JsonProperty("fulfillmentPolicyId")] public string FulfillmentPolicyId { get; set; }
-        [JsonProperty("globalShipping")] public bool? GlobalShipping { get; set; }
+        [JsonProperty("globalShipping")] public bool GlobalShipping { get; set; }
         [JsonProperty("handlingTime")] public TimeDuration HandlingTime { get; set; }
-        [JsonProperty("localPickup")] public bool? LocalPickup { get; set; }
+        [JsonProperty("localPickup")] public bool LocalPickup { get; set; }
         [JsonProperty("marketplaceId")] public string MarketplaceId { get; set; }
         [JsonProperty("name")] public string Name { get; set; }
         [JsonProperty("pickupDropOff")] public bool? PickupDropOff { get; set; }

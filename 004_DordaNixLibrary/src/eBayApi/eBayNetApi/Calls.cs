@@ -277,7 +277,13 @@ namespace DordaNix.Library
         public PaginationResultType PaginationResult { get; set; }
         public bool HasMoreOrders { get; set; }
         [XmlIgnore] public bool HasMoreOrdersSpecified { get; set; }
-        [XmlArrayItem("Order", IsNullable = false)] public OrderType[] OrderArray { get; set; }
+        public OrderArrayType OrderArray { get; set; }
+    }
+
+    [XmlType(Namespace = "urn:ebay:apis:eBLBaseComponents")]
+    public partial class OrderArrayType
+    {
+        [XmlElement("Order")] public OrderType[] Order { get; set; }
     }
 
     [XmlType(Namespace = "urn:ebay:apis:eBLBaseComponents")]

@@ -1,0 +1,95 @@
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+
+namespace DordaNix.Library
+{
+    public static partial class UtilsType
+    {
+        #region System folder where clauses
+
+        private static string IsUnset(string field) => $"(NOT IS_DEFINED(c.{field}) OR IS_NULL(c.{field}))";
+        private static string IsBlank(string field) => $"(NOT IS_DEFINED(c.{field}) OR IS_NULL(c.{field}) OR c.{field} = '')";
+        private static string UtcLiteral(DateTime dateTime) => $"'{dateTime.ToUniversalTime():O}'";
+
+        /// <summary>
+        /// The Cosmos SQL condition of a built-in listing or template folder; the same folders and
+        /// conditions as the MongoDB filters. A folder without a condition (All, or an unknown id) gives 1=1, so callers can append to it.
+        /// </summary>
+        public static string GetWhereClauseForListingSystemFolderAsync(string customerId, bool isTemplate, long systemFolderId)
+        {
+            var now = UtcLiteral(DateTime.UtcNow);
+            const string notArchived = "c.IsArchived = false";
+            var active = $"c.ListingStatus = '{ListingStatusCodeType.Active}'";
+            var closed = $"c.ListingStatus IN ('{ListingStatusCodeType.Ended}', '{ListingStatusCodeType.Completed}')";
+            var notLiveOrClosed = $"({IsBlank("ListingStatus")} OR {closed})";
+            if (isTemplate)
+            {
+                return systemFolderId switch
+                {
+                    2 => notArchived,
+                    8 => $"{notArchived} AND c.WaitingToUpload = false AND {IsUnset("DateLastListingCreated")} AND {IsUnset("ScheduleTime")}",
+                    6 => $"{notArchived} AND c.WaitingToUpload = true",
+                    10 => $"{notArchived} AND c.NumPictures = 0",
+                    11 => $"{notArchived} AND c.ScheduleTime > {now} AND {IsUnset("WLScheduleProcessedOn")} AND {IsBlank("SubmissionError")}",
+                    7 => $"{notArchived} AND NOT {IsUnset("DateLastListingCreated")}",
+                    3 => $"{notArchived} AND NOT {IsBlank("SubmissionError")}",
+                    4 => "c.IsArchived = true",
+                    _ => "1=1"
+                };
+            }
+            var scheduled = $"{notArchived} AND {notLiveOrClosed} AND c.ScheduleTime > {now} AND {IsUnset("WLScheduleProcessedOn")}";
+            return systemFolderId switch
+            {
+                2 => notArchived,
+                4 => $"{notArchived} AND c.WaitingToUpload = false AND ({IsUnset("ScheduleTime")} OR c.ScheduleTime < {now}) AND {IsBlank("ListingStatus")}",
+                47 => $"{notArchived} AND c.WaitingToUpload = true",
+                43 => $"{notArchived} AND c.ListingStatus = '' AND c.NumPictures = 0",
+                5 => $"{notArchived} AND ({IsBlank("ListingStatus")} OR {active}) AND NOT {IsBlank("SubmissionError")}",
+                6 => scheduled,
+                15 => $"{scheduled} AND NOT {IsUnset("SubmitSequenceNumber")}",
+                16 => $"{scheduled} AND {IsUnset("SubmitSequenceNumber")}",
+                7 => $"{notArchived} AND {active}",
+                33 => $"{notArchived} AND {active} AND c.HasUnansweredQuestions = true",
+                17 => $"{notArchived} AND {active} AND c.ListingType = '{ListingTypeCodeType.FixedPriceItem}'",
+                18 => $"{notArchived} AND {active} AND c.ListingType = '{ListingTypeCodeType.Auction}'",
+                21 => $"{notArchived} AND {active} AND c.EndTime < {now}",
+                19 => $"{notArchived} AND {active} AND (c.ReasonHideFromSearch = '{ReasonHideFromSearchCodeType.OutOfStock}' OR EXISTS(SELECT VALUE v FROM v IN c.Variations WHERE v.Quantity = 0))",
+                20 => $"{notArchived} AND {active} AND NOT {IsBlank("PictureDetails_GalleryErrorInfo")}",
+                8 => $"{notArchived} AND {closed}",
+                9 => $"{notArchived} AND {closed} AND c.QuantitySold > 0",
+                10 => $"{notArchived} AND {closed} AND c.QuantitySold = 0",
+                32 => $"{notArchived} AND {closed} AND c.QuantitySold = 0 AND {IsBlank("RelistedItemId")}",
+                3 => "c.IsArchived = true",
+                _ => "1=1"
+            };
+        }
+
+        /// <summary>
+        /// The Cosmos SQL condition of a built-in sales folder: archived or not, paid/shipped state
+        /// (cancelled orders left out) and 7-day age bands, as the MongoDB filters have them.
+        /// </summary>
+        public static string GetWhereClauseForSalesSystemFolderAsync(string customerId, long systemFolderId)
+        {
+            var utcNow = DateTime.UtcNow;
+            string Base(bool isPaid, bool isShipped) =>
+                $"c.IsArchived = false AND c.IsPaid = {(isPaid ? "true" : "false")} AND c.IsShipped = {(isShipped ? "true" : "false")}" +
+                $" AND ({IsUnset("OrderStatus")} OR c.OrderStatus NOT IN ('{OrderStatusCodeType.Cancelled}', '{OrderStatusCodeType.CancelPending}'))";
+            string Band(int fromWeek, int? toWeek) =>
+                (fromWeek > 0 ? $" AND c.CreatedDate < {UtcLiteral(utcNow.AddDays(-7 * fromWeek))}" : string.Empty) +
+                (toWeek.HasValue ? $" AND c.CreatedDate > {UtcLiteral(utcNow.AddDays(-7 * toWeek.Value))}" : string.Empty);
+            return systemFolderId switch
+            {
+                1001 => "c.IsArchived = false",
+                1002 => "c.IsArchived = true",
+                1003 => Base(false, false),
+                1004 => Base(true, false),
+                1005 => Base(true, true),
+                >= 1008 and <= 1012 => Base(false, false) + Band((int)systemFolderId - 1008, systemFolderId == 1012 ? null : (int)systemFolderId - 1007),
+                >= 2002 and <= 2006 => Base(true, false) + Band((int)systemFolderId - 2002, systemFolderId == 2006 ? null : (int)systemFolderId - 2001),
+                _ => "1=1"
+            };
+        }
+
+        #endregion
+    }
+}
