@@ -1,4 +1,5 @@
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
 
 namespace DordaNix.Library
@@ -88,6 +89,60 @@ namespace DordaNix.Library
                 >= 2002 and <= 2006 => Base(true, false) + Band((int)systemFolderId - 2002, systemFolderId == 2006 ? null : (int)systemFolderId - 2001),
                 _ => "1=1"
             };
+        }
+
+        #endregion
+
+        #region Listings and reports
+
+        /// <summary>
+        /// Drops the variation picture sets left without a picture (eBay takes no empty set), and
+        /// keeps the list non-null.
+        /// </summary>
+        public static void FixVariationPictures(Listing listing)
+        {
+            listing.VariationPictures ??= new List<ListingVariationPicture>();
+            listing.VariationPictures.RemoveAll(vp => vp == null || vp.Pictures == null || vp.Pictures.Count == 0);
+        }
+
+        /// <summary>
+        /// The columns of the consignor report line items (SalesReportLineItem properties), in
+        /// display order; hideCommission leaves out the commission and payable amount.
+        /// </summary>
+        public static List<ColumnProperty> CreateSalesReportColumns(bool hideCommission)
+        {
+            var columns = new List<ColumnProperty>();
+            void Add(string propertyName, string columnTitle, DataTypeEnum dataType = DataTypeEnum.String)
+                => columns.Add(new ColumnProperty { PropertyName = propertyName, ColumnTitle = columnTitle, DataType = dataType });
+            Add(nameof(SalesReportLineItem.SaleDate), "Sale Date", DataTypeEnum.DateTime);
+            Add(nameof(SalesReportLineItem.ConsignorName), "Consignor");
+            Add(nameof(SalesReportLineItem.PolicyName), "Consignor Policy");
+            Add(nameof(SalesReportLineItem.ItemTitle), "Title");
+            Add(nameof(SalesReportLineItem.SKU), "SKU");
+            Add(nameof(SalesReportLineItem.ItemId), "Item Id");
+            Add(nameof(SalesReportLineItem.OrderId), "Order Id");
+            Add(nameof(SalesReportLineItem.Currency), "Currency");
+            Add(nameof(SalesReportLineItem.Quantity), "Quantity", DataTypeEnum.Quantity);
+            Add(nameof(SalesReportLineItem.OrderSubTotal), "Sale Amount", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_ShippingServiceCost), "Shipping Charged", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_SalesTaxAmount), "Taxes Charged", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_AdjustmentAmount), "Adjustments", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.TotalIn), "Total Receipts", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_TotaleBayFees), "eBay Fees", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_FinalValueFee), "Final Value Fee", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_PayPalFees), "PayPal Fee", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.ItemCost), "Item Cost", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_HandlingCostToSeller), "Spent on Handling", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.CMP_ShippingCostToSeller), "Spent on Shipping", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.TotalOut), "Total Expenses", DataTypeEnum.Decimal);
+            Add(nameof(SalesReportLineItem.NetReceipt), "Net Receipt", DataTypeEnum.Decimal);
+            if (!hideCommission)
+            {
+                Add(nameof(SalesReportLineItem.ConsignorCommission), "Consignor Commission", DataTypeEnum.Decimal);
+                Add(nameof(SalesReportLineItem.AmountPayableToConsignor), "Amount Payable to Consignor", DataTypeEnum.Decimal);
+            }
+            Add(nameof(SalesReportLineItem.IsConsignorPaid), "Is Consignor Paid?", DataTypeEnum.Boolean);
+            return columns;
         }
 
         #endregion
