@@ -14,7 +14,7 @@ namespace DordaNix.Library.Core
     /// Operations the background functions and the shared services run against the database and eBay:
     /// inserting queue messages for a customer or account, and the periodic listing housekeeping.
     /// </summary>
-    public class Api
+    public partial class Api
     {
         private readonly IDbManager db;
         private readonly IStringLocalizer<LocalizedMessages> localizer;

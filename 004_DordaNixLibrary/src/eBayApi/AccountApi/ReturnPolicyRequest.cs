@@ -2,7 +2,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
 {
     public class ReturnPolicyRequest
     {
-        public Dictionary<string, object> AdditionalProperties { get; set; }
+        public IDictionary<string, object> AdditionalProperties { get; set; }
         public List<CategoryType> CategoryTypes { get; set; }
         public string Description { get; set; }
         public InternationalReturnOverrideType InternationalOverride { get; set; }
