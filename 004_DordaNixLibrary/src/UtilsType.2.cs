@@ -1,3 +1,4 @@
+using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
@@ -143,6 +144,60 @@ namespace DordaNix.Library
             }
             Add(nameof(SalesReportLineItem.IsConsignorPaid), "Is Consignor Paid?", DataTypeEnum.Boolean);
             return columns;
+        }
+
+        #endregion
+
+        #region Subscriptions
+
+        /// <summary>
+        /// A plan name as PayPal item numbers and Stripe plans carry it (BEGINNER ... DIAMOND,
+        /// ENTERPRISE_125 ...); WLMS is the active-listings plan billed as Platinum and the
+        /// PayPal ENTERPRISE plan starts at Enterprise125.
+        /// </summary>
+        private static SubscriptionLevelEnum? GetSubscriptionLevelForPlanName(string? planName) => planName switch
+        {
+            null or "" or "NOLOGO" => null,
+            "WLMS" => SubscriptionLevelEnum.Platinum,
+            "ENTERPRISE" => SubscriptionLevelEnum.Enterprise125,
+            _ => Enum.TryParse<SubscriptionLevelEnum>(planName.Replace("_", string.Empty), true, out var level) ? level : null
+        };
+
+        /// <summary>
+        /// Sets the desktop customer's level from its active subscriptions, as the web branch
+        /// does: it starts at FreePack and is raised to the highest level of an active PayPal
+        /// subscription (no status) or active Stripe subscription (trialing, active, past_due;
+        /// the plan is a Stripe price id or a plan name). A NOLOGO subscription sets
+        /// HasSubscribedForNoLogo.
+        /// </summary>
+        public static void SetCurrentSubscriptionLevelForDesktopCustomer(Customer customer)
+        {
+            var level = SubscriptionLevelEnum.FreePack;
+            foreach (var subscription in (customer.PayPalSubscriptions ?? []).Where(s => string.IsNullOrWhiteSpace(s.Status)))
+            {
+                if (subscription.Item_Number == "NOLOGO")
+                {
+                    customer.HasSubscribedForNoLogo = true;
+                }
+                if (GetSubscriptionLevelForPlanName(subscription.Item_Number) is { } paypalLevel && paypalLevel > level)
+                {
+                    level = paypalLevel;
+                }
+            }
+            foreach (var subscription in (customer.StripeSubscriptions ?? []).Where(s => s.Status is "trialing" or "active" or "past_due"))
+            {
+                if (subscription.Plan == "NOLOGO")
+                {
+                    customer.HasSubscribedForNoLogo = true;
+                }
+                var stripeLevel = GetSubscriptionLevelForPlanName(subscription.Plan)
+                                  ?? Helpers.GetSubscriptionForPriceId(subscription.Plan, !subscription.Livemode);
+                if (stripeLevel > level)
+                {
+                    level = stripeLevel;
+                }
+            }
+            customer.CurrentSubscriptionLevel = level;
         }
 
         #endregion

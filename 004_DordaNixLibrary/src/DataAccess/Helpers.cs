@@ -648,6 +648,8 @@ namespace DordaNix.Library.DataAccess
             model.id = subscription.Id;
             model.CustomerId = customer.CustomerId;
             model.Status = subscription.Status;
+            model.Created = subscription.Created;
+            model.Livemode = subscription.Livemode;
             model.Plan = item?.Price?.Id ?? string.Empty;
             model.Interval = item?.Price?.Recurring?.Interval ?? string.Empty;
             model.Interval_Count = (int)(item?.Price?.Recurring?.IntervalCount ?? 0);
