@@ -1,3 +1,4 @@
+using DordaNix.Library.Api.SharedServices;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
@@ -162,6 +163,31 @@ namespace DordaNix.Library
             "ENTERPRISE" => SubscriptionLevelEnum.Enterprise125,
             _ => Enum.TryParse<SubscriptionLevelEnum>(planName.Replace("_", string.Empty), true, out var level) ? level : null
         };
+
+        /// <summary>
+        /// The lowest level whose quotas in the current plan (plan 4) cover the sites, accounts and
+        /// active listings in use. Enterprise levels are looked up by their monthly amount, which is
+        /// the number in their name.
+        /// </summary>
+        public static SubscriptionLevelEnum DetermineMinimumSubscriptionLevelNeeded(bool isDesktop, int numSites, int numAccounts, long numActiveListings)
+        {
+            foreach (var level in Enum.GetValues<SubscriptionLevelEnum>().Order())
+            {
+                var quotas = new Customer { IsDesktop = isDesktop, CurrentSubscriptionLevel = level };
+                WLSharedApiServices.FinalizeSubscriptionBasedOnSubscriptionLevelPlan4(quotas, level >= SubscriptionLevelEnum.Enterprise125 ? (int)level : 0);
+                if (numSites <= quotas.MaxNbrOfSitesAllowed && numAccounts <= quotas.MaxNbrOfeBayAccountsAllowed && numActiveListings <= quotas.MaxNbrOfActiveListingsAllowed)
+                {
+                    return level;
+                }
+            }
+            return SubscriptionLevelEnum.Enterprise2000;
+        }
+
+        /// <summary>
+        /// Adding the logo is allowed unless the customer has paid for no logo, which the caller
+        /// checks (HasSubscribedForNoLogo); new customers are created with it permitted.
+        /// </summary>
+        public static bool IsInsertionOfWLLogoPermitted(string customerId) => !string.IsNullOrWhiteSpace(customerId);
 
         /// <summary>
         /// Sets the desktop customer's level from its active subscriptions, as the web branch

@@ -406,9 +406,13 @@ namespace DordaNix.Library
         /// <summary>
         /// True on Windows 10 or 11 (both report major version 10).
         /// </summary>
-        public static bool GetWindowsVersion10Or11()
+        public static int? GetWindowsVersion10Or11()
         {
-            return OperatingSystem.IsWindowsVersionAtLeast(10);
+            if (!OperatingSystem.IsWindowsVersionAtLeast(10))
+            {
+                return null;
+            }
+            return OperatingSystem.IsWindowsVersionAtLeast(10, 0, 22000) ? 11 : 10;
         }
 
         public static string GetSystemInfoAsString()
@@ -535,6 +539,12 @@ namespace DordaNix.Library
             return SendEmailToSupport($"High RU charge: {totalRUCharge:F0}",
                 $"Query: {WebUtility.HtmlEncode(sql)}<p/>Total RU charge: {totalRUCharge}, fetches: {numFetches}, items: {numItems}<p/>" +
                 $"Index metrics: <pre>{WebUtility.HtmlEncode(indexMetrics)}</pre><p/>Diagnostics: <pre>{WebUtility.HtmlEncode(diagnostics)}</pre>");
+        }
+
+        public static Task<bool> SendCorruptedDataInCollectionEmailToSupport(DocumentTypeEnum documentType, List<string> keys, int numberOfDocuments)
+        {
+            return SendEmailToSupport($"Corrupted data: {numberOfDocuments} {documentType} documents",
+                $"{numberOfDocuments} {documentType} documents were found for {string.Join(", ", keys)} where one was expected.");
         }
 
         public static Task<bool> SendCreateOrUpdateListingsFromCSVProcessedEmailToSupport(QueueMessage queueMessage, int nbrSaved, int nbrToSave, int nbrInFile, bool isCreate = false)

@@ -115,7 +115,7 @@ namespace DordaNix.Library.Api.SharedServices
                 Name = request.Policy.Name,
                 PaymentInstructions = request.Policy.PaymentInstructions,
                 PaymentMethods = request.Policy.PaymentMethods,
-                AdditionalProperties = new(request.Policy.AdditionalProperties)
+                AdditionalProperties = new Dictionary<string, object>(request.Policy.AdditionalProperties)
             };
             // eBay expects card brands grouped under a single CREDIT_CARD method, so the method
             // list from the request is replaced here.
@@ -236,7 +236,7 @@ namespace DordaNix.Library.Api.SharedServices
                 MarketplaceId = request.Policy.MarketplaceId,
                 Name = request.Policy.Name,
                 PaymentInstructions = request.Policy.PaymentInstructions,
-                AdditionalProperties = new(request.Policy.AdditionalProperties),
+                AdditionalProperties = new Dictionary<string, object>(request.Policy.AdditionalProperties),
                 PaymentMethods = AdjustPaymentMethods(request)
             };
             (var errorMessages, var response) = await api.UpdatePaymentPolicy(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}", 

@@ -212,7 +212,7 @@ namespace DordaNix.Library.Api.SharedServices
                 ReturnPeriod = request.Policy.ReturnPeriod,
                 ReturnsAccepted = request.Policy.ReturnsAccepted,
                 ReturnShippingCostPayer = request.Policy.ReturnShippingCostPayer,
-                AdditionalProperties = new(request.Policy.AdditionalProperties)
+                AdditionalProperties = new Dictionary<string, object>(request.Policy.AdditionalProperties)
             };
 
             var (errors, responseData) = await api.CreateReturnPolicy(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}", revisedPolicy).ConfigureAwait(false);
@@ -311,7 +311,7 @@ namespace DordaNix.Library.Api.SharedServices
                 ReturnPeriod = request.Policy.ReturnPeriod,
                 ReturnsAccepted = request.Policy.ReturnsAccepted,
                 ReturnShippingCostPayer = request.Policy.ReturnShippingCostPayer,
-                AdditionalProperties = new(request.Policy.AdditionalProperties)
+                AdditionalProperties = new Dictionary<string, object>(request.Policy.AdditionalProperties)
             };
 
             var (errors, responseData) = await api.UpdateReturnPolicy(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}", request.PolicyId, updatedPolicy).ConfigureAwait(false);

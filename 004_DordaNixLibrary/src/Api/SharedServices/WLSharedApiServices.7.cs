@@ -240,7 +240,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// its tier by amount alone, whatever CurrentSubscriptionLevel is. Below 150, the level
         /// decides, and a level with no branch of its own gets the final block's limits.
         /// </summary>
-        private static void FinalizeSubscriptionBasedOnSubscriptionLevelPlan4(Customer customer, decimal totalMonthlySubscriptionAmountForEnterprise)
+        internal static void FinalizeSubscriptionBasedOnSubscriptionLevelPlan4(Customer customer, decimal totalMonthlySubscriptionAmountForEnterprise)
         {
             if (totalMonthlySubscriptionAmountForEnterprise >= 150)
             {
