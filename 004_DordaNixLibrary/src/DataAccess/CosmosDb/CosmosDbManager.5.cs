@@ -34,7 +34,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             else
             {
                 paypalSubscription.Status = null;
-                paypalSubscription.DateCancelled = default;
+                paypalSubscription.DateCancelled = null;
             }
             await SavePaypalSubscription(paypalSubscription.CustomerId, paypalSubscription).ConfigureAwait(false);
         }

@@ -275,6 +275,28 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 
         #region Activity logs and ids from a query
 
+        public long TotalItems { get; private set; }
+        public string? ContinuationOrLastWatermark { get; private set; }
+
+        private const string NewestActivityLogsFirst = $" ORDER BY c.{nameof(ActivityLog.CreatedAt)} DESC";
+
+        public Task<List<ActivityLog>> GetAllActivityLogs(string customerId, CustomerDataQueryBuilder? queryBuilder)
+        {
+            return QueryPartitionAsync<ActivityLog>(customerId, DocumentTypeEnum.ActivityLog, NewestActivityLogsFirst);
+        }
+
+        /// <summary>
+        /// The watermark is the continuation token of the page to read next.
+        /// </summary>
+        public async Task<List<ActivityLog>> GetAllActivityLogs(string customerId, PaginationOption paginationOption, CustomerDataQueryBuilder? queryBuilder)
+        {
+            paginationOption.ContinuationToken = paginationOption.ContinuationOrLastWatermark;
+            TotalItems = await CountPartitionAsync(customerId, DocumentTypeEnum.ActivityLog, "").ConfigureAwait(false);
+            var activityLogs = await QueryPartitionAsync<ActivityLog>(customerId, DocumentTypeEnum.ActivityLog, NewestActivityLogsFirst, null, paginationOption).ConfigureAwait(false);
+            ContinuationOrLastWatermark = paginationOption.ContinuationToken;
+            return activityLogs;
+        }
+
         public async Task<(int totalRecords, string? activityJson)> GetCountOfAllActivityLogsForCustomer(string customerId, bool? onlyCompleted, DateTime? from, DateTime? to, string? activityType)
         {
             // "to" moves to the next midnight UTC so the whole last day is included; without a

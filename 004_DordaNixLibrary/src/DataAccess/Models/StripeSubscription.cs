@@ -8,6 +8,5 @@ namespace DordaNix.Library.DataAccess.Models
         public bool Livemode { get; set; }
         public string Plan { get; set; }
         public string Status { get; set; }
-        public DateTime Created { get; set; }
     }
 }
