@@ -459,6 +459,8 @@ public interface IDbManager
     /// </summary>
     Task<Setting?> GetSettingByNameAsync(string customerId, string settingName);
     Task<bool> SaveSettingAsync(string customerId, Setting settingModel);
+    Task<bool> SaveFolderExpansionStateForViewAsync(string customerId, List<long> folderIds, bool isSystemFolder, ViewTypeEnum viewType);
+    Task<List<long>> GetFolderExpansionStateForViewAsync(string customerId, bool isSystemFolder, ViewTypeEnum viewType);
     Task<bool> DeleteSettingAsync(string customerId, Setting model);
 
     /// <summary>

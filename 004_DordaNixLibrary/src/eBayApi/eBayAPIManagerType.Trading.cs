@@ -98,6 +98,9 @@ namespace DordaNix.Library.eBayApi
         public static bool IsSuccessful(AbstractResponseType response)
             => response != null && (response.Ack == AckCodeType.Success || response.Ack == AckCodeType.Warning);
 
+        public static bool IsSuccessful(eBayApisNetCoreSDK.ShoppingApi.AbstractResponseType response)
+            => response != null && (response.Ack == AckCodeType.Success || response.Ack == AckCodeType.Warning);
+
         /// <summary>
         /// The error (errors true) or warning messages of a response.
         /// </summary>

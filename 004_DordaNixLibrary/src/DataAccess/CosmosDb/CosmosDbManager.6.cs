@@ -308,6 +308,22 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
         return await SaveSettingAsync(customerId, model).ConfigureAwait(false);
     }
 
+    public async Task<bool> SaveFolderExpansionStateForViewAsync(string customerId, List<long> folderIds, bool isSystemFolder, ViewTypeEnum viewType)
+    {
+        string settingName = $"{SettingNameEnum.ExpandedFolders}_{customerId}_{viewType}_{isSystemFolder}";
+        Setting? model = await GetSettingByNameAsync(customerId, settingName).ConfigureAwait(false) ?? new Setting { SettingName = settingName };
+        model.SettingValue = UtilsType.CollectionToCSV(folderIds, false, true);
+        return await SaveSettingAsync(customerId, model).ConfigureAwait(false);
+    }
+
+    public async Task<List<long>> GetFolderExpansionStateForViewAsync(string customerId, bool isSystemFolder, ViewTypeEnum viewType)
+    {
+        string settingName = $"{SettingNameEnum.ExpandedFolders}_{customerId}_{viewType}_{isSystemFolder}";
+        Setting? model = await GetSettingByNameAsync(customerId, settingName).ConfigureAwait(false);
+        return (model?.SettingValue ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)
+            .Select(value => long.TryParse(value, out var folderId) ? folderId : (long?)null).OfType<long>().ToList();
+    }
+
     public async Task<string> GetSortColumnForListingTemplateViewOrDefaultAsync(string customerId, string viewName)
     {
         string settingName = $"{SettingNameEnum.ListingTemplatesViewSortColumns}_{customerId}_{viewName}";
