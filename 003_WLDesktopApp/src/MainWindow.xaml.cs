@@ -7,6 +7,7 @@ using System;
 using System.Windows;
 using WLDesktopApp.ViewModels;
 using DordaNix.Library.Messages;
+using DordaNix.Library.Types;
 
 namespace WLDesktopApp
 {
@@ -163,7 +164,7 @@ namespace WLDesktopApp
                 else
                 {
                     mainWindowViewModel.Message =
-                        new("Preparing to display eBay Login page. Please wait...");
+                        new InfoMessageType("Preparing to display eBay Login page. Please wait...");
 
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -191,7 +192,7 @@ namespace WLDesktopApp
                 else
                 {
                     mainWindowViewModel.Message =
-                        new("Preparing to display Stripe Subscription Setup page. Please wait...");
+                        new InfoMessageType("Preparing to display Stripe Subscription Setup page. Please wait...");
 
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {

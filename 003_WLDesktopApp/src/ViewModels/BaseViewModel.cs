@@ -27,14 +27,14 @@ namespace WLDesktopApp.ViewModels
                     case AbstractMessageType.MessageTypeEnum.Error:
                         return Application.Current.Resources["ErrorMessageStyle"] as Style;
 
-                    // Fatal shares the error style; there is no separate fatal style.
-                    case AbstractMessageType.MessageTypeEnum.Fatal:
+                    // Exceptions share the error style; there is no separate exception style.
+                    case AbstractMessageType.MessageTypeEnum.Exception:
                         return Application.Current.Resources["ErrorMessageStyle"] as Style;
 
                     case AbstractMessageType.MessageTypeEnum.Warning:
                         return Application.Current.Resources["WarningMessageStyle"] as Style;
 
-                    case AbstractMessageType.MessageTypeEnum.Info:
+                    case AbstractMessageType.MessageTypeEnum.Information:
                         return Application.Current.Resources["InfoMessageStyle"] as Style;
 
                     // Any other message type falls back to the info style.

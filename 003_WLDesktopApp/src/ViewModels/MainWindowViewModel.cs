@@ -38,6 +38,7 @@ using WLDesktopApp.ViewModels;
 using WLDesktopApp.WpfUserControls;
 
 using WLDesktopBackgroundServices;
+using WLDesktopSharedStartup;
 
 using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
@@ -182,7 +183,8 @@ public partial class MainWindowViewModel : BaseViewModel
         WeakReferenceMessenger.Default.Register<ListOfSitesChangedMessage>(this, async (r, m) =>
         {
             var autoRunRefreshPoliciesForCustomer = serviceProvider.GetRequiredService<AutoRunRefreshPoliciesForCustomer>();
-            DesktopContext context = DesktopContext.CreateFor(SharedAppState.CustomerId, isInInitialSetup: true);
+            DesktopContext context = DesktopContext.CreateFor(SharedAppState.CustomerId);
+            context.IsInInitialSetup = true;
             await autoRunRefreshPoliciesForCustomer.RunAsync(context).ConfigureAwait(false);
             if (!string.IsNullOrWhiteSpace(m.SiteAdded))
             {
@@ -429,7 +431,7 @@ public partial class MainWindowViewModel : BaseViewModel
 
             await ((MongoDbManager)db).ResetMessageStatusToQueuedAsync(SharedAppState.CustomerId).ConfigureAwait(false);
 
-            (bool isInInitialSetup, DateTime? completedOnUTC) result = await ((MongoDbManager)db).IsInInitialSetup(SharedAppState.CustomerId).ConfigureAwait(false);
+            (bool isInInitialSetup, HashSet<string> messageIds) result = await ((MongoDbManager)db).IsInInitialSetup(SharedAppState.CustomerId).ConfigureAwait(false);
             WeakReferenceMessenger.Default.Send(new IsInInitialSetupMessage(result.isInInitialSetup));
 
             Setting? setting = await db.GetSettingByNameAsync(SharedAppState.CustomerId, SettingNameEnum.LastVersionCheckCompletedOnUtc).ConfigureAwait(false);
@@ -654,11 +656,11 @@ public partial class MainWindowViewModel : BaseViewModel
             }
             else if (arg.Equals("/freepack", StringComparison.CurrentCultureIgnoreCase))
             {
-                OverrideSubscriptionLevel = SubscriptionLevelEnum.Freepack;
+                OverrideSubscriptionLevel = SubscriptionLevelEnum.FreePack;
             }
             else if (arg.Equals("/beginner", StringComparison.CurrentCultureIgnoreCase))
             {
-                OverrideSubscriptionLevel = SubscriptionLevelEnum.BeginnerMonthly;
+                OverrideSubscriptionLevel = SubscriptionLevelEnum.Beginner;
             }
             else if (arg.Equals("/bronze", StringComparison.CurrentCultureIgnoreCase))
             {
