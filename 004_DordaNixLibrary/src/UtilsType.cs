@@ -13,6 +13,7 @@ using MailKit.Security;
 using MimeKit;
 using Newtonsoft.Json;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Advanced;
 using SixLabors.ImageSharp.Processing;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess;
@@ -26,7 +27,7 @@ namespace DordaNix.Library
     /// <summary>
     /// Helpers shared by the library, the background services and the screens.
     /// </summary>
-    public static class UtilsType
+    public static partial class UtilsType
     {
         // The constant the keys of Encrypt and EncryptString are derived from.
         private const string EncryptionKeySeed = "DordaNix.Library.UtilsType";
@@ -218,8 +219,8 @@ namespace DordaNix.Library
                     var value = field[(idx + 1)..];
                     switch (field[..idx])
                     {
-                        case "ShipmentTrackingNumber": trackingInfo.ShipmentTrackingNumber = value; break;
-                        case "ShippingCarrierUsed": trackingInfo.ShippingCarrierUsed = value; break;
+                        case "ShipmentTrackingNumber": trackingInfo.TrackingNumber = value; break;
+                        case "ShippingCarrierUsed": trackingInfo.ShippingCarrier = value; break;
                     }
                 }
                 trackingInfos.Add(trackingInfo);
@@ -405,9 +406,13 @@ namespace DordaNix.Library
         /// <summary>
         /// True on Windows 10 or 11 (both report major version 10).
         /// </summary>
-        public static bool GetWindowsVersion10Or11()
+        public static int? GetWindowsVersion10Or11()
         {
-            return OperatingSystem.IsWindowsVersionAtLeast(10);
+            if (!OperatingSystem.IsWindowsVersionAtLeast(10))
+            {
+                return null;
+            }
+            return OperatingSystem.IsWindowsVersionAtLeast(10, 0, 22000) ? 11 : 10;
         }
 
         public static string GetSystemInfoAsString()
@@ -534,6 +539,12 @@ namespace DordaNix.Library
             return SendEmailToSupport($"High RU charge: {totalRUCharge:F0}",
                 $"Query: {WebUtility.HtmlEncode(sql)}<p/>Total RU charge: {totalRUCharge}, fetches: {numFetches}, items: {numItems}<p/>" +
                 $"Index metrics: <pre>{WebUtility.HtmlEncode(indexMetrics)}</pre><p/>Diagnostics: <pre>{WebUtility.HtmlEncode(diagnostics)}</pre>");
+        }
+
+        public static Task<bool> SendCorruptedDataInCollectionEmailToSupport(DocumentTypeEnum documentType, List<string> keys, int numberOfDocuments)
+        {
+            return SendEmailToSupport($"Corrupted data: {numberOfDocuments} {documentType} documents",
+                $"{numberOfDocuments} {documentType} documents were found for {string.Join(", ", keys)} where one was expected.");
         }
 
         public static Task<bool> SendCreateOrUpdateListingsFromCSVProcessedEmailToSupport(QueueMessage queueMessage, int nbrSaved, int nbrToSave, int nbrInFile, bool isCreate = false)
