@@ -28,17 +28,17 @@ public partial class MongoDbManager : IDbManager
     private readonly Microsoft.Extensions.Localization.IStringLocalizer<WLWebApp.Resources.LocalizedMessages> localizer;
     private readonly bool IsDesktop;
     private readonly Helpers helpers;
-    private static readonly SemaphoreSlim semaphoreSlim;
+    private static readonly SemaphoreSlim semaphoreSlim = new(1, 1);
     private readonly Microsoft.Extensions.Logging.ILogger<MongoDbManager> _logger;
     private static MessageService messageService;
     private System.Text.Json.JsonSerializerOptions options;
-    private static readonly string lineOfStars;
+    private static readonly string lineOfStars = new('*', 80);
     private readonly System.Text.Json.JsonSerializerOptions jsonSerializerOptions;
     /// <summary>
     /// Holds one semaphore per collection name, so writes to different collections do not wait on
     /// each other.
     /// </summary>
-    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, SemaphoreSlim> mapOfSemaphoreSlimByCollectionName;
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, SemaphoreSlim> mapOfSemaphoreSlimByCollectionName = new();
     private static readonly List<string> calledFromNamespaces;
     private bool? previousSetupStatus;
 

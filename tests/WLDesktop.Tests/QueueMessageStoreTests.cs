@@ -1,0 +1,25 @@
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+public class QueueMessageStoreTests
+{
+    [Fact]
+    public async Task QueuedMessageIsSavedThenLockedByTheFirstReaderOnly()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        var message = new QueueMessage("1234", $"{RunTimeEnvironmentEnum.Production}", MessageTypeEnum.ComputeFolderCountsForCustomer) { IsSavedInDb = true };
+
+        Assert.True(await db.SaveAndSendMessage(message));
+
+        var firstRead = await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true);
+        var message1 = Assert.Single(firstRead);
+        Assert.Equal($"{MessageTypeEnum.ComputeFolderCountsForCustomer}", message1.MessageType);
+        Assert.True(message1.IsLocked);
+        Assert.Equal(Environment.MachineName, message1.LockedBy);
+
+        Assert.Empty(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
+    }
+}
