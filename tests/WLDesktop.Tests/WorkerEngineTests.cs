@@ -1,0 +1,67 @@
+using System.Reflection;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.MongoDb;
+using DordaNix.Library.Types;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using WLDesktopBackgroundServices;
+using WLWebApp.Resources;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>
+/// Runs one queue pass of 002's engine (WLBackgroundServiceImpl.ProcessQueueMessages, what its polling timer calls)
+/// on services built as 002's Program builds them, without the Service Bus step.
+/// </summary>
+public class WorkerEngineTests
+{
+    private static async Task<MongoDbManager> RunOneQueuePass(string customerId, params QueueMessage[] messages)
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        foreach (var message in messages)
+        {
+            Assert.True(await db.SaveAndSendMessage(message));
+        }
+
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddLocalization();
+        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        services.AddSingleton<ListingManager>();
+        services.AddSingleton<Api>();
+        typeof(Program).GetMethod("RegisterFunctions", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { services });
+        services.AddSingleton<IStringLocalizer<LocalizedMessages>, StringLocalizer<LocalizedMessages>>();
+        services.AddSingleton(db);
+        services.AddSingleton<IDbManager>(sp => sp.GetRequiredService<MongoDbManager>());
+        var provider = services.BuildServiceProvider();
+
+        WLBackgroundServiceImpl.CustomerId = customerId;
+        WLBackgroundServiceImpl.IsDatabaseOnLocalComputer = true;
+        var engine = new WLBackgroundServiceImpl(provider, provider.GetRequiredService<IDbManager>());
+        // The pass rearms the polling timer when it ends; give it one that is never started.
+        typeof(WLBackgroundServiceImpl).GetField("processQueueMessagesTimer", BindingFlags.NonPublic | BindingFlags.Static)!
+            .SetValue(null, new System.Timers.Timer(1000) { AutoReset = false });
+        await (Task)typeof(WLBackgroundServiceImpl).GetMethod("ProcessQueueMessages", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(engine, null)!;
+        return db;
+    }
+
+    private static QueueMessage Queued(string customerId, MessageTypeEnum type) =>
+        new(customerId, $"{RunTimeEnvironmentEnum.Production}", type) { IsSavedInDb = true };
+
+    [Fact]
+    public async Task QueuedComputeFolderCountsMessageIsRunToCompletion()
+    {
+        var message = Queued("20021", MessageTypeEnum.ComputeFolderCountsForCustomer);
+
+        var db = await RunOneQueuePass("20021", message);
+
+        var stored = await db.GetMessageById("20021", message.id);
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        Assert.Empty(stored.Errors);
+        Assert.NotNull(await db.GetSettingByNameAsync("20021", SettingNameEnum.ListingTemplateFolderCountsLastUpdatedOn));
+    }
+}
