@@ -555,6 +555,12 @@ public class WLBackgroundServiceImpl : IDisposable
                     }
                 }
 
+                // Every message of this fetch was marked failed and none is running: fetch again.
+                if (functionsInvoked.Count == 0)
+                {
+                    continue;
+                }
+
                 // Waits for any one running function to finish and then frees its slot for the
                 // next fetch. The tasks still running when the loop breaks are not awaited, so
                 // they can outlive this run and StopAllTasks.

@@ -64,4 +64,25 @@ public class WorkerEngineTests
         Assert.Empty(stored.Errors);
         Assert.NotNull(await db.GetSettingByNameAsync("20021", SettingNameEnum.ListingTemplateFolderCountsLastUpdatedOn));
     }
+
+    [Fact]
+    public async Task PassMarksMessagesWithoutHandlerFailedRunsTheRestAndLeavesScheduledOnesQueued()
+    {
+        // RefreshCharities has no job class; three of them fill the first fetch of the pass.
+        var unhandled = Enumerable.Range(0, 3).Select(_ => Queued("20022", MessageTypeEnum.RefreshCharities)).ToArray();
+        var scheduled = Queued("20022", MessageTypeEnum.ComputeFolderCountsForCustomer);
+        scheduled.IsScheduled = true;
+        var runnable = Queued("20022", MessageTypeEnum.ComputeFolderCountsForCustomer);
+
+        var db = await RunOneQueuePass("20022", unhandled.Append(scheduled).Append(runnable).ToArray());
+
+        foreach (var message in unhandled)
+        {
+            var stored = await db.GetMessageById("20022", message.id);
+            Assert.Equal($"{ProcessingStatusEnum.Failed}", stored.Status);
+            Assert.Contains("No queue triggered function of type: RefreshCharities exists.", stored.Errors);
+        }
+        Assert.Equal($"{ProcessingStatusEnum.Queued}", (await db.GetMessageById("20022", scheduled.id)).Status);
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await db.GetMessageById("20022", runnable.id)).Status);
+    }
 }
