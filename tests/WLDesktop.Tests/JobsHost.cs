@@ -47,6 +47,27 @@ public sealed class JobsHost
     /// <summary>The desktop context 002 hands its timer jobs, for this host's customer (CreateFor keeps the first one per process).</summary>
     public DesktopContext Context => (DesktopContext)Activator.CreateInstance(typeof(DesktopContext), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { CustomerId, true }, null)!;
 
+    /// <summary>Serves the bytes once over local HTTP (the jobs read uploaded files by URL) and returns the URL.</summary>
+    public static string ServeOnce(string fileName, string content)
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            var bytes = System.Text.Encoding.UTF8.GetBytes(content);
+            await context.Response.OutputStream.WriteAsync(bytes);
+            context.Response.Close();
+            listener.Stop();
+        });
+        return $"http://127.0.0.1:{port}/{fileName}";
+    }
+
     public T Job<T>() where T : notnull => Services.GetRequiredService<T>();
 
     public QueueMessage Message(MessageTypeEnum type) =>

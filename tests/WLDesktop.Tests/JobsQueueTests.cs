@@ -21,4 +21,61 @@ public class JobsQueueTests
         Assert.Empty(stored.Errors);
         Assert.NotEmpty(await host.Db.GetAllFolderCountsForCustomerAsync(host.CustomerId, FolderTypeEnum.Listings));
     }
+
+    [Fact]
+    public async Task DeleteListingDeletesTheListing()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.DeleteListing);
+        message.ListingId = listing.ListingId;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        Assert.Null(await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null));
+    }
+
+    [Fact]
+    public async Task AFailedJobRecordsItsErrorOnTheMessage()
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.DeleteListing);
+        message.ListingId = 0;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains("ListingId must be a postive number", stored.Errors);
+    }
+
+    [Theory]
+    [InlineData("", "RunTimeEnvironment is not specified")]
+    [InlineData("Staging", "RunTimeEnvironment specified is not a valid value")]
+    public async Task AMessageFailingValidationIsRefusedWithTheCodesError(string runTimeEnvironment, string error)
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.ComputeFolderCountsForCustomer);
+        message.RunTimeEnvironment = runTimeEnvironment;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains(error, stored.Errors);
+        Assert.Empty(await host.Db.GetAllFolderCountsForCustomerAsync(host.CustomerId, null));
+    }
+
+    [Theory]
+    [InlineData(MessageTypeEnum.DeleteListings)]
+    [InlineData(MessageTypeEnum.DeleteActivityLogs)]
+    public async Task AMessageWithNoJobClassIsMarkedFailedByTheWorker(MessageTypeEnum type)
+    {
+        var host = new JobsHost();
+
+        var stored = await host.RunThroughService(host.Message(type));
+
+        Assert.Equal($"{ProcessingStatusEnum.Failed}", stored.Status);
+        Assert.Contains($"No queue triggered function of type: {type} exists.", stored.Errors);
+    }
 }

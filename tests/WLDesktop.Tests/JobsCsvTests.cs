@@ -1,0 +1,54 @@
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.Models.Shared;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>CreateListingsFromCsv / UpdateListingsFromCsv on a small CSV file, through 002's dispatch.</summary>
+public class JobsCsvTests
+{
+    private const string TrialLimitError = "During trial period, you can only operate on a maximum of 10 listings at a time";
+
+    [Theory]
+    [InlineData(3, false, 3)]
+    [InlineData(10, true, 10)]
+    [InlineData(11, true, 0)]
+    [InlineData(11, false, 11)]
+    public async Task CreateListingsFromCsvSavesOneListingPerRowAndHoldsTrialCustomersToTen(int rows, bool inTrial, int expectedSaved)
+    {
+        var host = new JobsHost();
+        var csv = "Title\n" + string.Concat(Enumerable.Range(1, rows).Select(i => $"Lamp {i}\n"));
+        var message = host.Message(MessageTypeEnum.CreateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("lamps@1.csv", csv);
+        message.IsCustomerInTrialPeriod = inTrial;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal(expectedSaved, (await host.Db.GetAllFileRowNumbersForCSVFileNameAsync(host.CustomerId, "lamps.csv", false)).Count);
+        if (expectedSaved == 0)
+        {
+            Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+            Assert.Contains(TrialLimitError, stored.Errors);
+        }
+        else
+        {
+            Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        }
+    }
+
+    [Fact]
+    public async Task UpdateListingsFromCsvChangesTheListingNamedByItsId()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Title\n{listing.ListingId},Brass lamp\n");
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        Assert.Equal("Brass lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
+}
