@@ -78,4 +78,25 @@ public class JobsQueueTests
         Assert.Equal($"{ProcessingStatusEnum.Failed}", stored.Status);
         Assert.Contains($"No queue triggered function of type: {type} exists.", stored.Errors);
     }
+
+    [Fact]
+    public async Task RefreshListingRecordsTheFailedEbayCallWhenEbayCannotBeReached()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveeBaySellerAccount(host.CustomerId, new eBaySellerAccount
+        {
+            UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
+            RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
+        });
+        var listing = new Listing { Title = "Lamp", eBayItemId = "110000000001", eBayUserId = "seller1", Site = "US", ListingStatus = "Active" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.RefreshListing);
+        message.ListingId = listing.ListingId;
+
+        var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains(stored.Errors, e => e.StartsWith("GetItem for customer"));
+        Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
 }
