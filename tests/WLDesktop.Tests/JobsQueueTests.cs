@@ -1,0 +1,102 @@
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.DataAccess.Models.Shared;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>Queue-triggered jobs, dispatched the way 002's worker dispatches a queued message.</summary>
+public class JobsQueueTests
+{
+    [Fact]
+    public async Task ComputeFolderCountsForCustomerCompletesAndSavesFolderCounts()
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.ComputeFolderCountsForCustomer);
+        message.ComputeCountsForFolderType = FolderTypeEnum.Listings;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        Assert.Empty(stored.Errors);
+        Assert.NotEmpty(await host.Db.GetAllFolderCountsForCustomerAsync(host.CustomerId, FolderTypeEnum.Listings));
+    }
+
+    [Fact]
+    public async Task DeleteListingDeletesTheListing()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.DeleteListing);
+        message.ListingId = listing.ListingId;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        Assert.Null(await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null));
+    }
+
+    [Fact]
+    public async Task AFailedJobRecordsItsErrorOnTheMessage()
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.DeleteListing);
+        message.ListingId = 0;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains("ListingId must be a postive number", stored.Errors);
+    }
+
+    [Theory]
+    [InlineData("", "RunTimeEnvironment is not specified")]
+    [InlineData("Staging", "RunTimeEnvironment specified is not a valid value")]
+    public async Task AMessageFailingValidationIsRefusedWithTheCodesError(string runTimeEnvironment, string error)
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.ComputeFolderCountsForCustomer);
+        message.RunTimeEnvironment = runTimeEnvironment;
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains(error, stored.Errors);
+        Assert.Empty(await host.Db.GetAllFolderCountsForCustomerAsync(host.CustomerId, null));
+    }
+
+    [Theory]
+    [InlineData(MessageTypeEnum.DeleteListings)]
+    [InlineData(MessageTypeEnum.DeleteActivityLogs)]
+    public async Task AMessageWithNoJobClassIsMarkedFailedByTheWorker(MessageTypeEnum type)
+    {
+        var host = new JobsHost();
+
+        var stored = await host.RunThroughService(host.Message(type));
+
+        Assert.Equal($"{ProcessingStatusEnum.Failed}", stored.Status);
+        Assert.Contains($"No queue triggered function of type: {type} exists.", stored.Errors);
+    }
+
+    [Fact]
+    public async Task RefreshListingRecordsTheFailedEbayCallWhenEbayCannotBeReached()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveeBaySellerAccount(host.CustomerId, new eBaySellerAccount
+        {
+            UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
+            RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
+        });
+        var listing = new Listing { Title = "Lamp", eBayItemId = "110000000001", eBayUserId = "seller1", Site = "US", ListingStatus = "Active" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.RefreshListing);
+        message.ListingId = listing.ListingId;
+
+        var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains(stored.Errors, e => e.StartsWith("GetItem for customer"));
+        Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
+}
