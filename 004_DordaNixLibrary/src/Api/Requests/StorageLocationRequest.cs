@@ -6,7 +6,7 @@ namespace DordaNix.Library.Api.Requests
     {
         public string Country { get; set; }
         public string Location { get; set; }
-        public int LocationID { get; set; }
+        public long LocationID { get; set; }
         public string LocationName { get; set; }
         public string PostalCode { get; set; }
     }

@@ -1,0 +1,75 @@
+using DordaNix.Library;
+using DordaNix.Library.Api.Requests;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Exceptions;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+public class ApiFoldersViewsSettingsTests
+{
+    private const string CustomerId = "1234";
+
+    [Fact]
+    public async Task ListingsAddedToUserFolderAreCountedAfterTheQueuedRecount()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var listings = new[] { new Listing { ListingStatus = "Active" }, new Listing { ListingStatus = "Active" } };
+        foreach (var listing in listings) await db.SaveListingAsync(CustomerId, listing);
+        var folder = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Winter", ViewType = ViewTypeEnum.ListingView });
+
+        Assert.Equal(2, await api.AddListingsToFolderAsync(CustomerId, new AddListingsToFolderRequest { FolderId = folder.FolderId, ListingIds = listings.Select(l => l.ListingId).ToList() }));
+        await api.ComputeFolderCountsAsync(CustomerId, new ComputeFolderCountsRequest { FolderType = FolderTypeEnum.Listings }, "");
+        var queued = Assert.Single(await db.GetQueuedMessagesForCustomer(CustomerId, 5, withLock: true));
+        Assert.Equal(($"{MessageTypeEnum.ComputeFolderCountsForCustomer}", FolderTypeEnum.Listings), (queued.MessageType, queued.ComputeCountsForFolderType));
+
+        await db.SaveAllFolderCounts(CustomerId, queued.ComputeCountsForFolderType);
+        var counts = await api.GetFolderCountsAsync(CustomerId, new GetFolderCountsRequest { FolderType = FolderTypeEnum.Listings });
+        Assert.Equal(2, counts.UserFolderCountsByFolderId[folder.FolderId]);
+    }
+
+    [Fact]
+    public async Task SavedViewIsReadBack()
+    {
+        var api = ApiServicesHost.Create(out _);
+        var request = new ViewRequest { ViewName = "Prices", ViewType = ViewTypeEnum.ListingView, Columns = [new ViewColumnRequest { DocumentType = "Listing", PropertyName = "Title" }] };
+        await api.CreateViewAsync(CustomerId, request);
+        await Assert.ThrowsAsync<InvalidInputDataException>(() => api.CreateViewAsync(CustomerId, request));
+
+        var view = await api.GetViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", false);
+        Assert.Equal("Prices", view.ViewName);
+        Assert.Equal("Title", Assert.Single(view.Columns).PropertyName);
+    }
+
+    [Fact]
+    public async Task UpdatedPreferencesAreReadBackAndOutOfRangeLimitsRefused()
+    {
+        var api = ApiServicesHost.Create(out _);
+        var request = new PreferencesRequest { Editor = new EditorCustomization { MaxCharsForTitle = 70, MaxCharsForSubTitle = 55, MaxCharsForSku = 40, HideSku = true }, ThumbnailHeight = 90,
+            Duplication = new DuplicatePreferences(), FolderBehavior = new FolderBehavior(), Database = new DatabaseBackup() };
+        await api.UpdatePreferencesAsync(CustomerId, null, request);
+
+        var preferences = await api.GetPreferencesAsync(CustomerId);
+        Assert.Equal((70, 40, true, 90), (preferences.Editor.MaxCharsForTitle, preferences.Editor.MaxCharsForSku, preferences.Editor.HideSku, preferences.ThumbnailHeight));
+        request.Editor.MaxCharsForTitle = 81;
+        await Assert.ThrowsAsync<InvalidInputDataException>(() => api.UpdatePreferencesAsync(CustomerId, null, request));
+        Assert.Equal(70, (await api.GetPreferencesAsync(CustomerId)).Editor.MaxCharsForTitle);
+    }
+
+    [Fact]
+    public async Task StorageLocationIsCreatedRenamedAndDeletedAndNamesStayUnique()
+    {
+        var api = ApiServicesHost.Create(out _);
+        var location = await api.CreateStorageLocationAsync(CustomerId, new StorageLocationRequest { LocationName = "Shelf A", Country = "US", Location = "Garage" });
+        await Assert.ThrowsAsync<InvalidInputDataException>(() => api.CreateStorageLocationAsync(CustomerId, new StorageLocationRequest { LocationName = "Shelf A", Country = "US", Location = "Attic" }));
+
+        // As the StorageLocations screen does: the request is copied from the stored model.
+        var request = location.CreateTargetFromSource<StorageLocationRequest, StorageLocation>();
+        request.LocationName = "Shelf B";
+        await api.UpdateStorageLocationAsync(CustomerId, request);
+        Assert.Equal("Shelf B", Assert.Single(await api.GetAllStorageLocationsAsync(CustomerId)).LocationName);
+        await api.DeleteStorageLocationAsync(CustomerId, location.LocationId!.Value);
+        Assert.Empty(await api.GetAllStorageLocationsAsync(CustomerId));
+    }
+}
