@@ -190,9 +190,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public async Task<bool> SaveAndSendMessage(QueueMessage model)
         {
             var okToSend = false;
-            // Only non-desktop runs send to the queue. Desktop runs only save when IsSavedInDb is
-            // set.
-            if (!IsDesktop) { okToSend = true; }
+            // Only non-desktop runs send to the queue. A desktop run has no queue, so its messages
+            // are always saved.
+            if (!IsDesktop) { okToSend = true; } else { model.IsSavedInDb = true; }
 
             if (model.IsSavedInDb)
             {
