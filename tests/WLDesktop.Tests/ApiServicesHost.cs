@@ -11,9 +11,6 @@ using Microsoft.Extensions.Logging.Abstractions;
 using WLWebApp.Resources;
 using Xunit;
 
-// MongoDbManager keeps its database handle in a static field, so tests that each make their own database run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace WLDesktop.Tests;
 
 /// <summary>
