@@ -19,13 +19,13 @@ namespace WLDesktop.Tests;
 /// </summary>
 public static class ApiServicesHost
 {
-    public static WLSharedApiServices Create(out MongoDbManager db)
+    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = null)
     {
         var mongo = MongoStandIn.CreateManager(out _);
         db = mongo;
         var services = new ServiceCollection();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true" }).Build());
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true", ["StorageConnectionString"] = storageConnectionString }).Build());
         services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
         services.AddSingleton<IStringLocalizer<LocalizedMessages>>(MongoStandIn.Localizer);
         services.AddSingleton<IDbManager>(mongo);

@@ -282,9 +282,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // Both ends of the range are inclusive. A sale stamped exactly at endDate is included.
             filterDef &= Builders<SalesReportLineItem>.Filter.Gte("SaleDate", startDate);
             filterDef &= Builders<SalesReportLineItem>.Filter.Lte("SaleDate", endDate);
-            // This matches only rows where ConsignorId is stored as null. Rows missing the field
-            // are not matched by a type check.
-            if (onlyForConsignor) { filterDef &= Builders<SalesReportLineItem>.Filter.Type("ConsignorId", BsonType.Null); }
+            // Only rows that have a consignor.
+            if (onlyForConsignor) { filterDef &= Builders<SalesReportLineItem>.Filter.Ne("ConsignorId", BsonNull.Value); }
             if (onlyPaidConsignors != null) { filterDef &= Builders<SalesReportLineItem>.Filter.Eq("IsConsignorPaid", onlyPaidConsignors.Value); }
             return SearchAsync<SalesReportLineItem>(MongoCollectionNames.SalesReport, filterDef);
         }
