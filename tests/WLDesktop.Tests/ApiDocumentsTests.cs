@@ -63,6 +63,29 @@ public class ApiDocumentsTests
     }
 
     [Fact]
+    public async Task DesktopListingsExportIsAWorkbookFileWithAHeaderAndTheChosenListings()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.SaveCustomerAsync(new Customer { CustomerId = CustomerId, AvailableFeaures = [$"{DordaNix.Library.Types.Feature.CSVExport}"] });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 11, Title = "Brass Lamp" });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 12, Title = "Store Mug" });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 13, Title = "Old Chair" });
+
+        string file = Assert.Single(await api.ExportToExcelAsync(CustomerId, new ExportListingsRequest { ListingIds = [11, 12], IsDesktop = true }));
+        try
+        {
+            using var workbook = new XLWorkbook(file);
+            var sheet = workbook.Worksheet("Listings");
+            Assert.Equal(3, sheet.LastRowUsed()!.RowNumber());
+            Assert.Equal(["M", "M"], sheet.Column(1).CellsUsed().Skip(1).Select(c => c.GetString()));
+            string cells = string.Join("|", sheet.CellsUsed().Select(c => c.GetString()));
+            Assert.Contains("Brass Lamp", cells);
+            Assert.Contains("Store Mug", cells);
+        }
+        finally { File.Delete(file); }
+    }
+
+    [Fact]
     public async Task PublishingAShopifyProductPublishesItInTheStoreAndSavesIt()
     {
         Environment.SetEnvironmentVariable("SHOPIFY_STUB_DIR", Directory.CreateTempSubdirectory().FullName);
