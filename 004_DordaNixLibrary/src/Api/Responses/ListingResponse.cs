@@ -224,7 +224,7 @@ namespace DordaNix.Library.Api.Responses
         public bool? AvailableForPickupDropOff { get; set; }
         public decimal? CeilingPrice { get; set; }
         public bool? DigitalDelivery { get; set; }
-        public bool eBayPlus { get; set; }
+        public bool? eBayPlus { get; set; }
         public bool? eMailDeliveryAvailable { get; set; }
         public decimal? FloorPrice { get; set; }
         public string GiftServices { get; set; }
