@@ -1,0 +1,50 @@
+using Bunit;
+using DordaNix.Library.DataAccess;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using SharedUserInterface.Pages;
+using SharedUserInterface.Shared;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+[Collection("Ui")]
+public class UiGridPageTests : UiTestContext
+{
+    [Fact]
+    public async Task SalesShowsTheStoredOrdersAndArchivesTheSelectedOnes()
+    {
+        await SignInAsync();
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-1", OrderLineItemId = "L-1", Title = "Blue teapot", IsPaid = true });
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-2", OrderLineItemId = "L-2", Title = "Red kettle", IsPaid = true });
+        var popovers = Render<MudPopoverProvider>();
+
+        var page = Render<Sales>();
+        page.WaitForAssertion(() => Assert.Contains("Red kettle", page.Markup), TimeSpan.FromSeconds(10));
+
+        await RunMenuActionForAllAsync(page, popovers, "Archive");
+
+        await UntilAsync(async () => (await Db.GetAllTransactionsByOrderIdAsync(CustomerId, "O-1")).Single().IsArchived && (await Db.GetAllTransactionsByOrderIdAsync(CustomerId, "O-2")).Single().IsArchived);
+    }
+
+    /// <summary>The page's action runs on after the click returns; waits up to 10 s for what it stores.</summary>
+    private static async Task UntilAsync(Func<Task<bool>> stored)
+    {
+        for (int i = 0; i < 100 && !await stored(); i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.True(await stored());
+    }
+
+    /// <summary>Ticks "Select all" in the grid's footer, then picks the action from "More actions".</summary>
+    private static async Task RunMenuActionForAllAsync<TPage>(IRenderedComponent<TPage> page, IRenderedComponent<MudPopoverProvider> popovers, string action) where TPage : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.Find("tfoot input[type=checkbox]").Change(true);
+        page.Find(".mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == action).Click());
+        await Task.CompletedTask;
+    }
+}
