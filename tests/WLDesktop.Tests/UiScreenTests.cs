@@ -26,4 +26,20 @@ public class UiScreenTests : UiTestContext
         popovers.WaitForAssertion(() => Assert.NotEmpty(popovers.FindAll(".mud-list-item")));
         Assert.Contains(popovers.FindAll(".mud-list-item"), item => item.TextContent.Trim() == "Overview");
     }
+
+    [Theory]
+    [InlineData("", "secret", "Please Enter Email")]
+    [InlineData("owner@example.com", "", "Please Enter Password")]
+    public void LoginWithAMissingEntryShowsTheErrorAndSignsNobodyIn(string email, string password, string error)
+    {
+        var page = Render<Login>();
+        var fields = page.FindAll("input");
+        fields[0].Change(email);
+        fields[1].Change(password);
+
+        page.Find("button").Click();
+
+        page.WaitForAssertion(() => Assert.Contains(Snackbars, snackbar => snackbar.Message == error));
+        JSInterop.VerifyNotInvoke("localStorage.setItem");
+    }
 }

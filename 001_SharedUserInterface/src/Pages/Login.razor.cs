@@ -20,6 +20,16 @@ public partial class Login : BasePage
 
     private async Task LoginAsync()
     {
+        if (string.IsNullOrWhiteSpace(request.EmailAddress))
+        {
+            DisplayError(msg: Localizer["Please Enter Email"]);
+            return;
+        }
+        if (string.IsNullOrWhiteSpace(request.Password))
+        {
+            DisplayError(msg: Localizer["Please Enter Password"]);
+            return;
+        }
         isBusy = true;
         try
         {
