@@ -1,0 +1,71 @@
+using Bunit;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+using MudBlazor;
+using SharedUserInterface.Pages;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+[Collection("Ui")]
+public class UiListingPagesTests : UiTestContext
+{
+    [Fact]
+    public async Task ListingsShowsTheStoredListingsAndQueuesVerificationOfTheTickedOnes()
+    {
+        await SignInAsync();
+        await SaveListingsAsync(isTemplate: false);
+        var popovers = Render<MudPopoverProvider>();
+
+        var page = Render<Listings>();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+
+        RunMenuActionOnTickedRows(page, popovers, "Verify");
+
+        await AssertQueuedAsync($"{MessageTypeEnum.VerifyListing}");
+    }
+
+    [Fact]
+    public async Task ListingTemplatesShowsTheStoredTemplatesAndQueuesDuplicationOfTheTickedOnes()
+    {
+        await SignInAsync();
+        await SaveListingsAsync(isTemplate: true);
+        var popovers = Render<MudPopoverProvider>();
+
+        var page = Render<ListingTemplates>();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+
+        RunMenuActionOnTickedRows(page, popovers, "Duplicate");
+
+        await AssertQueuedAsync($"{MessageTypeEnum.DuplicateListing}");
+    }
+
+    private async Task SaveListingsAsync(bool isTemplate)
+    {
+        await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 1, IsTemplate = isTemplate, Title = "Blue teapot", ListingStatus = "Active" });
+        await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 2, IsTemplate = isTemplate, Title = "Red kettle", ListingStatus = "Active" });
+    }
+
+    /// <summary>The page's action runs on after the click returns; waits up to 10 s for one queue message per row.</summary>
+    private async Task AssertQueuedAsync(string messageType)
+    {
+        List<QueueMessage> messages = [];
+        for (int i = 0; i < 100 && (messages = await Db.GetQueuedMessagesForCustomer(CustomerId, 5, withLock: false)).Count < 2; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.All(messages, message => Assert.Equal(messageType, message.MessageType));
+        Assert.Equal([1L, 2L], messages.Select(message => message.ListingId!.Value).Order());
+    }
+
+    /// <summary>Ticks each row's checkbox, then picks the action from "More actions".</summary>
+    private static void RunMenuActionOnTickedRows<TPage>(IRenderedComponent<TPage> page, IRenderedComponent<MudPopoverProvider> popovers, string action) where TPage : Microsoft.AspNetCore.Components.IComponent
+    {
+        for (int row = 0; row < 2; row++)
+        {
+            page.FindAll("tbody tr.mud-table-row input[type=checkbox]")[row].Change(true);
+        }
+        page.Find(".mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == action).Click());
+    }
+}
