@@ -69,12 +69,7 @@ public class RefreshFeedbackLeftByUser : BaseFunction
                 var mapOfFeedbackLeft = new Dictionary<string, FeedbackDetailType>();
                 bool anyFeedbackUpdated = false;
 
-                TradingApiResponse apiResponse = await api.GetFeedbackLeftByMeForOthersAsync(queueMessage.CustomerId, 
-                                                                                             queueMessage.eBayUserId,
-                                                                                             authToken,
-                                                                                             siteCode,
-                                                                                             orderLineItemID: null,
-                                                                                             pageNbr: pageNumber).ConfigureAwait(false);
+                TradingApiResponse apiResponse = await GetFeedbackAsync(api, authToken, siteCode, pageNumber).ConfigureAwait(false);
                 if (await ProcessApiResponse(apiResponse).ConfigureAwait(false))
                 {
                     var resp = (GetFeedbackResponseType)apiResponse.Response;
@@ -135,13 +130,11 @@ public class RefreshFeedbackLeftByUser : BaseFunction
         foreach (var orderLineItemId in mapOfFeedbackLeft.Keys)
         {
             var transaction = await db.GetTransactionByOrderLineItemIdAsync(customerId, orderLineItemId);
-            // Transactions that already have FeedbackLeft set are not saved again. If every line
+            // Transactions whose feedback is already recorded are not saved again. If every line
             // on the page is like this, the method returns false and paging ends.
-            if (transaction != null && !transaction.FeedbackLeft)
+            if (transaction != null && !IsFeedbackRecorded(transaction))
             {
-                transaction.FeedbackLeft = true;
-                transaction.FeedbackLeft_CommentText = mapOfFeedbackLeft[orderLineItemId].CommentText;
-                transaction.FeedbackLeft_CommentType = $"{mapOfFeedbackLeft[orderLineItemId].CommentType}";
+                RecordFeedback(transaction, mapOfFeedbackLeft[orderLineItemId].CommentText, $"{mapOfFeedbackLeft[orderLineItemId].CommentType}");
                 // This is set as soon as a save is started, so it stays true even if that save
                 // later fails.
                 anyFeedbackUpdated = true;
@@ -186,11 +179,9 @@ public class RefreshFeedbackLeftByUser : BaseFunction
                             if (transaction != null)
                             {
                                 // only update protected fields
-                                transaction.FeedbackLeft = true;
                                 // The comment values come from the first attempt's object, because
                                 // the re-read copy does not carry the new feedback.
-                                transaction.FeedbackLeft_CommentText = original.FeedbackLeft_CommentText;
-                                transaction.FeedbackLeft_CommentType = original.FeedbackLeft_CommentType;
+                                CopyFeedback(original, transaction);
                                 await db.SaveTransaction(customerId, transaction).ConfigureAwait(false);
                             }
                         }
@@ -201,6 +192,23 @@ public class RefreshFeedbackLeftByUser : BaseFunction
 
         return anyFeedbackUpdated;
     }
+
+    /// <summary>
+    /// The page of feedback this job records; RefreshFeedbackReceivedByUser reads the other direction.
+    /// </summary>
+    protected virtual Task<TradingApiResponse> GetFeedbackAsync(eBayAPIManagerType api, AuthToken authToken, SiteCodeType siteCode, int pageNumber)
+        => api.GetFeedbackLeftByMeForOthersAsync(queueMessage.CustomerId, queueMessage.eBayUserId, authToken, siteCode, orderLineItemID: null, pageNbr: pageNumber);
+
+    protected virtual bool IsFeedbackRecorded(Transaction transaction) => transaction.FeedbackLeft;
+
+    protected virtual void RecordFeedback(Transaction transaction, string? commentText, string? commentType)
+    {
+        transaction.FeedbackLeft = true;
+        transaction.FeedbackLeft_CommentText = commentText;
+        transaction.FeedbackLeft_CommentType = commentType;
+    }
+
+    protected virtual void CopyFeedback(Transaction from, Transaction to) => RecordFeedback(to, from.FeedbackLeft_CommentText, from.FeedbackLeft_CommentType);
 
     private void ValidateRequest()
     {
