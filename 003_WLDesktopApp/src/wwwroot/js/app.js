@@ -22,3 +22,10 @@ window.fireGoogleEvent = function (eventName) {
         window.gtag("event", eventName);
     }
 };
+
+// The top bar's links call this to fold the collapsed (narrow window) menu after a choice.
+window.closeNavMenu = function () {
+    document.querySelectorAll(".navbar-collapse.show").forEach(function (menu) {
+        menu.classList.remove("show");
+    });
+};

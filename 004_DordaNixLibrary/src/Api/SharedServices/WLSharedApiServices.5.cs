@@ -455,10 +455,6 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 var existing = await db.GetDesktopCustomerByEmailAddressAsync(request.EmailAddress)
                                            .ConfigureAwait(false);
-                if (existing == null)
-                {
-                    errorMessages.Add(localizer["Unable to determine if email is in use"]);
-                }
                 if (existing != null)
                 {
                     errorMessages.Add(localizer["Email is already in use"]);

@@ -1,0 +1,108 @@
+// Stand-in, on this machine only, for the vendor's web API (Endpoints:ApiEndpoint) that the desktop's
+// ApiHelperDesktop calls through WLWebApiClient for sign-in and the customer's own account: sign-up,
+// sign-in, the customer, password change, and the subscription lists and their refresh. Each route hands on to the
+// library's WLSharedApiServices over a MongoDB database of its own, so every check of the library
+// (password, account status, subscription level, trial) applies. No support password is set, and it
+// takes no payment: creating a subscription is always refused, so every customer stays unpaid.
+// Tokens are kept in memory from sign-in until the stand-in stops. Other routes answer 501.
+using System.Collections.Concurrent;
+using System.Net;
+using DordaNix.Library;
+using DordaNix.Library.Api;
+using DordaNix.Library.Api.Requests;
+using DordaNix.Library.Api.Responses;
+using DordaNix.Library.Api.SharedServices;
+using DordaNix.Library.Core;
+using DordaNix.Library.DataAccess;
+using DordaNix.Library.DataAccess.MongoDb;
+using DordaNix.Library.eBayApi;
+using DordaNix.Library.Exceptions;
+using Microsoft.Extensions.Localization;
+using Newtonsoft.Json;
+using WLWebApp.Resources;
+
+var builder = WebApplication.CreateBuilder(args);
+var services = builder.Services;
+services.AddLocalization();
+services.AddSingleton<IStringLocalizer<LocalizedMessages>, StringLocalizer<LocalizedMessages>>();
+services.AddSingleton<IDbManager>(sp => new MongoDbManager(builder.Configuration["MongoConnectionString"] ?? "mongodb://localhost:27017/",
+    builder.Configuration["MongoDatabaseName"] ?? "WebApiStandIn", sp.GetRequiredService<IStringLocalizer<LocalizedMessages>>(),
+    ApiCredentials.FromConfig(builder.Configuration), true, sp.GetRequiredService<ILoggerFactory>()));
+services.AddSingleton<ListingManager>();
+services.AddSingleton<Api>();
+services.AddSingleton<IWLSharedApiServices, WLSharedApiServices>();
+var app = builder.Build();
+
+// token -> (owner's customer id, signed-in customer's own id)
+var sessions = new ConcurrentDictionary<string, (string CustomerId, string EmployeeCustomerId)>();
+IWLSharedApiServices Shared(HttpRequest http) => http.HttpContext.RequestServices.GetRequiredService<IWLSharedApiServices>();
+
+app.MapPost("/Customer/Login", (HttpRequest http, LoginRequest request) => Answer(async () =>
+{
+    var login = await Shared(http).LoginAsync(request, null!);
+    sessions[login.LoginResponse.Token] = (login.CustomerId, login.EmployeeCustomerId);
+    return login.LoginResponse;
+}));
+app.MapPost("/Customer", (HttpRequest http, RegisterRequest request) => Answer(async () =>
+{
+    if (!request.IsDesktop)
+    {
+        throw new InvalidInputDataException("The stand-in signs up desktop customers only");
+    }
+    var (checkoutPageUrl, customerId) = await Shared(http).CreateDesktopAppCustomer(request);
+    return new RegisterResponse { CustomerId = customerId, EmailAddress = request.EmailAddress, PayPalCheckoutPageUrl = checkoutPageUrl };
+}));
+app.MapGet("/Customer", (HttpRequest http) => Answer(async () =>
+    (await Shared(http).GetCustomerById(Session(http).EmployeeCustomerId, true)).customer));
+app.MapPost("/Customer/Desktop/ChangePassword", (HttpRequest http, ChangePasswordRequest request) => Answer(() =>
+    Shared(http).ChangePasswordForDesktopUserAsync(Session(http).EmployeeCustomerId, null!, request)));
+app.MapGet("/Customer/StripeSubscriptions", (HttpRequest http) => Answer(async () =>
+{
+    var shared = Shared(http);
+    var (customer, _) = await shared.GetCustomerById(Session(http).CustomerId, true);
+    return await shared.GetAllStripeSubscriptionsForCustomerAsync(UtilsType.CreateTargetFromSource<DordaNix.Library.DataAccess.Models.Customer, CustomerResponse>(customer));
+}));
+app.MapGet("/Customer/PayPalSubscriptions", (HttpRequest http) => Answer(() =>
+    Shared(http).GetAllPaypalSubscriptionsForCustomerAsync(Session(http).CustomerId)));
+app.MapPut("/Customer/StripeSubscriptions/Refresh", (HttpRequest http) => Answer(async () =>
+{
+    await Shared(http).RefreshStripeSubscriptions(Session(http).CustomerId, true);
+    return true;
+}));
+app.MapPost("/Customer/Subscription", () => Answer<object>(() =>
+    throw new InvalidInputDataException("Payments are not taken here: the subscription was not created")));
+app.MapFallback((HttpRequest http) => Failure(HttpStatusCode.NotImplemented, $"{http.Path} is not served by the web API stand-in"));
+app.Run();
+
+(string CustomerId, string EmployeeCustomerId) Session(HttpRequest http)
+{
+    string token = http.Headers.Authorization.ToString().Replace("Bearer ", "");
+    return sessions.TryGetValue(token, out var session) ? session : throw new UnauthorizedAccessException();
+}
+
+// Errors in the shape ApiHelperDesktop.HandleException gives them.
+static async Task<IResult> Answer<T>(Func<Task<T>> call)
+{
+    try
+    {
+        return Respond(new ApiResponse { StatusCode = (int)HttpStatusCode.OK, Data = await call() });
+    }
+    catch (UnauthorizedAccessException)
+    {
+        return Results.Unauthorized();
+    }
+    catch (Exception ex)
+    {
+        return Failure(ex is ArgumentException or InvalidInputDataException or InvalidDataException or NotFoundException ? HttpStatusCode.BadRequest : HttpStatusCode.InternalServerError, ex.Message);
+    }
+}
+
+static IResult Failure(HttpStatusCode status, string message)
+{
+    var response = new ApiResponse { StatusCode = (int)status };
+    response.Errors.Add(status.ToString(), [message]);
+    return Respond(response);
+}
+
+static IResult Respond(ApiResponse response) =>
+    Results.Content(JsonConvert.SerializeObject(response), "application/json", statusCode: response.StatusCode);

@@ -1,0 +1,29 @@
+using DordaNix.Library.Api.Requests;
+using DordaNix.Library.Exceptions;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+public class ApiAccountTests
+{
+    [Fact]
+    public async Task DesktopSignUpStoresTheCustomerAndSignInChecksThePassword()
+    {
+        var services = ApiServicesHost.Create(out _);
+        var signUp = new RegisterRequest
+        {
+            IsDesktop = true, FirstName = "Sam", EmailAddress = "sam@example.com", VerifyEmailAddress = "sam@example.com",
+            Password = "Secret-123", Password2 = "Secret-123", InitialSubscriptionLevel = "Beginner", AgreeToTerms = true,
+        };
+        var (_, customerId) = await services.CreateDesktopAppCustomer(signUp);
+
+        var login = await services.LoginAsync(new LoginRequest { IsDesktop = true, EmailAddress = "sam@example.com", Password = "Secret-123" }, null!);
+        Assert.Equal(customerId, login.CustomerId);
+        Assert.False(login.LoginResponse.CustomerDetails.IsCSLoggedIn);
+
+        await Assert.ThrowsAsync<InvalidInputDataException>(() =>
+            services.LoginAsync(new LoginRequest { IsDesktop = true, EmailAddress = "sam@example.com", Password = "Secret-124" }, null!));
+        var again = await Assert.ThrowsAsync<InvalidInputDataException>(() => services.CreateDesktopAppCustomer(signUp));
+        Assert.Contains("Email is already in use", again.Message);
+    }
+}
