@@ -18,50 +18,14 @@ namespace SharedUserInterface.Pages;
 /// every row matching the last query when "Select all" is ticked.
 /// </summary>
 [Route("/Listings")]
-public partial class Listings : BasePage, IDisposable
+public partial class Listings : GridPage<ListingResponse>
 {
-    /// <summary>
-    /// The token stored under page n starts page n + 1. Any change of folder, layout, sort, search,
-    /// account, site or page size makes the tokens meaningless, so the map is cleared then.
-    /// </summary>
-    private readonly Dictionary<int, string?> _mapOfContinuationTokenByPageNumber = [];
-    private readonly PropertyInfo[] props = typeof(ListingResponse).GetProperties();
-    private MudTable<ListingResponse>? table;
-    private HashSet<ListingResponse> selectedItems = [];
-    private SearchModel? _searchModel;
-    private bool isInitialized;
-    private bool AllSelected;
-    private bool ShowFolders;
-    private bool ShowSearchBar;
-
-    // Sent with every page request. Left empty at first, the server fills them with the last
-    // used folder, layout, account and site and returns them with the page.
-    private long? FolderId;
-    private bool IsSystemFolder;
-    private string? ViewName;
-    private bool IsSystemView;
-    private string? SortColumn;
-    private bool SortAscending;
-    private string? eBayUserId;
-    private string? Site;
-
     [Parameter] public bool IsTemplate { get; set; }
 
-    [Inject] private ComputeFolderCountsTimerService FolderCountsTimer { get; set; } = null!;
-
-    private ViewTypeEnum ViewType => IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView;
-    private FolderTypeEnum FolderType => IsTemplate ? FolderTypeEnum.ListingTemplates : FolderTypeEnum.Listings;
+    protected override ViewTypeEnum ViewType => IsTemplate ? ViewTypeEnum.ListingTemplateView : ViewTypeEnum.ListingView;
+    protected override FolderTypeEnum FolderType => IsTemplate ? FolderTypeEnum.ListingTemplates : FolderTypeEnum.Listings;
+    protected override string RowName => IsTemplate ? "listing template" : "listing";
     private string Title => IsTemplate ? "Listing Templates" : "Listings";
-
-    private FoldersViewResponse? Folders { get; set; }
-    private SystemFolderData? CurrentSystemFolder { get; set; }
-    private UserManagedFolderData? CurrentUserManagedFolder { get; set; }
-    private DateTime? CountsLastUpdatedOn { get; set; }
-    private List<ColumnProperty> AvailableSearchFields { get; set; } = [];
-    private List<ColumnProperty> VisibleColumns { get; set; } = [];
-    private List<ListingResponse>? Models { get; set; }
-    private long TotalCount { get; set; }
-    private string? Query { get; set; }
 
     private List<(string, string, string)> ToolbarActions { get; } = [];
     private List<(string, string)> MenuActions { get; } = [];
@@ -72,42 +36,15 @@ public partial class Listings : BasePage, IDisposable
 
     protected override async Task OnInitializedAsync()
     {
-        await base.OnInitializedAsync().ConfigureAwait(false);
         BuildListOfActions();
-
-        Task<ApiResponse> getFoldersTask = IsTemplate ? ApiHelper.GetFoldersForListingTemplateView() : ApiHelper.GetFoldersForListingView();
-        Task<ApiResponse> getSearchFieldsTask = IsTemplate ? ApiHelper.GetSearchFieldsForListingTemplateView() : ApiHelper.GetSearchFieldsForListingView();
-        await Task.WhenAll(getFoldersTask, getSearchFieldsTask).ConfigureAwait(false);
-
-        ApiResponse response = await getFoldersTask.ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-        Folders = JTokenToDotNetObject.Convert<FoldersViewResponse>(response);
-
-        response = await getSearchFieldsTask.ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-        AvailableSearchFields = JTokenToDotNetObject.Convert<List<ColumnProperty>>(response)!;
-        AvailableSearchFields.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
-
-        // SelectFolder says the counts are updated every 10 minutes; the timer raises that job.
-        FolderCountsTimer.JobExecuted += OnFolderCountsJobExecuted;
-        FolderCountsTimer.StartExecuting(FolderType, TimeSpan.FromMinutes(10));
-
-        isInitialized = true;
+        await base.OnInitializedAsync().ConfigureAwait(false);
     }
 
-    public void Dispose()
-    {
-        FolderCountsTimer.JobExecuted -= OnFolderCountsJobExecuted;
-        FolderCountsTimer.Dispose();
-    }
+    protected override Task<ApiResponse> GetFolders() => IsTemplate ? ApiHelper.GetFoldersForListingTemplateView() : ApiHelper.GetFoldersForListingView();
+
+    protected override Task<ApiResponse> GetSearchFields() => IsTemplate ? ApiHelper.GetSearchFieldsForListingTemplateView() : ApiHelper.GetSearchFieldsForListingView();
+
+    protected override DialogParameters SortAndLayoutParameters() => new() { { nameof(SelectSortParameters.IsTemplate), IsTemplate } };
 
     /// <summary>
     /// Listing-only actions are left out for templates, and template-only ones for listings, as
@@ -243,30 +180,6 @@ public partial class Listings : BasePage, IDisposable
     }
 
     #region Actions
-
-    /// <summary>
-    /// Checks the selection, sends the request, reports the response and reloads the current page.
-    /// </summary>
-    private async Task RunOnSelectionAsync(Func<Task<ApiResponse>> send, string successMessage)
-    {
-        if (!HasSelection())
-        {
-            return;
-        }
-
-        DisplayInfo("Processing request");
-        ApiResponse response = await send().ConfigureAwait(false);
-        if (ProcessResponse(response))
-        {
-            DisplaySuccess(successMessage);
-        }
-        else
-        {
-            DisplayError(response.GetErrorMessages());
-        }
-
-        await RefreshAsync().ConfigureAwait(false);
-    }
 
     /// <summary>
     /// Id "0" opens the editor on a new listing, the way the editors treat ListingId 0.
@@ -455,53 +368,6 @@ public partial class Listings : BasePage, IDisposable
             : ApiHelper.RemoveListingsFromFolder(SelectedIdsOrNull(), folderId, AllSelected, Query), "Removed from folder").ConfigureAwait(false);
     }
 
-    private async Task AdvancedSearchAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectSearchFields>("Search", new DialogParameters
-        {
-            { nameof(SelectSearchFields.ViewType), ViewType },
-            { nameof(SelectSearchFields.AvailableSearchFields), AvailableSearchFields },
-            { nameof(SelectSearchFields.Folders), Folders },
-        }).ConfigureAwait(false);
-        if (!result.Canceled)
-        {
-            await OnSearchAsync((SearchModel)result.Data).ConfigureAwait(false);
-        }
-    }
-
-    private async Task OnSearchAsync(SearchModel searchModel)
-    {
-        _searchModel = searchModel;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task SelectSortAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectSortParameters>("Sort", new DialogParameters { { nameof(SelectSortParameters.IsTemplate), IsTemplate } }).ConfigureAwait(false);
-        if (result.Canceled)
-        {
-            return;
-        }
-
-        var sortParameters = (SortParameters)result.Data;
-        SortColumn = sortParameters.SortColumn;
-        SortAscending = sortParameters.SortAscending;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task SelectLayoutAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectLayout>("Layout", new DialogParameters { { nameof(SelectLayout.IsTemplate), IsTemplate } }).ConfigureAwait(false);
-        if (result.Canceled || result.Data is not ViewResponse layout)
-        {
-            return;
-        }
-
-        ViewName = layout.ViewName;
-        IsSystemView = layout.IsSystem;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
     /// <summary>
     /// The dialog returns "account:site".
     /// </summary>
@@ -521,65 +387,6 @@ public partial class Listings : BasePage, IDisposable
         eBayUserId = accountAndSite[0];
         Site = accountAndSite[1];
         await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// The user's "Compute Counts" and the timer queue a recount; the counts already stored are
-    /// then shown in the folder tree.
-    /// </summary>
-    private async Task ComputeFolderCountsAsync(bool isUserInitiated)
-    {
-        ApiResponse response = await ApiHelper.ComputeFolderCounts(new ComputeFolderCountsRequest { FolderType = FolderType, IsUserInitiated = isUserInitiated }).ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-
-        if (isUserInitiated)
-        {
-            DisplaySuccess("Folder counts computation queued");
-        }
-
-        response = await ApiHelper.GetFolderCounts(new GetFolderCountsRequest { FolderType = FolderType, eBayUserId = eBayUserId, Site = Site }).ConfigureAwait(false);
-        if (ProcessResponse(response))
-        {
-            ApplyFolderCounts(response);
-            await InvokeAsync(StateHasChanged).ConfigureAwait(false);
-        }
-        else
-        {
-            DisplayError(response.GetErrorMessages());
-        }
-    }
-
-    private void OnFolderCountsJobExecuted(object? sender, JobExecutedEventArgs e)
-    {
-        _ = InvokeAsync(() => ComputeFolderCountsAsync(false));
-    }
-
-    private void ApplyFolderCounts(ApiResponse response)
-    {
-        CountsLastUpdatedOn = response.CountsLastUpdatedOn;
-        if (Folders != null)
-        {
-            ApplyCounts(Folders.SystemFolders, response.SystemFolderCountsByFolderId, folder => folder.SubFolders);
-            ApplyCounts(Folders.UserManagedFolders, response.UserFolderCountsByFolderId, folder => folder.SubFolders);
-        }
-    }
-
-    private static void ApplyCounts<T>(List<T> folders, Dictionary<long, long> countsByFolderId, Func<T, List<T>> subFolders)
-        where T : BaseFolderData
-    {
-        foreach (T folder in folders)
-        {
-            if (countsByFolderId.TryGetValue(folder.FolderId, out long count))
-            {
-                folder.Count = $"{count}";
-            }
-
-            ApplyCounts(subFolders(folder), countsByFolderId, subFolders);
-        }
     }
 
     /// <summary>
@@ -605,183 +412,22 @@ public partial class Listings : BasePage, IDisposable
     /// </summary>
     private List<long>? SelectedIdsOrNull() => AllSelected ? null : GetSelectedIds();
 
-    private bool HasSelection()
-    {
-        if (!AllSelected && selectedItems.Count == 0)
-        {
-            DisplayError(IsTemplate ? "Please select at least one listing template" : "Please select at least one listing");
-            return false;
-        }
-
-        return true;
-    }
-
-    private ListingResponse? GetSingleSelection()
-    {
-        if (selectedItems.Count != 1)
-        {
-            DisplayError(IsTemplate ? "Please select one listing template" : "Please select one listing");
-            return null;
-        }
-
-        return selectedItems.First();
-    }
-
-    private void OnAllSelectedChanged(bool allSelected)
-    {
-        AllSelected = allSelected;
-        if (AllSelected && Models != null)
-        {
-            selectedItems = [.. Models];
-        }
-    }
-
     #endregion Selection
 
-    #region Paging
-
-    private async Task OnSystemFolderSelectedAsync(SystemFolderData folder)
+    protected override Task<ApiResponse> GetPage(int pageNumber, string? continuationToken) => ApiHelper.GetListings(new ShowListingsRequest
     {
-        CurrentSystemFolder = folder;
-        CurrentUserManagedFolder = null;
-        FolderId = folder.FolderId;
-        IsSystemFolder = true;
-        _searchModel = null;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task OnUserManagedFolderSelectedAsync(UserManagedFolderData folder)
-    {
-        CurrentUserManagedFolder = folder;
-        CurrentSystemFolder = null;
-        FolderId = folder.FolderId;
-        IsSystemFolder = false;
-        _searchModel = null;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task ReloadFromFirstPageAsync()
-    {
-        _mapOfContinuationTokenByPageNumber.Clear();
-        PageNumber = 1;
-        AllSelected = false;
-        if (table!.CurrentPage != 0)
-        {
-            table.NavigateTo(Page.First);
-        }
-        else
-        {
-            await ReloadTable(table).ConfigureAwait(false);
-        }
-    }
-
-    /// <summary>
-    /// Reloads the page shown. Tokens from this page on may no longer hold after the change, so
-    /// they are dropped and fetched again.
-    /// </summary>
-    private async Task RefreshAsync()
-    {
-        foreach (int pageno in _mapOfContinuationTokenByPageNumber.Keys.Where(pageno => pageno >= PageNumber).ToList())
-        {
-            _mapOfContinuationTokenByPageNumber.Remove(pageno);
-        }
-
-        await ReloadTable(table!).ConfigureAwait(false);
-    }
-
-    private async Task<TableData<ListingResponse>> Read(TableState state)
-    {
-        if (PageSize != state.PageSize)
-        {
-            _mapOfContinuationTokenByPageNumber.Clear();
-        }
-
-        PageSize = state.PageSize;
-        PageNumber = state.Page + 1;
-        AllSelected = false;
-        selectedItems.Clear();
-        await GotoPage(PageNumber).ConfigureAwait(false);
-        return new TableData<ListingResponse> { TotalItems = (int)TotalCount, Items = Models };
-    }
-
-    /// <summary>
-    /// Pages are reached only through the token of the page before, so a jump ahead fetches the
-    /// pages in between without showing them, to collect their tokens.
-    /// </summary>
-    private async Task GotoPage(int pageNumber)
-    {
-        if (pageNumber == 1 || _mapOfContinuationTokenByPageNumber.ContainsKey(pageNumber - 1))
-        {
-            await ShowListingsAsync(pageNumber).ConfigureAwait(false);
-            return;
-        }
-
-        int maxPageVisitedSoFar = _mapOfContinuationTokenByPageNumber.Keys.DefaultIfEmpty(0).Max();
-        for (int pageno = maxPageVisitedSoFar + 1; pageno < pageNumber; pageno++)
-        {
-            await ShowListingsAsync(pageno, doNotUpdateModels: true).ConfigureAwait(false);
-        }
-
-        await ShowListingsAsync(pageNumber).ConfigureAwait(false);
-    }
-
-    private async Task ShowListingsAsync(int pageNumber, bool doNotUpdateModels = false)
-    {
-        var request = new ShowListingsRequest
-        {
-            IsTemplate = IsTemplate,
-            MaxItemsToFetch = PageSize,
-            PageNumber = pageNumber,
-            ContinuationToken = pageNumber == 1 ? null : _mapOfContinuationTokenByPageNumber[pageNumber - 1],
-            FolderId = FolderId,
-            IsSystemFolder = IsSystemFolder,
-            ViewName = ViewName,
-            IsSystemView = IsSystemView,
-            SortColumn = SortColumn,
-            SortAscending = SortAscending,
-            eBayUserId = eBayUserId,
-            Site = Site,
-            SearchParams = _searchModel,
-        };
-
-        ApiResponse response = await ApiHelper.GetListings(request).ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-
-        _mapOfContinuationTokenByPageNumber[pageNumber] = response.ContinuationToken;
-        if (doNotUpdateModels)
-        {
-            return;
-        }
-
-        Models = JTokenToDotNetObject.Convert<List<ListingResponse>>(response);
-        VisibleColumns = response.ColumnProperties.Where(cp => !cp.IsHidden).ToList();
-        TotalCount = response.TotalDocumentCount;
-        Query = response.Query;
-        FolderId = response.FolderId;
-        IsSystemFolder = response.IsSystemFolder;
-        ViewName = response.ViewName;
-        SortColumn = response.SortColumn;
-        SortAscending = response.SortAscending;
-        eBayUserId = response.eBayUserId;
-        Site = response.Site;
-        ApplyFolderCounts(response);
-        await InvokeAsync(StateHasChanged).ConfigureAwait(false);
-    }
-
-    private int GetTotalNumberOfPages()
-    {
-        return TotalCount % PageSize > 0 ? (int)(TotalCount / PageSize) + 1 : (int)(TotalCount / PageSize);
-    }
-
-    #endregion Paging
-
-    private string? CellText(ListingResponse listing, ColumnProperty columnProperty)
-    {
-        string? value = Convert.ToString(GetValue(listing, columnProperty.PropertyName, props));
-        return columnProperty.DataType is DataTypeEnum.DateTime or DataTypeEnum.Date ? AsLocalTime(value) : value;
-    }
+        IsTemplate = IsTemplate,
+        MaxItemsToFetch = PageSize,
+        PageNumber = pageNumber,
+        ContinuationToken = continuationToken,
+        FolderId = FolderId,
+        IsSystemFolder = IsSystemFolder ?? false,
+        ViewName = ViewName,
+        IsSystemView = IsSystemView,
+        SortColumn = SortColumn,
+        SortAscending = SortAscending,
+        eBayUserId = eBayUserId,
+        Site = Site,
+        SearchParams = _searchModel,
+    });
 }

@@ -17,46 +17,12 @@ namespace SharedUserInterface.Pages;
 /// or on every row matching the last query when "Select all" is ticked.
 /// </summary>
 [Route("/Sales")]
-public partial class Sales : BasePage, IDisposable
+public partial class Sales : GridPage<TransactionResponse>
 {
-    /// <summary>
-    /// The token stored under page n starts page n + 1; cleared whenever what is shown changes.
-    /// </summary>
-    private readonly Dictionary<int, string?> _mapOfContinuationTokenByPageNumber = [];
-    private readonly PropertyInfo[] props = typeof(TransactionResponse).GetProperties();
-    private MudTable<TransactionResponse>? table;
-    private HashSet<TransactionResponse> selectedItems = [];
-    private SearchModel? _searchModel;
-    private bool isInitialized;
-    private bool AllSelected;
-    private bool ShowFolders;
-    private bool ShowSearchBar;
-
-    // Sent with every page request. Left empty at first, the server fills them with the last
-    // used folder, layout, account and site and returns them with the page.
-    private long? FolderId;
-    private bool? IsSystemFolder;
-    private string? ViewName;
-    private bool IsSystemView;
-    private string? SortColumn;
-    private bool SortAscending;
-    private string? eBayUserId;
-    private string? Site;
-
-    [Inject] private ComputeFolderCountsTimerService FolderCountsTimer { get; set; } = null!;
-
-    private ViewTypeEnum ViewType => ViewTypeEnum.TransactionView;
+    protected override ViewTypeEnum ViewType => ViewTypeEnum.TransactionView;
+    protected override FolderTypeEnum FolderType => FolderTypeEnum.Sales;
+    protected override string RowName => "order";
     private string Title => "Sales";
-
-    private FoldersViewResponse? Folders { get; set; }
-    private SystemFolderData? CurrentSystemFolder { get; set; }
-    private UserManagedFolderData? CurrentUserManagedFolder { get; set; }
-    private DateTime? CountsLastUpdatedOn { get; set; }
-    private List<ColumnProperty> AvailableSearchFields { get; set; } = [];
-    private List<ColumnProperty> VisibleColumns { get; set; } = [];
-    private List<TransactionResponse>? Models { get; set; }
-    private long TotalCount { get; set; }
-    private string? Query { get; set; }
 
     private List<(string, string, string)> ToolbarActions { get; } =
     [
@@ -87,43 +53,11 @@ public partial class Sales : BasePage, IDisposable
     {
     }
 
-    protected override async Task OnInitializedAsync()
-    {
-        await base.OnInitializedAsync().ConfigureAwait(false);
+    protected override Task<ApiResponse> GetFolders() => ApiHelper.GetFoldersForSalesView();
 
-        Task<ApiResponse> getFoldersTask = ApiHelper.GetFoldersForSalesView();
-        Task<ApiResponse> getSearchFieldsTask = ApiHelper.GetSearchFieldsForTransactionView();
-        await Task.WhenAll(getFoldersTask, getSearchFieldsTask).ConfigureAwait(false);
+    protected override Task<ApiResponse> GetSearchFields() => ApiHelper.GetSearchFieldsForTransactionView();
 
-        ApiResponse response = await getFoldersTask.ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-        Folders = JTokenToDotNetObject.Convert<FoldersViewResponse>(response);
-
-        response = await getSearchFieldsTask.ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-        AvailableSearchFields = JTokenToDotNetObject.Convert<List<ColumnProperty>>(response)!;
-        AvailableSearchFields.Sort((x, y) => x.ColumnTitle.CompareTo(y.ColumnTitle));
-
-        // SelectFolder says the counts are updated every 10 minutes; the timer raises that job.
-        FolderCountsTimer.JobExecuted += OnFolderCountsJobExecuted;
-        FolderCountsTimer.StartExecuting(FolderTypeEnum.Sales, TimeSpan.FromMinutes(10));
-
-        isInitialized = true;
-    }
-
-    public void Dispose()
-    {
-        FolderCountsTimer.JobExecuted -= OnFolderCountsJobExecuted;
-        FolderCountsTimer.Dispose();
-    }
+    protected override DialogParameters SortAndLayoutParameters() => new() { { nameof(SelectSortParameters.IsSales), true } };
 
     private async Task HandleActionAsync(string action)
     {
@@ -176,30 +110,6 @@ public partial class Sales : BasePage, IDisposable
     }
 
     #region Actions
-
-    /// <summary>
-    /// Checks the selection, sends the request, reports the response and reloads the current page.
-    /// </summary>
-    private async Task RunOnSelectionAsync(Func<Task<ApiResponse>> send, string successMessage)
-    {
-        if (!HasSelection())
-        {
-            return;
-        }
-
-        DisplayInfo("Processing request");
-        ApiResponse response = await send().ConfigureAwait(false);
-        if (ProcessResponse(response))
-        {
-            DisplaySuccess(successMessage);
-        }
-        else
-        {
-            DisplayError(response.GetErrorMessages());
-        }
-
-        await RefreshAsync().ConfigureAwait(false);
-    }
 
     /// <summary>
     /// EnterTrackingInfoDlg returns its editors by order line item; each one's tracking rows are
@@ -338,112 +248,6 @@ public partial class Sales : BasePage, IDisposable
         await RunOnSelectionAsync(() => ApiHelper.RemoveTransactionsFromFolder(GetSelectedOrderLineItemIds(), folderId, AllSelected, Query), "Removed from folder").ConfigureAwait(false);
     }
 
-    private async Task AdvancedSearchAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectSearchFields>("Search", new DialogParameters
-        {
-            { nameof(SelectSearchFields.ViewType), ViewType },
-            { nameof(SelectSearchFields.AvailableSearchFields), AvailableSearchFields },
-            { nameof(SelectSearchFields.Folders), Folders },
-        }).ConfigureAwait(false);
-        if (!result.Canceled)
-        {
-            await OnSearchAsync((SearchModel)result.Data).ConfigureAwait(false);
-        }
-    }
-
-    private async Task OnSearchAsync(SearchModel searchModel)
-    {
-        _searchModel = searchModel;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task SelectSortAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectSortParameters>("Sort", new DialogParameters { { nameof(SelectSortParameters.IsSales), true } }).ConfigureAwait(false);
-        if (result.Canceled)
-        {
-            return;
-        }
-
-        var sortParameters = (SortParameters)result.Data;
-        SortColumn = sortParameters.SortColumn;
-        SortAscending = sortParameters.SortAscending;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task SelectLayoutAsync()
-    {
-        DialogResult result = await ShowDialogAndGetResult<SelectLayout>("Layout", new DialogParameters { { nameof(SelectLayout.IsSales), true } }).ConfigureAwait(false);
-        if (result.Canceled || result.Data is not ViewResponse layout)
-        {
-            return;
-        }
-
-        ViewName = layout.ViewName;
-        IsSystemView = layout.IsSystem;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    /// <summary>
-    /// The user's "Compute Counts" and the timer queue a recount; the counts already stored are
-    /// then shown in the folder tree.
-    /// </summary>
-    private async Task ComputeFolderCountsAsync(bool isUserInitiated)
-    {
-        ApiResponse response = await ApiHelper.ComputeFolderCounts(new ComputeFolderCountsRequest { FolderType = FolderTypeEnum.Sales, IsUserInitiated = isUserInitiated }).ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-
-        if (isUserInitiated)
-        {
-            DisplaySuccess("Folder counts computation queued");
-        }
-
-        response = await ApiHelper.GetFolderCounts(new GetFolderCountsRequest { FolderType = FolderTypeEnum.Sales, eBayUserId = eBayUserId, Site = Site }).ConfigureAwait(false);
-        if (ProcessResponse(response))
-        {
-            ApplyFolderCounts(response);
-            await InvokeAsync(StateHasChanged).ConfigureAwait(false);
-        }
-        else
-        {
-            DisplayError(response.GetErrorMessages());
-        }
-    }
-
-    private void OnFolderCountsJobExecuted(object? sender, JobExecutedEventArgs e)
-    {
-        _ = InvokeAsync(() => ComputeFolderCountsAsync(false));
-    }
-
-    private void ApplyFolderCounts(ApiResponse response)
-    {
-        CountsLastUpdatedOn = response.CountsLastUpdatedOn;
-        if (Folders != null)
-        {
-            ApplyCounts(Folders.SystemFolders, response.SystemFolderCountsByFolderId, folder => folder.SubFolders);
-            ApplyCounts(Folders.UserManagedFolders, response.UserFolderCountsByFolderId, folder => folder.SubFolders);
-        }
-    }
-
-    private static void ApplyCounts<T>(List<T> folders, Dictionary<long, long> countsByFolderId, Func<T, List<T>> subFolders)
-        where T : BaseFolderData
-    {
-        foreach (T folder in folders)
-        {
-            if (countsByFolderId.TryGetValue(folder.FolderId, out long count))
-            {
-                folder.Count = $"{count}";
-            }
-
-            ApplyCounts(subFolders(folder), countsByFolderId, subFolders);
-        }
-    }
-
     /// <summary>
     /// SelectFolder reads what is being dragged from the shared app state when it is dropped on a
     /// folder.
@@ -467,182 +271,21 @@ public partial class Sales : BasePage, IDisposable
 
     private List<string>? GetSelectedOrderLineItemIds() => AllSelected ? null : selectedItems.Select(transaction => transaction.OrderLineItemId).ToList();
 
-    private bool HasSelection()
-    {
-        if (!AllSelected && selectedItems.Count == 0)
-        {
-            DisplayError("Please select at least one order");
-            return false;
-        }
-
-        return true;
-    }
-
-    private TransactionResponse? GetSingleSelection()
-    {
-        if (selectedItems.Count != 1)
-        {
-            DisplayError("Please select one order");
-            return null;
-        }
-
-        return selectedItems.First();
-    }
-
-    private void OnAllSelectedChanged(bool allSelected)
-    {
-        AllSelected = allSelected;
-        if (AllSelected && Models != null)
-        {
-            selectedItems = [.. Models];
-        }
-    }
-
     #endregion Selection
 
-    #region Paging
-
-    private async Task OnSystemFolderSelectedAsync(SystemFolderData folder)
+    protected override Task<ApiResponse> GetPage(int pageNumber, string? continuationToken) => ApiHelper.GetTransactions(new ShowSalesRequest
     {
-        CurrentSystemFolder = folder;
-        CurrentUserManagedFolder = null;
-        FolderId = folder.FolderId;
-        IsSystemFolder = true;
-        _searchModel = null;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task OnUserManagedFolderSelectedAsync(UserManagedFolderData folder)
-    {
-        CurrentUserManagedFolder = folder;
-        CurrentSystemFolder = null;
-        FolderId = folder.FolderId;
-        IsSystemFolder = false;
-        _searchModel = null;
-        await ReloadFromFirstPageAsync().ConfigureAwait(false);
-    }
-
-    private async Task ReloadFromFirstPageAsync()
-    {
-        _mapOfContinuationTokenByPageNumber.Clear();
-        PageNumber = 1;
-        AllSelected = false;
-        if (table!.CurrentPage != 0)
-        {
-            table.NavigateTo(Page.First);
-        }
-        else
-        {
-            await ReloadTable(table).ConfigureAwait(false);
-        }
-    }
-
-    /// <summary>
-    /// Reloads the page shown. Tokens from this page on may no longer hold after the change, so
-    /// they are dropped and fetched again.
-    /// </summary>
-    private async Task RefreshAsync()
-    {
-        foreach (int pageno in _mapOfContinuationTokenByPageNumber.Keys.Where(pageno => pageno >= PageNumber).ToList())
-        {
-            _mapOfContinuationTokenByPageNumber.Remove(pageno);
-        }
-
-        await ReloadTable(table!).ConfigureAwait(false);
-    }
-
-    private async Task<TableData<TransactionResponse>> Read(TableState state)
-    {
-        if (PageSize != state.PageSize)
-        {
-            _mapOfContinuationTokenByPageNumber.Clear();
-        }
-
-        PageSize = state.PageSize;
-        PageNumber = state.Page + 1;
-        AllSelected = false;
-        selectedItems.Clear();
-        await GotoPage(PageNumber).ConfigureAwait(false);
-        return new TableData<TransactionResponse> { TotalItems = (int)TotalCount, Items = Models };
-    }
-
-    /// <summary>
-    /// Pages are reached only through the token of the page before, so a jump ahead fetches the
-    /// pages in between without showing them, to collect their tokens.
-    /// </summary>
-    private async Task GotoPage(int pageNumber)
-    {
-        if (pageNumber == 1 || _mapOfContinuationTokenByPageNumber.ContainsKey(pageNumber - 1))
-        {
-            await ShowSalesAsync(pageNumber).ConfigureAwait(false);
-            return;
-        }
-
-        int maxPageVisitedSoFar = _mapOfContinuationTokenByPageNumber.Keys.DefaultIfEmpty(0).Max();
-        for (int pageno = maxPageVisitedSoFar + 1; pageno < pageNumber; pageno++)
-        {
-            await ShowSalesAsync(pageno, doNotUpdateModels: true).ConfigureAwait(false);
-        }
-
-        await ShowSalesAsync(pageNumber).ConfigureAwait(false);
-    }
-
-    private async Task ShowSalesAsync(int pageNumber, bool doNotUpdateModels = false)
-    {
-        var request = new ShowSalesRequest
-        {
-            MaxItemsToFetch = PageSize,
-            PageNumber = pageNumber,
-            ContinuationToken = pageNumber == 1 ? null : _mapOfContinuationTokenByPageNumber[pageNumber - 1],
-            FolderId = FolderId,
-            IsSystemFolder = IsSystemFolder,
-            ViewName = ViewName,
-            IsSystemView = IsSystemView,
-            SortColumn = SortColumn,
-            SortAscending = SortAscending,
-            eBayUserId = eBayUserId,
-            eBaySiteId = Site,
-            SearchParams = _searchModel,
-        };
-
-        ApiResponse response = await ApiHelper.GetTransactions(request).ConfigureAwait(false);
-        if (!ProcessResponse(response))
-        {
-            DisplayError(response.GetErrorMessages());
-            return;
-        }
-
-        _mapOfContinuationTokenByPageNumber[pageNumber] = response.ContinuationToken;
-        if (doNotUpdateModels)
-        {
-            return;
-        }
-
-        Models = JTokenToDotNetObject.Convert<List<TransactionResponse>>(response);
-        VisibleColumns = response.ColumnProperties.Where(cp => !cp.IsHidden).ToList();
-        TotalCount = response.TotalDocumentCount;
-        Query = response.Query;
-        FolderId = response.FolderId;
-        IsSystemFolder = response.IsSystemFolder;
-        ViewName = response.ViewName;
-        SortColumn = response.SortColumn;
-        SortAscending = response.SortAscending;
-        eBayUserId = response.eBayUserId;
-        Site = response.Site;
-        ApplyFolderCounts(response);
-        await InvokeAsync(StateHasChanged).ConfigureAwait(false);
-    }
-
-    private int GetTotalNumberOfPages()
-    {
-        return TotalCount % PageSize > 0 ? (int)(TotalCount / PageSize) + 1 : (int)(TotalCount / PageSize);
-    }
-
-    #endregion Paging
-
-    private string? CellText(TransactionResponse transaction, ColumnProperty columnProperty)
-    {
-        string? value = Convert.ToString(GetValue(transaction, columnProperty.PropertyName, props));
-        return columnProperty.DataType is DataTypeEnum.DateTime or DataTypeEnum.Date ? AsLocalTime(value) : value;
-    }
+        MaxItemsToFetch = PageSize,
+        PageNumber = pageNumber,
+        ContinuationToken = continuationToken,
+        FolderId = FolderId,
+        IsSystemFolder = IsSystemFolder,
+        ViewName = ViewName,
+        IsSystemView = IsSystemView,
+        SortColumn = SortColumn,
+        SortAscending = SortAscending,
+        eBayUserId = eBayUserId,
+        eBaySiteId = Site,
+        SearchParams = _searchModel,
+    });
 }
