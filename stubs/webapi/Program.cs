@@ -1,8 +1,8 @@
 // Stand-in, on this machine only, for the vendor's web API (Endpoints:ApiEndpoint) that the desktop's
 // ApiHelperDesktop calls through WLWebApiClient for sign-in and the customer's own account: sign-up,
-// sign-in, the customer, password change, and the subscription lists and their refresh. Each route hands on to the
-// library's WLSharedApiServices over a MongoDB database of its own, so every check of the library
-// (password, account status, subscription level, trial) applies. No support password is set, and it
+// sign-in, the customer, password change, the subscription lists and their refresh, payments received and staff
+// accounts. Each route hands on to the library's WLSharedApiServices over a MongoDB database of its own, so every
+// check of the library (password, account status, subscription level, trial) applies. No support password is set, and it
 // takes no payment: creating a subscription is always refused, so every customer stays unpaid.
 // Tokens are kept in memory from sign-in until the stand-in stops. Other routes answer 501.
 using System.Collections.Concurrent;
@@ -69,6 +69,16 @@ app.MapPut("/Customer/StripeSubscriptions/Refresh", (HttpRequest http) => Answer
     await Shared(http).RefreshStripeSubscriptions(Session(http).CustomerId, true);
     return true;
 }));
+app.MapGet("/Customer/PaymentsReceived", (HttpRequest http) => Answer(() =>
+    Shared(http).GetAllPaymentsReceivedFromCustomerAsync(Session(http).CustomerId, true, null!)));
+app.MapGet("/Customer/StaffAccounts", (HttpRequest http) => Answer(() =>
+    Shared(http).GetAllStaffAccountsAsync(Session(http).CustomerId, true)));
+app.MapPost("/Customer/StaffAccounts", (HttpRequest http, CreateStaffAccountRequest request) => Answer(() =>
+    Shared(http).CreateStaffAccountAsync(Session(http).CustomerId, request)));
+app.MapPut("/Customer/StaffAccounts/{staffCustomerId}", (HttpRequest http, string staffCustomerId, UpdateStaffAccountRequest request) => Answer(() =>
+    Shared(http).UpdateStaffAccountAsync(Session(http).CustomerId, staffCustomerId, request, true)));
+app.MapDelete("/Customer/StaffAccounts/{staffCustomerId}", (HttpRequest http, string staffCustomerId) => Answer(() =>
+    Shared(http).DeleteStaffAccountAsync(Session(http).CustomerId, staffCustomerId, true)));
 app.MapPost("/Customer/Subscription", () => Answer<object>(() =>
     throw new InvalidInputDataException("Payments are not taken here: the subscription was not created")));
 app.MapFallback((HttpRequest http) => Failure(HttpStatusCode.NotImplemented, $"{http.Path} is not served by the web API stand-in"));
