@@ -618,8 +618,9 @@ public abstract class BasePage : ComponentBase
         }
 
         // msg is used as a localization key. When no entry exists, the localizer returns the key
-        // itself, so raw server error text still shows.
-        this.Snackbar.Add(this.Localizer[msg], Severity.Error);
+        // itself, so raw server error text still shows. Messages may hold HTML (the services' error
+        // lists), shown as markup as MudBlazor 6 showed every message.
+        this.Snackbar.Add(new MarkupString(this.Localizer[msg]), Severity.Error);
     }
 
     public async Task DisplayErrorMessage(string msg)
@@ -643,7 +644,7 @@ public abstract class BasePage : ComponentBase
             return;
         }
 
-        this.Snackbar.Add(this.Localizer[msg], Severity.Info);
+        this.Snackbar.Add(new MarkupString(this.Localizer[msg]), Severity.Info);
     }
 
     public async Task DisplayInfoMessage(string msg)
@@ -668,7 +669,7 @@ public abstract class BasePage : ComponentBase
             return;
         }
 
-        this.Snackbar.Add(this.Localizer[msg], Severity.Success);
+        this.Snackbar.Add(new MarkupString(this.Localizer[msg]), Severity.Success);
     }
 
     public async Task DisplaySuccessMessage(string msg)
@@ -692,7 +693,7 @@ public abstract class BasePage : ComponentBase
             return;
         }
 
-        this.Snackbar.Add(this.Localizer[msg], Severity.Warning);
+        this.Snackbar.Add(new MarkupString(this.Localizer[msg]), Severity.Warning);
     }
 
     public async Task DisplayWarningMessage(string msg)
