@@ -32,6 +32,7 @@ public class UiScreenTests : UiTestContext
     [InlineData("owner@example.com", "", "Please Enter Password")]
     public void LoginWithAMissingEntryShowsTheErrorAndSignsNobodyIn(string email, string password, string error)
     {
+        var snackbars = Render<MudSnackbarProvider>();
         var page = Render<Login>();
         var fields = page.FindAll("input");
         fields[0].Change(email);
@@ -39,7 +40,7 @@ public class UiScreenTests : UiTestContext
 
         page.Find("button").Click();
 
-        page.WaitForAssertion(() => Assert.Contains(Snackbars, snackbar => snackbar.Message == error));
+        snackbars.WaitForAssertion(() => Assert.Contains(error, snackbars.Find(".mud-snackbar").TextContent));
         JSInterop.VerifyNotInvoke("localStorage.setItem");
     }
 }

@@ -64,8 +64,6 @@ public abstract class UiTestContext : BunitContext
         }
     }
 
-    protected IEnumerable<Snackbar> Snackbars => Services.GetRequiredService<ISnackbar>().ShownSnackbars;
-
     /// <summary>As after Login: the customer is in the database and in storage, with a token.</summary>
     protected async Task SignInAsync()
     {
