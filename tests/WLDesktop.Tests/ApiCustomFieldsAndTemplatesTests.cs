@@ -55,6 +55,17 @@ public class ApiCustomFieldsAndTemplatesTests
         Assert.Equal("Footer", Assert.Single(await api.GetUserDescriptionTemplateTagsAsync(CustomerId)).TagName);
     }
 
+    [Fact]
+    public async Task InvoicesFallBackToTheSystemTemplateWhoseTagsCountAsInUse()
+    {
+        ApiServicesHost.Create(out var db);
+        await db.InsertAllSystemInvoiceTemplates();
+
+        Assert.True((await db.GetDefaultInvoiceTemplateAsync(CustomerId)).IsSystem);
+        Assert.True(await db.IsInvoiceTemplateTagInUseByAnyInvoiceTemplate(CustomerId, "OrderTotal"));
+        Assert.False(await db.IsInvoiceTemplateTagInUseByAnyInvoiceTemplate(CustomerId, "Footer"));
+    }
+
     [Theory]
     [InlineData(false, false, true)]  // staff account without the permission
     [InlineData(true, false, false)]  // staff account with it

@@ -62,10 +62,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
 
             // customer's default template not found so return the system template
-            templateList = await GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, customerId).ConfigureAwait(false);
-            // Throws if the system collection holds nothing for this customer id. GetAllAsync is
-            // called with the caller's customerId, while InsertAllSystemInvoiceTemplates stores
-            // the system template under "0".
+            // System templates are stored under customer id "0" (InsertAllSystemInvoiceTemplates).
+            templateList = await GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, "0").ConfigureAwait(false);
             return templateList[0];
         }
 
@@ -121,7 +119,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
 
             // check all system invoice templates
-            templateList = await GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, customerId).ConfigureAwait(false);
+            templateList = await GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, "0").ConfigureAwait(false);
             foreach (var template in templateList)
             {
                 // This uses the same [[Name]] match as the user loop, so both sets are tested the
