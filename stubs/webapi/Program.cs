@@ -7,7 +7,6 @@
 // Tokens are kept in memory from sign-in until the stand-in stops. Other routes answer 501.
 using System.Collections.Concurrent;
 using System.Net;
-using DordaNix.Library;
 using DordaNix.Library.Api;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
@@ -56,12 +55,8 @@ app.MapGet("/Customer", (HttpRequest http) => Answer(async () =>
     (await Shared(http).GetCustomerById(Session(http).EmployeeCustomerId, true)).customer));
 app.MapPost("/Customer/Desktop/ChangePassword", (HttpRequest http, ChangePasswordRequest request) => Answer(() =>
     Shared(http).ChangePasswordForDesktopUserAsync(Session(http).EmployeeCustomerId, null!, request)));
-app.MapGet("/Customer/StripeSubscriptions", (HttpRequest http) => Answer(async () =>
-{
-    var shared = Shared(http);
-    var (customer, _) = await shared.GetCustomerById(Session(http).CustomerId, true);
-    return await shared.GetAllStripeSubscriptionsForCustomerAsync(UtilsType.CreateTargetFromSource<DordaNix.Library.DataAccess.Models.Customer, CustomerResponse>(customer));
-}));
+app.MapGet("/Customer/StripeSubscriptions", (HttpRequest http, IDbManager db) => Answer(async () =>
+    await Shared(http).GetAllStripeSubscriptionsForCustomerAsync(await db.GetDesktopCustomerById(Session(http).CustomerId))));
 app.MapGet("/Customer/PayPalSubscriptions", (HttpRequest http) => Answer(() =>
     Shared(http).GetAllPaypalSubscriptionsForCustomerAsync(Session(http).CustomerId)));
 app.MapPut("/Customer/StripeSubscriptions/Refresh", (HttpRequest http) => Answer(async () =>
