@@ -43,4 +43,22 @@ public class UiScreenTests : UiTestContext
         snackbars.WaitForAssertion(() => Assert.Contains(error, snackbars.Find(".mud-snackbar").TextContent));
         JSInterop.VerifyNotInvoke("localStorage.setItem");
     }
+
+    [Fact]
+    public async Task AConsignorPolicyNameInUseIsShownAsTextNotAsItsKey()
+    {
+        await SignInAsync();
+        await Db.SaveConsignorPolicy(CustomerId, new ConsignorPolicy { CustomerId = CustomerId, PolicyName = "Standard" });
+        var dialogs = Render<MudDialogProvider>();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<ConsignorPolicies>();
+        page.WaitForAssertion(() => Assert.Contains("Standard", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button.mud-icon-button")[0].Click();  // Add
+        dialogs.WaitForAssertion(() => dialogs.Find("input").Change("Standard"));
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Name is already in use", snackbars.Find(".mud-snackbar").TextContent), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("NameIsAlreadyInUse", snackbars.Markup);
+    }
 }
