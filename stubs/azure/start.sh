@@ -4,6 +4,7 @@
 # and the Redis cache (Debian's redis-server, TLS on 127.0.0.1:6380). It also makes a local CA and
 # a server certificate for the hosts below, trusts the CA system-wide, and points the hosts at
 # 127.0.0.1 in /etc/hosts. Safe to run again. Needs root, Node.js and openssl.
+# It also starts the SMTP stand-in (stubs/smtp) for the outgoing mail, on ports 465 (SSL) and 25.
 set -euo pipefail
 
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -11,6 +12,8 @@ RUN="$HERE/run"
 LOGIN_HOST=login.azure.example
 # The hosts named in the project's code (002 Program.cs, 003 App.swift.cs, 002 WLBackgroundServiceImpl.cs).
 HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
+# The outgoing mail host of EmailConfig (004 Types/EmailConfig.cs), served by stubs/smtp.
+HOSTS="$HOSTS mail.listing-support.example"
 HOSTS_MARK="# azure stand-ins (stubs/azure/start.sh)"
 CA_NAME=azure-stand-ins-ca
 mkdir -p "$RUN"
@@ -71,6 +74,31 @@ else
     --tls-ca-cert-file "$RUN/ca.crt" --tls-auth-clients no \
     --save "" --appendonly no --dir "$RUN" \
     --daemonize yes --pidfile "$RUN/redis.pid" --logfile "$RUN/redis.log"
+fi
+
+# --- SMTP stand-in (stubs/smtp): SSL on 465, plain on 25; mail goes to $RUN/mail. MailKit checks revocation, so
+# the mail host gets a certificate of its own that names a CRL of the CA, which the stand-in serves over HTTP.
+MAIL_HOST=mail.listing-support.example
+if [ ! -s "$RUN/smtp.crt" ] || [ "$RUN/ca.crt" -nt "$RUN/smtp.crt" ]; then
+  : > "$RUN/crl-index.txt"; echo 01 > "$RUN/crlnumber"
+  printf '[ca]\ndefault_ca=crl\n[crl]\ndatabase=%s\ncrlnumber=%s\ndefault_md=sha256\ndefault_crl_days=3650\n' \
+    "$RUN/crl-index.txt" "$RUN/crlnumber" > "$RUN/crl.cnf"
+  openssl ca -gencrl -config "$RUN/crl.cnf" -keyfile "$RUN/ca.key" -cert "$RUN/ca.crt" -out "$RUN/ca.crl.pem" 2>/dev/null
+  openssl crl -in "$RUN/ca.crl.pem" -outform DER -out "$RUN/ca.crl"
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=$MAIL_HOST" -keyout "$RUN/smtp.key" -out "$RUN/smtp.csr" 2>/dev/null
+  printf 'subjectAltName=DNS:%s\nbasicConstraints=CA:FALSE\nkeyUsage=digitalSignature,keyEncipherment\nextendedKeyUsage=serverAuth\ncrlDistributionPoints=URI:http://%s:8465/ca.crl\n' \
+    "$MAIL_HOST" "$MAIL_HOST" > "$RUN/smtp.ext"
+  openssl x509 -req -in "$RUN/smtp.csr" -CA "$RUN/ca.crt" -CAkey "$RUN/ca.key" -CAcreateserial \
+    -days 825 -sha256 -extfile "$RUN/smtp.ext" -out "$RUN/smtp.crt" 2>/dev/null
+  chmod 600 "$RUN/smtp.key"
+fi
+if alive "$RUN/smtp.pid"; then
+  echo "smtp stand-in already running (pid $(cat "$RUN/smtp.pid"))"
+else
+  [ -d "$HERE/../smtp/node_modules" ] || (cd "$HERE/../smtp" && npm ci --no-audit --no-fund --silent)
+  nohup node "$HERE/../smtp/server.js" --dir "$RUN/mail" --cert "$RUN/smtp.crt" --key "$RUN/smtp.key" \
+    --crl "$RUN/ca.crl" --crl-port 8465 >> "$RUN/smtp.log" 2>&1 &
+  echo $! > "$RUN/smtp.pid"
 fi
 
 # --- wait until both answer

@@ -1,7 +1,8 @@
-// Stand-in, on this machine only, for the vendor's web API (Endpoints:ApiEndpoint) that the desktop's
-// ApiHelperDesktop calls through WLWebApiClient for sign-in and the customer's own account: sign-up,
-// sign-in, the customer, password change, the subscription lists and their refresh, payments received and staff
-// accounts. Each route hands on to the library's WLSharedApiServices over a MongoDB database of its own, so every
+// Stand-in, on this machine only, for the vendor's web API (Endpoints:ApiEndpoint): every route that the
+// desktop's own code calls through WLWebApiClient: sign-up, sign-in, the customer and its profile, password change and reset,
+// contact us, the subscription lists, their refresh, cancellation and trial end, payments received, staff accounts,
+// the latest version (the releases table of the MySQL database, MySqlConnectionString), the sales report and the
+// consignor statement and export. Each route hands on to the library's WLSharedApiServices over a MongoDB database of its own, so every
 // check of the library (password, account status, subscription level, trial) applies. No support password is set, and it
 // takes no payment: creating a subscription is always refused, so every customer stays unpaid.
 // Tokens are kept in memory from sign-in until the stand-in stops. Other routes answer 501.
@@ -13,14 +14,17 @@ using DordaNix.Library.Api.Responses;
 using DordaNix.Library.Api.SharedServices;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
+using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.MongoDb;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Exceptions;
+using DordaNix.Library.MySqlDb;
 using Microsoft.Extensions.Localization;
 using Newtonsoft.Json;
 using WLWebApp.Resources;
 
 var builder = WebApplication.CreateBuilder(args);
+builder.Configuration["MySqlConnectionString"] ??= "Server=127.0.0.1;Port=3306;Database=wldesktop;Uid=wldesktop";
 var services = builder.Services;
 services.AddLocalization();
 services.AddSingleton<IStringLocalizer<LocalizedMessages>, StringLocalizer<LocalizedMessages>>();
@@ -76,6 +80,47 @@ app.MapDelete("/Customer/StaffAccounts/{staffCustomerId}", (HttpRequest http, st
     Shared(http).DeleteStaffAccountAsync(Session(http).CustomerId, staffCustomerId, true)));
 app.MapPost("/Customer/Subscription", () => Answer<object>(() =>
     throw new InvalidInputDataException("Payments are not taken here: the subscription was not created")));
+app.MapPut("/Customer/Subscription", (HttpRequest http, SubscriptionCancellationRequest request) => Answer(async () =>
+{
+    await Shared(http).CancelStripeSubscription(Session(http).CustomerId, request);
+    return true;
+}));
+app.MapPut("/Customer/Subscription/EndTrial", (HttpRequest http, EndTrialRequest request) => Answer(async () =>
+{
+    await Shared(http).EndTrialForStripeSubscription(Session(http).CustomerId, request);
+    return true;
+}));
+app.MapPut("/Customer/ResetPasswordOTP", (HttpRequest http, ResetPasswordOTPRequest request) => Answer(() =>
+    Shared(http).SendOtpForPasswordResetAsync(request.EmailAddress, true)));
+app.MapPost("/Customer/Desktop/ResetPassword", (HttpRequest http, ResetPasswordRequest request) => Answer(() =>
+    Shared(http).ResetPasswordForDesktopUserAsync(request.EmailAddress, null!, request.IsDesktop)));
+app.MapPut("/Customer", (HttpRequest http, UpdateCustomerRequest request) => Answer(() =>
+    Shared(http).UpdateDesktopCustomerAsync(Session(http).EmployeeCustomerId, request)));
+app.MapPost("/Customer/ContactUs", (HttpRequest http, ContactUsRequest request) => Answer(() =>
+    Shared(http).SendEmailToSupport(Session(http).CustomerId, request)));
+// The latest release, read with MySqlDbManager's own query of the releases table.
+app.MapGet("/Customer/Desktop/LatestVersionInfo", (IConfiguration configuration) => Answer(async () =>
+{
+    var releases = await new MySqlDbManager(configuration["MySqlConnectionString"]!).ExecuteSelectSQLAsync("SELECT * FROM RELEASES ORDER BY ReleaseDate DESC LIMIT 1");
+    return releases.Rows.Count == 0 ? null : new WLVersionInfo
+    {
+        MajorVersion = (short)releases.Rows[0]["MajorVersion"],
+        MinorVersion = (short)releases.Rows[0]["MinorVersion"],
+        BuildVersion = (short)releases.Rows[0]["BuildVersion"],
+    };
+}));
+app.MapPost("/Customer/SalesReport", (HttpRequest http, IDbManager db, DateTime? startDate, DateTime? endDate) => Answer(async () =>
+{
+    var activityLog = new ActivityLog(ActivityTypeEnum.GenerateSalesReport, Session(http).CustomerId) { EmployeeCustomerId = Session(http).EmployeeCustomerId };
+    await Shared(http).GenerateSalesReportAsync(Session(http).CustomerId, new SalesReportRequest { StartDate = startDate, EndDate = endDate }, activityLog.id);
+    activityLog.IsSuccessful = true;
+    await db.SaveActivityLog(activityLog);
+    return "The sales report is being generated; an e-mail is sent when it is ready";
+}));
+app.MapPut("/Customer/ConsignorReport/GenerateStatement", (HttpRequest http, SalesReportRequest request) => Answer(() =>
+    Shared(http).GenerateConsignorStatement(Session(http).CustomerId, Session(http).EmployeeCustomerId, request)));
+app.MapGet("/Customer/ConsignorReport/ExportToExcel", (HttpRequest http, DateTime? startDate, DateTime? endDate, string? eBayUserId, int? consignorId, bool? onlyPaidConsignors) => Answer(() =>
+    Shared(http).ExportConsignorReportToExcelAsync(Session(http).CustomerId, Session(http).EmployeeCustomerId, startDate, endDate, eBayUserId, consignorId, onlyPaidConsignors)));
 app.MapFallback((HttpRequest http) => Failure(HttpStatusCode.NotImplemented, $"{http.Path} is not served by the web API stand-in"));
 app.Run();
 

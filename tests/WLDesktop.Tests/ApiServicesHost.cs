@@ -15,17 +15,22 @@ namespace WLDesktop.Tests;
 
 /// <summary>
 /// WLSharedApiServices built as 003's App (and examples/UiHost) builds it: constructor dependencies from DI,
-/// IDbManager a desktop MongoDbManager on a fresh database of the MongoDB stand-in, configuration IsDesktop = true.
+/// IDbManager a desktop MongoDbManager on a fresh database of the MongoDB stand-in (or the one given), configuration
+/// IsDesktop = true and MySqlConnectionString the MariaDB that stubs/mariadb/start.sh starts (WL_TEST_MYSQL overrides it).
 /// </summary>
 public static class ApiServicesHost
 {
-    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = null)
+    public static string MySqlConnectionString =>
+        Environment.GetEnvironmentVariable("WL_TEST_MYSQL") ?? "Server=127.0.0.1;Port=3306;Database=wldesktop;Uid=wldesktop";
+
+    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = null, MongoDbManager? onDatabase = null)
     {
-        var mongo = MongoStandIn.CreateManager(out _);
+        var mongo = onDatabase ?? MongoStandIn.CreateManager(out _);
         db = mongo;
         var services = new ServiceCollection();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true", ["StorageConnectionString"] = storageConnectionString }).Build());
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true", ["StorageConnectionString"] = storageConnectionString,
+                ["MySqlConnectionString"] = MySqlConnectionString }).Build());
         services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
         services.AddSingleton<IStringLocalizer<LocalizedMessages>>(MongoStandIn.Localizer);
         services.AddSingleton<IDbManager>(mongo);

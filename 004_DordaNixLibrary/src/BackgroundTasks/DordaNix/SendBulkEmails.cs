@@ -46,6 +46,15 @@ public class SendBulkEmails : BaseFunction
             };
             // The whole incoming message is recorded as the activity log's input.
             activityLog.InputData.Add("request", queueMessage);
+
+            await SendEmailBroadcast(new SendEmailBroadcastRequest
+            {
+                CustomerIds = queueMessage.CustomerIds,
+                Subject = queueMessage.Subject,
+                MessageBody = queueMessage.MessageBody,
+                IsHtml = queueMessage.IsHtml,
+            }).ConfigureAwait(false);
+            activityLog.IsSuccessful = true;
         }
         catch (Exception e)
         {
@@ -57,6 +66,10 @@ public class SendBulkEmails : BaseFunction
             // Runs on every path, including the early return after Init, so the message is always
             // marked completed with whatever error was recorded.
             await db.SetMessageStatusToCompletedAsync(queueMessage, userError, codingError).ConfigureAwait(false);
+            if (activityLog != null)
+            {
+                await db.SaveActivityLog(activityLog).ConfigureAwait(false);
+            }
         }
     }
 
