@@ -73,18 +73,25 @@ public sealed class JobsHost
     public QueueMessage Message(MessageTypeEnum type) =>
         new(CustomerId, $"{RunTimeEnvironmentEnum.Production}", type) { IsSavedInDb = true };
 
-    /// <summary>Saves the message, lets 002 dispatch it, waits for the job and returns the stored copy.</summary>
+    /// <summary>
+    /// Saves the message, lets 002 dispatch it and waits for the job; while the job leaves it queued (requeued
+    /// for a retry), dispatches it again as 002's later passes do. Returns the stored copy.
+    /// </summary>
     public async Task<QueueMessage> RunThroughService(QueueMessage message)
     {
         await Db.SaveAndSendMessage(message);
         WLBackgroundServiceImpl.CustomerId = CustomerId;
         var impl = new WLBackgroundServiceImpl(Services, Db);
         var processMessage = typeof(WLBackgroundServiceImpl).GetMethod("ProcessMessage", BindingFlags.Instance | BindingFlags.NonPublic)!;
-        var job = await (Task<Task?>)processMessage.Invoke(impl, new object[] { message })!;
-        if (job != null)
+        for (var run = 0; run < 10 && message.Status == $"{ProcessingStatusEnum.Queued}"; run++)
         {
-            await job;
+            var job = await (Task<Task?>)processMessage.Invoke(impl, new object[] { message })!;
+            if (job != null)
+            {
+                await job;
+            }
+            message = await Db.GetMessageById(CustomerId, message.id);
         }
-        return await Db.GetMessageById(CustomerId, message.id);
+        return message;
     }
 }

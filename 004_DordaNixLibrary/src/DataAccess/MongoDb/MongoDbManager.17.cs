@@ -427,6 +427,12 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
         public async Task SetMessageStatusToCompletedAsync(QueueMessage queueMessage, UserError userError, CodingError codingError)
         {
+            // A message the job requeued (BaseFunction.RequeueMessage) stays queued, so that it runs again.
+            if (queueMessage.Status == $"{ProcessingStatusEnum.Queued}")
+            {
+                return;
+            }
+
             if (userError != null)
             {
                 queueMessage.Errors.AddRange(userError.Errors);
