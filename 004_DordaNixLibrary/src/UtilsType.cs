@@ -107,6 +107,9 @@ namespace DordaNix.Library
             var qm = new QueueMessage(customerId, $"{DetermineRunTimeEnvironmentForCustomer(customerId)}", messageType)
             {
                 Site = site,
+                // The customer's first seller account that does not need reauthorization, as
+                // BaseFunction.DetermineUserIdToUseForeBaySpecificApiCall picks it for a desktop context.
+                eBayUserId = (await db.GetAlleBaySellerAccountUserIds(customerId).ConfigureAwait(false)).FirstOrDefault(a => !a.NeedsReAuth)?.UserId,
                 CheckForValidSubscription = false,
                 IsSavedInDb = isDesktop,
                 IsInInitialSetup = isInInitialSetup,

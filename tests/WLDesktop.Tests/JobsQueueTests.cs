@@ -1,3 +1,4 @@
+using DordaNix.Library;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
@@ -98,5 +99,68 @@ public class JobsQueueTests
         Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
         Assert.Contains(stored.Errors, e => e.StartsWith("GetItem for customer"));
         Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
+
+    private static Task SaveSellerAccountAsync(JobsHost host) =>
+        host.Db.SaveeBaySellerAccount(host.CustomerId, new eBaySellerAccount
+        {
+            UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
+            RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
+        });
+
+    [Fact]
+    public async Task AJobThatCannotReachEbayIsRetriedUpToItsLimitAndThenEndsWithItsError()
+    {
+        var host = new JobsHost();
+        await SaveSellerAccountAsync(host);
+        var message = host.Message(MessageTypeEnum.RefreshCategoriesForSite);
+        message.Site = "US";
+        message.eBayUserId = "seller1";
+
+        var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(120));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Equal(5, stored.RetryCount);
+        Assert.Equal(6, stored.DebugMessages.Count(m => m.StartsWith("RetryCount: ")));
+        Assert.Equal(["There was no response from eBay"], stored.Errors);
+    }
+
+    [Fact]
+    public async Task AddingASiteQueuesSixSiteJobsForTheCustomersEbayUserThatEachReachTheirEbayCall()
+    {
+        var host = new JobsHost();
+        await SaveSellerAccountAsync(host);
+        await UtilsType.InsertMessage_RefresheBayDetailsForSite(host.Db, host.CustomerId, true, "US", true);
+        await UtilsType.InsertMessage_RefreshCategoriesForSite(host.Db, host.CustomerId, true, "US", true);
+        await UtilsType.InsertMessage_RefreshCategoryMappingsForSite(host.Db, host.CustomerId, true, "US", true);
+        await UtilsType.InsertMessage_RefreshCategoryFeaturesForSiteAsync(host.Db, host.CustomerId, true, "US", true);
+        await UtilsType.InsertMessage_RefreshThemesAndDesignsForSite(host.Db, host.CustomerId, true, "US", true);
+        await UtilsType.InsertMessage_RefreshItemCondtionPolicyForSite(host.Db, host.CustomerId, true, "US", true);
+
+        var queued = await host.Db.GetQueuedMessagesForCustomer(host.CustomerId, -1);
+        Assert.Equal(6, queued.Count);
+        Assert.All(queued, m => Assert.Equal("seller1", m.eBayUserId));
+
+        foreach (var message in queued)
+        {
+            var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+            Assert.DoesNotContain("eBayUserId is not specified", stored.Errors);
+        }
+    }
+
+    [Fact]
+    public async Task RefreshCategoryFeaturesForSiteCallsEbayUnderTheCustomersAccount()
+    {
+        var host = new JobsHost();
+        await SaveSellerAccountAsync(host);
+        var message = host.Message(MessageTypeEnum.RefreshCategoryFeaturesForSite);
+        message.Site = "US";
+        message.eBayUserId = "seller1";
+
+        var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        Assert.Contains(stored.Errors, e => e.StartsWith($"GetCategoryFeatures for customer {host.CustomerId}, eBay user seller1:"));
     }
 }

@@ -553,8 +553,12 @@ namespace DordaNix.Library.Api.SharedServices
 
         public async Task OptInToBusinessPolicies(string customerId, string eBayUserId, RunTimeEnvironmentEnum runTimeEnvironment)
         {
-            await api.ExecuteOptInToBusinessPoliciesApi(customerId, eBayUserId, runTimeEnvironment)
+            var (errors, _) = await api.ExecuteOptInToBusinessPoliciesApi(customerId, eBayUserId, runTimeEnvironment)
                 .ConfigureAwait(false);
+            if (errors != null && errors.Count > 0)
+            {
+                throw new InvalidInputDataException(string.Join(",", errors));
+            }
         }
 
         public async Task<Preferences> GetPreferencesAsync(string customerId)

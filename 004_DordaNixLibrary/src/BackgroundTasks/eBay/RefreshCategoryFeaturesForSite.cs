@@ -75,7 +75,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         }
                         else
                         {
-                            // Customer id, user id and environment are captured before the Prod
+                            // Customer id, user id and environment are captured before the Unknown
                             // branch below can overwrite them on queueMessage. The compatibility
                             // refresh message queued at the end is built from these original
                             // values, not the rewritten ones.
@@ -84,10 +84,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                             var customerEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(customerId);
                             var apiEnvironment = customerEnvironment;
 
-                            if (customerEnvironment == RunTimeEnvironmentEnum.Production)
+                            if (customerEnvironment == RunTimeEnvironmentEnum.Unknown)
                             {
-                                // A queue message may target Prod while the seller account is stored in UAT,
-                                // because the UI might not be able to tell whether it's a UAT or EMU user.
+                                // As in the sibling site jobs, only a customer with no known environment
+                                // gets the substitute system account.
                                 var userIds = (await DetermineUserIdToUseForeBaySpecificApiCall(null)
                                     .ConfigureAwait(false));
                                 // Item1 is the customer id and Item2 is the marketplace user id
@@ -95,8 +95,8 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                                 // on.
                                 var apiCustomerId = userIds.Item1;
                                 var apiUserId = userIds.Item2;
-                                // The API environment follows the resolved account, so a Prod
-                                // request can end up calling the UAT endpoint.
+                                // The API environment follows the resolved account, so the call
+                                // goes to the system account's endpoint.
                                 apiEnvironment = UtilsType.DetermineRunTimeEnvironmentForCustomer(apiCustomerId);
 
                                 // queueMessage is rewritten so that the account lookup, API calls
@@ -120,7 +120,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                                 // must run before the manager is built.
                                 await CreateAuthTokenFromAccount(sellerAccount).ConfigureAwait(false);
                                 // The manager is built for apiEnvironment, not
-                                // customerEnvironment. This matters when the Prod branch resolved
+                                // customerEnvironment. This matters when the Unknown branch resolved
                                 // the account to a different environment.
                                 var apiMgr = new eBayAPIManagerType(apiEnvironment, apiCredentials);
 
@@ -284,7 +284,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                                             if (compatibilityVersion != null && compatibilityVersion.Count > 0)
                                             {
                                                 // The follow-up message uses the customer, user and
-                                                // environment captured before the Prod branch, so it
+                                                // environment captured before the Unknown branch, so it
                                                 // targets the original requester. It is flagged as
                                                 // not user-initiated and carries the setup flags
                                                 // through.
