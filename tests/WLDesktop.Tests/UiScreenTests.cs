@@ -43,4 +43,26 @@ public class UiScreenTests : UiTestContext
         snackbars.WaitForAssertion(() => Assert.Contains(error, snackbars.Find(".mud-snackbar").TextContent));
         JSInterop.VerifyNotInvoke("localStorage.setItem");
     }
+
+    [Fact]
+    public async Task OptingInToBusinessPoliciesShowsTheErrorTheOptInCallReturned()
+    {
+        await SignInAsync();
+        JSInterop.Setup<string?>("localStorage.getItem", $"{SharedUserInterface.Helpers.CachedDataItemKey.Customer}")
+            .SetResult(System.Text.Json.JsonSerializer.Serialize(new DordaNix.Library.Api.Responses.CustomerResponse { CustomerId = CustomerId, EmailAddress = "owner@example.com", IsAdminstrator = true }));
+        await Db.SaveeBaySellerAccount(CustomerId, new eBaySellerAccount
+        {
+            UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
+            RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
+        });
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<ManageeBayAccounts>();
+        page.WaitForAssertion(() => page.Find("tbody tr.mud-table-row").Click(), TimeSpan.FromSeconds(10));
+
+        // The toolbar's fourth button: "OptIn to Business Policies".
+        page.FindComponents<MudIconButton>()[3].Find("button").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Name or service not known", snackbars.Find(".mud-snackbar-content-message").TextContent), TimeSpan.FromSeconds(30));
+        Assert.DoesNotContain("Successfully opted in", snackbars.Markup);
+    }
 }
