@@ -160,9 +160,9 @@ internal class SetupQueueMessageHandlers
                 {
                     existingSubscriptions.Add(name);
                     CorrelationRuleFilter filter = new CorrelationRuleFilter();
-                    // The correlation filter passes only messages whose "type" application
-                    // property equals the class name, so senders must set it to that name.
-                    filter.ApplicationProperties.Add("type", name);
+                    // The correlation filter passes only messages whose "Type" application
+                    // property (as MessageService sets it) equals the class name.
+                    filter.ApplicationProperties.Add("Type", name);
 
                     CreateRuleOptions filterOptions = new CreateRuleOptions
                     {

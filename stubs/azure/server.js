@@ -7,8 +7,9 @@
 //   - Azure Key Vault secrets (list with nextLink paging, get by name/version), read from
 //     secrets.json, behind the vault's bearer-token challenge.
 //   - Azure Service Bus administration REST (ATOM XML) for topics, subscriptions and rules, kept
-//     in a JSON state file. AMQP messaging is not served.
-// Node.js built-in modules only.
+//     in a JSON state file. Its AMQP messaging (amqp.js, port 5671) runs in this process on the
+//     same state. All the Service Bus host names are one namespace.
+// Node.js built-in modules, and rhea (through amqp.js).
 'use strict';
 const https = require('https');
 const fs = require('fs');
@@ -25,6 +26,7 @@ const TENANT = process.env.STUB_TENANT_ID || '00000000-0000-0000-0000-0000000000
 const SECRETS_FILE = process.env.STUB_SECRETS_FILE || path.join(DIR, 'secrets.json');
 const SB_STATE_FILE = path.join(RUN, 'servicebus-state.json');
 const PORT = Number(process.env.STUB_PORT || 443);
+const AMQP_PORT = Number(process.env.STUB_AMQP_PORT || 5671);
 
 function log(...a) { console.log(new Date().toISOString(), ...a); }
 
@@ -154,6 +156,9 @@ function saveSb() {
   fs.renameSync(SB_STATE_FILE + '.tmp', SB_STATE_FILE);
 }
 
+// The one namespace that every Service Bus host name serves, kept under the first name.
+function sbNamespace() { return (sbState.namespaces[SERVICEBUS_HOSTS[0]] ||= { topics: {} }); }
+
 function esc(s) { return String(s).replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;').replace(/"/g, '&quot;'); }
 // Namespace declarations of the whole request body, so that prefixes used inside the kept
 // description (e.g. the xsi prefix of a rule filter's type) stay declared.
@@ -232,7 +237,7 @@ function serviceBus(req, res, url, host, body) {
     return sbError(res, 401, 'Unauthorized', 'MissingToken: The request has no authorization header.');
   }
   const segs = url.pathname.split('/').filter(Boolean).map(decodeURIComponent);
-  const ns = (sbState.namespaces[host] ||= { topics: {} });
+  const ns = sbNamespace();
   const now = new Date().toISOString();
   // Shapes: [topic] | [topic, Subscriptions] | [topic, Subscriptions, sub] | [.., Rules] | [.., Rules, rule]
   const lower = segs.map(s => s.toLowerCase());
@@ -344,3 +349,7 @@ const server = https.createServer({
   });
 });
 server.listen(PORT, '127.0.0.1', () => log(`azure stand-ins listening on https://127.0.0.1:${PORT}`));
+require('./amqp').start({
+  namespace: sbNamespace, save: saveSb, extractElement, log, port: AMQP_PORT,
+  key: fs.readFileSync(path.join(RUN, 'server.key')), cert: fs.readFileSync(path.join(RUN, 'server.crt')),
+});

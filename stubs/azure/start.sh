@@ -11,6 +11,9 @@ RUN="$HERE/run"
 LOGIN_HOST=login.azure.example
 # The hosts named in the project's code (002 Program.cs, 003 App.swift.cs, 002 WLBackgroundServiceImpl.cs).
 HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
+# Service Bus: 002 names sample-bus.example, the library's MessageService messaging.example; one namespace.
+SERVICEBUS_HOSTS="sample-bus.example messaging.example"
+HOSTS="$HOSTS messaging.example"
 HOSTS_MARK="# azure stand-ins (stubs/azure/start.sh)"
 CA_NAME=azure-stand-ins-ca
 mkdir -p "$RUN"
@@ -52,11 +55,12 @@ fi
 
 alive() { [ -s "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 
-# --- HTTPS stand-ins
+# --- HTTPS stand-ins (and Service Bus AMQP on 5671, whose rhea package npm installs)
+[ -d "$HERE/node_modules/rhea" ] || (cd "$HERE" && npm ci --no-audit --no-fund --silent)
 if alive "$RUN/server.pid"; then
   echo "server.js already running (pid $(cat "$RUN/server.pid"))"
 else
-  STUB_RUN_DIR="$RUN" STUB_LOGIN_HOST="$LOGIN_HOST" STUB_SERVICEBUS_HOSTS="sample-bus.example" \
+  STUB_RUN_DIR="$RUN" STUB_LOGIN_HOST="$LOGIN_HOST" STUB_SERVICEBUS_HOSTS="$SERVICEBUS_HOSTS" \
     nohup node "$HERE/server.js" >> "$RUN/server.log" 2>&1 &
   echo $! > "$RUN/server.pid"
 fi
