@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts this machine's stand-ins for the Azure services 002/003 reach while starting:
-# Entra ID sign-in, Key Vault and Service Bus administration (server.js, HTTPS on 127.0.0.1:443)
+# Entra ID sign-in, Key Vault and Service Bus administration (server.js, HTTPS on 127.0.0.1:443) and
+# messaging (amqp.js in the same process, AMQP over TLS on 127.0.0.1:5671)
 # and the Redis cache (Debian's redis-server, TLS on 127.0.0.1:6380). It also makes a local CA and
 # a server certificate for the hosts below, trusts the CA system-wide, and points the hosts at
 # 127.0.0.1 in /etc/hosts. Safe to run again. Needs root, Node.js and openssl.

@@ -2,6 +2,7 @@ using System.Reflection;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.SharedServices;
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Exceptions;
 using DordaNix.Library.Types;
 using Microsoft.Extensions.DependencyInjection;
 using WLDesktopBackgroundServices;
@@ -58,19 +59,20 @@ public class MessagingTests
             UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
             RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
         });
-        var listing = new Listing { Title = "Lamp", eBayUserId = "seller1", Site = "US" };
+        var listing = new Listing { Title = "Lamp", eBayUserId = "seller1", Site = "US", Currency = "USD", ListingType = "FixedPriceItem", ListingDuration = "GTC", QuantityAvailable = 1 };
         Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
         await Start002Processors();
-        var first = DateTime.UtcNow.AddMinutes(2).AddSeconds(5);
-        var second = first.AddSeconds(15);
+        var first = DateTime.UtcNow.AddMinutes(2).AddSeconds(3);
+        var second = first.AddSeconds(5);
 
         var firstIds = await api.SubmitListingsAsync(host.CustomerId, null, new SubmitListingsRequest { ListingIds = [listing.ListingId], ScheduleOnWL = true, ScheduleDateTimeUTC = first }, "");
         var secondIds = await api.SubmitListingsAsync(host.CustomerId, null, new SubmitListingsRequest { ListingIds = [listing.ListingId], ScheduleOnWL = true, ScheduleDateTimeUTC = second }, "");
 
         var ran = await WaitUntilCompleted(secondIds.Value.Single(), TimeSpan.FromMinutes(4));
-        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", ran.Status);
         Assert.True(ran.ProcessingStartTime >= second, $"ran at {ran.ProcessingStartTime:O}, scheduled for {second:O}");
-        Assert.NotEmpty(ran.Errors);
+        var submitted = await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null);
+        Assert.EndsWith("->Add", Assert.Single(submitted.SubmissionHistory));
+        Assert.True(submitted.WLScheduleProcessedOn >= second);
         Assert.Null((await host.Db.GetMessageById(host.CustomerId, firstIds.Value.Single())).ProcessingStartTime);
     }
 
@@ -93,5 +95,20 @@ public class MessagingTests
         Assert.True(DateTime.UtcNow >= start);
         Assert.NotEqual(rule.SequenceNumber, stored.SequenceNumber);
         Assert.Equal(start.AddDays(1), stored.NextExecutionTime, TimeSpan.FromSeconds(1));
+    }
+
+    [Fact]
+    public async Task AnUnpaidCustomerIsRefusedSchedulingAndAutomation()
+    {
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var listing = new Listing { Title = "Lamp", eBayUserId = "seller1", Site = "US" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+
+        await Assert.ThrowsAsync<FeatureNotAvailableForSubscription>(() => api.SubmitListingsAsync(host.CustomerId, null,
+            new SubmitListingsRequest { ListingIds = [listing.ListingId], ScheduleOnWL = true, ScheduleDateTimeUTC = DateTime.UtcNow.AddMinutes(5) }, ""));
+        await Assert.ThrowsAsync<FeatureNotAvailableForSubscription>(() => api.CreateAutoListRuleAsync(host.CustomerId, null,
+            new AutoListRuleRequest { RuleName = "Daily", StartTime = DateTime.UtcNow.AddMinutes(5), ExecutionIntervalInDays = 1 }));
+        Assert.Null((await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).SubmitSequenceNumber);
+        Assert.Empty(await host.Db.GetAutoListRulesByName(host.CustomerId, "Daily"));
     }
 }
