@@ -308,7 +308,10 @@ function start({ namespace, save, extractElement, key, cert, port, log }) {
     container.on(outcome, (context) => {
       const d = context.delivery;
       if (!d.lockToken) return;
-      d.update(true, d.remote_state.described());
+      // A lock that expired (and was given back) can no longer settle its message.
+      const lost = !locks.has(d.lockToken) && rhea.message.rejected({ error: { condition: 'com.microsoft:message-lock-lost',
+        description: 'The lock supplied is invalid. Either the lock expired, or the message has already been removed from the queue.' } });
+      d.update(true, (lost || d.remote_state).described());
       settle(d.lockToken, outcome === 'accepted');
       d.lockToken = undefined;
     });
