@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts this machine's stand-ins for the Azure services 002/003 reach while starting:
-# Entra ID sign-in, Key Vault and Service Bus administration (server.js, HTTPS on 127.0.0.1:443)
+# Entra ID sign-in, Key Vault and Service Bus administration (server.js, HTTPS on 127.0.0.1:443) and
+# messaging (amqp.js in the same process, AMQP over TLS on 127.0.0.1:5671)
 # and the Redis cache (Debian's redis-server, TLS on 127.0.0.1:6380). It also makes a local CA and
 # a server certificate for the hosts below, trusts the CA system-wide, and points the hosts at
 # 127.0.0.1 in /etc/hosts. Safe to run again. Needs root, Node.js and openssl.
@@ -14,6 +15,9 @@ LOGIN_HOST=login.azure.example
 HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
 # The outgoing mail host of EmailConfig (004 Types/EmailConfig.cs), served by stubs/smtp.
 HOSTS="$HOSTS mail.listing-support.example"
+# Service Bus: 002 names sample-bus.example, the library's MessageService messaging.example; one namespace.
+SERVICEBUS_HOSTS="sample-bus.example messaging.example"
+HOSTS="$HOSTS messaging.example"
 HOSTS_MARK="# azure stand-ins (stubs/azure/start.sh)"
 CA_NAME=azure-stand-ins-ca
 mkdir -p "$RUN"
@@ -55,11 +59,12 @@ fi
 
 alive() { [ -s "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 
-# --- HTTPS stand-ins
+# --- HTTPS stand-ins (and Service Bus AMQP on 5671, whose rhea package npm installs)
+[ -d "$HERE/node_modules/rhea" ] || (cd "$HERE" && npm ci --no-audit --no-fund --silent)
 if alive "$RUN/server.pid"; then
   echo "server.js already running (pid $(cat "$RUN/server.pid"))"
 else
-  STUB_RUN_DIR="$RUN" STUB_LOGIN_HOST="$LOGIN_HOST" STUB_SERVICEBUS_HOSTS="sample-bus.example" \
+  STUB_RUN_DIR="$RUN" STUB_LOGIN_HOST="$LOGIN_HOST" STUB_SERVICEBUS_HOSTS="$SERVICEBUS_HOSTS" \
     nohup node "$HERE/server.js" >> "$RUN/server.log" 2>&1 &
   echo $! > "$RUN/server.pid"
 fi
