@@ -1,7 +1,4 @@
-using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using ClosedXML.Excel;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
@@ -17,8 +14,7 @@ public class ApiDocumentsTests
     [Fact]
     public async Task ConsignorStatementIsAPdfWithEachConsignorsSales()
     {
-        using var blobs = new LocalBlobEndpoint();
-        var api = ApiServicesHost.Create(out var db, blobs.ConnectionString);
+        var api = ApiServicesHost.Create(out var db);
         await db.SaveCustomerAsync(new Customer { CustomerId = CustomerId, EmailAddress = "owner@shop.example" });
         await db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 7, ConsignorName = "Ann Lee" });
         var sold = DateTime.UtcNow.AddHours(-1);
@@ -30,7 +26,7 @@ public class ApiDocumentsTests
 
         string url = await api.GenerateConsignorStatement(CustomerId, null, new SalesReportRequest { StartDate = DateTime.Today.AddDays(-2), EndDate = DateTime.Today });
 
-        byte[] pdf = blobs.Get(url);
+        byte[] pdf = await Azurite.GetAsync(url);
         Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
         string? text = PdfText(pdf);
         if (text != null)
@@ -44,8 +40,7 @@ public class ApiDocumentsTests
     [Fact]
     public async Task SalesExportIsAWorkbookWithAHeaderAndOneRowPerTransaction()
     {
-        using var blobs = new LocalBlobEndpoint();
-        var api = ApiServicesHost.Create(out var db, blobs.ConnectionString);
+        var api = ApiServicesHost.Create(out var db);
         var now = DateTime.UtcNow;
         await db.SaveTransaction(CustomerId, new Transaction { OrderLineItemId = "1-1", OrderId = "O-1", BuyerUserId = "buyer-one", Title = "Brass Lamp", CreatedDate = now.AddDays(-1) });
         await db.SaveTransaction(CustomerId, new Transaction { OrderLineItemId = "2-1", OrderId = "O-2", BuyerUserId = "buyer-two", Title = "Store Mug", CreatedDate = now.AddDays(-2) });
@@ -53,7 +48,7 @@ public class ApiDocumentsTests
 
         string url = await api.ExportToExcelAsync(CustomerId, new ExportTransactionsRequest { StartDate = now.AddDays(-7), EndDate = now });
 
-        using var workbook = new XLWorkbook(new MemoryStream(blobs.Get(url)));
+        using var workbook = new XLWorkbook(new MemoryStream(await Azurite.GetAsync(url)));
         var sheet = workbook.Worksheet("Transactions");
         Assert.Equal(3, sheet.LastRowUsed()!.RowNumber());
         string cells = string.Join("|", sheet.CellsUsed().Select(c => c.GetString()));
@@ -117,51 +112,4 @@ public class ApiDocumentsTests
         catch (System.ComponentModel.Win32Exception) { return null; }
         finally { File.Delete(file); }
     }
-}
-
-/// <summary>
-/// A local endpoint in place of Azure Blob Storage for the storage connection string: every request is
-/// answered 201 Created, and the body of each blob upload is kept by its path.
-/// </summary>
-internal sealed class LocalBlobEndpoint : IDisposable
-{
-    private readonly HttpListener listener = new();
-    private readonly ConcurrentDictionary<string, byte[]> blobs = new();
-
-    public string ConnectionString { get; }
-
-    public LocalBlobEndpoint()
-    {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        int port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        ConnectionString = $"DefaultEndpointsProtocol=http;AccountName=local;AccountKey={Convert.ToBase64String(new byte[32])};BlobEndpoint=http://127.0.0.1:{port}/local;";
-        _ = Task.Run(ServeAsync);
-    }
-
-    public byte[] Get(string url) => blobs[Uri.UnescapeDataString(new Uri(url).AbsolutePath)];
-
-    private async Task ServeAsync()
-    {
-        while (listener.IsListening)
-        {
-            HttpListenerContext context;
-            try { context = await listener.GetContextAsync(); } catch (Exception) { return; }
-            using var body = new MemoryStream();
-            await context.Request.InputStream.CopyToAsync(body);
-            if (context.Request.HttpMethod == "PUT" && string.IsNullOrEmpty(context.Request.Url!.Query))
-            {
-                blobs[Uri.UnescapeDataString(context.Request.Url.AbsolutePath)] = body.ToArray();
-            }
-            context.Response.StatusCode = 201;
-            context.Response.Headers["ETag"] = "\"1\"";
-            context.Response.Headers["Last-Modified"] = DateTime.UtcNow.ToString("R");
-            context.Response.Close();
-        }
-    }
-
-    public void Dispose() => listener.Close();
 }

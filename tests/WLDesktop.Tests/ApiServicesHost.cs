@@ -19,7 +19,7 @@ namespace WLDesktop.Tests;
 /// </summary>
 public static class ApiServicesHost
 {
-    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = null)
+    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = Azurite.ConnectionString)
     {
         var mongo = MongoStandIn.CreateManager(out _);
         db = mongo;

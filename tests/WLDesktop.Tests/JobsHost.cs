@@ -29,7 +29,7 @@ public sealed class JobsHost
     {
         Db = MongoStandIn.CreateManager(out _);
         var services = new ServiceCollection();
-        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true" }).Build());
+        services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true", ["StorageConnectionString"] = Azurite.ConnectionString }).Build());
         services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
         services.AddSingleton<ListingManager>();
         services.AddSingleton<Api>();

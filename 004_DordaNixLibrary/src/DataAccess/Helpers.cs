@@ -581,10 +581,15 @@ namespace DordaNix.Library.DataAccess
                 response.ErrorMessage = localizer["A file must be specified"];
                 return response;
             }
+            if (request.FileContent != null && request.IsGZipped)
+            {
+                request.FileContent = await UtilsType.DecompressAsync(request.FileContent).ConfigureAwait(false);
+            }
             var blobContainerClient = new BlobServiceClient(storageConnectionString).GetBlobContainerClient(customerId ?? "");
             await blobContainerClient.CreateIfNotExistsAsync(PublicAccessType.Blob).ConfigureAwait(false);
             var yyyymm = DateTime.UtcNow.Year * 100 + DateTime.UtcNow.Month;
-            var blobClient = blobContainerClient.GetBlobClient($"{fileType.ToString().ToLowerInvariant()}_{yyyymm}/{Path.GetFileName(request.FileName)}");
+            // The jobs read the file's own name back from the part before the last '@'.
+            var blobClient = blobContainerClient.GetBlobClient($"{fileType.ToString().ToLowerInvariant()}_{yyyymm}/{Path.GetFileNameWithoutExtension(request.FileName)}@{DateTime.UtcNow:yyyy-MM-dd_HH-mm-ss.fff}{Path.GetExtension(request.FileName)}");
             await using var stream = request.InputStream ?? new MemoryStream(request.FileContent);
             await blobClient.UploadAsync(stream, overwrite: true).ConfigureAwait(false);
             response.URL = $"{blobClient.Uri}";

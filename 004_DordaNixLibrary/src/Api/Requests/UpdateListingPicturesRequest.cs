@@ -4,9 +4,9 @@ namespace DordaNix.Library.Api.Requests
     {
         public bool IsTemplate { get; set; }
         public long ListingId { get; set; }
-        public List<string> Mediums { get; set; }
-        public List<string> Thumbnails { get; set; }
-        public List<string> UploadedPaths { get; set; }
-        public List<string> UploadedPathsLocal { get; set; }
+        public List<string> Mediums { get; set; } = new();
+        public List<string> Thumbnails { get; set; } = new();
+        public List<string> UploadedPaths { get; set; } = new();
+        public List<string> UploadedPathsLocal { get; set; } = new();
     }
 }

@@ -199,7 +199,7 @@ namespace DordaNix.Library.Api.SharedServices
         public async Task<bool> DeleteInvoiceUrl(string customerId,string invoiceUrlToDelete)
         {
             string fileName = invoiceUrlToDelete[(invoiceUrlToDelete.LastIndexOf('/') + 1)..];
-            return (await new BlobServiceClient("DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net")
+            return (await new BlobServiceClient(storageConnectionStringForImagesFolder)
                                 .GetBlobContainerClient(customerId ?? "")
                                 .GetBlobClient("Invoices/" + fileName)
                                 .DeleteIfExistsAsync()
@@ -521,9 +521,9 @@ namespace DordaNix.Library.Api.SharedServices
             return orderInfo;
         }
 
-        private static async Task<Uri?> SaveInvoiceAsync(string customerId, string fileName, string fileContent)
+        private async Task<Uri?> SaveInvoiceAsync(string customerId, string fileName, string fileContent)
         {
-            var blobServiceClient = new BlobServiceClient("DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net");
+            var blobServiceClient = new BlobServiceClient(storageConnectionStringForImagesFolder);
             // Create blob container if its not exist
             int retryCnt = 1;
             BlobClient? blobClient = null;

@@ -443,7 +443,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             var searchParams = new Dictionary<string, object>
             {
                 { "SiteId", siteId },
-                { "ShippingServiceId", shippingServiceId }
+                { "ShippingService", shippingServiceId }
             };
 
             var results = await SearchAsync<eBayShippingService>(MongoCollectionNames.eBayShippingService, searchParams).ConfigureAwait(false);
