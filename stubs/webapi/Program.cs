@@ -25,6 +25,7 @@ using WLWebApp.Resources;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Configuration["MySqlConnectionString"] ??= "Server=127.0.0.1;Port=3306;Database=wldesktop;Uid=wldesktop";
+builder.Configuration["StorageConnectionString"] ??= "UseDevelopmentStorage=true";
 var services = builder.Services;
 services.AddLocalization();
 services.AddSingleton<IStringLocalizer<LocalizedMessages>, StringLocalizer<LocalizedMessages>>();

@@ -23,7 +23,7 @@ public static class ApiServicesHost
     public static string MySqlConnectionString =>
         Environment.GetEnvironmentVariable("WL_TEST_MYSQL") ?? "Server=127.0.0.1;Port=3306;Database=wldesktop;Uid=wldesktop";
 
-    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = null, MongoDbManager? onDatabase = null)
+    public static WLSharedApiServices Create(out MongoDbManager db, string? storageConnectionString = Azurite.ConnectionString, MongoDbManager? onDatabase = null)
     {
         var mongo = onDatabase ?? MongoStandIn.CreateManager(out _);
         db = mongo;
