@@ -13,6 +13,11 @@ LOGIN_HOST=login.azure.example
 HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
 HOSTS_MARK="# azure stand-ins (stubs/azure/start.sh)"
 CA_NAME=azure-stand-ins-ca
+# The eBay hosts named in the project's code (eBayAPIManagerType, SharedNonUIConstants), served by
+# stubs/ebay/server.js on a second loopback address, since server.js already holds 127.0.0.1:443.
+EBAY_HOSTS="api.ebay.com api.sandbox.ebay.com svcs.ebay.com svcs.sandbox.ebay.com open.api.ebay.com open.api.sandbox.ebay.com auth.ebay.com auth.sandbox.ebay.com"
+EBAY_ADDR=127.0.0.2
+EBAY_HOSTS_MARK="# ebay stand-in (stubs/azure/start.sh)"
 mkdir -p "$RUN"
 
 # --- redis-server
@@ -27,7 +32,7 @@ if [ ! -s "$RUN/ca.key" ] || [ ! -s "$RUN/ca.crt" ]; then
     -keyout "$RUN/ca.key" -out "$RUN/ca.crt" 2>/dev/null
   rm -f "$RUN/server.crt"
 fi
-SAN="DNS:$(echo $HOSTS | sed 's/ /,DNS:/g'),IP:127.0.0.1"
+SAN="DNS:$(echo $HOSTS $EBAY_HOSTS | sed 's/ /,DNS:/g'),IP:127.0.0.1"
 if [ ! -s "$RUN/server.crt" ] || [ "$(cat "$RUN/server.san" 2>/dev/null)" != "$SAN" ]; then
   openssl req -newkey rsa:2048 -nodes -subj "/CN=$LOGIN_HOST" \
     -keyout "$RUN/server.key" -out "$RUN/server.csr" 2>/dev/null
@@ -46,6 +51,12 @@ fi
 HOSTS_LINE="127.0.0.1 $HOSTS $HOSTS_MARK"
 if ! grep -qxF "$HOSTS_LINE" /etc/hosts; then
   { grep -vF "$HOSTS_MARK" /etc/hosts || true; echo "$HOSTS_LINE"; } > "$RUN/hosts.new"
+  cat "$RUN/hosts.new" > /etc/hosts
+  rm -f "$RUN/hosts.new"
+fi
+EBAY_HOSTS_LINE="$EBAY_ADDR $EBAY_HOSTS $EBAY_HOSTS_MARK"
+if ! grep -qxF "$EBAY_HOSTS_LINE" /etc/hosts; then
+  { grep -vF "$EBAY_HOSTS_MARK" /etc/hosts || true; echo "$EBAY_HOSTS_LINE"; } > "$RUN/hosts.new"
   cat "$RUN/hosts.new" > /etc/hosts
   rm -f "$RUN/hosts.new"
 fi
@@ -72,6 +83,20 @@ else
     --save "" --appendonly no --dir "$RUN" \
     --daemonize yes --pidfile "$RUN/redis.pid" --logfile "$RUN/redis.log"
 fi
+
+# --- the eBay stand-in (its state in run/ebay unless EBAY_STUB_DATA says otherwise)
+if alive "$RUN/ebay.pid"; then
+  echo "ebay server.js already running (pid $(cat "$RUN/ebay.pid"))"
+else
+  [ -d "$HERE/../ebay/node_modules" ] || (cd "$HERE/../ebay" && npm ci --no-audit --no-fund --silent)
+  EBAY_STUB_ADDR="$EBAY_ADDR" EBAY_STUB_CERT_DIR="$RUN" EBAY_STUB_DATA="${EBAY_STUB_DATA:-$RUN/ebay}" \
+    nohup node "$HERE/../ebay/server.js" >> "$RUN/ebay.log" 2>&1 &
+  echo $! > "$RUN/ebay.pid"
+fi
+for _ in $(seq 1 50); do
+  curl -s -o /dev/null --max-time 2 "https://api.ebay.com/ws/api.dll" && break
+  sleep 0.2
+done
 
 # --- wait until both answer
 for _ in $(seq 1 50); do
