@@ -3,7 +3,7 @@
 // (MainWindow.xaml.cs) and MainWindowViewModel (ViewModels/MainWindowViewModel.cs) that 001's screens rely
 // on, and serves 003's own wwwroot/index.html with 003's own root component WLDesktopApp.wwwroot.App.
 // Left out, being WPF or Windows only: the first-run database wizard (the setup file must exist), the
-// WebView2 panes for the eBay sign-in and Stripe pages, MessageBoxes, the version-check popup, the Windows
+// WebView2 pane for the Stripe page, MessageBoxes, the version-check popup, the Windows
 // event log, and database backup/restore. Not part of the product.
 using System.Globalization;
 using System.Reflection;
@@ -55,6 +55,9 @@ public static class Program
     private static readonly SemaphoreLocker locker = new();
     private static bool isUserLoginProcessed;
     private static WLBackgroundServiceImpl? svcImpl;
+    // The eBay sign-in page waiting to be shown (MainWindowViewModel.ShoweBayLoginPage); the browser side of
+    // wwwroot/_framework/blazor.webview.js asks for it at /eBayLoginPane and goes there in place of the screens.
+    private static string? eBayLoginUrl;
 
     public static async Task Main(string[] args)
     {
@@ -138,8 +141,31 @@ public static class Program
         app.UseStaticFiles(hostPage);
         app.UseStaticFiles();
         app.MapBlazorHub();
+        app.MapGet("/OAuthAcceptedCallbackUrl", HandleOAuthAcceptedCallbackAsync);
+        app.MapGet("/eBayLoginPane", () => Interlocked.Exchange(ref eBayLoginUrl, null) is string url ? Results.Text(url) : Results.NoContent());
         app.MapFallbackToFile("index.html", hostPage);
         await app.RunAsync();
+    }
+
+    /// <summary>
+    /// As LoginToeBayUserControl.Webbrowser_NavigationStarting and LoginToeBayViewModel.HandleOAuthAcceptedCallbackAsync:
+    /// eBay's accept URL (registered for the RuName) hides the sign-in pane and links the account from its state
+    /// and code; the browser then goes back to the accounts screen.
+    /// </summary>
+    private static async Task<IResult> HandleOAuthAcceptedCallbackAsync(HttpContext context)
+    {
+        WeakReferenceMessenger.Default.Send(new ShoweBayLoginPageMessage("") { Hide = true });
+        string? state = context.Request.Query["state"], code = context.Request.Query["code"];
+        try
+        {
+            await SharedAppState.WLSharedApiService.OAuthAcceptedCallbackUrl(state, code, (ActivityLog?)null);
+            UtilsType.ShowInfoMessage("eBay account successfully added/reauthorized.");
+        }
+        catch (Exception ex)
+        {
+            UtilsType.ShowErrorMessage(ex.Message);
+        }
+        return Results.Redirect("/ManageeBayAccounts");
     }
 
     /// <summary>As MainWindowViewModel.ReadSetupFileAsync; returns the Mongo connection string.</summary>
@@ -261,6 +287,9 @@ public static class Program
             }
         });
         WeakReferenceMessenger.Default.Register<QueueMessageSavedMessage>(messageRecipient, (r, m) => svcImpl?.ResetProcessQueueMessagesTimer());
+        // MainWindow's handler: the sign-in page takes the place of the screens, or is closed again (Hide).
+        WeakReferenceMessenger.Default.Register<ShoweBayLoginPageMessage>(messageRecipient, (r, m) =>
+            eBayLoginUrl = m.Hide is true || string.IsNullOrWhiteSpace(m.LoginUrl) ? null : m.LoginUrl);
     }
 
     /// <summary>As MainWindowViewModel.HandleUserLogin: after sign-in, starts 002's background engine in-process.</summary>

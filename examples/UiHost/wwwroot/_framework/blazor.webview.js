@@ -1,6 +1,7 @@
 // UiHost's stand-in for the BlazorWebView's script, which 003's index.html loads: it starts Blazor
 // Server and adds 003's root component (registered in Program.cs as "app") to the #app element,
-// as MainWindow.CompleteInitialization does with Selector "#app".
+// as MainWindow.CompleteInitialization does with Selector "#app". It also shows the eBay sign-in page in
+// place of the screens when the program asks for it (MainWindow's ShoweBayLoginPageMessage handler).
 (function () {
     var script = document.createElement('script');
     script.src = '_framework/blazor.server.js';
@@ -12,3 +13,10 @@
     };
     document.head.appendChild(script);
 })();
+setInterval(function () {
+    fetch('/eBayLoginPane').then(function (response) {
+        return response.status === 200 ? response.text() : null;
+    }).then(function (url) {
+        if (url) { window.location.href = url; }
+    }).catch(function () { });
+}, 1000);
