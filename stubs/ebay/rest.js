@@ -64,7 +64,7 @@ function handle(req, res, url, body) {
     return s.sendJson(res, 200, {});
   }
   // /sell/metadata/v1/marketplace/{id}/get_item_condition_policies
-  if (req.method === 'GET' && parts[0] === 'sell' && parts[1] === 'metadata' && parts[4] === 'get_item_condition_policies') {
+  if (req.method === 'GET' && parts[0] === 'sell' && parts[1] === 'metadata' && parts[5] === 'get_item_condition_policies') {
     return s.sendJson(res, 200, { itemConditionPolicies: SITE.itemConditionPolicies });
   }
   // /commerce/taxonomy/v1/category_tree/{treeId}/get_item_aspects_for_category?category_id=

@@ -1,0 +1,73 @@
+using DordaNix.Library;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>
+/// The jobs that talk to eBay, dispatched as 002 dispatches them, against the eBay stand-in (stubs/ebay; see
+/// EbayStandIn for where these tests run). Each test links its own new eBay user.
+/// </summary>
+public class EbayJobsTests
+{
+    private static string NewUserId() => "seller-" + Guid.NewGuid().ToString("N")[..10];
+
+    private static async Task<QueueMessage> RunAsync(JobsHost host, MessageTypeEnum type, string eBayUserId, Action<QueueMessage>? set = null)
+    {
+        var message = host.Message(type);
+        message.eBayUserId = eBayUserId;
+        message.Site = $"{SiteCodeType.US}";
+        set?.Invoke(message);
+        // A job that switches to the system seller account saves the message under that account's customer.
+        var stored = await host.RunThroughService(message) ?? await host.Db.GetMessageById("72139704", message.id);
+        Assert.True(stored.Status == $"{ProcessingStatusEnum.CompletedSuccessfully}", $"{type}: {stored.Status} {string.Join("; ", stored.Errors)}");
+        return stored;
+    }
+
+    [Fact]
+    public async Task LinkingAnAccountFromTheScreensListsItUnderTheUserIdOfGetUser()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        EbayStandIn.UseStandInKeys();
+        const string customerId = "24681357";
+        var userId = NewUserId();
+
+        var loginUrl = await api.GetEbayOAuthLoginUrl(customerId, string.Empty, false, true);
+        var (state, code) = await EbayStandIn.ConsentAsync(loginUrl, userId);
+        Assert.Equal(userId, await api.OAuthAcceptedCallbackUrl(state, code, null!));
+
+        var account = Assert.Single(await api.GeteBaySellerAccountsAsync(customerId));
+        Assert.Equal((userId, "US", true), (account.UserId, account.Site, account.IsOAuth2Token));
+        Assert.Contains(await db.GetQueuedMessagesForCustomer(customerId, 10, withLock: false), m => m.MessageType == $"{MessageTypeEnum.RefreshUserPreferencesForCustomer}" && m.eBayUserId == userId);
+    }
+
+    [Fact]
+    public async Task SiteDataJobsStoreTheSiteData()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        // The site-wide calls of a production customer go through the system seller account (BaseFunction.DetermineUserIdToUseForeBaySpecificApiCall).
+        await EbayStandIn.LinkAsync(host, "sample_seller_account", "72139704");
+
+        foreach (var type in new[] { MessageTypeEnum.RefreshCategoriesForSite, MessageTypeEnum.RefreshCategoryFeaturesForSite, MessageTypeEnum.RefreshCategoryMappingsForSite,
+                     MessageTypeEnum.RefresheBayDetailsForSite, MessageTypeEnum.RefreshThemesAndDesignsForSite, MessageTypeEnum.RefreshItemConditionPolicies, MessageTypeEnum.RefreshCompatibilitiesForSite })
+        {
+            await RunAsync(host, type, account.UserId);
+        }
+
+        Assert.NotEmpty(await host.Db.GetAllCompatibleVehicleTypesAsync($"{SiteCodeType.US}"));
+    }
+
+    [Fact]
+    public async Task AccountJobsStorePreferencesStoreAndFees()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+
+        foreach (var type in new[] { MessageTypeEnum.RefreshUserPreferencesForCustomer, MessageTypeEnum.RefreshStoreForCustomer, MessageTypeEnum.RefreshAccountForUser })
+        {
+            await RunAsync(host, type, account.UserId);
+        }
+    }
+}
