@@ -6,6 +6,12 @@ const s = require('./server');
 const { SITE, arr } = s;
 
 const KINDS = { payment_policy: 'paymentPolicies', fulfillment_policy: 'fulfillmentPolicies', return_policy: 'returnPolicies' };
+// The policy fields eBay keeps (others in a request are ignored, as eBay does).
+const FIELDS = {
+  payment_policy: ['categoryTypes', 'deposit', 'description', 'fullPaymentDueIn', 'immediatePay', 'marketplaceId', 'name', 'paymentInstructions', 'paymentMethods'],
+  fulfillment_policy: ['categoryTypes', 'description', 'freightShipping', 'globalShipping', 'handlingTime', 'localPickup', 'marketplaceId', 'name', 'pickupDropOff', 'shippingOptions', 'shipToLocations'],
+  return_policy: ['categoryTypes', 'description', 'internationalOverride', 'marketplaceId', 'name', 'refundMethod', 'returnMethod', 'returnPeriod', 'returnsAccepted', 'returnShippingCostPayer'],
+};
 const idField = kind => `${kind.replace('_policy', '')}PolicyId`;
 const restError = (res, status, errorId, message) =>
   s.sendJson(res, status, { errors: [{ errorId, domain: 'API_ACCOUNT', category: 'REQUEST', message }] });
@@ -33,7 +39,8 @@ function handle(req, res, url, body) {
     if (id && !map[id]) return restError(res, 404, 20404, `No policy found for id ${id}.`);
     if (req.method === 'GET') return s.sendJson(res, 200, map[id]);
     if (req.method === 'DELETE') { delete map[id]; s.save(); return s.send(res, 204); }
-    const policy = json();
+    const body = json();
+    const policy = body && Object.fromEntries(FIELDS[kind].filter(f => body[f] !== undefined).map(f => [f, body[f]]));
     if (!policy || !policy.name) return restError(res, 400, 20403, 'Invalid name: the policy name is missing.');
     if (!policy.marketplaceId) return restError(res, 400, 20401, 'Missing field marketplaceId.');
     if (!u.optIns.includes('SELLING_POLICY_MANAGEMENT')) return restError(res, 400, 20411, 'User is not eligible for Business Policy.');

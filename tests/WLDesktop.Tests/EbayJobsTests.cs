@@ -1,4 +1,6 @@
 using DordaNix.Library;
+using DordaNix.Library.Api.SharedServices;
+using DordaNix.Library.eBayApi.AccountApi;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using Xunit;
@@ -25,17 +27,22 @@ public class EbayJobsTests
         return stored;
     }
 
+    private static async Task LinkWithServiceAsync(WLSharedApiServices api, string customerId, string userId)
+    {
+        EbayStandIn.UseStandInKeys();
+        var loginUrl = await api.GetEbayOAuthLoginUrl(customerId, string.Empty, false, true);
+        var (state, code) = await EbayStandIn.ConsentAsync(loginUrl, userId);
+        Assert.Equal(userId, await api.OAuthAcceptedCallbackUrl(state, code, null!));
+    }
+
     [Fact]
     public async Task LinkingAnAccountFromTheScreensListsItUnderTheUserIdOfGetUser()
     {
         var api = ApiServicesHost.Create(out var db);
-        EbayStandIn.UseStandInKeys();
         const string customerId = "24681357";
         var userId = NewUserId();
 
-        var loginUrl = await api.GetEbayOAuthLoginUrl(customerId, string.Empty, false, true);
-        var (state, code) = await EbayStandIn.ConsentAsync(loginUrl, userId);
-        Assert.Equal(userId, await api.OAuthAcceptedCallbackUrl(state, code, null!));
+        await LinkWithServiceAsync(api, customerId, userId);
 
         var account = Assert.Single(await api.GeteBaySellerAccountsAsync(customerId));
         Assert.Equal((userId, "US", true), (account.UserId, account.Site, account.IsOAuth2Token));
@@ -69,5 +76,39 @@ public class EbayJobsTests
         {
             await RunAsync(host, type, account.UserId);
         }
+    }
+
+    [Fact]
+    public async Task BusinessPoliciesAreCreatedEditedAndDeletedOnEbayAndInTheDatabase()
+    {
+        EbayStandIn.RegisterClassMapsAs003();
+        var api = ApiServicesHost.Create(out var db);
+        const string customerId = "35792468", us = "US";
+        var userId = NewUserId();
+        await LinkWithServiceAsync(api, customerId, userId);
+        var production = RunTimeEnvironmentEnum.Production;
+        await api.OptInToBusinessPolicies(customerId, userId, production);
+
+        var payment = await api.CreatePaymentPolicy(customerId, null, production, new WLPaymentPolicy { eBayUserId = userId, SiteId = us, Policy = new PaymentPolicy { Name = "Pay now", ImmediatePay = true } }, null);
+        var shipping = await api.CreateFulfillmentPolicy(customerId, null!, production, new WLFulfillmentPolicy { eBayUserId = userId, SiteId = us, Policy = new FulfillmentPolicy { Name = "Ship fast", HandlingTime = new TimeDuration { Unit = "DAY", Value = 1 } } }, null!);
+        var returns = await api.CreateReturnPolicy(customerId, null!, production, new WLReturnPolicy { eBayUserId = userId, SiteId = us, Policy = new ReturnPolicy { Name = "30 days", ReturnsAccepted = true } }, null!);
+        Assert.NotEmpty(payment.PolicyId);
+
+        payment.Policy.Name = "Pay on pickup";
+        shipping.Policy.Name = "Ship slow";
+        returns.Policy.Name = "No returns";
+        await api.UpdatePaymentPolicy(customerId, null, production, payment, null);
+        await api.UpdateFulfillmentPolicy(customerId, null!, production, shipping, null!);
+        await api.UpdateReturnPolicy(customerId, null!, production, returns, null!);
+        Assert.Equal("Pay on pickup", (await db.GetWLPaymentPolicyById(customerId, userId, us, payment.PolicyId)).PolicyName);
+        Assert.Equal("Ship slow", Assert.Single(await db.GetAllWLFulfillmentPoliciesForeBayUserIdAndSiteId(customerId, userId, us)).PolicyName);
+        Assert.Equal("No returns", Assert.Single(await db.GetAllWLReturnPoliciesForeBayUserIdAndSiteId(customerId, userId, us)).PolicyName);
+
+        await api.DeletePaymentPolicy(customerId, null, userId, us, payment.PolicyId, production);
+        await api.DeleteFulfillmentPolicy(customerId, null!, userId, us, shipping.PolicyId, production);
+        await api.DeleteReturnPolicy(customerId, null!, userId, us, returns.PolicyId, production);
+        Assert.Empty(await db.GetAllWLPaymentPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
+        Assert.Empty(await db.GetAllWLFulfillmentPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
+        Assert.Empty(await db.GetAllWLReturnPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
     }
 }

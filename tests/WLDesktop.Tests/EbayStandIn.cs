@@ -8,6 +8,7 @@ using DordaNix.Library.Types;
 using System.Net.Http.Json;
 using Xunit;
 using Microsoft.Extensions.DependencyInjection;
+using MongoDB.Bson.Serialization;
 
 namespace WLDesktop.Tests;
 
@@ -64,6 +65,26 @@ public static class EbayStandIn
         });
         Assert.Empty(message.Errors);
         return (await host.Db.GeteBaySellerAccountAsync(customerId, eBayUserId))!;
+    }
+
+    /// <summary>
+    /// The class maps 003's MainWindowViewModel.RegisterClassMaps registers at start (and UiHost, which runs 002's
+    /// engine in-process): models ignore stored elements they do not map, such as the policies' computed ones.
+    /// </summary>
+    public static void RegisterClassMapsAs003()
+    {
+        foreach (var type in typeof(BaseModel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel)) && !BsonClassMap.IsClassMapRegistered(t)))
+        {
+            var map = new BsonClassMap(type);
+            map.AutoMap();
+            map.SetIgnoreExtraElements(true);
+            if (type.Name == "ActivityLog") map.UnmapField("InputData");
+            foreach (var property in type.GetProperties().Where(p => p.GetCustomAttributes(true).Any(a => a is Newtonsoft.Json.JsonIgnoreAttribute or System.Text.Json.Serialization.JsonIgnoreAttribute)))
+            {
+                map.UnmapProperty(property.Name);
+            }
+            BsonClassMap.RegisterClassMap(map);
+        }
     }
 
     /// <summary>A buyer's action on eBay, through the stand-in's own buyer routes (stubs/ebay/README.md).</summary>

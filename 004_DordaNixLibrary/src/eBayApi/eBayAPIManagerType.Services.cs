@@ -44,7 +44,7 @@ namespace DordaNix.Library.eBayApi
                 }
                 if (body != null)
                 {
-                    httpRequest.Content = new StringContent(JsonConvert.SerializeObject(body, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }),
+                    httpRequest.Content = new StringContent(JsonConvert.SerializeObject(body, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver() }),
                         Encoding.UTF8, "application/json");
                 }
                 using var httpResponse = await httpClient.SendAsync(httpRequest).ConfigureAwait(false);

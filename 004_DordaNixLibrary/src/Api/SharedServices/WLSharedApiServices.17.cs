@@ -251,8 +251,9 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 throw new InvalidInputDataException(string.Join(",", errorMessages));
             }
-            // The policy is re-read after the update so the caller gets the stored state. This can
-            // be null if the local copy is gone.
+            // The policies are fetched and stored again, as after a create, so the caller gets the
+            // updated policy.
+            await api.ExecuteGetAllPaymentPoliciesApi(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}").ConfigureAwait(false);
             return await db.GetWLPaymentPolicyById(customerId, request.eBayUserId, request.SiteId, request.PolicyId)
                 .ConfigureAwait(false);
         }
@@ -346,6 +347,7 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
+            await api.ExecuteGetAllPaymentPoliciesApi(customerId, eBayUserId, siteId, $"{runTimeEnvironment}").ConfigureAwait(false);
             return wlPolicy;
         }
        

@@ -227,9 +227,10 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
 
-            // The new policy is read back from the database using the id that eBay returned, so
-            // the result reflects whatever the data layer has stored for that id.
+            // The policies are fetched and stored again, and the new policy is read back from the
+            // database using the id that eBay returned.
             var returnPolicyId = responseData.ResponseData!.ReturnPolicyId;
+            await api.ExecuteGetAllReturnPoliciesApi(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}").ConfigureAwait(false);
 
             // SiteId is passed through without the Motors-to-US mapping used by the read methods.
             var model = await db.GetWLReturnPolicyById(customerId, request.eBayUserId, request.SiteId, returnPolicyId).ConfigureAwait(false);
@@ -324,6 +325,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
 
+            await api.ExecuteGetAllReturnPoliciesApi(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}").ConfigureAwait(false);
             var model = await db.GetWLReturnPolicyById(customerId, request.eBayUserId, request.SiteId, request.PolicyId).ConfigureAwait(false);
 
             return model;
@@ -375,6 +377,7 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
+            await api.ExecuteGetAllReturnPoliciesApi(customerId, eBayUserId, siteId, $"{runTimeEnvironment}").ConfigureAwait(false);
 
             return policy;
         }

@@ -536,6 +536,7 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
+            await api.ExecuteGetAllFulfillmentPoliciesApi(customerId, request.eBayUserId, request.SiteId, $"{runTimeEnvironment}").ConfigureAwait(false);
             return await db.GetWLFulfillmentPolicyById(customerId, request.eBayUserId, request.SiteId, request.PolicyId).ConfigureAwait(false);
         }
 
