@@ -44,6 +44,7 @@ function checkItem(item) {
   if (!item.Title) fail(37, 'Input data for tag <Item.Title> is invalid or missing. Please check API documentation.');
   if (!item.PrimaryCategory?.CategoryID) fail(37, 'Input data for tag <Item.PrimaryCategory.CategoryID> is invalid or missing. Please check API documentation.');
   const hasVariations = arr(item.Variations?.Variation).length > 0;
+  if (!hasVariations && !(Number(item.Quantity) >= 1)) fail(515, 'The quantity must be a valid number greater than 0.');
   if (!hasVariations && !(Number(text(item.StartPrice)) > 0)) fail(37, 'Input data for tag <Item.StartPrice> is invalid or missing. Please check API documentation.');
   if (!(SITE.categories.some(c => c.CategoryID === String(item.PrimaryCategory.CategoryID) && c.LeafCategory === 'true'))) {
     fail(87, `The category selected is not a leaf category (${item.PrimaryCategory.CategoryID}).`);

@@ -81,7 +81,6 @@ public class EbayJobsTests
     [Fact]
     public async Task BusinessPoliciesAreCreatedEditedAndDeletedOnEbayAndInTheDatabase()
     {
-        EbayStandIn.RegisterClassMapsAs003();
         var api = ApiServicesHost.Create(out var db);
         const string customerId = "35792468", us = "US";
         var userId = NewUserId();
@@ -110,5 +109,66 @@ public class EbayJobsTests
         Assert.Empty(await db.GetAllWLPaymentPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
         Assert.Empty(await db.GetAllWLFulfillmentPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
         Assert.Empty(await db.GetAllWLReturnPoliciesForeBayUserIdAndSiteId(customerId, userId, us));
+    }
+
+    private static Listing NewListing(string userId, string title) => new()
+    {
+        Title = title, eBayUserId = userId, Site = $"{SiteCodeType.US}", PrimaryCategoryId = "253", ListingType = "FixedPriceItem", ListingDuration = "GTC",
+        Quantity = 3, QuantityAvailable = 3, StartPrice = 12.5m, Currency = "USD", Country = "US", Location = "San Jose", PostalCode = "95125", ConditionId = "3000", DispatchTimeMax = 1,
+    };
+
+    private static Task<Listing> ListingAsync(JobsHost host, long listingId) => host.Db.GetListingByIdAsync(host.CustomerId, listingId, false, null, null, null);
+
+    [Fact]
+    public async Task ListingsAreSubmittedVerifiedRevisedEndedAndRelisted()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var listing = NewListing(account.UserId, "Silver quarter 1964");
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        Action<QueueMessage> ofListing = m => m.ListingId = listing.ListingId;
+
+        await RunAsync(host, MessageTypeEnum.VerifyListing, account.UserId, ofListing);
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, ofListing);
+        var added = await ListingAsync(host, listing.ListingId);
+        Assert.True(added.SubmissionError == null, added.SubmissionError);
+        Assert.Equal("Active", added.ListingStatus);
+
+        added.Title = "Silver quarter 1964 D";
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, added));
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, ofListing);
+        await RunAsync(host, MessageTypeEnum.ImportListing, account.UserId, m => m.eBayItemId = added.eBayItemId);
+        var revised = await ListingAsync(host, listing.ListingId);
+        Assert.Equal(("Silver quarter 1964 D", added.eBayItemId), (revised.Title, revised.eBayItemId));
+
+        await RunAsync(host, MessageTypeEnum.EndListing, account.UserId, m => { m.ListingId = listing.ListingId; m.EndReasonCode = "NotAvailable"; });
+        await RunAsync(host, MessageTypeEnum.ImportListing, account.UserId, m => m.eBayItemId = added.eBayItemId);
+        Assert.NotEqual("Active", (await ListingAsync(host, listing.ListingId)).ListingStatus);
+
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, ofListing);
+        var relisted = await ListingAsync(host, (await ListingAsync(host, listing.ListingId)).RelistedAsListingId!.Value);
+        Assert.True(relisted.SubmissionError == null, relisted.SubmissionError);
+        Assert.Equal("Active", relisted.ListingStatus);
+        Assert.NotEqual(added.eBayItemId, relisted.eBayItemId);
+    }
+
+    [Fact]
+    public async Task AnEbayErrorAnswerIsStoredOnTheListing()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var listing = NewListing(account.UserId, "Brake pads");
+        listing.PrimaryCategoryId = "6028";  // not a leaf category
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+
+        var message = host.Message(MessageTypeEnum.SubmitListing);
+        message.ListingId = listing.ListingId;
+        message.eBayUserId = account.UserId;
+        var stored = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
+        var failed = await ListingAsync(host, listing.ListingId);
+        Assert.Contains("not a leaf category", failed.SubmissionError);
+        Assert.True(string.IsNullOrEmpty(failed.ListingStatus));
     }
 }

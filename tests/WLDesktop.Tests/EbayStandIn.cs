@@ -69,8 +69,11 @@ public static class EbayStandIn
 
     /// <summary>
     /// The class maps 003's MainWindowViewModel.RegisterClassMaps registers at start (and UiHost, which runs 002's
-    /// engine in-process): models ignore stored elements they do not map, such as the policies' computed ones.
+    /// engine in-process), before any model is read or written: models ignore stored elements they do not map, such
+    /// as the policies' computed ones, and leave out the JSON-ignored ones, such as Listing.WLSchedulingError (whose
+    /// setter would otherwise blank the stored SubmissionError on every read).
     /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
     public static void RegisterClassMapsAs003()
     {
         foreach (var type in typeof(BaseModel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel)) && !BsonClassMap.IsClassMapRegistered(t)))

@@ -80,7 +80,7 @@ public class JobsQueueTests
     }
 
     [Fact]
-    public async Task RefreshListingRecordsTheFailedEbayCallWhenEbayCannotBeReached()
+    public async Task RefreshListingRecordsEbaysRefusalAndKeepsTheListing()
     {
         var host = new JobsHost();
         await host.Db.SaveeBaySellerAccount(host.CustomerId, new eBaySellerAccount
@@ -96,7 +96,8 @@ public class JobsQueueTests
         var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
 
         Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
-        Assert.Contains(stored.Errors, e => e.StartsWith("GetItem for customer"));
+        // The eBay stand-in knows no such access token.
+        Assert.Contains("Invalid IAF token.", stored.Errors);
         Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
     }
 }
