@@ -42,6 +42,7 @@ function charge(u, type, description, value, itemId, extra = {}) {
 function checkItem(item) {
   if (!item || typeof item !== 'object') fail(37, 'Input data for tag <Item> is invalid or missing.');
   if (!item.Title) fail(37, 'Input data for tag <Item.Title> is invalid or missing. Please check API documentation.');
+  if (!item.Description) fail(106, 'A description is required.');
   if (!item.PrimaryCategory?.CategoryID) fail(37, 'Input data for tag <Item.PrimaryCategory.CategoryID> is invalid or missing. Please check API documentation.');
   const hasVariations = arr(item.Variations?.Variation).length > 0;
   if (!hasVariations && !(Number(item.Quantity) >= 1)) fail(515, 'The quantity must be a valid number greater than 0.');

@@ -1,6 +1,9 @@
 using DordaNix.Library;
 using DordaNix.Library.Api.SharedServices;
+using DordaNix.Library.DataAccess;
+using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.AccountApi;
+using Ebay.Api.Shipping;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using Xunit;
@@ -170,5 +173,50 @@ public class EbayJobsTests
         var failed = await ListingAsync(host, listing.ListingId);
         Assert.Contains("not a leaf category", failed.SubmissionError);
         Assert.True(string.IsNullOrEmpty(failed.ListingStatus));
+    }
+
+    private static async Task RunQueuedAsync(JobsHost host, MessageTypeEnum type)
+    {
+        foreach (var message in (await host.Db.GetQueuedMessagesForCustomer(host.CustomerId, 100, withLock: false)).Where(m => m.MessageType == $"{type}"))
+        {
+            var stored = await host.RunThroughService(message);
+            Assert.True(stored.Status == $"{ProcessingStatusEnum.CompletedSuccessfully}", $"{type}: {stored.Status} {string.Join("; ", stored.Errors)}");
+        }
+    }
+
+    /// <summary>Adds an item on eBay as another program would, with the account's token.</summary>
+    private static async Task<string> AddItemElsewhereAsync(eBaySellerAccount account, string title)
+    {
+        var manager = new eBayAPIManagerType(RunTimeEnvironmentEnum.Production, EbayStandIn.UseStandInKeys());
+        var response = (AddItemResponseType)(await manager.AddItemAsync("elsewhere", account.UserId, Helpers.GetAuthToken(account, RunTimeEnvironmentEnum.Production), SiteCodeType.US, new ItemType
+        {
+            Title = title, Description = $"<p>{title}</p>", PrimaryCategory = new DordaNix.Library.CategoryType { CategoryID = "253" }, StartPrice = new AmountType { currencyID = CurrencyCodeType.USD, Value = 20 },
+            Quantity = 2, QuantitySpecified = true, Currency = CurrencyCodeType.USD, CurrencySpecified = true, ListingType = ListingTypeCodeType.FixedPriceItem, ListingTypeSpecified = true,
+            ListingDuration = "GTC", Country = CountryCodeType.US, CountrySpecified = true, Site = SiteCodeType.US, SiteSpecified = true,
+        })).Response!;
+        Assert.True(eBayAPIManagerType.IsSuccessful(response), string.Join("; ", eBayAPIManagerType.GetAllMessages(response, true)));
+        return response.ItemID;
+    }
+
+    [Fact]
+    public async Task ListingsAddedElsewhereAreImportedAndRefreshed()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });  // saved at sign-in
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var first = await AddItemElsewhereAsync(account, "Paper dollar 1957");
+        var second = await AddItemElsewhereAsync(account, "Paper dollar 1963");
+
+        await RunAsync(host, MessageTypeEnum.ImportListingsForUser, account.UserId, m => { m.StartDateFrom = DateTime.UtcNow.AddDays(-1); m.StartDateTo = DateTime.UtcNow.AddMinutes(1); });
+        await RunQueuedAsync(host, MessageTypeEnum.ImportListing);
+        var imported = await host.Db.GetListingByIdAsync(host.CustomerId, 0, false, first, null, null);
+        Assert.Equal(("Paper dollar 1957", "Active"), (imported.Title, imported.ListingStatus));
+        Assert.True(await host.Db.DoesListingExist(host.CustomerId, second));
+
+        var manager = new eBayAPIManagerType(RunTimeEnvironmentEnum.Production, EbayStandIn.UseStandInKeys());
+        await manager.EndItemAsync("elsewhere", account.UserId, Helpers.GetAuthToken(account, RunTimeEnvironmentEnum.Production), SiteCodeType.US, first, EndReasonCodeType.NotAvailable);
+        await RunAsync(host, MessageTypeEnum.RefreshListingsForCustomer, account.UserId);
+        foreach (var type in new[] { MessageTypeEnum.RefreshListing, MessageTypeEnum.ImportListing }) await RunQueuedAsync(host, type);
+        Assert.NotEqual("Active", (await host.Db.GetListingByIdAsync(host.CustomerId, 0, false, first, null, null)).ListingStatus);
     }
 }

@@ -64,7 +64,9 @@ public static class EbayStandIn
             RefreshToken = token.RefreshToken, RefreshTokenExpiresAt = DateTime.UtcNow.AddSeconds(token.RefreshTokenExpiresIn),
         });
         Assert.Empty(message.Errors);
-        return (await host.Db.GeteBaySellerAccountAsync(customerId, eBayUserId))!;
+        var account = (await host.Db.GeteBaySellerAccountAsync(customerId, eBayUserId))!;
+        await host.Db.AddSiteIfMissing(customerId, account.Site);  // WLSharedApiServices.UpdateSitesConfigured
+        return account;
     }
 
     /// <summary>
