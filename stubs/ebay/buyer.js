@@ -43,7 +43,7 @@ function buy(buyerId, itemId, quantity, price, bestOfferSale = false) {
       CreatedDate: created, Item: { ItemID: item.ItemID, Site: item.Site, Title: item.Title, SKU: item.SKU },
       QuantityPurchased: String(quantity), TransactionID: transactionId, TransactionPrice: t.amount(unit, currency), BestOfferSale: String(bestOfferSale),
       OrderLineItemID: orderId, TotalPrice: t.amount(total, currency) }] },
-    BuyerUserID: buyerId,
+    BuyerUserID: buyerId, SellerUserID: rec.seller,
   };
   state.orders[orderId] = { seller: rec.seller, order, modTime: created };
   t.charge(s.user(rec.seller), 'FeeFinalValue', 'Final Value Fee', (total * 0.13).toFixed(2), item.ItemID,

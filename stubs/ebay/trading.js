@@ -215,7 +215,7 @@ const calls = {
       if (q.SellerResponse) o.offer.SellerMessage = q.SellerResponse;
       if (q.Action === 'Counter') o.counter = { price: text(q.CounterOfferPrice), quantity: q.CounterOfferQuantity };
       if (q.Action === 'Accept') require('./buyer').buy(o.offer.Buyer.UserID, o.itemId, Number(o.offer.Quantity), Number(text(o.offer.Price)), true);
-      done.push({ BestOfferID: id, CallStatus: 'Success' });
+      done.push({ ...o.offer, CallStatus: 'Success' });
     }
     return { RespondToBestOffer: { BestOffer: done } };
   },

@@ -3,7 +3,10 @@ using DordaNix.Library.Api.SharedServices;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.eBayApi.AccountApi;
+using DordaNix.Library.Api.Requests;
 using Ebay.Api.Shipping;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using Xunit;
@@ -218,5 +221,55 @@ public class EbayJobsTests
         await RunAsync(host, MessageTypeEnum.RefreshListingsForCustomer, account.UserId);
         foreach (var type in new[] { MessageTypeEnum.RefreshListing, MessageTypeEnum.ImportListing }) await RunQueuedAsync(host, type);
         Assert.NotEqual("Active", (await host.Db.GetListingByIdAsync(host.CustomerId, 0, false, first, null, null)).ListingStatus);
+    }
+
+    private static WLSharedApiServices Services(JobsHost host) => ActivatorUtilities.CreateInstance<WLSharedApiServices>(host.Services,
+        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true" }).Build());
+
+    [Fact]
+    public async Task OrdersAreImportedMarkedPaidAndShippedAndGetFeedback()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var itemId = await AddItemElsewhereAsync(account, "Paper dollar 1935");
+        var buyer = NewUserId().Replace("seller", "buyer");
+        var orderId = (await EbayStandIn.BuyerAsync("purchase", new { buyer, itemId, quantity = 2 })).GetProperty("OrderID").GetString()!;
+
+        await RunAsync(host, MessageTypeEnum.ImportOrdersForUser, account.UserId, m => { m.StartDate = DateTime.UtcNow.AddDays(-1); m.EndDate = DateTime.UtcNow.AddMinutes(1); });
+        var sale = Assert.Single(await host.Db.GetAllTransactionsByOrderIdAsync(host.CustomerId, orderId));
+        Assert.Equal((buyer, itemId), (sale.BuyerUserId, sale.ItemId));
+
+        var api = Services(host);
+        await api.MarkOrderAsPaid(host.CustomerId, RunTimeEnvironmentEnum.Production, orderId, 40m, "CreditCard", "log-1");
+        await api.MarkOrderAsShipped(host.CustomerId, RunTimeEnvironmentEnum.Production, orderId, DateTime.UtcNow, "log-2");
+        await api.UpdateTrackingInfo(host.CustomerId, sale.OrderLineItemId, new TrackingInfoRequest { RunTimeEnvironment = RunTimeEnvironmentEnum.Production, ShippingCarriers = ["USPS"], TrackingNumbers = ["9400100000000000000000"] }, "log-3");
+        await RunQueuedAsync(host, MessageTypeEnum.RefreshOrder);
+        Assert.NotNull(Assert.Single(await host.Db.GetAllTransactionsByOrderIdAsync(host.CustomerId, orderId)).ShippedTime);
+
+        await api.LeaveFeedback(host.CustomerId, new LeaveFeedbackRequest { CommentText = "Prompt payment", CommentType = "Positive", OrderLineItemId = sale.OrderLineItemId, ItemId = itemId, TransactionId = sale.TransactionId, TargetUser = buyer }, null!);
+        await EbayStandIn.BuyerAsync("feedback", new { buyer, orderId, commentType = "Positive", commentText = "Fast shipping" });
+        await RunAsync(host, MessageTypeEnum.RefreshFeedbackLeftByUser, account.UserId);
+        await RunAsync(host, MessageTypeEnum.RefreshFeedbackReceivedByUser, account.UserId);
+    }
+
+    [Fact]
+    public async Task BestOffersAndQuestionsAreImportedAndAnswered()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var itemId = await AddItemElsewhereAsync(account, "Paper dollar 1899");
+        await RunAsync(host, MessageTypeEnum.ImportListing, account.UserId, m => m.eBayItemId = itemId);
+        var buyer = NewUserId().Replace("seller", "buyer");
+        var offerId = (await EbayStandIn.BuyerAsync("best_offer", new { buyer, itemId, price = 15, quantity = 1, message = "Would you take 15?" })).GetProperty("BestOfferID").GetString()!;
+        await EbayStandIn.BuyerAsync("question", new { buyer, itemId, body = "Is it uncirculated?" });
+
+        await RunAsync(host, MessageTypeEnum.ImportBestOffersForItem, account.UserId, m => m.eBayItemId = itemId);
+        await RunAsync(host, MessageTypeEnum.ImportMemberMessagesForItem, account.UserId, m => m.eBayItemId = itemId);
+        var question = Assert.Single(await host.Db.GetAllMemberMessagesForItem(host.CustomerId, itemId));
+
+        await Services(host).RespondToBestOffer(host.CustomerId, string.Empty, new BestOfferResponseRequest { bestOfferId = offerId, eBayItemId = itemId, ToAccept = true });
+        await RunAsync(host, MessageTypeEnum.RespondToMemberMessageForItem, account.UserId, m => { m.eBayItemId = itemId; m.MemberMessageId = question.MessageId; m.ReplyToMemberMessage = "Yes, it is."; });
     }
 }

@@ -74,7 +74,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 eBayAPIManagerType apiManager = new eBayAPIManagerType(UtilsType.DetermineRunTimeEnvironmentForCustomer(queueMessage.CustomerId), apiCredentials);
 
-                TradingApiResponse apiResponse = await apiManager.ReplyToMemberMessageAsync(queueMessage.CustomerId, queueMessage.eBayUserId, this.authToken, siteCode, queueMessage.MemberMessageId, null, queueMessage.eBayItemId, queueMessage.ReplyToMemberMessage).ConfigureAwait(false);
+                // A reply about an item goes to the member who asked (ReplyToMemberMessageAsync
+                // requires the recipient when an item id is given).
+                MemberMessage memberMessage = await db.GetMemberMessagesById(queueMessage.CustomerId, queueMessage.MemberMessageId).ConfigureAwait(false);
+                TradingApiResponse apiResponse = await apiManager.ReplyToMemberMessageAsync(queueMessage.CustomerId, queueMessage.eBayUserId, this.authToken, siteCode, queueMessage.MemberMessageId, memberMessage?.SenderUserId, queueMessage.eBayItemId, queueMessage.ReplyToMemberMessage).ConfigureAwait(false);
 
                 // On a failed reply the stored message is kept, so the reply can be sent again
                 // later.
@@ -82,7 +85,6 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 AddMemberMessageRTQResponseType response = (AddMemberMessageRTQResponseType)apiResponse.Response;
 
-                MemberMessage memberMessage = await db.GetMemberMessagesById(queueMessage.CustomerId, queueMessage.MemberMessageId).ConfigureAwait(false);
                 // The message may already be gone; deletion is skipped rather than treated as an
                 // error.
                 if (memberMessage != null)
