@@ -272,4 +272,21 @@ public class EbayJobsTests
         await Services(host).RespondToBestOffer(host.CustomerId, string.Empty, new BestOfferResponseRequest { bestOfferId = offerId, eBayItemId = itemId, ToAccept = true });
         await RunAsync(host, MessageTypeEnum.RespondToMemberMessageForItem, account.UserId, m => { m.eBayItemId = itemId; m.MemberMessageId = question.MessageId; m.ReplyToMemberMessage = "Yes, it is."; });
     }
+
+    [Fact]
+    public async Task AnAccessTokenNearItsExpiryIsRefreshedBeforeTheJobCallsEbay()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var oldToken = account.eBayAuthToken;
+        account.AccessTokenExpiresAt = DateTime.UtcNow.AddMinutes(5);
+        await host.Db.SaveeBaySellerAccount(host.CustomerId, account);
+
+        await RunAsync(host, MessageTypeEnum.RefreshUserPreferencesForCustomer, account.UserId);
+
+        var refreshed = await host.Db.GeteBaySellerAccountAsync(host.CustomerId, account.UserId);
+        Assert.NotEqual(oldToken, refreshed.eBayAuthToken);
+        Assert.True(refreshed.AccessTokenExpiresAt > DateTime.UtcNow.AddHours(1));
+        Assert.Equal(account.RefreshToken, refreshed.RefreshToken);
+    }
 }
