@@ -289,4 +289,20 @@ public class EbayJobsTests
         Assert.True(refreshed.AccessTokenExpiresAt > DateTime.UtcNow.AddHours(1));
         Assert.Equal(account.RefreshToken, refreshed.RefreshToken);
     }
+
+    [Fact]
+    public async Task TheListingEditorFindsCatalogueProductsAndItemSpecifics()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+
+        var found = await Services(host).FindProducts(host.CustomerId, new FindProductsRequest
+        {
+            eBaySiteId = "US", eBayUserId = account.UserId, pageNumber = 1, queryKeywords = "ceramic brake", RunTimeEnvironment = "Production",
+        }, null!);
+        Assert.Equal("Stand-in Brakes Front Ceramic Brake Pads", Assert.Single(found.Product).Title);
+
+        Assert.Null(await host.Services.GetRequiredService<DordaNix.Library.Core.Api>().ExecuteRefreshItemSpecificsApi(host.CustomerId, account.UserId, "US", "33559"));
+        Assert.Contains(await host.Db.GetAllItemSpecificsForCategoryAsync("US", "33559"), i => i.Name == "Brand" && i.MinValues == 1);
+    }
 }
