@@ -60,8 +60,6 @@ public class EbayJobsTests
     {
         var host = new JobsHost();
         var account = await EbayStandIn.LinkAsync(host, NewUserId());
-        // The site-wide calls of a production customer go through the system seller account (BaseFunction.DetermineUserIdToUseForeBaySpecificApiCall).
-        await EbayStandIn.LinkAsync(host, "sample_seller_account", "72139704");
 
         foreach (var type in new[] { MessageTypeEnum.RefreshCategoriesForSite, MessageTypeEnum.RefreshCategoryFeaturesForSite, MessageTypeEnum.RefreshCategoryMappingsForSite,
                      MessageTypeEnum.RefresheBayDetailsForSite, MessageTypeEnum.RefreshThemesAndDesignsForSite, MessageTypeEnum.RefreshItemConditionPolicies, MessageTypeEnum.RefreshCompatibilitiesForSite })

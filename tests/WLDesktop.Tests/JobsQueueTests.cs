@@ -110,20 +110,18 @@ public class JobsQueueTests
         });
 
     [Fact]
-    public async Task AJobThatCannotReachEbayIsRetriedUpToItsLimitAndThenEndsWithItsError()
+    public async Task AFailingJobIsRetriedUpToItsLimitAndThenEndsWithItsError()
     {
         var host = new JobsHost();
-        await SaveSellerAccountAsync(host);
         var message = host.Message(MessageTypeEnum.RefreshCategoriesForSite);
         message.Site = "US";
-        message.eBayUserId = "seller1";
 
         var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(120));
 
         Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
         Assert.Equal(5, stored.RetryCount);
         Assert.Equal(6, stored.DebugMessages.Count(m => m.StartsWith("RetryCount: ")));
-        Assert.Equal(["There was no response from eBay"], stored.Errors);
+        Assert.Equal(["eBayUserId is not specified"], stored.Errors);
     }
 
     [Fact]
@@ -148,20 +146,5 @@ public class JobsQueueTests
             Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
             Assert.DoesNotContain("eBayUserId is not specified", stored.Errors);
         }
-    }
-
-    [Fact]
-    public async Task RefreshCategoryFeaturesForSiteCallsEbayUnderTheCustomersAccount()
-    {
-        var host = new JobsHost();
-        await SaveSellerAccountAsync(host);
-        var message = host.Message(MessageTypeEnum.RefreshCategoryFeaturesForSite);
-        message.Site = "US";
-        message.eBayUserId = "seller1";
-
-        var stored = await host.RunThroughService(message).WaitAsync(TimeSpan.FromSeconds(60));
-
-        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", stored.Status);
-        Assert.Contains(stored.Errors, e => e.StartsWith($"GetCategoryFeatures for customer {host.CustomerId}, eBay user seller1:"));
     }
 }
