@@ -31,12 +31,14 @@ namespace DordaNix.Library.Api.Requests
         public bool EligibleForPickupDropOff { get; set; }
         public bool EligibleForPickupInStore { get; set; }
         public long? FolderId { get; set; }
+        /// <summary>ListingResponse serializes its folders as FolderIds; the first one is FolderId.</summary>
+        public List<long> FolderIds { set => FolderId = value?.Count > 0 ? value[0] : null; }
         public bool ForceEndListingBeforeAutoRenewal { get; set; }
         public string ISBN { get; set; }
         public bool IsTemplate { get; set; }
         public List<ListingItemSpecific> ItemSpecifics { get; set; }
         public string ListingDuration { get; set; }
-        public int ListingId { get; set; }
+        public long ListingId { get; set; }
         public string ListingType { get; set; }
         public int? LotSize { get; set; }
         public string MeasurementSystem { get; set; }

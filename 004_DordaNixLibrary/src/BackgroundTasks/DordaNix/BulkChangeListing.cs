@@ -760,6 +760,10 @@ public class BulkChangeListing: BaseFunction
         {
             listing.CSId = newNumber;
         }
+        else if (bulkEditField.PropertyName == "LotSize")
+        {
+            listing.LotSize = (int)newNumber;
+        }
         else if (bulkEditField.PropertyName == "RuleId")
         {
             // Non-positive values clear the rule.

@@ -2,9 +2,9 @@ namespace DordaNix.Library.DataAccess.Models
 {
     public class EditorCustomization
     {
-        public int MaxCharsForTitle { get; set; }
-        public int MaxCharsForSubTitle { get; set; }
-        public int MaxCharsForSku { get; set; }
+        public int MaxCharsForTitle { get; set; } = 80;
+        public int MaxCharsForSubTitle { get; set; } = 55;
+        public int MaxCharsForSku { get; set; } = 50;
         public bool HideSubTitle { get; set; }
         public bool HideSku { get; set; }
         public bool HidePictures { get; set; }

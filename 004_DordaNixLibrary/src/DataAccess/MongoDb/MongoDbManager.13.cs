@@ -49,9 +49,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
             foreach (var colProp in listOfColumnProperties)
             {
                 // The key joins the document type and the property name with an underscore, e.g.
-                // document type "Listing" and property "Title" give "Listing_Title". The same
-                // property name under another document type gets its own entry.
-                var nameKey = $"{colProp.DocumentType}_{colProp.PropertyName}";
+                // document type "Listing" and property "Title" give "Listing_Title". The listing
+                // columns that can also be imported (ListingImport) are listing columns too, and are
+                // read under "Listing_". Another document type gets its own entry.
+                var documentType = colProp.DocumentType == DocumentTypeEnum.ListingImport ? DocumentTypeEnum.Listing : colProp.DocumentType;
+                var nameKey = $"{documentType}_{colProp.PropertyName}";
                 // Dictionary.Add throws ArgumentException on a repeated key, so two properties
                 // with the same document type and property name make the whole call fail instead
                 // of one replacing the other.

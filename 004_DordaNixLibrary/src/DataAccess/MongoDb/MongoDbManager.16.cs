@@ -520,7 +520,10 @@ public partial class MongoDbManager : IDbManager
         try
         {
             await AcquireLock(collectionName, false);
-            // The match is by id; a document not stored yet is inserted (upsert).
+            // The match is by id; a document not stored yet is inserted (upsert). A copy whose id was
+            // cleared gets a new one, as PrepareModel gives it.
+            if (string.IsNullOrWhiteSpace(modelToSave.id))
+                modelToSave.id = (await GetNextId().ConfigureAwait(false)).ToString();
             var res = await GetCollection<T>(collectionName).ReplaceOneAsync(x => x.id == modelToSave.id, modelToSave, new ReplaceOptions { IsUpsert = true }).ConfigureAwait(false);
             return res.IsAcknowledged && (res.MatchedCount == 1 || res.UpsertedId != null);
         }

@@ -74,9 +74,10 @@ public partial class MongoDbManager
         var folderCounts = await SearchAsync<FolderCount>(MongoCollectionNames.FolderCount, filterDefinition).ConfigureAwait(false);
         foreach (var folderCount in folderCounts)
         {
-            // Records stored under the "All" aggregate value for the seller or the site are
+            // With no site and no seller given, the records stored under the "All" aggregate value
+            // are the totals (a customer without eBay accounts has no others); otherwise they are
             // skipped, so that they do not double the per-site and per-seller totals summed below.
-            if (folderCount.eBayUserId == "All" || folderCount.SiteCode == "All") { continue; }
+            if ((folderCount.eBayUserId == "All" || folderCount.SiteCode == "All") != (string.IsNullOrWhiteSpace(siteCode) && string.IsNullOrWhiteSpace(eBayUserId))) { continue; }
             // Several stored rows can share a FolderId when they differ by site or seller, so
             // their counts are added together into one total per system folder.
             if (!mapOfCountsBySystemFolderId.ContainsKey(folderCount.FolderId))
