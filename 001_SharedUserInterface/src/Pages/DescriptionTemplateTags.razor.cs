@@ -30,7 +30,7 @@ public class DescriptionTemplateTags : BasePage
     readonly PropertyInfo[] props;
 
     List<DescriptionTemplateTag> AvailableModels;
-    private DescriptionTemplateTag SelectedModel { get; set; } = new DescriptionTemplateTag();
+    private DescriptionTemplateTag SelectedModel { get; set; }
     List<ColumnProperty> AvailableColumns { get; } = new();
     MudTable<DescriptionTemplateTag> table;
 

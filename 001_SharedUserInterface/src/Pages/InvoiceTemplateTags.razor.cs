@@ -18,7 +18,7 @@ public class InvoiceTemplateTags : BasePage
     private const string DeleteIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V9c0-1.1-.9-2-2-2H8c-1.1 0-2 .9-2 2v10zM18 4h-2.5l-.71-.71c-.18-.18-.44-.29-.7-.29H9.91c-.26 0-.52.11-.7.29L8.5 4H6c-.55 0-1 .45-1 1s.45 1 1 1h12c.55 0 1-.45 1-1s-.45-1-1-1z\"/>";
 
     private List<InvoiceTemplateTag> AvailableModels;
-    private InvoiceTemplateTag SelectedModel { get; set; } = new();
+    private InvoiceTemplateTag SelectedModel { get; set; }
     private bool isAdding;
     private readonly List<ColumnProperty> AvailableColumns = [];
     private readonly System.Reflection.PropertyInfo[] props;

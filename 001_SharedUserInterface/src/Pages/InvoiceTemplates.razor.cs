@@ -23,10 +23,10 @@ public class InvoiceTemplates : BasePage
 {
     private List<InvoiceTemplate>? AvailableModels;
     /// <summary>
-    /// Starts as a blank template rather than null, so the "Please select a template" checks pass
-    /// until an add or edit has cleared it.
+    /// Null until a row is chosen, so the "Please select a template" checks stop Edit, Delete and
+    /// Preview.
     /// </summary>
-    private InvoiceTemplate SelectedModel { get; set; } = new InvoiceTemplate();
+    private InvoiceTemplate? SelectedModel { get; set; }
     private List<ColumnProperty> AvailableColumns { get; } = new List<ColumnProperty>();
     private bool isAdding;
     private readonly PropertyInfo[] props;

@@ -73,6 +73,7 @@ public partial class Listings : GridPage<ListingResponse>
             MenuActions.Add((ListingAction.SHOW_BEST_OFFERS, ListingAction.SHOW_BEST_OFFERS));
             MenuActions.Add((ListingAction.RESPOND, ListingAction.RESPOND));
             MenuActions.Add(("View on eBay", ListingAction.VIEW_ON_EBAY));
+            MenuActions.Add((ListingAction.SEND_TO_SHOPIFY, ListingAction.SEND_TO_SHOPIFY));
         }
         MenuActions.Add((ListingAction.DELETE, ListingAction.DELETE));
         MenuActions.Add((ListingAction.PREVIEW, ListingAction.PREVIEW));
@@ -118,6 +119,9 @@ public partial class Listings : GridPage<ListingResponse>
             case ListingAction.END: await EndAsync().ConfigureAwait(false); break;
             case ListingAction.UNDO:
                 await RunOnSelectionAsync(() => ApiHelper.UndoChangesToListings(new UndoChangesListingsRequest { ListingIds = SelectedIdsOrNull(), ProcessAllEligible = AllSelected, Query = Query }), "Changes undone").ConfigureAwait(false);
+                break;
+            case ListingAction.SEND_TO_SHOPIFY:
+                await RunOnSelectionAsync(() => ApiHelper.SendToShopify(new SendToShopifyRequest { ListingIds = SelectedIdsOrNull(), ProcessAllEligible = AllSelected, Query = Query }), "Sent to Shopify").ConfigureAwait(false);
                 break;
             case ListingAction.TWEET:
                 await RunOnSelectionAsync(() => ApiHelper.TweetListings(new TweetListingsRequest { ListingIds = SelectedIdsOrNull(), ProcessAllEligible = AllSelected, Query = Query }), "Tweets queued").ConfigureAwait(false);
@@ -203,6 +207,14 @@ public partial class Listings : GridPage<ListingResponse>
         if (selectedItems.Count == 0)
         {
             DisplayError(IsTemplate ? "Please select at least one listing template to edit" : "Please select at least one listing to edit");
+            return;
+        }
+
+        // One listing opens in the simple editor unless the user's preferences disable it.
+        if (selectedItems.Count == 1 && !UserPreferences.Editor.DisableSimpleEditor)
+        {
+            await ShowComponentAsDialog(typeof(Shared.SimpleEditor.SimpleEditor), "Simple Editor", new() { { nameof(Shared.SimpleEditor.SimpleEditor.ListingId), GetSelectedIds()[0] }, { nameof(Shared.SimpleEditor.SimpleEditor.IsTemplate), IsTemplate } }).ConfigureAwait(false);
+            await RefreshAsync().ConfigureAwait(false);
             return;
         }
 

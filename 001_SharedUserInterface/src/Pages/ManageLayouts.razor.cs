@@ -21,9 +21,9 @@ public partial class ManageLayouts : BasePage
     /// <summary>Initializes a new instance of the <see cref="ManageLayouts" /> class.</summary>
     public ManageLayouts() : base(true)
     {
-        AvailableViewTypes.Add(ViewTypeEnum.Rule);
-        AvailableViewTypes.Add(ViewTypeEnum.Item);
-        AvailableViewTypes.Add(ViewTypeEnum.SavedSearch);
+        AvailableViewTypes.Add(ViewTypeEnum.ListingView);
+        AvailableViewTypes.Add(ViewTypeEnum.ListingTemplateView);
+        AvailableViewTypes.Add(ViewTypeEnum.TransactionView);
     }
 
     /// <inheritdoc />

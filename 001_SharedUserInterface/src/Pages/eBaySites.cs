@@ -200,6 +200,8 @@ namespace SharedUserInterface.Pages
             {
                 DisplaySuccess("Saved successfully");
                 var response = JTokenToDotNetObject.Convert<eBaySiteResponse>(apiResponse);
+                // The stored sites replace the cached list that SelectSite reads.
+                await Storage.SetItemAsync($"{CachedDataItemKey.AvailableSites}", Newtonsoft.Json.JsonConvert.SerializeObject(response)).ConfigureAwait(false);
                 // The count comes from the server's reply rather than from the local switches, so
                 // the message shows what was actually stored.
                 nbrInUse = response.Sites.Count;

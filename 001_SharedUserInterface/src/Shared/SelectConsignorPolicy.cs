@@ -137,6 +137,8 @@ public class SelectConsignorPolicy : BasePage
         builder.AddComponentParameter(12, "Strict", true);
         builder.AddComponentParameter(13, "ValueChanged", EventCallback.Factory.Create<long?>(this, OnSelectedValueChangedAsync));
         builder.AddComponentParameter(14, "ChildContent", (RenderFragment)RenderSelectItems);
+        // MudBlazor 7 shows the value itself unless told how to show it: the policy's name.
+        builder.AddComponentParameter(15, "ToStringFunc", new Func<long?, string>(id => AvailableConsignorPolicies?.FirstOrDefault(p => p.ConsignorPolicyId == id)?.PolicyName ?? string.Empty));
         builder.CloseComponent();
     }
 

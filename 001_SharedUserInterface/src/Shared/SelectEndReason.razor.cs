@@ -80,11 +80,9 @@ public class SelectEndReason : ComponentBase
         builder.AddComponentParameter(1, "Color", Color.Primary);
         builder.AddComponentParameter(2, "Variant", Variant.Filled);
         // OK stays disabled while no reason is chosen, so OkClicked only runs with a non-blank
-        // SelectedEndReason in normal use.
-        if (string.IsNullOrWhiteSpace(SelectedEndReason))
-        {
-            builder.AddComponentParameter(3, "Disabled", true);
-        }
+        // SelectedEndReason in normal use. It is passed on every render: a parameter left out
+        // keeps its last value.
+        builder.AddComponentParameter(3, "Disabled", string.IsNullOrWhiteSpace(SelectedEndReason));
         builder.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OkClicked));
         builder.AddComponentParameter(5, "ChildContent", (RenderFragment)(text => text.AddContent(0, "OK")));
         builder.CloseComponent();

@@ -3,6 +3,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 using SharedUserInterface.Helpers;
 using DordaNix.Library.Api.Responses;
+using DordaNix.Library.Messages;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace SharedUserInterface.Shared
 {
@@ -28,6 +30,15 @@ namespace SharedUserInterface.Shared
 
         public ShowDialog() : base(false)
         {
+            // The simple editor has no dialog of its own: it tells of its closing, saved or not,
+            // with CloseSimpleEditorMessage, and the dialog hosting it closes then.
+            WeakReferenceMessenger.Default.Register<CloseSimpleEditorMessage>(this, (r, m) =>
+            {
+                if (TComponent == typeof(SimpleEditor.SimpleEditor))
+                {
+                    _ = InvokeAsync(() => MudDialog.Close(DialogResult.Ok(m.Listing)));
+                }
+            });
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -97,6 +97,13 @@ public partial class WLSharedApiServices : IWLSharedApiServices
 
     public async Task<(List<ActivityLog>, int TotalItems, string ContinuationOrLastWatermark)> GetAllActivityLogsAsync(string customerId, GetActivityLogsRequest request)
     {
+        if (IsDesktop)
+        {
+            // The desktop's list takes the request's activity type, dates and sort, and works out
+            // each log's completion and errors (GetAllActivityLogsForCustomer).
+            return await GetPaginatedList(customerId, request).ConfigureAwait(false);
+        }
+
         CustomerDataQueryBuilder cdQueryBuilder = null;
 
         List<ActivityLog> logs;
