@@ -27,6 +27,8 @@ public class ApiFoldersViewsSettingsTests
         await db.SaveAllFolderCounts(CustomerId, queued.ComputeCountsForFolderType);
         var counts = await api.GetFolderCountsAsync(CustomerId, new GetFolderCountsRequest { FolderType = FolderTypeEnum.Listings });
         Assert.Equal(2, counts.UserFolderCountsByFolderId[folder.FolderId]);
+        // A customer without eBay accounts has only the "All"/"All" counts: All Listings (1) holds both.
+        Assert.Equal(2, counts.SystemFolderCountsByFolderId[1]);
     }
 
     [Fact]

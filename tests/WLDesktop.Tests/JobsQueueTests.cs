@@ -99,4 +99,37 @@ public class JobsQueueTests
         Assert.Contains(stored.Errors, e => e.StartsWith("GetItem for customer"));
         Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
     }
+
+    [Fact]
+    public async Task DuplicateListingOfTwoListingsMakesTwoNewListings()
+    {
+        var host = new JobsHost();
+        var listings = new[] { new Listing { Title = "Lamp" }, new Listing { Title = "Vase" } };
+        foreach (var listing in listings)
+        {
+            Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+            var message = host.Message(MessageTypeEnum.DuplicateListing);
+            message.ListingId = listing.ListingId;
+            Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+        }
+
+        var (stored, _) = await host.Db.GetAllListings(host.CustomerId, false, DownloadListingStatusEnum.ActiveAndEnded, false, false, false);
+        Assert.Equal(["Lamp", "Lamp", "Vase", "Vase"], stored.Select(listing => (string)listing["Title"]!).Order());
+    }
+
+    [Fact]
+    public async Task BulkChangeListingSetsTheLotSize()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp", ListingStatus = "Active" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.BulkChangeListing);
+        message.ListingId = listing.ListingId;
+        message.BulkEditFields = [new BulkEditField("LotSize") { NewValue = "3" }];
+
+        var stored = await host.RunThroughService(message);
+
+        Assert.Empty(stored.Errors);
+        Assert.Equal(3, (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).LotSize);
+    }
 }

@@ -551,6 +551,8 @@ namespace DordaNix.Library.Api.SharedServices
             // Collections are assigned again afterwards. Only non-null ones replace what the copy
             // step produced.
             var response = UtilsType.CreateTargetFromSource<ListingResponse, Listing>(model);
+            // The folder is left out of the copy (JsonIgnore on both sides), so it is handed on here.
+            response.FolderId = model.FolderId;
             if (model.Pictures != null)
             {
                 response.Pictures = model.Pictures;

@@ -1,0 +1,43 @@
+using DordaNix.Library;
+using DordaNix.Library.Api.Requests;
+using DordaNix.Library.Api.Responses;
+using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+public class ApiListingsAndActivityLogsTests
+{
+    private const string CustomerId = "1234";
+
+    [Fact]
+    public async Task AListingSavedInAFolderIsEditedAndSavedAgainInItsFolder()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var folder = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Winter", ViewType = ViewTypeEnum.ListingView });
+        var saved = await api.SaveListingAsync(CustomerId, null, new ListingRequest { Title = "Blue teapot", FolderId = folder.FolderId }, null);
+
+        // As the listing editor does: the request is copied from the listing it shows.
+        var request = UtilsType.CreateTargetFromSource<ListingRequest, ListingResponse>(saved);
+        request.Title = "Red teapot";
+        var again = await api.SaveListingAsync(CustomerId, null, request, null);
+
+        Assert.Equal((saved.ListingId, "Red teapot"), (again.ListingId, again.Title));
+        Assert.Equal(folder.FolderId, Assert.Single(await db.GetFoldersForContentIdAsync(CustomerId, ContentTypeEnum.LI, $"{saved.ListingId}")).FolderId);
+    }
+
+    [Fact]
+    public async Task ActivityLogsAreFilteredByTypeAndShowTheirErrors()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var failed = new ActivityLog(ActivityTypeEnum.SendToShopify, CustomerId) { Errors = ["No store"] };
+        await db.SaveActivityLog(failed);
+        await db.SaveActivityLog(new ActivityLog(ActivityTypeEnum.BulkChangeListings, CustomerId) { IsSuccessful = true });
+
+        var (logs, total, _) = await api.GetAllActivityLogsAsync(CustomerId, new GetActivityLogsRequest { ActivityType = $"{ActivityTypeEnum.SendToShopify}" });
+
+        var log = Assert.Single(logs);
+        Assert.Equal((1, $"{ActivityTypeEnum.SendToShopify}", true), (total, log.ActivityType, log.HasErrors));
+    }
+}
