@@ -19,6 +19,7 @@ public class UiListingPagesTests : UiTestContext
 
         var page = Render<Listings>();
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+        Assert.Contains("Red kettle", page.Find("tbody").TextContent);
 
         RunMenuActionOnTickedRows(page, popovers, "Verify");
 
@@ -34,10 +35,50 @@ public class UiListingPagesTests : UiTestContext
 
         var page = Render<ListingTemplates>();
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+        Assert.Contains("Red kettle", page.Find("tbody").TextContent);
 
         RunMenuActionOnTickedRows(page, popovers, "Duplicate");
 
         await AssertQueuedAsync($"{MessageTypeEnum.DuplicateListing}");
+    }
+
+    [Fact]
+    public async Task ListingsSendsTheTickedListingsToShopify()
+    {
+        await SignInAsync();
+        await SaveListingsAsync(isTemplate: false);
+        var popovers = Render<MudPopoverProvider>();
+        var snackbars = Render<MudSnackbarProvider>();
+
+        var page = Render<Listings>();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+        RunMenuActionOnTickedRows(page, popovers, "Send to Shopify");
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Sent to Shopify", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task EditOfOneListingOpensTheSimpleEditorWhichSavesTheTypedTitle()
+    {
+        await SignInAsync();
+        await SaveListingsAsync(isTemplate: false);
+        Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+
+        var page = Render<Listings>();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+        page.FindAll("tbody tr.mud-table-row input[type=checkbox]")[0].Change(true);
+        page.FindAll(".mud-toolbar button")[1].Click();
+
+        // A new customer's preferences let the title take up to 80 characters.
+        dialogs.WaitForAssertion(() => Assert.Equal("80", dialogs.Find("input[maxlength]").GetAttribute("maxlength")), TimeSpan.FromSeconds(10));
+        dialogs.Find("input[maxlength]").Input("Green teapot");
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Save Changes").Click();
+
+        dialogs.WaitForAssertion(() => Assert.DoesNotContain("Simple Editor", dialogs.Markup), TimeSpan.FromSeconds(10));
+        // The first row (the newest listing) was edited in place.
+        var (stored, _) = await Db.GetAllListings(CustomerId, false, DownloadListingStatusEnum.ActiveAndEnded, false, false, false);
+        Assert.Equal(["Blue teapot", "Green teapot"], stored.Select(listing => (string)listing["Title"]!).Order());
     }
 
     private async Task SaveListingsAsync(bool isTemplate)

@@ -1,0 +1,100 @@
+using Bunit;
+using DordaNix.Library.Api.Responses;
+using DordaNix.Library.DataAccess.Models;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using SharedUserInterface.Helpers;
+using SharedUserInterface.Pages;
+using SharedUserInterface.Shared;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>The listing editor's pickers and dialogs, and the pages around the listings.</summary>
+[Collection("Ui")]
+public class UiListingScreensTests : UiTestContext
+{
+    [Fact]
+    public async Task ManageLayoutsOffersTheListingViewAndListsItsColumns()
+    {
+        await SignInAsync();
+        var popovers = Render<MudPopoverProvider>();
+        var page = Render<ManageLayouts>();
+
+        page.WaitForAssertion(() => page.Find(".mud-select .mud-input-control").Click());
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "ListingView").Click());
+
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), row => row.TextContent.Contains("Title")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task SelectDescriptionTemplateHandsOnTheChosenTemplate()
+    {
+        await SignInAsync();
+        long? chosen = null;
+        var popovers = Render<MudPopoverProvider>();
+        var select = Render<SelectDescriptionTemplate>(parameters => parameters
+            .Add(p => p.AvailableDescriptionTemplates, [new DescriptionTemplate { TemplateId = 7, Title = "Plain" }])
+            .Add(p => p.SelectedDescriptionTemplateIdChanged, (long? id) => chosen = id));
+
+        select.WaitForAssertion(() => select.Find(".mud-select .mud-input-control").Click());
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Plain").Click());
+
+        select.WaitForAssertion(() => Assert.Equal(7, chosen));
+    }
+
+    [Fact]
+    public async Task SelectConsignorPolicyShowsTheChosenPolicyByName()
+    {
+        await SignInAsync();
+        Render<MudPopoverProvider>();
+        var select = Render<SelectConsignorPolicy>(parameters => parameters
+            .Add(p => p.AvailableConsignorPolicies, [new ConsignorPolicy { ConsignorPolicyId = 5, PolicyName = "Half and half" }])
+            .Add(p => p.SelectedConsignorPolicyId, 5));
+
+        select.WaitForAssertion(() => Assert.Equal("Half and half", select.Find(".mud-select input").GetAttribute("value")));
+    }
+
+    [Fact]
+    public async Task SelectEndReasonAcceptsTheChosenReason()
+    {
+        var dialogs = Render<MudDialogProvider>();
+        IDialogReference? dialog = null;
+        await dialogs.InvokeAsync(async () => dialog = await Services.GetRequiredService<IDialogService>().ShowAsync<SelectEndReason>("Select end reason"));
+
+        dialogs.WaitForAssertion(() => dialogs.FindAll("input[type=radio]").Last().Click());
+        dialogs.WaitForAssertion(() => Assert.False(dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "OK").HasAttribute("disabled")));
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "OK").Click();
+
+        Assert.Equal("Sold", (await dialog!.Result)!.Data);
+    }
+
+    [Fact]
+    public async Task SavedEbaySitesAreWhatSelectSiteReadsNext()
+    {
+        await SignInAsync();
+        JSInterop.Setup<string?>("localStorage.getItem", $"{CachedDataItemKey.Customer}")
+            .SetResult(System.Text.Json.JsonSerializer.Serialize(new CustomerResponse { CustomerId = CustomerId, EmailAddress = "owner@example.com", IsAdminstrator = true }));
+        var page = Render<EBaySites>();
+
+        page.WaitForAssertion(() => page.FindAll("input[type=checkbox]")[0].Change(true), TimeSpan.FromSeconds(10));
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"],
+            call => $"{call.Arguments[0]}" == $"{CachedDataItemKey.AvailableSites}" && $"{call.Arguments[1]}".Contains("\"Sites\":[\"")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task InvoiceTemplatesPreviewWithNothingSelectedAsksForATemplate()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        Render<MudPopoverProvider>();
+        var page = Render<InvoiceTemplates>();
+
+        page.WaitForAssertion(() => page.FindAll(".mud-toolbar button")[3].Click(), TimeSpan.FromSeconds(10));
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Please select a template", snackbars.Markup));
+        Assert.DoesNotContain("PreviewInvoiceTemplate", Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+}
