@@ -17,12 +17,14 @@ public class UiGridPageTests : UiTestContext
     public async Task SalesShowsTheStoredOrdersAndArchivesTheSelectedOnes()
     {
         await SignInAsync();
-        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-1", OrderLineItemId = "L-1", Title = "Blue teapot", IsPaid = true });
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-1", OrderLineItemId = "L-1", Title = "Blue teapot", IsPaid = true, SellerUserId = "seller-one", BuyerEmailAddress = "buyer@example.com" });
         await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-2", OrderLineItemId = "L-2", Title = "Red kettle", IsPaid = true });
         var popovers = Render<MudPopoverProvider>();
 
         var page = Render<Sales>();
         page.WaitForAssertion(() => Assert.Contains("Red kettle", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("seller-one", page.Markup);  // the Overview layout's columns are filled
+        Assert.Contains("buyer@example.com", page.Markup);
 
         await RunMenuActionForAllAsync(page, popovers, "Archive");
 

@@ -36,6 +36,12 @@ namespace SharedUserInterface.Shared
                     // The response is converted into the list of transactions for this order. The
                     // page reads every order-level field from the first entry.
                     Transactions = JTokenToDotNetObject.Convert<List<TransactionResponse>>(response);
+                    // An unknown order id gives an empty list: nothing renders, and the message says why.
+                    if (Transactions.Count == 0)
+                    {
+                        DisplayError(Localizer["Order Id {0} is invalid", OrderId]);
+                        Transactions = null;
+                    }
                 }
                 else
                 {

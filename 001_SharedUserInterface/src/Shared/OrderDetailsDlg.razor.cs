@@ -11,8 +11,8 @@ public partial class OrderDetailsDlg
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
-        // Nothing renders until initialization has finished, so OrderDetails never receives a
-        // half-loaded Order.
+        // Nothing renders until initialization has finished; OrderDetails loads the order's
+        // transactions by its OrderId.
         if (isInitialized)
         {
             // Blazor diffs the tree by these sequence numbers; each one must stay fixed for its
@@ -23,7 +23,7 @@ public partial class OrderDetailsDlg
             __builder.AddAttribute(2, "DialogContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<OrderDetails>(3);
-                __builder2.AddComponentParameter(4, "Order", Order);
+                __builder2.AddComponentParameter(4, "OrderId", OrderId);
                 // The captured reference is assigned only after OrderDetails has rendered, so
                 // OrderDetailsRef is null during the first render.
                 __builder2.AddComponentReferenceCapture(5, __value => OrderDetailsRef = (OrderDetails)__value);

@@ -46,5 +46,16 @@ namespace DordaNix.Library.Api.Responses
         public decimal TransactionPrice { get; set; }
         public string ItemId { get; set; }
         public string Sku { get; set; }
+        // Named by the Sales grid's Overview layout (MongoDbManager.CreateTransactionViewOverview).
+        public bool IsPaid { get; set; }
+        public bool IsShipped { get; set; }
+        public string SellerUserId { get; set; }
+        public string BuyerEmailAddress { get; set; }
+        public bool FeedbackLeft { get; set; }
+        public bool FeedbackReceived { get; set; }
+        public string CancelStatus { get; set; }
+        public DateTime? DateLastRefreshed { get; set; }
+        public DateTime? InvoiceSentTime { get; set; }
+        public decimal ItemCost { get; set; }
     }
 }
