@@ -14,10 +14,10 @@ namespace SharedUserInterface.Pages;
 public partial class ShowSalesTaxReport : BasePage
 {
     /// <summary>
-    /// Read back from browser storage under the "SalesReportRequest" key; it stays unset when that
-    /// key is missing.
+    /// Passed by SalesTaxReport's View Report, as ShowSalesReport's; without it, read back from
+    /// browser storage under the "SalesReportRequest" key.
     /// </summary>
-    public SalesReportRequest Request { get; set; }
+    [Parameter] public SalesReportRequest Request { get; set; }
     /// <summary>
     /// Stays null until the API call succeeds, and the markup renders the tabs only once it is set.
     /// </summary>
@@ -40,8 +40,14 @@ public partial class ShowSalesTaxReport : BasePage
         await base.OnInitializedAsync()
             .ConfigureAwait(false);
 
-        // The request reaches this page only through storage, so a direct visit or a reload finds
-        // nothing here.
+        if (Request != null)
+        {
+            await ViewReportAsync();
+            return;
+        }
+
+        // Without the parameter the request comes only through storage, so a direct visit or a
+        // reload finds nothing here.
         string? requestData = await Storage.GetItemAsync("SalesReportRequest");
 
         if (requestData == null)

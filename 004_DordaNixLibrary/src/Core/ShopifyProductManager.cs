@@ -128,33 +128,16 @@ namespace DordaNix.Library.Core
             return (count, sqlWithProperties);
         }
 
-        public async Task<List<ShopifyProduct>> GetAllAsync(string customerId, ShowShopifyProductsRequest request)
+        /// <summary>
+        /// Sets request.ColumnProperties from the request's view (Overview when there is none) and
+        /// returns that view with the properties to fetch for it.
+        /// </summary>
+        public async Task<(View, List<string>)> BuildColumnPropertiesAsync(string customerId, ShowShopifyProductsRequest request)
         {
             var view = await db.GetViewDetailsAsync(customerId, ViewTypeEnum.ShopifyProductsView, request.ViewName);
 
             if (view == null)
                 view = await CreateViewOverviewAsync().ConfigureAwait(false);
-
-            var sortColumn = string.Empty;
-            bool sortAscending = false;
-
-            if (!string.IsNullOrWhiteSpace(request.SortColumn) && Regex.IsMatch(request.SortColumn, "^[A-Za-z_][A-Za-z0-9_.]*$"))
-            {
-                sortColumn = "c." + request.SortColumn;
-                sortAscending = request.SortAscending;
-            }
-            else
-            {
-                sortColumn = await db.GetSortColumnForShopifyProductsViewOrDefaultAsync(customerId, view.ViewName);
-                sortAscending = true;
-
-                if (sortColumn.EndsWith(":DESC") || sortColumn.EndsWith(":desc"))
-                {
-                    sortAscending = false;
-                    sortColumn = sortColumn.Replace(":DESC", "");
-                    sortColumn = sortColumn.Replace(":desc", "");
-                }
-            }
 
             var propertiesToFetch = new List<string>();
 
@@ -212,6 +195,33 @@ namespace DordaNix.Library.Core
             }
             request.ColumnProperties = listOfColumnProperties;
             propertiesToFetch.AddRange(mandatoryPropertiesToAdd);
+            return (view, propertiesToFetch);
+        }
+
+        public async Task<List<ShopifyProduct>> GetAllAsync(string customerId, ShowShopifyProductsRequest request)
+        {
+            var (view, propertiesToFetch) = await BuildColumnPropertiesAsync(customerId, request).ConfigureAwait(false);
+
+            var sortColumn = string.Empty;
+            bool sortAscending = false;
+
+            if (!string.IsNullOrWhiteSpace(request.SortColumn) && Regex.IsMatch(request.SortColumn, "^[A-Za-z_][A-Za-z0-9_.]*$"))
+            {
+                sortColumn = "c." + request.SortColumn;
+                sortAscending = request.SortAscending;
+            }
+            else
+            {
+                sortColumn = await db.GetSortColumnForShopifyProductsViewOrDefaultAsync(customerId, view.ViewName);
+                sortAscending = true;
+
+                if (sortColumn.EndsWith(":DESC") || sortColumn.EndsWith(":desc"))
+                {
+                    sortAscending = false;
+                    sortColumn = sortColumn.Replace(":DESC", "");
+                    sortColumn = sortColumn.Replace(":desc", "");
+                }
+            }
 
             Helpers.AddPrefixtoEachProperty(propertiesToFetch);
 

@@ -187,6 +187,7 @@ namespace DordaNix.Library.Api.SharedServices
             if (IsDesktop)
             {
                 products = await db.GetAllShopifyProducts(customerId, request).ConfigureAwait(false);
+                await spm.BuildColumnPropertiesAsync(customerId, request).ConfigureAwait(false);
                 countOfListings = products.Count;
                 idsSql = new MongoDB.Bson.BsonDocument(nameof(ShopifyProduct.CustomerId), customerId).ToString();
             }
