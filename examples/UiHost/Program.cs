@@ -270,10 +270,11 @@ public static class Program
         var mongoDbManager = (MongoDbManager)serviceProvider.GetRequiredService<IDbManager>();
         if (CustomerId != SharedAppState.CustomerId)
         {
-            // MainWindowViewModel.WriteSetupFileAsync writes the new CustomerId into the setup file.
+            // MainWindowViewModel.WriteSetupFileAsync writes the new CustomerId and EmployeeCustomerId into the setup file.
             CustomerId = SharedAppState.CustomerId;
             await File.WriteAllLinesAsync(SetupFileName, (await File.ReadAllLinesAsync(SetupFileName))
-                .Where(line => !line.StartsWith("CustomerId=", StringComparison.CurrentCultureIgnoreCase)).Append("CustomerId=" + CustomerId));
+                .Where(line => !line.StartsWith("CustomerId=", StringComparison.CurrentCultureIgnoreCase) && !line.StartsWith("EmployeeCustomerId=", StringComparison.CurrentCultureIgnoreCase))
+                .Append("CustomerId=" + CustomerId).Append("EmployeeCustomerId=" + SharedAppState.EmployeeCustomerId));
         }
         logger.LogInformation("User Login message received for CustomerId: {CustomerId}", SharedAppState.CustomerId);
         isUserLoginProcessed = true;

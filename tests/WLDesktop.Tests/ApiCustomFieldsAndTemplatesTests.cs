@@ -60,7 +60,9 @@ public class ApiCustomFieldsAndTemplatesTests
     {
         ApiServicesHost.Create(out var db);
         await db.InsertAllSystemInvoiceTemplates();
+        await db.InsertAllSystemInvoiceTemplates();  // the next sign-in
 
+        Assert.Single(await db.GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, "0"));
         Assert.True((await db.GetDefaultInvoiceTemplateAsync(CustomerId)).IsSystem);
         Assert.True(await db.IsInvoiceTemplateTagInUseByAnyInvoiceTemplate(CustomerId, "OrderTotal"));
         Assert.False(await db.IsInvoiceTemplateTagInUseByAnyInvoiceTemplate(CustomerId, "Footer"));

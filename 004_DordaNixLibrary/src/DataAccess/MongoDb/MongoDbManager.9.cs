@@ -423,6 +423,13 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 IsSystem = true
             };
 
+            // A template already stored under this title is kept, as the system tags are, so each
+            // sign-in does not add one more.
+            if ((await GetAllAsync<InvoiceTemplate>(MongoCollectionNames.SystemInvoiceTemplate, "0").ConfigureAwait(false)).Any(template => template.Title == model.Title))
+            {
+                return;
+            }
+
             // System templates are saved under customer id "0", the same id
             // GetAllSystemInvoiceTemplateTagsAsync passes when reading system tags. Keep these in
             // step or the seeded rows will not match system reads that use "0".
