@@ -71,6 +71,6 @@ public abstract class UiTestContext : BunitContext
         SharedAppState.CustomerId = SharedAppState.EmployeeCustomerId = CustomerId;
         JSInterop.Setup<string?>("localStorage.getItem", $"{CachedDataItemKey.ApiToken}").SetResult("token");
         JSInterop.Setup<string?>("localStorage.getItem", $"{CachedDataItemKey.Customer}")
-            .SetResult(System.Text.Json.JsonSerializer.Serialize(new CustomerResponse { CustomerId = CustomerId, EmailAddress = "owner@example.com" }));
+            .SetResult(System.Text.Json.JsonSerializer.Serialize(new CustomerResponse { CustomerId = CustomerId, EmailAddress = "owner@example.com", IsAdminstrator = true }));
     }
 }

@@ -12,4 +12,7 @@ public partial class Account : BasePage
     public Account() : base(true)
     {
     }
+
+    /// <summary>ChangePassword is a dialog, as the top bar's Account menu opens it.</summary>
+    private async Task ShowChangePasswordDialog() => await ShowComponentAsDialog(typeof(ChangePassword), "Change Password").ConfigureAwait(false);
 }

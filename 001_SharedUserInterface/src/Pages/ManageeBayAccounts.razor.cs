@@ -240,6 +240,7 @@ namespace SharedUserInterface.Pages
             if (ProcessResponse(response))
             {
                 await InitializeAccountsAsync().ConfigureAwait(false);
+                ShowAccountsLinkedString();
                 await InvokeAsync(StateHasChanged).ConfigureAwait(false);
                 DisplaySuccess("Account '" + SelectedAccount.UserId + "' successfully removed");
             }

@@ -1,0 +1,126 @@
+using Bunit;
+using DordaNix.Library.DataAccess.Models;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using SharedUserInterface.Pages;
+using SharedUserInterface.Shared;
+using Xunit;
+
+namespace WLDesktop.Tests;
+
+/// <summary>The Sales, report, Shopify and account screens as a signed-in owner opens them.</summary>
+[Collection("Ui")]
+public class UiSalesScreensTests : UiTestContext
+{
+    [Fact]
+    public async Task OrderDetailsOpensFromTheSalesGridWithTheOrdersTransactions()
+    {
+        await SignInAsync();
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-7", OrderLineItemId = "L-7", Title = "Green jug", Name = "Ann Buyer", IsPaid = true });
+        var dialogs = Render<MudDialogProvider>();
+        Render<MudPopoverProvider>();
+        var page = Render<Sales>();
+        page.WaitForAssertion(() => Assert.Contains("Green jug", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Find("tbody input[type=checkbox]").Change(true);
+        page.FindAll(".mud-toolbar button")[0].Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Ann Buyer", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task OrderDetailsOfAnUnknownOrderShowsTheMessage()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+
+        Render<OrderDetails>(parameters => parameters.Add(page => page.OrderId, "NO-SUCH-ORDER"));
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Order Id NO-SUCH-ORDER is invalid", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task SalesTaxReportViewReportShowsTheTaxedSales()
+    {
+        await SignInAsync();
+        await Db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["1-1"] = [new() { OrderLineItemId = "1-1", ItemTitle = "Brass Lamp", ItemId = "111", Quantity = 1, OrderSubTotal = 40, CMP_SalesTaxAmount = 3.2m, Currency = "USD", SaleDate = DateTime.UtcNow.AddHours(-1) }],
+        }, null, null, null);
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<SharedUserInterface.Pages.SalesTaxReport>();
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Brass Lamp", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task TheMarketplaceSwitchShowsTheShopifyMenu()
+    {
+        await SignInAsync();
+        var popovers = Render<MudPopoverProvider>();
+        var bar = Render<TopAppbar>();
+        bar.WaitForAssertion(() => Assert.Contains("eBay Sync", bar.Markup));
+
+        bar.Find(".header-feature-icons .mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Shopify").Click());
+
+        bar.WaitForAssertion(() => Assert.Contains("Manage Products", bar.Markup));
+        Assert.DoesNotContain("eBay Sync", bar.Markup);
+    }
+
+    [Fact]
+    public async Task ManageShopifyProductsShowsTheLayoutsColumns()
+    {
+        await SignInAsync();
+        await Db.SaveShopifyProduct(CustomerId, new ShopifyProduct { Title = "Glass vase", ProductType = "Decor" });
+        Render<MudPopoverProvider>();
+
+        var page = Render<SharedUserInterface.Pages.Shopify.ManageShopifyProducts>();
+
+        page.WaitForAssertion(() => Assert.Contains("Glass vase", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("Decor", page.Markup);
+    }
+
+    [Fact]
+    public async Task AccountsChangePasswordLinkOpensTheDialog()
+    {
+        await SignInAsync();
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<Account>();
+
+        page.FindAll(".mud-nav-link").Single(link => link.TextContent.Trim() == "Change Password").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Verify new password", dialogs.Markup));
+    }
+
+    [Fact]
+    public async Task ContactUsShowsNoPlaceholderText()
+    {
+        await SignInAsync();
+        Render<MudPopoverProvider>();
+
+        var page = Render<Contactus>();
+
+        page.WaitForAssertion(() => Assert.Contains("Send E-Mail", page.Markup));
+        Assert.DoesNotContain("MessageText", page.Markup);
+    }
+
+    [Fact]
+    public async Task UnlinkingAnEbayAccountUpdatesTheLinkedCount()
+    {
+        await SignInAsync();
+        await Db.SaveeBaySellerAccount(CustomerId, new eBaySellerAccount { UserId = "seller-one" });
+        var dialogs = Render<MudDialogProvider>();
+        Render<MudPopoverProvider>();
+        var page = Render<ManageeBayAccounts>();
+        page.WaitForAssertion(() => Assert.Contains("Linked 1 /", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Find("tbody tr").Click();
+        page.FindAll(".mud-toolbar button")[2].Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(button => button.TextContent.StartsWith("Yes")).Click());
+
+        page.WaitForAssertion(() => Assert.Contains("Linked 0 /", page.Markup), TimeSpan.FromSeconds(10));
+    }
+}
