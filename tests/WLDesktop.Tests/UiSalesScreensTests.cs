@@ -123,4 +123,23 @@ public class UiSalesScreensTests : UiTestContext
 
         page.WaitForAssertion(() => Assert.Contains("Linked 0 /", page.Markup), TimeSpan.FromSeconds(10));
     }
+
+    [Fact]
+    public async Task AccountsSetWorkHoursPageKeepsTheHoursAsTheCustomersSetting()
+    {
+        await SignInAsync();
+        await Db.SaveSettingAsync(CustomerId, new Setting { SettingName = "OfficeHours", SettingValue = "8:30:00-16:00:00" });
+        Render<MudPopoverProvider>();
+        var page = Render<OfficeHours>();
+        page.WaitForAssertion(() => Assert.Contains("08:30", page.Markup));
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        string? saved = null;
+        for (int i = 0; i < 50 && saved != "08:30-16:00"; i++, await Task.Delay(100))
+        {
+            saved = (await Db.GetSettingByNameAsync(CustomerId, "OfficeHours"))?.SettingValue;
+        }
+        Assert.Equal("08:30-16:00", saved);
+    }
 }

@@ -375,7 +375,8 @@ namespace DordaNix.Library.Types
         SalesLastSingleSearchModel,
         ExpandedFolders,
         LastInvocationTimeOfBackupMongoDatabase,
-        LastVersionCheckCompletedOnUtc
+        LastVersionCheckCompletedOnUtc,
+        OfficeHours
     }
 
     public enum ListingCreationMode
