@@ -39,5 +39,8 @@ public class ApiListingsAndActivityLogsTests
 
         var log = Assert.Single(logs);
         Assert.Equal((1, $"{ActivityTypeEnum.SendToShopify}", true), (total, log.ActivityType, log.HasErrors));
+
+        // Listing a log completes it; it stays listed the next time (the page's Show), as no "only completed" was asked.
+        Assert.Single((await api.GetAllActivityLogsAsync(CustomerId, new GetActivityLogsRequest { ActivityType = $"{ActivityTypeEnum.SendToShopify}" })).Item1);
     }
 }
