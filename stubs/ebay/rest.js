@@ -101,7 +101,7 @@ function productMetadata(req, res, url, body) {
   if (op === 'getCompatibilitySearchDataVersion') return s.sendXml(res, `${op}Response`, { ...base, namesDetails: { version: compat.namesVersion }, valueDetails: { version: compat.valuesVersion } }, PM_NS);
   if (op === 'getCompatibilitySearchNames') {
     return s.sendXml(res, `${op}Response`, { ...base, properties: { categoryId: String(q.categoryId),
-      propertyName: compat.names.map((n, i) => ({ propertyName: n, propertyDisplayName: n, propertyNameMetadata: { displaySequence: i } })) } }, PM_NS);
+      propertyName: compat.names.map((n, i) => ({ propertyName: n, propertyDisplayName: n, propertyNameMetadata: { displaySequence: i + 1 } })) } }, PM_NS);
   }
   if (op === 'getCompatibilitySearchValuesBulk') {
     // The value rows as a tree, level by level in the order of the names asked for.

@@ -250,9 +250,8 @@ namespace SharedUserInterface.Shared
                 {
                     var context = item.Value!;
                     node.OpenComponent<MudTreeViewItem<Location>>(12);
-                    // Child nodes come from ContainsLocations, which is null for a location the
-                    // API sends without sub-locations; new HashSet throws on null, so every
-                    // rendered node must carry a list.
+                    // Child nodes come from ContainsLocations, an empty list for a location
+                    // without sub-locations.
                     node.AddComponentParameter(13, "Items", new HashSet<Location>(context.ContainsLocations).ToTreeItems());
                     node.AddComponentParameter(14, "Text", context.Description);
                     node.AddComponentParameter(15, "Value", context);
