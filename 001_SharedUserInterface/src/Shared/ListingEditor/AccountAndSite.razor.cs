@@ -247,7 +247,8 @@ namespace SharedUserInterface.Shared.ListingEditor
         {
             var parameters = new DialogParameters
             {
-                ["Products"] = products
+                // The dialog lists the products as the screens' own Product model.
+                ["Products"] = Newtonsoft.Json.Linq.JToken.FromObject(products).ToObject<List<Models.Product>>()
             };
             var result = await ShowDialogAndGetResult<SelectCatalogProduct>("Select a product", parameters);
             if (result.Canceled == false)
