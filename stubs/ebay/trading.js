@@ -72,7 +72,12 @@ function own(u, itemId) {
 function itemOut(rec) {
   const item = rec.item;
   const price = text(item.StartPrice) ?? text(arr(item.Variations?.Variation)[0]?.StartPrice) ?? 0;
-  return { ...item, Quantity: String(quantity(item)),
+  const out = { ...item };
+  // GetItem names compatibilities only when there are some (a request's empty list with ReplaceAll is not kept).
+  if (out.ItemCompatibilityList && !out.ItemCompatibilityList.Compatibility) delete out.ItemCompatibilityList;
+  // BestOfferDetails carries the count of the item's active offers, which ImportBestOffersForUser selects on.
+  if (out.BestOfferDetails) out.BestOfferDetails = { ...out.BestOfferDetails, BestOfferCount: String(Object.values(state.offers).filter(o => o.itemId === item.ItemID && o.offer.Status === 'Active').length) };
+  return { ...out, Quantity: String(quantity(item)),
     ListingDetails: { StartTime: rec.start, EndTime: rec.end, ViewItemURL: `https://www.ebay.com/itm/${item.ItemID}`, ...(rec.relistedAs ? { RelistedItemID: rec.relistedAs } : {}) },
     Seller: { UserID: rec.seller }, WatchCount: String(rec.watchCount || 0),
     SellingStatus: { CurrentPrice: amount(price, item.Currency || 'USD'), QuantitySold: String(rec.quantitySold), ListingStatus: rec.status } };

@@ -252,6 +252,22 @@ public class EbayJobsTests
     }
 
     [Fact]
+    public async Task ImportingAllOrdersFromTheScreenSendsNoDatesAndFindsTheRecentOrders()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var itemId = await AddItemElsewhereAsync(account, "Half dollar 1964");
+        var orderId = (await EbayStandIn.BuyerAsync("purchase", new { buyer = NewUserId().Replace("seller", "buyer"), itemId, quantity = 1 })).GetProperty("OrderID").GetString()!;
+
+        // The Import Orders screen's "Import all there is to import" sets neither From nor To.
+        await Services(host).ImportOrdersAsync(host.CustomerId, new ImportOrdersRequest { eBayUserID = account.UserId, RunTimeEnvironment = RunTimeEnvironmentEnum.Production }, "log-1");
+        await RunQueuedAsync(host, MessageTypeEnum.ImportOrdersForUser);
+
+        Assert.Single(await host.Db.GetAllTransactionsByOrderIdAsync(host.CustomerId, orderId));
+    }
+
+    [Fact]
     public async Task BestOffersAndQuestionsAreImportedAndAnswered()
     {
         var host = new JobsHost();
