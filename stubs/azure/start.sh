@@ -34,8 +34,10 @@ if ! command -v redis-server >/dev/null 2>&1; then
 fi
 
 # --- certificates: a local CA and one server certificate for all the hosts
+# Each new CA gets a name of its own: .NET keeps the CRLs it fetched by issuer name (~/.dotnet/corefx), and one kept
+# from an earlier CA of the same name would fail MailKit's revocation check.
 if [ ! -s "$RUN/ca.key" ] || [ ! -s "$RUN/ca.crt" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Azure stand-ins local CA" \
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Azure stand-ins local CA $(date +%s)" \
     -keyout "$RUN/ca.key" -out "$RUN/ca.crt" 2>/dev/null
   rm -f "$RUN/server.crt"
 fi
