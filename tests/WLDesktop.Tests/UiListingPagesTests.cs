@@ -1,6 +1,9 @@
 using Bunit;
+using DordaNix.Library.Api;
+using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using SharedUserInterface.Pages;
 using Xunit;
@@ -79,6 +82,28 @@ public class UiListingPagesTests : UiTestContext
         // The first row (the newest listing) was edited in place.
         var (stored, _) = await Db.GetAllListings(CustomerId, false, DownloadListingStatusEnum.ActiveAndEnded, false, false, false);
         Assert.Equal(["Blue teapot", "Green teapot"], stored.Select(listing => (string)listing["Title"]!).Order());
+    }
+
+    [Fact]
+    public async Task ListingsDrawsTheFirstPictureOfEachListingInALayoutWithThePicturesColumn()
+    {
+        await SignInAsync();
+        await SaveListingsAsync(isTemplate: false);
+        await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 3, Title = "Green jug", ListingStatus = "Active",
+            Pictures = [new Picture { Sno = 1, ThumbnailPath = "/pictures/jug_50x50.png" }, new Picture { Sno = 2, ThumbnailPath = "/pictures/jug2_50x50.png" }] });
+        await Services.GetRequiredService<IWLSharedApiServices>().CreateViewAsync(CustomerId, new ViewRequest { ViewType = ViewTypeEnum.ListingView, ViewName = "With pictures",
+            Columns = [new() { DocumentType = "Listing", PropertyName = "Title" }, new() { DocumentType = "Listing", PropertyName = "Pictures" }] });
+        var popovers = Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+
+        var page = Render<Listings>();
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tbody tr.mud-table-row").Count), TimeSpan.FromSeconds(10));
+        page.FindAll(".mud-toolbar button")[6].Click();
+        dialogs.WaitForAssertion(() => dialogs.Find(".mud-select .mud-input-control").Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "With pictures").Click());
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Select").Click();
+
+        page.WaitForAssertion(() => Assert.Equal(["/pictures/jug_50x50.png"], page.FindAll("tbody img").Select(img => img.GetAttribute("src"))), TimeSpan.FromSeconds(10));
     }
 
     private async Task SaveListingsAsync(bool isTemplate)
