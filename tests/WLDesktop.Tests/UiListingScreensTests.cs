@@ -1,6 +1,7 @@
 using Bunit;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Types;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using SharedUserInterface.Helpers;
@@ -15,7 +16,7 @@ namespace WLDesktop.Tests;
 public class UiListingScreensTests : UiTestContext
 {
     [Fact]
-    public async Task ManageLayoutsOffersTheListingViewAndListsItsColumns()
+    public async Task ManageLayoutsSavesTheOverviewOfTheListingViewWithoutAColumnDraggedBackOut()
     {
         await SignInAsync();
         var popovers = Render<MudPopoverProvider>();
@@ -23,9 +24,27 @@ public class UiListingScreensTests : UiTestContext
 
         page.WaitForAssertion(() => page.Find(".mud-select .mud-input-control").Click());
         popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "ListingView").Click());
+        page.WaitForAssertion(() => page.FindAll(".mud-select .mud-input-control")[1].Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Overview").Click());
+        page.WaitForAssertion(() => Assert.Contains(SelectedColumnRows(page), row => row.TextContent.Trim() == "SKU"), TimeSpan.FromSeconds(10));
 
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("tbody tr"), row => row.TextContent.Contains("Title")), TimeSpan.FromSeconds(10));
+        // SKU is ticked in the selected columns and dropped on the available ones.
+        SelectedColumnRows(page).Single(row => row.TextContent.Trim() == "SKU").QuerySelector("input[type=checkbox]")!.Change(true);
+        SelectedColumnRows(page).Single(row => row.TextContent.Trim() == "SKU").QuerySelector("div[draggable]")!.DragStart();
+        page.FindAll(".mud-table")[0].QuerySelector("tbody div[draggable]")!.Drop();
+        page.FindAll(".mud-input-control").Single(control => control.TextContent.Contains("Save as")).QuerySelector("input")!.Change("No SKU");
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        View? saved = null;
+        for (int i = 0; i < 100 && (saved = await Db.GetUserViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "No SKU")) == null; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.Contains(saved!.Columns, column => column.ColumnName == "Title");
+        Assert.DoesNotContain(saved.Columns, column => column.ColumnName == "Sku");
     }
+
+    private static IEnumerable<AngleSharp.Dom.IElement> SelectedColumnRows(IRenderedComponent<ManageLayouts> page) => page.FindAll(".mud-table")[1].QuerySelectorAll("tbody tr");
 
     [Fact]
     public async Task SelectDescriptionTemplateHandsOnTheChosenTemplate()
