@@ -36,11 +36,11 @@ function buy(buyerId, itemId, quantity, price, bestOfferSale = false) {
   const order = {
     OrderID: orderId, OrderStatus: 'Completed', AmountPaid: t.amount(total, currency), AmountSaved: t.amount(0, currency),
     CheckoutStatus: { eBayPaymentStatus: 'NoPaymentFailure', LastModifiedTime: created, PaymentMethod: 'CreditCard', Status: 'Complete' },
-    CreatingUserRole: 'Buyer', CreatedTime: created, PaymentMethods: 'CreditCard', ShippingAddress: address,
+    CreatingUserRole: 'Buyer', CreatedTime: created, PaidTime: created, PaymentMethods: 'CreditCard', ShippingAddress: address,
     ShippingServiceSelected: { ShippingService: 'USPSPriority', ShippingServiceCost: t.amount(0, currency) },
     Subtotal: t.amount(total, currency), Total: t.amount(total, currency),
     TransactionArray: { Transaction: [{ AmountPaid: t.amount(total, currency), Buyer: { Email: `${buyerId}@users.ebay-stand-in.example`, UserID: buyerId },
-      CreatedDate: created, Item: { ItemID: item.ItemID, Site: item.Site, Title: item.Title, SKU: item.SKU },
+      CreatedDate: created, PaidTime: created, Item: { ItemID: item.ItemID, Site: item.Site, Title: item.Title, SKU: item.SKU },
       QuantityPurchased: String(quantity), TransactionID: transactionId, TransactionPrice: t.amount(unit, currency), BestOfferSale: String(bestOfferSale),
       OrderLineItemID: orderId, TotalPrice: t.amount(total, currency) }] },
     BuyerUserID: buyerId, SellerUserID: rec.seller,

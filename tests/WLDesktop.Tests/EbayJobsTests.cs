@@ -236,7 +236,7 @@ public class EbayJobsTests
 
         await RunAsync(host, MessageTypeEnum.ImportOrdersForUser, account.UserId, m => { m.StartDate = DateTime.UtcNow.AddDays(-1); m.EndDate = DateTime.UtcNow.AddMinutes(1); });
         var sale = Assert.Single(await host.Db.GetAllTransactionsByOrderIdAsync(host.CustomerId, orderId));
-        Assert.Equal((buyer, itemId), (sale.BuyerUserId, sale.ItemId));
+        Assert.Equal((buyer, itemId, true), (sale.BuyerUserId, sale.ItemId, sale.IsPaid));
 
         var api = Services(host);
         await api.MarkOrderAsPaid(host.CustomerId, RunTimeEnvironmentEnum.Production, orderId, 40m, "CreditCard", "log-1");
