@@ -154,6 +154,10 @@ public class EbayJobsTests
         Assert.True(relisted.SubmissionError == null, relisted.SubmissionError);
         Assert.Equal("Active", relisted.ListingStatus);
         Assert.NotEqual(added.eBayItemId, relisted.eBayItemId);
+
+        // The ended item, read again from eBay, names its relist (the Not Relisted folder reads RelistedItemId).
+        await RunAsync(host, MessageTypeEnum.RefreshListing, account.UserId, ofListing);
+        Assert.Equal(relisted.eBayItemId, (await ListingAsync(host, listing.ListingId)).RelistedItemId);
     }
 
     [Fact]

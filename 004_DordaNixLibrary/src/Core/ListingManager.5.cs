@@ -319,9 +319,9 @@ public partial class ListingManager
             dataObj.MinimumBestOfferPrice = null;
         }
 
-        if (item.RelistParentIDSpecified)
+        if (!string.IsNullOrWhiteSpace(item.ListingDetails.RelistedItemID))
         {
-            dataObj.RelistedItemId = item.RelistParentID.ToString();
+            dataObj.RelistedItemId = item.ListingDetails.RelistedItemID;
         }
         else
         {
