@@ -69,7 +69,7 @@ function handle(req, res, url, body) {
         const id = s.nextId();
         state.offers[id] = { seller: rec.seller, itemId: rec.item.ItemID, offer: { BestOfferID: id, ExpirationTime: new Date(Date.now() + 48 * 3600000).toISOString(),
           Buyer: { Email: `${q.buyer}@users.ebay-stand-in.example`, UserID: q.buyer }, Price: require('./trading').amount(q.price, rec.item.Currency || 'USD'),
-          Status: 'Active', Quantity: String(q.quantity || 1), BuyerMessage: q.message || '', BestOfferCodeType: 'BuyerBestOffer' } };
+          Status: 'Pending', Quantity: String(q.quantity || 1), BuyerMessage: q.message || '', BestOfferCodeType: 'BuyerBestOffer' } };
         out = state.offers[id].offer;
         break;
       }

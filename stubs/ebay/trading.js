@@ -75,10 +75,11 @@ function itemOut(rec) {
   const out = { ...item };
   // GetItem names compatibilities only when there are some (a request's empty list with ReplaceAll is not kept).
   if (out.ItemCompatibilityList && !out.ItemCompatibilityList.Compatibility) delete out.ItemCompatibilityList;
-  // BestOfferDetails carries the count of the item's active offers, which ImportBestOffersForUser selects on.
-  if (out.BestOfferDetails) out.BestOfferDetails = { ...out.BestOfferDetails, BestOfferCount: String(Object.values(state.offers).filter(o => o.itemId === item.ItemID && o.offer.Status === 'Active').length) };
+  // BestOfferDetails carries the count of the item's active (Pending: awaiting the seller) offers, which ImportBestOffersForUser selects on.
+  if (out.BestOfferDetails) out.BestOfferDetails = { ...out.BestOfferDetails, BestOfferCount: String(Object.values(state.offers).filter(o => o.itemId === item.ItemID && o.offer.Status === 'Pending').length) };
   return { ...out, Quantity: String(quantity(item)),
-    ListingDetails: { StartTime: rec.start, EndTime: rec.end, ViewItemURL: `https://www.ebay.com/itm/${item.ItemID}`, ...(rec.relistedAs ? { RelistedItemID: rec.relistedAs } : {}) },
+    ListingDetails: { StartTime: rec.start, EndTime: rec.end, ViewItemURL: `https://www.ebay.com/itm/${item.ItemID}`,
+      HasUnansweredQuestions: String(Object.values(state.messages).some(m => m.itemId === item.ItemID && m.exchange.MessageStatus === 'Unanswered')), ...(rec.relistedAs ? { RelistedItemID: rec.relistedAs } : {}) },
     Seller: { UserID: rec.seller }, WatchCount: String(rec.watchCount || 0),
     SellingStatus: { CurrentPrice: amount(price, item.Currency || 'USD'), QuantitySold: String(rec.quantitySold), ListingStatus: rec.status } };
 }
@@ -206,7 +207,7 @@ const calls = {
     let list = Object.values(state.offers).filter(o => o.seller === u.userId);
     if (q.BestOfferID) list = list.filter(o => o.offer.BestOfferID === q.BestOfferID);
     else if (q.ItemID) list = list.filter(o => o.itemId === q.ItemID);
-    if (q.BestOfferStatus && q.BestOfferStatus !== 'All') list = list.filter(o => o.offer.Status === q.BestOfferStatus);
+    if (q.BestOfferStatus && q.BestOfferStatus !== 'All') list = list.filter(o => o.offer.Status === (q.BestOfferStatus === 'Active' ? 'Pending' : q.BestOfferStatus));
     const p = page(list, q.Pagination, 200);
     return { BestOfferArray: { BestOffer: p.items.map(o => o.offer) }, Item: p.items.length ? itemOut(state.items[p.items[0].itemId]) : undefined, PaginationResult: p.result };
   },
@@ -215,7 +216,7 @@ const calls = {
     for (const id of arr(q.BestOfferID)) {
       const o = state.offers[id];
       if (!o || o.seller !== u.userId || o.itemId !== q.ItemID) fail(21919195, `Best offer ${id} was not found for item ${q.ItemID}.`);
-      if (o.offer.Status !== 'Active') fail(21919197, `Best offer ${id} has already been answered.`);
+      if (o.offer.Status !== 'Pending') fail(21919197, `Best offer ${id} has already been answered.`);
       o.offer.Status = { Accept: 'Accepted', Decline: 'Declined', Counter: 'Countered' }[q.Action];
       if (q.SellerResponse) o.offer.SellerMessage = q.SellerResponse;
       if (q.Action === 'Counter') o.counter = { price: text(q.CounterOfferPrice), quantity: q.CounterOfferQuantity };

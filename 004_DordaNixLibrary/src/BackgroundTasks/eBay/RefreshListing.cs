@@ -149,6 +149,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         listing.eBayItemId, listing.ListingId]);
                 }
 
+                // The listing rebuilt from eBay's item is read back, so what follows sees its current state.
+                listing = await db.GetListingByIdAsync(queueMessage.CustomerId, listing.ListingId, false, null, null, null, true).ConfigureAwait(false) ?? listing;
+
                 List<ListingCompatibility> listingCompatibilities = ListingManager.CreateListingCompatibilitiesFromItem(getItemResponse.Item, listing);
 
                 bool noCompatibiltyCheckNeededForListing;
@@ -293,9 +296,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     }
                 }
 
-                // This rebuilds the listing from the eBay item and replaces the passed-in
-                // reference. With the unconditional-refresh flag unset, a locally edited listing
-                // yields null and the refresh stops below with an info message.
+                // This rebuilds the listing from the eBay item in this method's own reference (the
+                // caller reads the saved listing back). With the unconditional-refresh flag unset, a
+                // locally edited listing yields null and the refresh stops below with an info message.
                 listing = await lm.CreateListingFromItemAsync(queueMessage.CustomerId, getItemResponse.Item, getItemResponse.Timestamp, !queueMessage.UnconditionalRefresh).ConfigureAwait(false);
 
                 if (listing == null)
