@@ -288,6 +288,22 @@ public class EbayJobsTests
     }
 
     [Fact]
+    public async Task RefreshingAListingImportsTheQuestionAskedSinceItsLastImport()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var itemId = await AddItemElsewhereAsync(account, "Paper dollar 1928");
+        await RunAsync(host, MessageTypeEnum.ImportListing, account.UserId, m => m.eBayItemId = itemId);
+        await EbayStandIn.BuyerAsync("question", new { buyer = NewUserId().Replace("seller", "buyer"), itemId, body = "Any tears?" });
+
+        await RunAsync(host, MessageTypeEnum.RefreshListing, account.UserId, m => m.eBayItemId = itemId);
+        await RunQueuedAsync(host, MessageTypeEnum.ImportMemberMessagesForItem);
+
+        Assert.Equal("Any tears?", Assert.Single(await host.Db.GetAllMemberMessagesForItem(host.CustomerId, itemId)).Body);
+    }
+
+    [Fact]
     public async Task AnAccessTokenNearItsExpiryIsRefreshedBeforeTheJobCallsEbay()
     {
         var host = new JobsHost();

@@ -81,6 +81,50 @@ public class UiListingPagesTests : UiTestContext
         Assert.Equal(["Blue teapot", "Green teapot"], stored.Select(listing => (string)listing["Title"]!).Order());
     }
 
+    [Fact]
+    public async Task RespondToQuestionsListsTheItemsQuestionAndQueuesTheAnswer()
+    {
+        await SignInAsync();
+        await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 3, Title = "Green jug", ListingStatus = "Active", eBayItemId = "110000000003" });
+        await Db.SaveMemberMessage(CustomerId, new MemberMessage { CustomerId = CustomerId, eBayItemId = "110000000003", SenderUserId = "buyer1", RecipientUserId = "seller1", Subject = "Size", Body = "How tall is it?", MessageId = "9001", MessageStatus = "Unanswered", CreationDate = DateTime.UtcNow });
+        var popovers = Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+
+        var page = Render<Listings>();
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr.mud-table-row")), TimeSpan.FromSeconds(10));
+        page.Find("tbody tr.mud-table-row input[type=checkbox]").Change(true);
+        page.Find(".mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Respond to Questions").Click());
+
+        dialogs.WaitForAssertion(() => Assert.Contains("How tall is it?", dialogs.Find("tbody").TextContent), TimeSpan.FromSeconds(10));
+        dialogs.Find("tbody tr.mud-table-row td").Click();
+        dialogs.Find(".mud-toolbar button").Click();
+        dialogs.WaitForAssertion(() => dialogs.FindAll("textarea")[1].Change("About 20 cm."), TimeSpan.FromSeconds(10));
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "OK").Click();
+
+        QueueMessage? answer = null;
+        for (int i = 0; i < 100 && (answer = (await Db.GetQueuedMessagesForCustomer(CustomerId, 5, withLock: false)).SingleOrDefault()) == null; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.Equal(($"{MessageTypeEnum.RespondToMemberMessageForItem}", "9001", "About 20 cm."), (answer!.MessageType, answer.MemberMessageId, answer.ReplyToMemberMessage));
+    }
+
+    [Fact]
+    public async Task BestOffersOffersAPendingOfferToBeAccepted()
+    {
+        await SignInAsync();
+        await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 4, Title = "Green jug", ListingStatus = "Active", eBayItemId = "110000000004", BestOfferCount = 1,
+            BestOffers = [new ListingBestOffer { BestOfferId = "9002", BuyerUserId = "buyer1", Price = 15, Quantity = 1, Status = "Pending" }] });
+
+        var page = Render<BestOffers>(parameters => parameters.Add(p => p.ListingIds, [4L]));
+
+        page.WaitForAssertion(() => Assert.Contains("Respond to this Best Offer", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("Message to buyer", page.Markup);  // no choice yet is a counter offer
+        page.FindAll(".mud-radio").Single(radio => radio.TextContent.Contains("Accept the offer")).QuerySelector("input")!.Click();
+        page.WaitForAssertion(() => Assert.DoesNotContain("Message to buyer", page.Markup));
+    }
+
     private async Task SaveListingsAsync(bool isTemplate)
     {
         await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 1, IsTemplate = isTemplate, Title = "Blue teapot", ListingStatus = "Active" });

@@ -138,7 +138,7 @@ public partial class Listings : GridPage<ListingResponse>
             case ListingAction.RESPOND:
                 if (GetSingleSelection() is ListingResponse toRespond)
                 {
-                    await ShowComponentAsDialog(typeof(ListMemberMessages), "Member Messages", new() { { nameof(ListMemberMessages.eBayItemId), toRespond.eBayItemId }, { nameof(ListMemberMessages.ItemTitle), toRespond.Title } }).ConfigureAwait(false);
+                    await ShowDialogAndGetResult<ListMemberMessages>("Member Messages", new DialogParameters { { nameof(ListMemberMessages.eBayItemId), toRespond.eBayItemId }, { nameof(ListMemberMessages.ItemTitle), toRespond.Title } }).ConfigureAwait(false);
                 }
                 break;
             case ListingAction.VIEW_ON_EBAY:
