@@ -1,6 +1,8 @@
 using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.Messages;
 using DordaNix.Library.Types;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -115,5 +117,21 @@ public class UiListingScreensTests : UiTestContext
 
         snackbars.WaitForAssertion(() => Assert.Contains("Please select a template", snackbars.Markup));
         Assert.DoesNotContain("PreviewInvoiceTemplate", Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task AClosedDialogNoLongerReceivesMessages()
+    {
+        // New listings all carry ListingId 0, so an editor closed but still registered takes the next one's messages.
+        var dialogs = Render<MudDialogProvider>();
+        IDialogReference? dialog = null;
+        await dialogs.InvokeAsync(async () => dialog = await Services.GetRequiredService<IDialogService>().ShowAsync<ShowDialog>("Listing Editor", new DialogParameters { { "TComponent", typeof(MudText) } }));
+        dialogs.WaitForState(() => dialogs.FindComponents<ShowDialog>().Count == 1);
+        var shown = dialogs.FindComponent<ShowDialog>().Instance;
+
+        await dialogs.InvokeAsync(() => dialog!.Close());
+
+        dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindComponents<ShowDialog>()));
+        Assert.False(WeakReferenceMessenger.Default.IsRegistered<CloseSimpleEditorMessage>(shown));
     }
 }

@@ -15,7 +15,7 @@ namespace SharedUserInterface.Pages;
 /// selection, and rows fetched a page at a time through continuation tokens. A grid gives its
 /// folders, search fields, page request and the name of its rows.
 /// </summary>
-public abstract class GridPage<TRow> : BasePage, IDisposable
+public abstract class GridPage<TRow> : BasePage
     where TRow : class
 {
     /// <summary>
@@ -114,8 +114,9 @@ public abstract class GridPage<TRow> : BasePage, IDisposable
         isInitialized = true;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
+        base.Dispose();
         FolderCountsTimer.JobExecuted -= OnFolderCountsJobExecuted;
         FolderCountsTimer.Dispose();
     }

@@ -38,7 +38,7 @@ using WLWebApp.Resources;
 /// API helper, message text and window size are shared by all page instances in the app, not kept
 /// per page.
 /// </summary>
-public abstract class BasePage : ComponentBase
+public abstract class BasePage : ComponentBase, IDisposable
 {
     /// <summary>
     /// Limits how many files one selection may contain. It is checked before the files are read,
@@ -170,6 +170,9 @@ public abstract class BasePage : ComponentBase
             BackdropClick = true,
         };
     }
+
+    // A closed page stops receiving messages; new listings all share ListingId 0.
+    public virtual void Dispose() => WeakReferenceMessenger.Default.UnregisterAll(this);
 
     protected override async Task OnInitializedAsync()
     {

@@ -623,7 +623,7 @@ public partial class Compatibilities : BasePage
 
     private async Task OnSaveAsSetAsync()
     {
-        var retVal = await ShowComponentAsDialog(typeof(GetCompatibilitySetNameDlg), "Enter Compatibility Set Name").ConfigureAwait(false);
+        var retVal = await ShowDialogAndGetResult<GetCompatibilitySetNameDlg>("Enter Compatibility Set Name").ConfigureAwait(false);
 
         if (retVal == null) return;
         if (retVal.Canceled)
