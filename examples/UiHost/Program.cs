@@ -141,7 +141,7 @@ public static class Program
         app.UseStaticFiles(hostPage);
         app.UseStaticFiles();
         app.MapBlazorHub();
-        app.MapGet("/OAuthAcceptedCallbackUrl", HandleOAuthAcceptedCallbackAsync);
+        app.MapGet("/OAuthAcceptedCallbackUrl", (Delegate)HandleOAuthAcceptedCallbackAsync);
         app.MapGet("/eBayLoginPane", () => Interlocked.Exchange(ref eBayLoginUrl, null) is string url ? Results.Text(url) : Results.NoContent());
         app.MapFallbackToFile("index.html", hostPage);
         await app.RunAsync();
