@@ -5,7 +5,8 @@
 # and the Redis cache (Debian's redis-server, TLS on 127.0.0.1:6380). It also makes a local CA and
 # a server certificate for the hosts below, trusts the CA system-wide, and points the hosts at
 # 127.0.0.1 in /etc/hosts. Safe to run again. Needs root, Node.js and openssl.
-# It also starts the SMTP stand-in (stubs/smtp) for the outgoing mail, on ports 465 (SSL) and 25.
+# It also starts the SMTP stand-in (stubs/smtp) for the outgoing mail, on ports 465 (SSL) and 25, the eBay
+# stand-in (stubs/ebay) and the Shopify consent page stand-in (stubs/shopify).
 set -euo pipefail
 
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -25,6 +26,10 @@ CA_NAME=azure-stand-ins-ca
 EBAY_HOSTS="api.ebay.com api.sandbox.ebay.com svcs.ebay.com svcs.sandbox.ebay.com open.api.ebay.com open.api.sandbox.ebay.com auth.ebay.com auth.sandbox.ebay.com"
 EBAY_ADDR=127.0.0.2
 EBAY_HOSTS_MARK="# ebay stand-in (stubs/azure/start.sh)"
+# The shop whose admin consent page (<shop>.myshopify.com) stubs/shopify/server.js serves, on a third loopback address.
+SHOPIFY_HOST="${SHOPIFY_STUB_SHOP:-stand-in-shop}.myshopify.com"
+SHOPIFY_ADDR=127.0.0.3
+SHOPIFY_HOSTS_MARK="# shopify stand-in (stubs/azure/start.sh)"
 mkdir -p "$RUN"
 
 # --- redis-server
@@ -41,7 +46,7 @@ if [ ! -s "$RUN/ca.key" ] || [ ! -s "$RUN/ca.crt" ]; then
     -keyout "$RUN/ca.key" -out "$RUN/ca.crt" 2>/dev/null
   rm -f "$RUN/server.crt"
 fi
-SAN="DNS:$(echo $HOSTS $EBAY_HOSTS | sed 's/ /,DNS:/g'),IP:127.0.0.1"
+SAN="DNS:$(echo $HOSTS $EBAY_HOSTS $SHOPIFY_HOST | sed 's/ /,DNS:/g'),IP:127.0.0.1"
 if [ ! -s "$RUN/server.crt" ] || [ "$(cat "$RUN/server.san" 2>/dev/null)" != "$SAN" ]; then
   openssl req -newkey rsa:2048 -nodes -subj "/CN=$LOGIN_HOST" \
     -keyout "$RUN/server.key" -out "$RUN/server.csr" 2>/dev/null
@@ -66,6 +71,12 @@ fi
 EBAY_HOSTS_LINE="$EBAY_ADDR $EBAY_HOSTS $EBAY_HOSTS_MARK"
 if ! grep -qxF "$EBAY_HOSTS_LINE" /etc/hosts; then
   { grep -vF "$EBAY_HOSTS_MARK" /etc/hosts || true; echo "$EBAY_HOSTS_LINE"; } > "$RUN/hosts.new"
+  cat "$RUN/hosts.new" > /etc/hosts
+  rm -f "$RUN/hosts.new"
+fi
+SHOPIFY_HOSTS_LINE="$SHOPIFY_ADDR $SHOPIFY_HOST $SHOPIFY_HOSTS_MARK"
+if ! grep -qxF "$SHOPIFY_HOSTS_LINE" /etc/hosts; then
+  { grep -vF "$SHOPIFY_HOSTS_MARK" /etc/hosts || true; echo "$SHOPIFY_HOSTS_LINE"; } > "$RUN/hosts.new"
   cat "$RUN/hosts.new" > /etc/hosts
   rm -f "$RUN/hosts.new"
 fi
@@ -127,8 +138,15 @@ else
     nohup node "$HERE/../ebay/server.js" >> "$RUN/ebay.log" 2>&1 &
   echo $! > "$RUN/ebay.pid"
 fi
+# --- the Shopify consent page stand-in (no state; the shop's data is the ShopifySharp stand-in's SHOPIFY_STUB_DIR)
+if alive "$RUN/shopify.pid"; then
+  echo "shopify server.js already running (pid $(cat "$RUN/shopify.pid"))"
+else
+  SHOPIFY_STUB_ADDR="$SHOPIFY_ADDR" SHOPIFY_STUB_CERT_DIR="$RUN" nohup node "$HERE/../shopify/server.js" >> "$RUN/shopify.log" 2>&1 &
+  echo $! > "$RUN/shopify.pid"
+fi
 for _ in $(seq 1 50); do
-  curl -s -o /dev/null --max-time 2 "https://api.ebay.com/ws/api.dll" && break
+  curl -s -o /dev/null --max-time 2 "https://api.ebay.com/ws/api.dll" && curl -s -o /dev/null --max-time 2 "https://$SHOPIFY_HOST/" && break
   sleep 0.2
 done
 
