@@ -7,6 +7,7 @@ using DordaNix.Library.BackgroundTasks.eBay;
 using DordaNix.Library.BackgroundTasks.DordaNix;
 using DordaNix.Library.Core;
 using DordaNix.Library.DataAccess;
+using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.MongoDb;
 using DordaNix.Library.eBayApi;
 using DordaNix.Library.Types;
@@ -108,6 +109,8 @@ public class Program
         // Set only once the settings file has been read, so the worker sees the loaded customer
         // id.
         WLBackgroundServiceImpl.IsDatabaseOnLocalComputer = true;
+        // As 003 and UiHost do at start, before any model is read or written.
+        BaseModel.RegisterClassMaps();
 
         FileInfo fileInfo = new FileInfo(pfn);
         string? parentPath = fileInfo.DirectoryName;

@@ -131,7 +131,7 @@ public static class Program
         var logger = app.Services.GetRequiredService<ILogger<SharedAppState>>();
         SharedAppState.SetLogger(logger);
         RegisterMessageHandlers(app.Services, logger);
-        RegisterClassMaps();
+        BaseModel.RegisterClassMaps();
         await ProceedNormallyAsync(app.Services, logger);
         app.Lifetime.ApplicationStopping.Register(() => svcImpl?.StopAllTasks().ContinueWith(t => { }));
 
@@ -182,27 +182,6 @@ public static class Program
             else if (key.Equals("EmployeeCustomerId=", StringComparison.CurrentCultureIgnoreCase)) EmployeeCustomerId = value;
         }
         return MongoDbConnectionString;
-    }
-
-    /// <summary>As MainWindowViewModel.RegisterClassMaps.</summary>
-    private static void RegisterClassMaps()
-    {
-        foreach (Type type in typeof(BaseModel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel))))
-        {
-            var map = new BsonClassMap(type);
-            map.AutoMap();
-            map.SetIgnoreExtraElements(true);
-            if (type.Name == "ActivityLog") map.UnmapField("InputData");
-            else if (type.Name == "PaymentPolicy") map.UnmapProperty("AdditionalProperties");
-            foreach (PropertyInfo propInfo in type.GetProperties())
-            {
-                if (propInfo.GetCustomAttributes().Any(attr => attr.GetType() == typeof(Newtonsoft.Json.JsonIgnoreAttribute) || attr.GetType() == typeof(System.Text.Json.Serialization.JsonIgnoreAttribute)))
-                {
-                    map.UnmapProperty(propInfo.Name);
-                }
-            }
-            BsonClassMap.RegisterClassMap(map);
-        }
     }
 
     /// <summary>As MainWindowViewModel.ProceedNormallyAsync, less its WPF parts.</summary>

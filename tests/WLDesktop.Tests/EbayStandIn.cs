@@ -70,27 +70,13 @@ public static class EbayStandIn
     }
 
     /// <summary>
-    /// The class maps 003's MainWindowViewModel.RegisterClassMaps registers at start (and UiHost, which runs 002's
-    /// engine in-process), before any model is read or written: models ignore stored elements they do not map, such
-    /// as the policies' computed ones, and leave out the JSON-ignored ones, such as Listing.WLSchedulingError (whose
-    /// setter would otherwise blank the stored SubmissionError on every read).
+    /// The class maps 002, 003 and UiHost register at start (BaseModel.RegisterClassMaps), before any model is read or
+    /// written: models ignore stored elements they do not map, such as the policies' computed ones, and leave out the
+    /// JSON-ignored ones, such as Listing.WLSchedulingError (whose setter would otherwise blank the stored
+    /// SubmissionError on every read), and an activity log's InputData.
     /// </summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
-    public static void RegisterClassMapsAs003()
-    {
-        foreach (var type in typeof(BaseModel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel)) && !BsonClassMap.IsClassMapRegistered(t)))
-        {
-            var map = new BsonClassMap(type);
-            map.AutoMap();
-            map.SetIgnoreExtraElements(true);
-            if (type.Name == "ActivityLog") map.UnmapField("InputData");
-            foreach (var property in type.GetProperties().Where(p => p.GetCustomAttributes(true).Any(a => a is Newtonsoft.Json.JsonIgnoreAttribute or System.Text.Json.Serialization.JsonIgnoreAttribute)))
-            {
-                map.UnmapProperty(property.Name);
-            }
-            BsonClassMap.RegisterClassMap(map);
-        }
-    }
+    public static void RegisterClassMapsAs003() => BaseModel.RegisterClassMaps();
 
     /// <summary>A buyer's action on eBay, through the stand-in's own buyer routes (stubs/ebay/README.md).</summary>
     public static async Task<JsonElement> BuyerAsync(string route, object body)

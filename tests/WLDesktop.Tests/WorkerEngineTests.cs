@@ -66,6 +66,18 @@ public class WorkerEngineTests
     }
 
     [Fact]
+    public async Task QueuedSendBulkEmailsSavesItsActivityLog()
+    {
+        var message = Queued("20023", MessageTypeEnum.SendBulkEmails);
+        message.CustomerIds = [];
+
+        var db = await RunOneQueuePass("20023", message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await db.GetMessageById("20023", message.id)).Status);
+        Assert.Equal(nameof(ActivityTypeEnum.SendBulkEmails), Assert.Single(await db.GetAllActivityLogs("20023", null)).ActivityType);
+    }
+
+    [Fact]
     public async Task PassMarksMessagesWithoutHandlerFailedRunsTheRestAndLeavesScheduledOnesQueued()
     {
         // RefreshCharities has no job class; three of them fill the first fetch of the pass.

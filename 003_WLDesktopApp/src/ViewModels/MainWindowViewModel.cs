@@ -276,7 +276,7 @@ public partial class MainWindowViewModel : BaseViewModel
     {
         Message = new InfoMessageType("Initializing. Please wait...");
         mySqlConnectionString = Configuration.GetValue<string>("MySqlConnectionString");
-        RegisterClassMaps();
+        BaseModel.RegisterClassMaps();
         SetupEnvironment();
         SetWindowTitle();
         ReadCommandLineParameters();
@@ -832,43 +832,6 @@ public partial class MainWindowViewModel : BaseViewModel
         Directory.CreateDirectory(Path.GetDirectoryName(setupFileName)!);
         await File.WriteAllLinesAsync(setupFileName, lines.ToArray()).ConfigureAwait(false);
     }
-
-    private static void RegisterClassMaps()
-    {
-        Assembly? assembly = Assembly.GetAssembly(typeof(BaseModel));
-        if (assembly == null) return;
-
-        foreach (Type type in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel))))
-        {
-            var map = new BsonClassMap(type);
-            map.AutoMap();
-            map.SetIgnoreExtraElements(true);
-            if (type.Name == "ActivityLog")
-            {
-                map.UnmapField("InputData");
-            }
-            else if (type.Name == "PaymentPolicy")
-            {
-                map.UnmapProperty("AdditionalProperties");
-            }
-
-            var propertyInfos = type.GetProperties();
-            foreach (PropertyInfo propInfo in propertyInfos)
-            {
-                var attrs = propInfo.GetCustomAttributes();
-                foreach (var attr in attrs)
-                {
-                    if (attr.GetType() == typeof(Newtonsoft.Json.JsonIgnoreAttribute) || attr.GetType() == typeof(System.Text.Json.Serialization.JsonIgnoreAttribute))
-                    {
-                        map.UnmapProperty(propInfo.Name);
-                    }
-                }
-            }
-
-            BsonClassMap.RegisterClassMap(map);
-        }
-    }
-
 
     internal void ShoweBayLoginPage(string loginUrl)
     {

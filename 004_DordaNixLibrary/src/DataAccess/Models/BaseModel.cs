@@ -5,6 +5,7 @@ using System.Data;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading.Tasks;
+using MongoDB.Bson.Serialization;
 
 
 namespace DordaNix.Library.DataAccess.Models
@@ -413,6 +414,46 @@ namespace DordaNix.Library.DataAccess.Models
         }
 
 
+
+
+        /// <summary>
+        /// The class maps 002, 003 and UiHost register at start, before any model is read or written.
+        /// </summary>
+        public static void RegisterClassMaps()
+        {
+            Assembly? assembly = Assembly.GetAssembly(typeof(BaseModel));
+            if (assembly == null) return;
+
+            foreach (Type type in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseModel))))
+            {
+                var map = new BsonClassMap(type);
+                map.AutoMap();
+                map.SetIgnoreExtraElements(true);
+                if (type.Name == "ActivityLog")
+                {
+                    map.UnmapField("InputData");
+                }
+                else if (type.Name == "PaymentPolicy")
+                {
+                    map.UnmapProperty("AdditionalProperties");
+                }
+
+                var propertyInfos = type.GetProperties();
+                foreach (PropertyInfo propInfo in propertyInfos)
+                {
+                    var attrs = propInfo.GetCustomAttributes();
+                    foreach (var attr in attrs)
+                    {
+                        if (attr.GetType() == typeof(Newtonsoft.Json.JsonIgnoreAttribute) || attr.GetType() == typeof(System.Text.Json.Serialization.JsonIgnoreAttribute))
+                        {
+                            map.UnmapProperty(propInfo.Name);
+                        }
+                    }
+                }
+
+                BsonClassMap.RegisterClassMap(map);
+            }
+        }
 
 
         #region Modified tracking -see BaseModel
