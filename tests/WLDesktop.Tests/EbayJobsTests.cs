@@ -161,6 +161,28 @@ public class EbayJobsTests
     }
 
     [Fact]
+    public async Task AListingWhosePolicyHasAnInternationalOptionWithoutServicesIsVerifiedAndSubmitted()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var api = Services(host);
+        await api.OptInToBusinessPolicies(host.CustomerId, account.UserId, RunTimeEnvironmentEnum.Production);
+        // As the Shipping Policy editor saves a new policy with International left at Flat.
+        var policy = new WLFulfillmentPolicy { eBayUserId = account.UserId, SiteId = $"{SiteCodeType.US}", Policy = new FulfillmentPolicy { Name = "Flat both", ShippingOptions = [
+            new() { OptionType = $"{ShippingOptionTypeEnum.DOMESTIC}", CostType = $"{ShippingCostTypeEnum.FLAT_RATE}", ShippingServices = [new() { ShippingServiceCode = "USPSPriority", SortOrder = 1, ShippingCost = new Amount { Currency = "USD", Value = "5.00" } }] },
+            new() { OptionType = $"{ShippingOptionTypeEnum.INTERNATIONAL}", CostType = $"{ShippingCostTypeEnum.FLAT_RATE}" }] } };
+        var listing = NewListing(account.UserId, "Walking liberty half 1943");
+        listing.ShippingProfileId = (await api.CreateFulfillmentPolicy(host.CustomerId, null!, RunTimeEnvironmentEnum.Production, policy, null!)).PolicyId;
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+
+        await RunAsync(host, MessageTypeEnum.VerifyListing, account.UserId, m => m.ListingId = listing.ListingId);
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, m => m.ListingId = listing.ListingId);
+        var added = await ListingAsync(host, listing.ListingId);
+        Assert.True(added.SubmissionError == null, added.SubmissionError);
+        Assert.Equal("Active", added.ListingStatus);
+    }
+
+    [Fact]
     public async Task AnEbayErrorAnswerIsStoredOnTheListing()
     {
         var host = new JobsHost();

@@ -104,7 +104,7 @@ namespace DordaNix.Library.eBayApi.AccountApi
         [JsonProperty("optionType")] public string OptionType { get; set; }
         [JsonProperty("rateTableId")] public string RateTableId { get; set; }
         [JsonProperty("packageHandlingCost")] public Amount PackageHandlingCost { get; set; }
-        [JsonProperty("shippingServices")] public List<ShippingService> ShippingServices { get; set; }
+        [JsonProperty("shippingServices")] public List<ShippingService> ShippingServices { get; set; } = new();
     }
 
     public partial class ShippingService
