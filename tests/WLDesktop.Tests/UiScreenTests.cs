@@ -74,7 +74,6 @@ public class UiScreenTests : UiTestContext
             UserId = "seller1", Site = "US", eBayAuthToken = "token", AccessTokenExpiresAt = DateTime.UtcNow.AddHours(1),
             RefreshToken = "refresh", RefreshTokenExpiresAt = DateTime.UtcNow.AddYears(1)
         });
-        Render<MudPopoverProvider>();
         var snackbars = Render<MudSnackbarProvider>();
         var page = Render<ManageeBayAccounts>();
         page.WaitForAssertion(() => page.Find("tbody tr.mud-table-row").Click(), TimeSpan.FromSeconds(10));

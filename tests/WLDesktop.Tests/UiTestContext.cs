@@ -39,7 +39,9 @@ public abstract class UiTestContext : BunitContext
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true" }).Build());
         Services.AddLogging();
         Services.AddStorage();
-        Services.AddMudServices();
+        // A page's tooltips and menus need no popover provider unless a test renders one to open them (under load the
+        // provider check otherwise failed tests that never open a popover).
+        Services.AddMudServices(options => options.PopoverOptions.CheckForPopoverProvider = false);
         Services.AddDistributedMemoryCache();
         Services.AddSingleton<IStringLocalizer<LocalizedMessages>>(MongoStandIn.Localizer);
         Services.AddSingleton<IDbManager>(Db);
