@@ -71,7 +71,7 @@ public class ApiFoldersViewsSettingsTests
         request.LocationName = "Shelf B";
         await api.UpdateStorageLocationAsync(CustomerId, request);
         Assert.Equal("Shelf B", Assert.Single(await api.GetAllStorageLocationsAsync(CustomerId)).LocationName);
-        await api.DeleteStorageLocationAsync(CustomerId, location.LocationId!.Value);
+        await api.DeleteStorageLocationAsync(CustomerId, location.LocationId);
         Assert.Empty(await api.GetAllStorageLocationsAsync(CustomerId));
     }
 }

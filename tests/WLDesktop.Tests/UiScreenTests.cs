@@ -64,6 +64,27 @@ public class UiScreenTests : UiTestContext
     }
 
     [Fact]
+    public async Task AStorageLocationAddedOnTheScreenIsCreatedWithANewId()
+    {
+        await SignInAsync();
+        await Db.SaveeBayDetailAsync(new eBayDetail { SiteId = "US", DetailType = $"{EbayDetailsDetailTypeEnum.CountryDetails}", DetailId = "US", Description = "United States", ExtraInfo = "US" });
+        var popovers = Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<StorageLocations>();
+        page.WaitForAssertion(() => page.FindAll("button.mud-icon-button")[0].Click(), TimeSpan.FromSeconds(10));  // Add
+
+        dialogs.WaitForAssertion(() => dialogs.Find(".mud-select .mud-input-control").Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "United States").Click());
+        var fields = dialogs.FindComponents<MudTextField<string>>();
+        fields[1].Find("input").Change("Garage");
+        fields[2].Find("input").Change("Shelf A");
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Shelf A", page.Markup), TimeSpan.FromSeconds(10));
+        Assert.True(Assert.Single(await Db.GetAllStorageLocationsAsync(CustomerId)).LocationId > 0);
+    }
+
+    [Fact]
     public async Task OptingInToBusinessPoliciesShowsTheErrorTheOptInCallReturned()
     {
         await SignInAsync();

@@ -67,7 +67,7 @@ public class StorageLocations : BasePage
         // is the default for a new StorageLocation, goes to create instead.
         if (model.LocationId > 0)
         {
-            result = await ApiHelper.UpdateStorageLocation(model.LocationId.Value, req).ConfigureAwait(false);
+            result = await ApiHelper.UpdateStorageLocation(model.LocationId, req).ConfigureAwait(false);
         }
         else
         {
@@ -88,7 +88,7 @@ public class StorageLocations : BasePage
     {
         // The delete call carries the full request body as well as the id taken from the model.
         var req = model.CreateTargetFromSource<StorageLocationRequest, StorageLocation>();
-        var loaded = await ApiHelper.DeleteStorageLocation(model.LocationId!.Value, req).ConfigureAwait(false);
+        var loaded = await ApiHelper.DeleteStorageLocation(model.LocationId, req).ConfigureAwait(false);
         if (ProcessResponse(loaded))
         {
             // Reload happens only after a successful delete. On failure the current list,

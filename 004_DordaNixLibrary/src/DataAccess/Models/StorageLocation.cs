@@ -6,7 +6,7 @@ namespace DordaNix.Library.DataAccess.Models
     {
         public string Country { get; set; }
         public string Location { get; set; }
-        public long? LocationId { get; set; }
+        public long LocationId { get; set; }
         public string LocationName { get; set; }
         public string PostalCode { get; set; }
     }

@@ -92,7 +92,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     // Location:Shelf A".
                     StorageLocation model = new StorageLocation { LocationName = $"Country:{country}, PostalCode:{postalCode}, Location:{location}", Country = country, PostalCode = postalCode, Location = location };
                     await SaveStorageLocationAsync(customerId, model).ConfigureAwait(false);
-                    // SaveStorageLocationAsync assigns LocationId from GetNextId when it is null or 0, so
+                    // SaveStorageLocationAsync assigns LocationId from GetNextId when it is 0, so
                     // the new id is read back here.
                     locationId = model.LocationId;
                 }
@@ -117,9 +117,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
         private async Task SetStandardFields(string customerId, StorageLocation model)
         {
             model.CustomerId = customerId;
-            // A LocationId of null or 0 means none has been assigned yet; a nonzero id is kept on
-            // later saves and deletes.
-            if (model.LocationId is null or 0)
+            // A LocationId of 0 means none has been assigned yet; a nonzero id is kept on later
+            // saves and deletes.
+            if (model.LocationId == 0)
             {
                 model.LocationId = await GetNextId().ConfigureAwait(false);
             }
