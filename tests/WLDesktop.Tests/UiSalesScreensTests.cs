@@ -1,7 +1,10 @@
+using System.Net;
+using System.Net.Sockets;
 using Bunit;
 using DordaNix.Library.DataAccess.Models;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using SharedUserInterface.Helpers;
 using SharedUserInterface.Pages;
 using SharedUserInterface.Shared;
 using Xunit;
@@ -53,6 +56,28 @@ public class UiSalesScreensTests : UiTestContext
         page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
 
         dialogs.WaitForAssertion(() => Assert.Contains("Brass Lamp", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task SalesTaxReportGenerateSendsTheSignedInTokenAndShowsItQueued()
+    {
+        await SignInAsync();
+        JSInterop.Setup<string?>("localStorage.getItem", $"{CachedDataItemKey.ApiToken}").SetResult("tax-report-token");
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        using var webApi = new HttpListener { Prefixes = { $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/" } };
+        port.Stop();
+        webApi.Start();
+        WLWebApiClient.SetBaseUrl(webApi.Prefixes.Single().TrimEnd('/'));
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<SharedUserInterface.Pages.SalesTaxReport>();
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Generate Report").Click();
+
+        var call = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Bearer tax-report-token", call.Request.Headers["Authorization"]);
+        call.Response.Close(System.Text.Encoding.UTF8.GetBytes("{\"StatusCode\":200,\"Data\":\"Sales report queued\"}"), false);
+        snackbars.WaitForAssertion(() => Assert.Contains("Sales report queued", snackbars.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]

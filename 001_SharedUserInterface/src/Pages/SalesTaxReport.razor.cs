@@ -113,7 +113,7 @@ public partial class SalesTaxReport : BasePage
 
         // The dates are converted from local time to UTC and formatted with the current culture
         // before going into the query string.
-        var r = await WLWebApiClient.CreateAsync($"/Customer/SalesReport?startDate={_startDate.ToUniversalTime()}&endDate={_endDate.ToUniversalTime()}", Token).ConfigureAwait(false);
+        var r = await WLWebApiClient.CreateAsync($"/Customer/SalesReport?startDate={_startDate.ToUniversalTime()}&endDate={_endDate.ToUniversalTime()}", null, Token).ConfigureAwait(false);
 
         if (!ProcessResponse(r))
         {
