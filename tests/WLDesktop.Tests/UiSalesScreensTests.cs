@@ -81,6 +81,29 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task ConsignorReportViewShowsOnlyTheChosenConsignorsSales()
+    {
+        await SignInAsync();
+        await Db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 1, ConsignorName = "Carl" });
+        await Db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 2, ConsignorName = "Dora" });
+        await Db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["1-1"] = [new() { OrderLineItemId = "1-1", ConsignorId = 1, ItemTitle = "Carls clock", ItemId = "111", Quantity = 1, OrderSubTotal = 40, Currency = "USD", SaleDate = DateTime.UtcNow.Date }],
+            ["2-1"] = [new() { OrderLineItemId = "2-1", ConsignorId = 2, ItemTitle = "Doras desk", ItemId = "222", Quantity = 1, OrderSubTotal = 90, Currency = "USD", SaleDate = DateTime.UtcNow.Date }],
+        }, null, null, null);
+        var dialogs = Render<MudDialogProvider>();
+        var popovers = Render<MudPopoverProvider>();
+        var page = Render<ConsignorReport>();
+        page.WaitForAssertion(() => page.FindComponent<SelectConsignor>().Find(".mud-select .mud-input-control").Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Dora").Click());
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Doras desk", dialogs.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Carls clock", dialogs.Markup);
+    }
+
+    [Fact]
     public async Task TheMarketplaceSwitchShowsTheShopifyMenu()
     {
         await SignInAsync();

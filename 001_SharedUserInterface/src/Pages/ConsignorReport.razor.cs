@@ -243,6 +243,7 @@ namespace SharedUserInterface.Pages
                 gridBuilder.AddAttribute(7, "ChildContent", (RenderFragment)(itemBuilder =>
                 {
                     itemBuilder.OpenComponent<SelectAccount>(0);
+                    itemBuilder.AddAttribute(1, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => SelectedAccount = value));
                     itemBuilder.CloseComponent();
                 }));
                 gridBuilder.CloseComponent();
@@ -253,6 +254,7 @@ namespace SharedUserInterface.Pages
                 gridBuilder.AddAttribute(11, "ChildContent", (RenderFragment)(itemBuilder =>
                 {
                     itemBuilder.OpenComponent<SelectConsignor>(0);
+                    itemBuilder.AddAttribute(1, "SelectedConsignorIdChanged", EventCallback.Factory.Create<long?>(this, value => SelectedConsignorId = value));
                     itemBuilder.CloseComponent();
                 }));
                 gridBuilder.CloseComponent();
