@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Bunit;
+using ClosedXML.Excel;
 using DordaNix.Library.DataAccess.Models;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -101,6 +102,28 @@ public class UiSalesScreensTests : UiTestContext
 
         dialogs.WaitForAssertion(() => Assert.Contains("Doras desk", dialogs.Markup), TimeSpan.FromSeconds(10));
         Assert.DoesNotContain("Carls clock", dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task SalesExportOfTodayHoldsTodaysSales()
+    {
+        await SignInAsync();
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-8", OrderLineItemId = "L-8", Title = "Blue bowl", IsPaid = true, CreatedDate = DateTime.Now });
+        var dialogs = Render<MudDialogProvider>();
+        var popovers = Render<MudPopoverProvider>();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<Sales>();
+        page.WaitForAssertion(() => Assert.Contains("Blue bowl", page.Markup), TimeSpan.FromSeconds(10));
+        page.Find(".mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Export to Excel").Click());
+
+        dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.Find("input").GetAttribute("value")!), TimeSpan.FromSeconds(10));  // Today-Today
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Ok").Click();
+
+        string url = "";
+        snackbars.WaitForAssertion(() => url = snackbars.FindAll(".mud-snackbar").Single(bar => bar.TextContent.Contains("Exported to: ")).TextContent.Split("Exported to: ")[1].Trim(), TimeSpan.FromSeconds(10));
+        using var workbook = new XLWorkbook(new MemoryStream(await Azurite.GetAsync(url)));
+        Assert.Equal(2, workbook.Worksheet(1).LastRowUsed()!.RowNumber());
     }
 
     [Fact]

@@ -36,7 +36,7 @@ public abstract class UiTestContext : BunitContext
     {
         Db = MongoStandIn.CreateManager(out _);
         JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true" }).Build());
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["IsDesktop"] = "true", ["StorageConnectionString"] = Azurite.ConnectionString }).Build());
         Services.AddLogging();
         Services.AddStorage();
         Services.AddMudServices();

@@ -207,7 +207,7 @@ public partial class Sales : GridPage<TransactionResponse>
 
         var dates = (DateTime[])result.Data;
         DisplayInfo("Exporting. Please wait...");
-        ApiResponse response = await ApiHelper.ExportTransactions(new ExportTransactionsRequest { StartDate = dates[0], EndDate = dates[1] }).ConfigureAwait(false);
+        ApiResponse response = await ApiHelper.ExportTransactions(new ExportTransactionsRequest { StartDate = dates[0], EndDate = dates[1].Date.AddDays(1) }).ConfigureAwait(false);
         if (ProcessResponse(response))
         {
             DisplaySuccess("Exported to: " + JTokenToDotNetObject.Convert<string>(response));
