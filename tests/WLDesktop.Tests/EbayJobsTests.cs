@@ -256,6 +256,20 @@ public class EbayJobsTests
     }
 
     [Fact]
+    public async Task AnImportedOrderHoldsTheOrdersAmountPaidThatOrderDetailsShows()
+    {
+        var host = new JobsHost();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var itemId = await AddItemElsewhereAsync(account, "Silver dime 1942");
+        var orderId = (await EbayStandIn.BuyerAsync("purchase", new { buyer = NewUserId().Replace("seller", "buyer"), itemId, quantity = 1 })).GetProperty("OrderID").GetString()!;
+
+        await RunAsync(host, MessageTypeEnum.ImportOrdersForUser, account.UserId, m => { m.StartDate = DateTime.UtcNow.AddDays(-1); m.EndDate = DateTime.UtcNow.AddMinutes(1); });
+
+        Assert.Equal(20m, Assert.Single(await host.Db.GetAllTransactionsByOrderIdAsync(host.CustomerId, orderId)).O_AmountPaid);
+    }
+
+    [Fact]
     public async Task ImportingAllOrdersFromTheScreenSendsNoDatesAndFindsTheRecentOrders()
     {
         var host = new JobsHost();

@@ -708,6 +708,8 @@ namespace DordaNix.Library.Core
                 : 0M;
             transaction.AmountPaid =
                 order.AmountPaid != null ? Convert.ToDecimal(order.AmountPaid.Value) : 0M;
+            transaction.O_AdjustmentAmount = transaction.AdjustmentAmount;
+            transaction.O_AmountPaid = transaction.AmountPaid;
             transaction.AmountSaved = order.AmountSaved != null
                 ? Convert.ToDecimal(order.AmountSaved.Value)
                 : 0M;
