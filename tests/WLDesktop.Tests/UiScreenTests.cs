@@ -64,6 +64,19 @@ public class UiScreenTests : UiTestContext
     }
 
     [Fact]
+    public async Task TheAddConsignorDialogShowsNoStrayText()
+    {
+        await SignInAsync();
+        Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<Consignors>();
+        page.WaitForAssertion(() => page.FindAll("button.mud-icon-button")[0].Click(), TimeSpan.FromSeconds(10));  // Add
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Save", dialogs.Markup));
+        Assert.DoesNotContain("//Razor", dialogs.Markup);
+    }
+
+    [Fact]
     public async Task OptingInToBusinessPoliciesShowsTheErrorTheOptInCallReturned()
     {
         await SignInAsync();
