@@ -120,7 +120,7 @@ app.MapPost("/Customer/SalesReport", (HttpRequest http, IDbManager db, DateTime?
 }));
 app.MapPut("/Customer/ConsignorReport/GenerateStatement", (HttpRequest http, SalesReportRequest request) => Answer(() =>
     Shared(http).GenerateConsignorStatement(Session(http).CustomerId, Session(http).EmployeeCustomerId, request)));
-app.MapGet("/Customer/ConsignorReport/ExportToExcel", (HttpRequest http, DateTime? startDate, DateTime? endDate, string? eBayUserId, int? consignorId, bool? onlyPaidConsignors) => Answer(() =>
+app.MapGet("/Customer/ConsignorReport/ExportToExcel", (HttpRequest http, DateTime? startDate, DateTime? endDate, string? eBayUserId, long? consignorId, bool? onlyPaidConsignors) => Answer(() =>
     Shared(http).ExportConsignorReportToExcelAsync(Session(http).CustomerId, Session(http).EmployeeCustomerId, startDate, endDate, eBayUserId, consignorId, onlyPaidConsignors)));
 app.MapFallback((HttpRequest http) => Failure(HttpStatusCode.NotImplemented, $"{http.Path} is not served by the web API stand-in"));
 app.Run();

@@ -38,6 +38,25 @@ public class ApiDocumentsTests
     }
 
     [Fact]
+    public async Task ConsignorExportOfAChosenConsignorHoldsOnlyTheirSales()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.SaveCustomerAsync(new Customer { CustomerId = CustomerId, AvailableFeaures = [$"{DordaNix.Library.Types.Feature.Consignor}"] });
+        var dora = await api.CreateConsignorAsync(CustomerId, new ConsignorRequest { ConsignorName = "Dora" });
+        await db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["1-1"] = [new() { OrderLineItemId = "1-1", ConsignorId = 7, ItemTitle = "Mantel clock", ItemId = "111", Quantity = 1, OrderSubTotal = 25, SaleDate = DateTime.UtcNow.AddHours(-1) }],
+            ["2-1"] = [new() { OrderLineItemId = "2-1", ConsignorId = dora.ConsignorId, ItemTitle = "Oak desk", ItemId = "222", Quantity = 1, OrderSubTotal = 90, SaleDate = DateTime.UtcNow.AddHours(-1) }],
+        }, null, null, null);
+
+        string url = await api.ExportConsignorReportToExcelAsync(CustomerId, null!, DateTime.UtcNow.AddDays(-2), DateTime.UtcNow.AddDays(1), null!, dora.ConsignorId, null);
+
+        using var workbook = new XLWorkbook(new MemoryStream(await Azurite.GetAsync(url)));
+        Assert.Equal(2, workbook.Worksheet(1).LastRowUsed()!.RowNumber());
+        Assert.Contains(workbook.Worksheet(1).CellsUsed(), cell => cell.GetString() == "Oak desk");
+    }
+
+    [Fact]
     public async Task SalesExportIsAWorkbookWithAHeaderAndOneRowPerTransaction()
     {
         var api = ApiServicesHost.Create(out var db);

@@ -529,7 +529,7 @@ public interface IWLSharedApiServices
     /// value therefore cannot be passed here without a cast.
     /// </summary>
     Task<string> ExportConsignorReportToExcelAsync(string customerId, string employeeCustomerId, 
-        DateTime? startDate, DateTime? endDate, string eBayUserId, int? consignorId, bool? onlyPaidConsignors);
+        DateTime? startDate, DateTime? endDate, string eBayUserId, long? consignorId, bool? onlyPaidConsignors);
     Task<DordaNix.Library.Api.Responses.ViewTypeResponse> GetAllAvailableViewTypes(string customerId);
 
     Task<List<DordaNix.Library.Api.Responses.eBaySellerAccountNeedingReauthResponse>> GetAlleBaySellerAccountsNeedingReauthAsync(string customerId);

@@ -481,7 +481,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
         CreateSummary(salesReport);
         return salesReport;
     }
-    public async Task<string> ExportConsignorReportToExcelAsync(string customerId, string employeeCustomerId, DateTime? startDate, DateTime? endDate, string? eBayUserId, int? consignorId, bool? onlyPaidConsignors)
+    public async Task<string> ExportConsignorReportToExcelAsync(string customerId, string employeeCustomerId, DateTime? startDate, DateTime? endDate, string? eBayUserId, long? consignorId, bool? onlyPaidConsignors)
     {
         // check permission
         var permissionMessage = await CheckPermissionAsync(employeeCustomerId, Permission.ViewConsignorReport).ConfigureAwait(false);
