@@ -1,7 +1,11 @@
+using System.Net;
+using System.Net.Sockets;
 using Bunit;
+using ClosedXML.Excel;
 using DordaNix.Library.DataAccess.Models;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
+using SharedUserInterface.Helpers;
 using SharedUserInterface.Pages;
 using SharedUserInterface.Shared;
 using Xunit;
@@ -53,6 +57,85 @@ public class UiSalesScreensTests : UiTestContext
         page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
 
         dialogs.WaitForAssertion(() => Assert.Contains("Brass Lamp", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public Task SalesTaxReportGenerateSendsTheSignedInTokenAndShowsItQueued() => GenerateSendsTheSignedInTokenAndShowsItQueued<SharedUserInterface.Pages.SalesTaxReport>();
+
+    [Fact]
+    public Task ConsignorReportGenerateSendsTheSignedInTokenAndShowsItQueued() => GenerateSendsTheSignedInTokenAndShowsItQueued<ConsignorReport>();
+
+    /// <summary>The web API the Generate tests answer as; WLWebApiClient's base URL can be set only once a process.</summary>
+    private static readonly Lazy<HttpListener> WebApi = new(() =>
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        var webApi = new HttpListener { Prefixes = { $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/" } };
+        port.Stop();
+        webApi.Start();
+        WLWebApiClient.SetBaseUrl(webApi.Prefixes.Single().TrimEnd('/'));
+        return webApi;
+    });
+
+    private async Task GenerateSendsTheSignedInTokenAndShowsItQueued<TPage>() where TPage : Microsoft.AspNetCore.Components.IComponent
+    {
+        await SignInAsync();
+        JSInterop.Setup<string?>("localStorage.getItem", $"{CachedDataItemKey.ApiToken}").SetResult("tax-report-token");
+        var webApi = WebApi.Value;
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<TPage>();
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Generate Report").Click();
+
+        var call = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Bearer tax-report-token", call.Request.Headers["Authorization"]);
+        call.Response.Close(System.Text.Encoding.UTF8.GetBytes("{\"StatusCode\":200,\"Data\":\"Sales report queued\"}"), false);
+        snackbars.WaitForAssertion(() => Assert.Contains("Sales report queued", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task ConsignorReportViewShowsOnlyTheChosenConsignorsSales()
+    {
+        await SignInAsync();
+        await Db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 1, ConsignorName = "Carl" });
+        await Db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 2, ConsignorName = "Dora" });
+        await Db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["1-1"] = [new() { OrderLineItemId = "1-1", ConsignorId = 1, ItemTitle = "Carls clock", ItemId = "111", Quantity = 1, OrderSubTotal = 40, Currency = "USD", SaleDate = DateTime.UtcNow.Date }],
+            ["2-1"] = [new() { OrderLineItemId = "2-1", ConsignorId = 2, ItemTitle = "Doras desk", ItemId = "222", Quantity = 1, OrderSubTotal = 90, Currency = "USD", SaleDate = DateTime.UtcNow.Date }],
+        }, null, null, null);
+        var dialogs = Render<MudDialogProvider>();
+        var popovers = Render<MudPopoverProvider>();
+        var page = Render<ConsignorReport>();
+        page.WaitForAssertion(() => page.FindComponent<SelectConsignor>().Find(".mud-select .mud-input-control").Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Dora").Click());
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Doras desk", dialogs.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("Carls clock", dialogs.Markup);
+    }
+
+    [Fact]
+    public async Task SalesExportOfTodayHoldsTodaysSales()
+    {
+        await SignInAsync();
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-8", OrderLineItemId = "L-8", Title = "Blue bowl", IsPaid = true, CreatedDate = DateTime.Now });
+        var dialogs = Render<MudDialogProvider>();
+        var popovers = Render<MudPopoverProvider>();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<Sales>();
+        page.WaitForAssertion(() => Assert.Contains("Blue bowl", page.Markup), TimeSpan.FromSeconds(10));
+        page.Find(".mud-menu button").Click();
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Export to Excel").Click());
+
+        dialogs.WaitForAssertion(() => Assert.NotEmpty(dialogs.Find("input").GetAttribute("value")!), TimeSpan.FromSeconds(10));  // Today-Today
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Ok").Click();
+
+        string url = "";
+        snackbars.WaitForAssertion(() => url = snackbars.FindAll(".mud-snackbar").Single(bar => bar.TextContent.Contains("Exported to: ")).TextContent.Split("Exported to: ")[1].Trim(), TimeSpan.FromSeconds(10));
+        using var workbook = new XLWorkbook(new MemoryStream(await Azurite.GetAsync(url)));
+        Assert.Equal(2, workbook.Worksheet(1).LastRowUsed()!.RowNumber());
     }
 
     [Fact]

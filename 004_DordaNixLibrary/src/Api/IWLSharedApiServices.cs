@@ -524,12 +524,8 @@ public interface IWLSharedApiServices
 
     Task<DataAccess.Models.ShopifyStore> GetShopifyOAuthUrl(string customerId, DordaNix.Library.Api.Requests.LinkShopifyStoreRequest request);
     Task UpdateQtySold(string customerId, long listingId, int qtySold, bool processInRealTime);
-    /// <summary>
-    /// This member takes consignorId as int?, whereas the other report members take long?. A long
-    /// value therefore cannot be passed here without a cast.
-    /// </summary>
     Task<string> ExportConsignorReportToExcelAsync(string customerId, string employeeCustomerId, 
-        DateTime? startDate, DateTime? endDate, string eBayUserId, int? consignorId, bool? onlyPaidConsignors);
+        DateTime? startDate, DateTime? endDate, string eBayUserId, long? consignorId, bool? onlyPaidConsignors);
     Task<DordaNix.Library.Api.Responses.ViewTypeResponse> GetAllAvailableViewTypes(string customerId);
 
     Task<List<DordaNix.Library.Api.Responses.eBaySellerAccountNeedingReauthResponse>> GetAlleBaySellerAccountsNeedingReauthAsync(string customerId);
