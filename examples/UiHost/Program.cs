@@ -58,6 +58,9 @@ public static class Program
     // The eBay sign-in page waiting to be shown (MainWindowViewModel.ShoweBayLoginPage); the browser side of
     // wwwroot/_framework/blazor.webview.js asks for it at /eBayLoginPane and goes there in place of the screens.
     private static string? eBayLoginUrl;
+    // MainWindowViewModel.Message, which MainWindow's row 0 shows above the screens; blazor.webview.js shows it from
+    // /MainWindowMessage.
+    private static AbstractMessageType? windowMessage;
 
     public static async Task Main(string[] args)
     {
@@ -142,6 +145,7 @@ public static class Program
         app.UseStaticFiles();
         app.MapBlazorHub();
         app.MapGet("/OAuthAcceptedCallbackUrl", (Delegate)HandleOAuthAcceptedCallbackAsync);
+        app.MapGet("/MainWindowMessage", () => Results.Json(new { windowMessage?.Content, Type = windowMessage?.MessageType.ToString() }));
         app.MapGet("/eBayLoginPane", () => Interlocked.Exchange(ref eBayLoginUrl, null) is string url ? Results.Text(url) : Results.NoContent());
         app.MapFallbackToFile("index.html", hostPage);
         await app.RunAsync();
@@ -266,6 +270,9 @@ public static class Program
             }
         });
         WeakReferenceMessenger.Default.Register<QueueMessageSavedMessage>(messageRecipient, (r, m) => svcImpl?.ResetProcessQueueMessagesTimer());
+        WeakReferenceMessenger.Default.Register<InfoMessageType>(messageRecipient, (r, m) => windowMessage = m);
+        WeakReferenceMessenger.Default.Register<WarningMessageType>(messageRecipient, (r, m) => windowMessage = m);
+        WeakReferenceMessenger.Default.Register<ErrorMessageType>(messageRecipient, (r, m) => windowMessage = m);
         // MainWindow's handler: the sign-in page takes the place of the screens, or is closed again (Hide).
         WeakReferenceMessenger.Default.Register<ShoweBayLoginPageMessage>(messageRecipient, (r, m) =>
             eBayLoginUrl = m.Hide is true || string.IsNullOrWhiteSpace(m.LoginUrl) ? null : m.LoginUrl);
