@@ -17,7 +17,10 @@ public class ApiRulesTests
         var encrypted = "query text".EncryptString("1234");
         Assert.Equal("query text", encrypted.DecryptString("1234"));
         Assert.NotEqual(encrypted, "query text".EncryptString("1234"));  // a fresh IV each time
-        Assert.ThrowsAny<CryptographicException>(() => encrypted.DecryptString("5678"));
+        // Another customer's key fails the padding check, or (about once in 256 IVs) passes it with other text.
+        string? otherCustomers;
+        try { otherCustomers = encrypted.DecryptString("5678"); } catch (CryptographicException) { otherCustomers = null; }
+        Assert.NotEqual("query text", otherCustomers);
 
         // The sign-in compares the stored password with Encrypt of the one typed.
         Assert.Equal(UtilsType.Encrypt("secret"), UtilsType.Encrypt("secret"));
