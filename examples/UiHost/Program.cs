@@ -12,7 +12,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Localization;
-using MongoDB.Bson.Serialization;
 using MongoDB.Driver;
 using MudBlazor;
 using MudBlazor.Services;

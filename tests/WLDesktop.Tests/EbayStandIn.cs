@@ -8,7 +8,6 @@ using DordaNix.Library.Types;
 using System.Net.Http.Json;
 using Xunit;
 using Microsoft.Extensions.DependencyInjection;
-using MongoDB.Bson.Serialization;
 
 namespace WLDesktop.Tests;
 
