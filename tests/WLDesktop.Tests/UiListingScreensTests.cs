@@ -65,6 +65,27 @@ public class UiListingScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task TheEditorsShippingPolicyPanelSetsTheListingsStorageLocation()
+    {
+        await SignInAsync();
+        await Db.SaveStorageLocationAsync(CustomerId, new StorageLocation { LocationName = "Back room" });
+        await Db.SaveListingAsync(CustomerId, new Listing { ListingId = 21, Title = "Red kettle", eBayUserId = "seller", Site = "US" });
+        var popovers = Render<MudPopoverProvider>();
+        var editor = Render<SharedUserInterface.Shared.ListingEditor.SinglePageEditor>(parameters => parameters.Add(p => p.Ids, ["21"]));
+
+        editor.WaitForAssertion(() => editor.FindAll(".mud-select .mud-input-control").Single(control => control.TextContent.Contains("Item Location")).Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Back room").Click());
+        editor.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        long? saved = null;
+        for (int i = 0; i < 100 && (saved = (await Db.GetListingByIdAsync(CustomerId, 21, false, null, null, null))!.StorageLocationId) == null; i++)
+        {
+            await Task.Delay(100);
+        }
+        Assert.Equal((await Db.GetAllStorageLocationsAsync(CustomerId)).Single().LocationId, saved);
+    }
+
+    [Fact]
     public async Task SelectConsignorPolicyShowsTheChosenPolicyByName()
     {
         await SignInAsync();
