@@ -4,6 +4,7 @@
 const mingo = require('mingo');
 require('mingo/init/system');
 const { createUpdater } = require('mingo/updater');
+const { compare } = require('mingo/util');
 const S = require('./store');
 const { BSON, CmdError, isPlain, num, toQ, view, fromQ, clone, keyStr, getPath, Long, Decimal128, ObjectId } = S;
 
@@ -95,7 +96,7 @@ function arith(a, b, op, p) {
   const t = (x) => (typeof x === 'number' ? 'num' : x && (x._bsontype === 'Long' || x._bsontype === 'Decimal128') ? x._bsontype : null);
   if (!t(a) || !t(b)) throw new CmdError(14, 'TypeMismatch', `Cannot apply ${op} to a value of non-numeric type (field '${p}')`);
   if (op === '$min' || op === '$max') {
-    const c = toQ(a) - toQ(b);
+    const c = compare(toQ(a), toQ(b));
     return (op === '$min' ? c <= 0 : c >= 0) ? a : b;
   }
   if (t(a) === 'Decimal128' || t(b) === 'Decimal128') {
@@ -106,7 +107,7 @@ function arith(a, b, op, p) {
       return fmtDec({ mant: x.mant * 10n ** BigInt(sc - x.scale) + y.mant * 10n ** BigInt(sc - y.scale), scale: sc });
     }
   }
-  const na = toQ(a), nb = toQ(b);
+  const na = num(a), nb = num(b);
   if ((t(a) === 'Long' || t(b) === 'Long') && Number.isInteger(na) && Number.isInteger(nb)) {
     const x = BigInt(a.toString()), y = BigInt(b.toString());
     return Long.fromBigInt(op === '$inc' ? x + y : x * y);

@@ -25,8 +25,20 @@ class QBin {
   toString() { return this.raw.sub_type + ':' + Buffer.from(this.raw.buffer.subarray(0, this.raw.position)).toString('hex'); }
 }
 
-// The "view" of a value that mingo can compare: Long and Decimal128 become numbers.
+// An integer from 2^53 to 2^63 (where doubles are no longer 1 apart: the program's ids are UTC ticks) seen by mingo:
+// of type "number" to it, equal by its digits, and ordered by valueOf, a string that sorts as the value does
+// and reads as a number on the same side of ±2^53, so that it also compares right with plain numbers.
+class QLong {
+  constructor(raw, b) { Object.defineProperties(this, { raw: { value: raw }, b: { value: b } }); }
+  get [Symbol.toStringTag]() { return 'Number'; }
+  toString() { return String(this.b); }
+  valueOf() { return this.b < 0n ? '-' + String(2n ** 63n + 2n ** 53n + this.b).padStart(19, '0') : String(this.b).padStart(19, '0'); }
+}
+const qNum = (raw, n) => (Math.abs(n) >= 2 ** 53 && Math.abs(n) <= 2 ** 63 ? new QLong(raw, raw._bsontype === 'Long' ? raw.toBigInt() : BigInt(n)) : n);
+
+// The "view" of a value that mingo can compare: Long and Decimal128 become numbers (past 2^53, Long and Double a QLong).
 function toQ(v) {
+  if (typeof v === 'number') return qNum(v, v);
   if (v === null || typeof v !== 'object') return v;
   if (Array.isArray(v)) {
     let ch = false;
@@ -34,9 +46,9 @@ function toQ(v) {
     return ch ? a : v;
   }
   switch (v._bsontype) {
-    case 'Long': return v.toNumber();
+    case 'Long': return qNum(v, v.toNumber());
     case 'Decimal128': return Number(v.toString());
-    case 'Int32': case 'Double': return v.valueOf();
+    case 'Int32': case 'Double': return qNum(v, v.valueOf());
     case 'Binary': return new QBin(v);
   }
   if (!isPlain(v)) return v;
@@ -59,7 +71,7 @@ function fromQ(v) {
   if (v === null || typeof v !== 'object') return v;
   const raw = viewToRaw.get(v);
   if (raw) return raw;
-  if (v instanceof QBin) return v.raw;
+  if (v instanceof QBin || v instanceof QLong) return v.raw;
   if (Array.isArray(v)) return v.map(fromQ);
   if (!isPlain(v)) return v;
   const o = {};
@@ -77,7 +89,7 @@ function clone(v) {
 // A string that is equal for values MongoDB takes as equal (numbers across types).
 function keyStr(v) {
   if (v === undefined || v === null) return 'null';
-  if (typeof v === 'number') return 'n:' + v;
+  if (typeof v === 'number') return 'n:' + (Number.isInteger(v) ? BigInt(v) : v);
   if (typeof v === 'string') return 's:' + JSON.stringify(v);
   if (typeof v === 'boolean') return 'b:' + v;
   if (v instanceof Date) return 'd:' + v.getTime();

@@ -28,6 +28,19 @@ public class ApiListingsAndActivityLogsTests
     }
 
     [Fact]
+    public async Task ListingsWhoseIdsAreOneApartAreEachFoundByTheirOwnId()
+    {
+        // Ids are UTC ticks (about 6.4e17), past where doubles are 1 apart: listings imported together get such ids.
+        var db = MongoStandIn.CreateManager(out _);
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 639328163856872925, Title = "G1 Batch 1" });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 639328163856872926, Title = "G1 Batch 2" });
+
+        Assert.Equal("G1 Batch 1", (await db.GetListingByIdAsync(CustomerId, 639328163856872925, false, "", "", "")).Title);
+        Assert.Equal("G1 Batch 2", (await db.GetListingByIdAsync(CustomerId, 639328163856872926, false, "", "", "")).Title);
+        Assert.Null(await db.GetListingByIdAsync(CustomerId, 639328163856872927, false, "", "", ""));
+    }
+
+    [Fact]
     public async Task ActivityLogsAreFilteredByTypeAndShowTheirErrors()
     {
         var api = ApiServicesHost.Create(out var db);
