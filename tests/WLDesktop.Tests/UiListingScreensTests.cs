@@ -86,6 +86,18 @@ public class UiListingScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task TheEditorsShippingPolicyPanelShowsTheListingsStoredShippingPolicy()
+    {
+        await SignInAsync();
+        await Db.SaveWLFulfillmentPolicy(CustomerId, new WLFulfillmentPolicy { eBayUserId = "seller", SiteId = "US", Policy = new DordaNix.Library.eBayApi.AccountApi.FulfillmentPolicy { FulfillmentPolicyId = "P1", Name = "Ship Flat" } });
+        await Db.SaveListingAsync(CustomerId, new Listing { ListingId = 22, Title = "Blue kettle", eBayUserId = "seller", Site = "US", ShippingProfileId = "P1" });
+        Render<MudPopoverProvider>();
+        var editor = Render<SharedUserInterface.Shared.ListingEditor.SinglePageEditor>(parameters => parameters.Add(p => p.Ids, ["22"]));
+
+        editor.WaitForAssertion(() => Assert.Contains("Ship Flat", editor.FindAll(".mud-select .mud-input-control").Single(control => control.TextContent.Contains("Select Shipping Policy")).TextContent), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task SelectConsignorPolicyShowsTheChosenPolicyByName()
     {
         await SignInAsync();
