@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
@@ -548,9 +549,9 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
         start = DateTime.SpecifyKind(start, DateTimeKind.Local);
         end = DateTime.SpecifyKind(end, DateTimeKind.Local);
 
-        // The dates are interpolated with the default DateTime formatting of the current culture,
-        // so the text sent depends on the machine's regional settings.
-        queryString = $"startDate={start.ToUniversalTime()}&endDate={end.ToUniversalTime()}";
+        // The dates are sent as escaped round-trip text in the invariant culture, so the text sent
+        // does not depend on the machine's regional settings.
+        queryString = $"startDate={Uri.EscapeDataString(start.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture))}&endDate={Uri.EscapeDataString(end.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture))}";
         // Optional filters are appended only when they are set; an unset filter sends no parameter
         // at all.
         if (request.SelectedAccount != null)
@@ -687,7 +688,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
 
     public Task<ApiResponse> UpdateCustomer(UpdateCustomerRequest request)
     {
-        return WLWebApiClient.UpdateAsync("/Customer", request);
+        return WLWebApiClient.UpdateAsync("/Customer", request, _token!);
     }
 
     public Task<ApiResponse> ChangePassword(ChangePasswordRequest request)
@@ -3810,7 +3811,7 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteStaffAccount(string customerId)
     {
-        return WLWebApiClient.DeleteAsync($"/Customer/StaffAccounts/{customerId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/StaffAccounts/{customerId}", null, _token);
     }
 
     public async Task<ApiResponse> GetStorageLocations()
