@@ -413,7 +413,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> RefreshCategories(string site)
     {
         // This calls the overload with no body argument, passing only the path and token.
-        return WLWebApiClient.UpdateAsync("/Customer/eBayCategories/Refresh/" + site, _token);
+        return WLWebApiClient.UpdateAsync("/Customer/eBayCategories/Refresh/" + site, null, _token);
     }
 
     #endregion
@@ -627,7 +627,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteFolder(long folderId)
     {
-        return WLWebApiClient.DeleteAsync($"/Customer/Folders/{folderId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/Folders/{folderId}", null, _token);
     }
 
     #endregion
@@ -755,7 +755,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> UpdateCustomer(UpdateCustomerRequest request)
     {
-        return WLWebApiClient.UpdateAsync("/Customer", request, null);
+        return WLWebApiClient.UpdateAsync("/Customer", request, _token);
     }
 
     public Task<ApiResponse> ResetPasswordOTP(ResetPasswordOTPRequest request)
@@ -860,7 +860,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> DeleteSalePromotion(RunTimeEnvironmentEnum runTimeEnvironment, string eBayUserId, long promotionalSaleId)
     {
         // The path order is user, promotion id, then environment.
-        return WLWebApiClient.DeleteAsync($"/Customer/SalePromotions/{eBayUserId}/{promotionalSaleId}/{runTimeEnvironment}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/SalePromotions/{eBayUserId}/{promotionalSaleId}/{runTimeEnvironment}", null, _token);
     }
 
     #endregion
@@ -897,7 +897,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteInvoiceTemplate(long templateId)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/InvoiceTemplates/{templateId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/InvoiceTemplates/{templateId}", null, _token);
     }
     #endregion
 
@@ -938,7 +938,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> DeLinkShopifyStore(string shopifyStoreName)
     { 
         // The store name is a raw path segment.
-        return WLWebApiClient.DeleteAsync("/Customer/ShopifyStore/" + shopifyStoreName, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/ShopifyStore/" + shopifyStoreName, null, _token);
     }
 
     public Task<ApiResponse> GetShopifyStoreAccessToken(GetShopifyStoreAccessTokenRequest request)
@@ -1176,7 +1176,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     { 
         // The segment order is user, site, policy, then environment. It is the same for the
         // shipping and return policy deletes.
-        return WLWebApiClient.DeleteAsync($"/Customer/PaymentPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/PaymentPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", null, _token);
     }
     #endregion
 
@@ -1208,7 +1208,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteShippingPolicy(string eBayUserId, string eBaySiteId, string policyId, RunTimeEnvironmentEnum runTimeEnvironment)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/ShippingPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/ShippingPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", null, _token);
     }
     #endregion
 
@@ -1235,7 +1235,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteReturnPolicy(string eBayUserId, string eBaySiteId, string policyId, RunTimeEnvironmentEnum runTimeEnvironment)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/ReturnPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/ReturnPolicies/{eBayUserId}/{eBaySiteId}/{policyId}/{runTimeEnvironment}", null, _token);
     }
 
     #endregion
@@ -1245,7 +1245,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> OptInToBusinessPolicies(string eBayUserId, RunTimeEnvironmentEnum runTimeEnvironment)
     {
         // The overload is called without a body.
-        return WLWebApiClient.UpdateAsync($"/Customer/Policies/OptIn/{eBayUserId}/{runTimeEnvironment}", _token);
+        return WLWebApiClient.UpdateAsync($"/Customer/Policies/OptIn/{eBayUserId}/{runTimeEnvironment}", null, _token);
     }
     #endregion
 
@@ -1334,7 +1334,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> GeneratePickTicket()
     { 
         // A pick list is requested with no body, only the token.
-        return WLWebApiClient.UpdateAsync("/Customer/Sales/PickList", _token);
+        return WLWebApiClient.UpdateAsync("/Customer/Sales/PickList", null, _token);
     }
     #endregion
 
@@ -1458,7 +1458,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteCustomField(string cfType, string cfName)
     { 
-        return WLWebApiClient.DeleteAsync("/Customer/CustomFields/" + cfType + "/" + cfName, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/CustomFields/" + cfType + "/" + cfName, null, _token);
     }
     #endregion
 
@@ -1553,7 +1553,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteInvoiceTemplateTag(string tagName)
     { 
-        return WLWebApiClient.DeleteAsync("/Customer/InvoiceTemplateTags/" + tagName, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/InvoiceTemplateTags/" + tagName, null, _token);
     }
     #endregion
 
@@ -1837,7 +1837,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> DeleteStaffAccount(string customerId)
     {
-        return WLWebApiClient.DeleteAsync("/Customer/StaffAccounts/" + customerId, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/StaffAccounts/" + customerId, null, _token);
     }
     #endregion
 
@@ -1883,14 +1883,14 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region DescriptionTemplateTags
     public Task<ApiResponse> DeleteDescriptionTemplateTag(string tagName)
     { 
-        return WLWebApiClient.DeleteAsync("/Customer/DescriptionTemplateTags/" + tagName, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/DescriptionTemplateTags/" + tagName, null, _token);
     }
     #endregion
 
     #region DescriptionTemplates
     public Task<ApiResponse> DeleteDescriptionTemplate(long templateId)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/DescriptionTemplates/{templateId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/DescriptionTemplates/{templateId}", null, _token);
     }
 
     #endregion
@@ -1898,7 +1898,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region AutoListRules
     public Task<ApiResponse> DeleteAutoListRule(long ruleId)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/AutoListRules/{ruleId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/AutoListRules/{ruleId}", null, _token);
     }
 
     #endregion
@@ -1906,7 +1906,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region AutoRelistRules
     public Task<ApiResponse> DeleteAutoRelistRule(long ruleId)
     { 
-        return WLWebApiClient.DeleteAsync($"/Customer/AutoRelistRules/{ruleId}", _token);
+        return WLWebApiClient.DeleteAsync($"/Customer/AutoRelistRules/{ruleId}", null, _token);
     }
 
     #endregion
@@ -1914,7 +1914,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region CustomFieldGroups
     public Task<ApiResponse> DeleteCustomFieldGroup(string cfGroupName)
     {
-        return WLWebApiClient.DeleteAsync("/Customer/CustomFieldGroups/" + cfGroupName, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/CustomFieldGroups/" + cfGroupName, null, _token);
     }
 
     #endregion
@@ -1929,7 +1929,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> RemoveAccount(string eBayUserId)
     {
         // The eBay user id is concatenated unescaped into the path.
-        return WLWebApiClient.DeleteAsync("/Customer/eBayAccounts/" + eBayUserId, _token);
+        return WLWebApiClient.DeleteAsync("/Customer/eBayAccounts/" + eBayUserId, null, _token);
     }
 
     #endregion
