@@ -52,11 +52,12 @@ namespace SharedUserInterface.Helpers
                 {
                     dataJson = JsonConvert.SerializeObject(data);
                 }
+                var request = new HttpRequestMessage(HttpMethod.Get, url);
                 if (!string.IsNullOrWhiteSpace(authToken))
                 {
-                    // The token goes on the shared client's default headers, so it stays in effect
-                    // for later calls, including those passing no token.
-                    httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
+                    // The token goes on this request only, so it does not carry over to other
+                    // calls on the shared client.
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
                 }
 
                 Console.WriteLine("Invoking API: " + url);
@@ -64,7 +65,6 @@ namespace SharedUserInterface.Helpers
                 HttpResponseMessage response;
                 if (!string.IsNullOrWhiteSpace(dataJson))
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Get, url);
                     // GET carries no body here, so the serialized data travels in a custom
                     // "requestData" header instead.
                     request.Headers.Add("requestData", new List<string> { dataJson });
@@ -72,7 +72,7 @@ namespace SharedUserInterface.Helpers
                 }
                 else
                 {
-                    response = await httpClient.GetAsync(url).ConfigureAwait(false);
+                    response = await httpClient.SendAsync(request).ConfigureAwait(false);
                 }
 
                 if (response != null)
@@ -136,33 +136,17 @@ namespace SharedUserInterface.Helpers
                 dataJson = JsonConvert.SerializeObject(data);
                 content = new StringContent(dataJson, Encoding.UTF8, CONTENT_TYPE);
             }
+            var request = new HttpRequestMessage(method, url) { Content = content };
             if (!string.IsNullOrWhiteSpace(authToken))
             {
-                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
+                // As in GetAsync, the token goes on this request only.
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
             }
 
             HttpResponseMessage response = null!;
-            if (method == HttpMethod.Post)
+            if (method == HttpMethod.Post || method == HttpMethod.Put || method == HttpMethod.Delete)
             {
-                response = await httpClient.PostAsync(url, content).ConfigureAwait(false);
-            }
-            else if (method == HttpMethod.Put)
-            {
-                response = await httpClient.PutAsync(url, content).ConfigureAwait(false);
-            }
-            else if (method == HttpMethod.Delete)
-            {
-                // DeleteAsync cannot send a body, so a request message is built when there is
-                // data.
-                if (!string.IsNullOrWhiteSpace(dataJson))
-                {
-                    var request = new HttpRequestMessage(HttpMethod.Delete, url) { Content = content };
-                    response = await httpClient.SendAsync(request).ConfigureAwait(false);
-                }
-                else
-                {
-                    response = await httpClient.DeleteAsync(url).ConfigureAwait(false);
-                }
+                response = await httpClient.SendAsync(request).ConfigureAwait(false);
             }
             else
             {
