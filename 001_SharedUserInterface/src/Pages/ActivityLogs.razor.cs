@@ -72,15 +72,19 @@ public partial class ActivityLogs : Shared.BasePage
       }
 
       ConsoleWriteLine($"Max pageno visited so far: {maxPagenoVisitedSoFar}");
+      Request.ContinuationToken = maxPagenoVisitedSoFar > 0 ? MapOfContinuationTokenByPageNumber[maxPagenoVisitedSoFar] : null;
 
       // The server pages by continuation token, so jumping ahead means fetching every unvisited
       // page in between. Example: pages 1–2 visited and page 5 requested gives fetches for 3 and
       // 4, then 5.
       for (var i = maxPagenoVisitedSoFar + 1; i < pageNumber; i++)
       {
+        PageNumber = i;
         ConsoleWriteLine($"Fetching page: {i}");
         await GetPage(doNotUpdateModels: true).ConfigureAwait(false);
+        Request.ContinuationToken = MapOfContinuationTokenByPageNumber.GetValueOrDefault(i);
       }
+      PageNumber = pageNumber;
       await GetPage().ConfigureAwait(false);
     }
   }
@@ -307,6 +311,8 @@ public partial class ActivityLogs : Shared.BasePage
     // New filters require a fresh fetch, and ticking select all would otherwise apply to the
     // previous result set.
     isFirstServerReload = true;
+    Request.ContinuationToken = null;
+    MapOfContinuationTokenByPageNumber.Clear();
     AllSelected = false;
     ShowDetails = false;
     await ReloadTable(table).ConfigureAwait(false);
