@@ -28,6 +28,8 @@ namespace SharedUserInterface.Pages
         private MudTable<AutoListRule> table;
         private bool isPermitted;
         private bool isInitialized;
+        private DateTime originalStartTime;
+        private DateTime? originalEndTime;
 
         private List<AutoListRule> AvailableAutoListRules { get; set; }
         private AutoListRule SelectedAutoListRule { get; set; }
@@ -225,20 +227,6 @@ namespace SharedUserInterface.Pages
         {
             var autoListRule = SelectedAutoListRule;
 
-            // retrieve the originally loaded autolist rule
-            AutoListRule originalAutoRule = null;
-            // The edit dialog receives SelectedAutoListRule itself, which is one of the objects in
-            // this list, so once the dialog has changed it in place the match found here may
-            // already hold the edited values.
-            foreach (var availableAutoListRule in AvailableAutoListRules)
-            {
-                if (availableAutoListRule.RuleId == SelectedAutoListRule.RuleId)
-                {
-                    originalAutoRule = availableAutoListRule;
-                    break;
-                }
-            }
-
             if (string.IsNullOrWhiteSpace(autoListRule.RuleName))
             {
                 DisplayError("Rule name must be entered");
@@ -260,11 +248,11 @@ namespace SharedUserInterface.Pages
             }
 
             // start timszes
-            if (autoListRule.StartTime != originalAutoRule.StartTime)
+            if (autoListRule.StartTime != originalStartTime)
             {
                 // playing with dates
                 // 1. cannot change start time if the start time has already passed
-                if (originalAutoRule.StartTime < DateTime.Now)
+                if (originalStartTime < DateTime.Now)
                 {
                     DisplayError("Start time can not be changed after the rule has already started");
                     return false;
@@ -280,7 +268,7 @@ namespace SharedUserInterface.Pages
 
 
             // end times
-            if (autoListRule.EndTime != originalAutoRule.EndTime)
+            if (autoListRule.EndTime != originalEndTime)
             {
                 // cannot set to the past
                 if (autoListRule.EndTime < DateTime.Now)
@@ -305,6 +293,7 @@ namespace SharedUserInterface.Pages
             }
 
             // reload
+            SelectedAutoListRule = null;
             await ShowRules().ConfigureAwait(false);
 
             // show the user the response
@@ -337,6 +326,8 @@ namespace SharedUserInterface.Pages
                 return;
             }
 
+            originalStartTime = SelectedAutoListRule.StartTime;
+            originalEndTime = SelectedAutoListRule.EndTime;
             var parameters = new DialogParameters { { nameof(AutoListRulesEditor.AutoListRule), SelectedAutoListRule }, { nameof(AutoListRulesEditor.IsAdding), false } };
             var dialogResult = await ShowDialogAndGetResult<AutoListRulesEditor>("Edit Rule", parameters);
 
