@@ -31,7 +31,7 @@ namespace SharedUserInterface.Pages
 			await base.OnInitializedAsync().ConfigureAwait(false);
 
 			// Listings load one at a time in ListingIds order.
-			foreach (var ListingId in ListingIds)
+			foreach (var ListingId in ListingIds ?? new List<long>())
 			{
 				var response = await ApiHelper.GetListingByListingId(ListingId, false).ConfigureAwait(false);
 
