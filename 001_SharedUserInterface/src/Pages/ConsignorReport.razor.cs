@@ -99,7 +99,7 @@ namespace SharedUserInterface.Pages
             DateTime startDate = DateTime.Now;
             DateTime endDate = DateTime.Now;
 
-            if (!EndDate.HasValue)
+            if (!_dateRange.End.HasValue)
             {
                 // With no end date, the range runs up to and including today, ending at tomorrow's
                 // midnight.
@@ -110,24 +110,24 @@ namespace SharedUserInterface.Pages
             {
                 // The time of day is truncated to midnight and then one day is added. An end of 15
                 // March 14:30 becomes 16 March 00:00, which covers the whole end day.
-                endDate = new DateTime(EndDate.Value.Year, EndDate.Value.Month, EndDate.Value.Day, 0, 0, 0);
+                endDate = new DateTime(_dateRange.End.Value.Year, _dateRange.End.Value.Month, _dateRange.End.Value.Day, 0, 0, 0);
                 endDate = endDate.AddDays(1);
             }
             
-            if (!StartDate.HasValue)
+            if (!_dateRange.Start.HasValue)
             {
                 // With no start date, the range starts on the first day of the current month.
                 startDate = new DateTime(startDate.Year, startDate.Month, 1, 0, 0, 0);
             }
             else
             {
-                startDate = new DateTime(StartDate.Value.Year, StartDate.Value.Month, StartDate.Value.Day, 0, 0, 0);
+                startDate = new DateTime(_dateRange.Start.Value.Year, _dateRange.Start.Value.Month, _dateRange.Start.Value.Day, 0, 0, 0);
             }
             
             // ToUniversalTime treats these unspecified-kind values as local time. The interpolated
-            // query values use the current culture's date format.
+            // query values use the round-trip ISO 8601 format and are escaped.
             var response = await WLWebApiClient.CreateAsync(
-                $"/Customer/SalesReport?startDate={startDate.ToUniversalTime()}&endDate={endDate.ToUniversalTime()}",
+                $"/Customer/SalesReport?startDate={Uri.EscapeDataString(startDate.ToUniversalTime().ToString("o"))}&endDate={Uri.EscapeDataString(endDate.ToUniversalTime().ToString("o"))}",
                 null, Token).ConfigureAwait(false);
       
             if (!ProcessResponse(response))

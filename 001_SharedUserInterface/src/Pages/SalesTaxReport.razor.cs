@@ -86,34 +86,34 @@ public partial class SalesTaxReport : BasePage
     {
         DisplayInfo($"Initiating background task to Generate Sales Tax Report");
 
-        // Unlike viewing, this uses the StartDate and EndDate parameters, not the picker's range.
+        // Like viewing, this uses the picker's range.
         // Missing values fall back to the 1st of the current month and tomorrow at midnight.
         var _startDate = DateTime.Now;
         var _endDate = DateTime.Now;
 
-        if (!EndDate.HasValue)
+        if (!_dateRange.End.HasValue)
         {
             _endDate = new DateTime(_endDate.Year, _endDate.Month, _endDate.Day, 0, 0, 0);
             _endDate = _endDate.AddDays(1);
         }
         else
         {
-            _endDate = new DateTime(EndDate.Value.Year, EndDate.Value.Month, EndDate.Value.Day, 0, 0, 0);
+            _endDate = new DateTime(_dateRange.End.Value.Year, _dateRange.End.Value.Month, _dateRange.End.Value.Day, 0, 0, 0);
             _endDate = _endDate.AddDays(1);
         }
 
-        if (!StartDate.HasValue)
+        if (!_dateRange.Start.HasValue)
         {
             _startDate = new DateTime(_startDate.Year, _startDate.Month, 1, 0, 0, 0);
         }
         else
         {
-            _startDate = new DateTime(StartDate.Value.Year, StartDate.Value.Month, StartDate.Value.Day, 0, 0, 0);
+            _startDate = new DateTime(_dateRange.Start.Value.Year, _dateRange.Start.Value.Month, _dateRange.Start.Value.Day, 0, 0, 0);
         }
 
-        // The dates are converted from local time to UTC and formatted with the current culture
-        // before going into the query string.
-        var r = await WLWebApiClient.CreateAsync($"/Customer/SalesReport?startDate={_startDate.ToUniversalTime()}&endDate={_endDate.ToUniversalTime()}", null, Token).ConfigureAwait(false);
+        // The dates are converted from local time to UTC and sent in the round-trip ISO 8601
+        // format, escaped.
+        var r = await WLWebApiClient.CreateAsync($"/Customer/SalesReport?startDate={Uri.EscapeDataString(_startDate.ToUniversalTime().ToString("o"))}&endDate={Uri.EscapeDataString(_endDate.ToUniversalTime().ToString("o"))}", null, Token).ConfigureAwait(false);
 
         if (!ProcessResponse(r))
         {
