@@ -242,9 +242,9 @@ public class CustomFieldGroups : BasePage
         // checks table.SelectedItem but passes SelectedCustomFieldGroup, so it relies on the two
         // matching.
         builder.AddAttribute(52, "SelectedItemChanged", EventCallback.Factory.Create<CustomFieldGroup>(this, value => SelectedCustomFieldGroup = value));
-        // The sort label's type argument differs from the row type, CustomFieldGroup; only the
+        // The sort label's type argument matches the row type, CustomFieldGroup; only the
         // column list and property array drive the cells.
-        builder.AddAttribute(53, "HeaderContent", (RenderFragment)(header => RenderHeaders<CustomField>(header, AvailableColumns, 54)));
+        builder.AddAttribute(53, "HeaderContent", (RenderFragment)(header => RenderHeaders<CustomFieldGroup>(header, AvailableColumns, 54)));
         builder.AddAttribute(60, "RowTemplate", (RenderFragment<CustomFieldGroup>)(context => row => RenderCells(row, context, AvailableColumns, props, 61)));
         builder.AddComponentReferenceCapture(65, value => table = (MudTable<CustomFieldGroup>)value);
         builder.CloseComponent();
