@@ -193,13 +193,21 @@ namespace SharedUserInterface.Pages
             // Captured before the dialog opens so SaveAsync can still address the stored field
             // after the user renames it.
             originalName = SelectedCustomField.CFName!;
+            CustomField editedField = SelectedCustomField;
+            var originalDefaultValue = editedField.DefaultValue;
             DialogParameters p = [];
             p.Add("CustomField", SelectedCustomField);
             p.Add("IsAdding", isAdding);
             DialogResult? result = await ShowDialogAndGetResult<CustomFieldsEditor>("Edit Custom Field", p).ConfigureAwait(false);
+            bool saved = false;
             if (result != null && result.Canceled == false)
             {
-                await SaveAsync().ConfigureAwait(false);
+                saved = await SaveAsync().ConfigureAwait(false);
+            }
+            if (saved == false)
+            {
+                editedField.CFName = originalName;
+                editedField.DefaultValue = originalDefaultValue;
             }
         }
         private async Task OnDeleteClick()
