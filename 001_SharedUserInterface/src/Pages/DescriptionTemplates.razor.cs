@@ -207,12 +207,19 @@ namespace SharedUserInterface.Pages
             parameters.Add("Model", SelectedModel);
             parameters.Add("IsAdding", isAdding);
 
+            var originalTitle = SelectedModel.Title;
+            var originalHTMLContent = SelectedModel.HTMLContent;
             DialogResult dr = await this.ShowDialogAndGetResult<DescriptionTemplatesEditor>("Edit Description Template", parameters);
 
             if (!dr.Canceled)
             {
                 await SaveAsync().ConfigureAwait(false);
 
+            }
+            else
+            {
+                SelectedModel.Title = originalTitle;
+                SelectedModel.HTMLContent = originalHTMLContent;
             }
 
             SelectedModel = null;
