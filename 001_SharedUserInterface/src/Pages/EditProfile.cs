@@ -58,9 +58,11 @@ public class EditProfile : BasePage
         }
         else
         {
-            // The else branch also catches a null response, and dereferencing it with ! would
-            // throw here.
-            DisplayError(response!.GetErrorMessages());
+            // The else branch also catches a null response, which has no messages to show.
+            if (response is null)
+                DisplayError("Your profile could not be loaded. Please try again.");
+            else
+                DisplayError(response.GetErrorMessages());
             // Forces a re-render so the error appears even though initialisation did not change
             // any bound value.
             await InvokeAsync(StateHasChanged)
@@ -114,8 +116,11 @@ public class EditProfile : BasePage
         }
         else
         {
-            // A null response falls into this branch as well and would throw when dereferenced.
-            DisplayError(response!.GetErrorMessages());
+            // A null response falls into this branch as well and has no messages to show.
+            if (response is null)
+                DisplayError("Your profile could not be saved. Please try again.");
+            else
+                DisplayError(response.GetErrorMessages());
             await InvokeAsync(StateHasChanged).ConfigureAwait(false);
         }
     }
