@@ -95,10 +95,10 @@ public partial class ListMemberMessages : BasePage
 
     private async Task RespondToMemberMessageForItem()
     {
-        // MultiSelection is false, so the table's SelectedItems is expected to be empty; these
-        // count checks then reject every reply, and the response step always reads SelectedItem
-        // instead.
-        if (table.SelectedItems.Count == 0)
+        // MultiSelection is false, so the table's SelectedItems is expected to be empty; the
+        // selection is therefore checked through SelectedItem, which the response step also
+        // reads.
+        if (table.SelectedItem == null)
         {
             DisplayError("Please select a message");
             return;
