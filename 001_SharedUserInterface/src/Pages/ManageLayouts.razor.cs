@@ -92,6 +92,8 @@ public partial class ManageLayouts : BasePage
 
         SelectedLayoutDetails = JTokenToDotNetObject.Convert<ViewResponse>(response);
 
+        AvailableColumns.AddRange(SelectedColumns);
+        SortAvailableColumns();
         SelectedColumns = SelectedLayoutDetails.Columns;
         foreach (var cp in SelectedColumns)
         {
@@ -260,6 +262,10 @@ public partial class ManageLayouts : BasePage
         for (int i = SelectedColumnsSelected.Count - 1; i >= 0; i--)
         {
             var item = SelectedColumnsSelected.ElementAt(i);
+            if (first == item)
+            {
+                continue;
+            }
 
             SelectedColumns.Insert(knownIndex, item);
             SharedUserInterface.Shared.BasePage.ConsoleWriteLine($"Inserting {item.ColumnTitle} at index {knownIndex}, # of entries: {SelectedColumns.Count}");
