@@ -356,9 +356,9 @@ namespace SharedUserInterface.Pages
                 {
                     item.OpenComponent<SelectAccount>(0);
                     item.AddAttribute(1, "SelectedAccount", eBayUserId);
-                    // The callback only stores the new account. Policies are not re-fetched until
-                    // Show Policies is clicked.
-                    item.AddAttribute(2, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => eBayUserId = value));
+                    // The callback stores the new account and hides the old list. Policies are not
+                    // re-fetched until Show Policies is clicked.
+                    item.AddAttribute(2, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBayUserId) { AvailableModels = null; SelectedModel = null; } eBayUserId = value; }));
                     item.CloseComponent();
                 });
 
@@ -366,7 +366,7 @@ namespace SharedUserInterface.Pages
                 {
                     item.OpenComponent<SelectSite>(0);
                     item.AddAttribute(1, "SelectedSite", eBaySiteId);
-                    item.AddAttribute(2, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => eBaySiteId = value));
+                    item.AddAttribute(2, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBaySiteId) { AvailableModels = null; SelectedModel = null; } eBaySiteId = value; }));
                     item.CloseComponent();
                 });
 

@@ -93,7 +93,7 @@ public class ReturnPolicies : BasePage
                     item.AddComponentParameter(10, "SelectedAccount", eBayUserId);
                     // Creating the callback with this as receiver makes the page re-render after
                     // the account changes, which updates the button's disabled state.
-                    item.AddComponentParameter(11, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => { eBayUserId = value; }));
+                    item.AddComponentParameter(11, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBayUserId) { AvailableModels = null; SelectedModel = null; } eBayUserId = value; }));
                     item.CloseComponent();
                 });
 
@@ -102,7 +102,7 @@ public class ReturnPolicies : BasePage
                     item.OpenComponent<SelectSite>(17);
                     item.AddComponentParameter(18, "SelectedSite", eBaySiteId);
                     // Same re-render reason as the account callback, here for the site.
-                    item.AddComponentParameter(19, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => { eBaySiteId = value; }));
+                    item.AddComponentParameter(19, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBaySiteId) { AvailableModels = null; SelectedModel = null; } eBaySiteId = value; }));
                     item.CloseComponent();
                 });
 
