@@ -185,7 +185,7 @@ public class SalesReport : BasePage
             EndDate = endDate,
             SelectedAccount = SelectedAccount,
             SelectedConsignorId = SelectedConsignorId,
-            OnlyPaidConsignors = null
+            OnlyPaidConsignors = OnlyPaidConsignors
         };
 
         response = await ApiHelper.GenerateSalesReport(request);

@@ -117,6 +117,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices {
             EndDate = endDate,
             eBayUserId = request.SelectedAccount,
             ConsignorId = request.SelectedConsignorId,
+            OnlyPaidConsignors = request.OnlyPaidConsignors,
             CheckForValidSubscription = false,
             IsUserInitiated = true
         };
