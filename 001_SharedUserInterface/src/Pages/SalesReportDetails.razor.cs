@@ -168,11 +168,12 @@ public partial class SalesReportDetails : BasePage
 
             // The summary is appended as a pseudo-entry so it shows as the last row of the fee
             // grid. For example, expenses of 30 with QuantitySold 4 show a per-unit figure of 7.5.
+            var unitsSold = listing!.QuantitySold is > 0 ? (decimal)listing.QuantitySold : decimal.One;
             AccountEntries.Add(new AccountEntry
             {
                 Date = DateTime.UtcNow,
                 EntryType = "Summary",
-                Description = $"Item expenses: {itemAmount}, Item expenses per unit: {Math.Round((double)(itemAmount / listing!.QuantitySold ?? decimal.One), 2)}, Shipping:{shippingAmount}, Shipping per unit: {Math.Round((double)(shippingAmount / listing!.QuantitySold ?? decimal.One), 2)}",
+                Description = $"Item expenses: {itemAmount}, Item expenses per unit: {Math.Round((double)(itemAmount / unitsSold), 2)}, Shipping:{shippingAmount}, Shipping per unit: {Math.Round((double)(shippingAmount / unitsSold), 2)}",
             });
 
         }
