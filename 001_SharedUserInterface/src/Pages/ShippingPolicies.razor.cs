@@ -326,10 +326,9 @@ namespace SharedUserInterface.Pages
                 {
                     item.OpenComponent<SelectAccount>(9);
                     item.AddComponentParameter(10, "SelectedAccount", eBayUserId);
-                    // The callback only stores the value; it does not clear AvailableModels, so
-                    // the table keeps showing the previous account's policies until Show Policies
-                    // is pressed.
-                    item.AddComponentParameter(11, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => { eBayUserId = value; }));
+                    // A changed account clears AvailableModels and the selection, so the table
+                    // hides until Show Policies is pressed for the new account.
+                    item.AddComponentParameter(11, "SelectedAccountChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBayUserId) { AvailableModels = null; SelectedModel = null; } eBayUserId = value; }));
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();
@@ -341,7 +340,7 @@ namespace SharedUserInterface.Pages
                 {
                     item.OpenComponent<SelectSite>(17);
                     item.AddComponentParameter(18, "SelectedSite", eBaySiteId);
-                    item.AddComponentParameter(19, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => { eBaySiteId = value; }));
+                    item.AddComponentParameter(19, "SelectedSiteChanged", EventCallback.Factory.Create<string>(this, value => { if (value != eBaySiteId) { AvailableModels = null; SelectedModel = null; } eBaySiteId = value; }));
                     item.CloseComponent();
                 }));
                 grid.CloseComponent();
