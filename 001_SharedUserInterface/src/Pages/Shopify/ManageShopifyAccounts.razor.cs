@@ -198,7 +198,14 @@ public class ManageShopifyAccounts : BasePage
             {
                 // A reply is always written, even after an exception, so the browser tab that made
                 // the redirect gets a finished response.
-                await SendResponse(buffer, context).ConfigureAwait(false);
+                try
+                {
+                    await SendResponse(buffer, context).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    ConsoleWriteLine($"Exception:{ex}");
+                }
             }
         }
     }
