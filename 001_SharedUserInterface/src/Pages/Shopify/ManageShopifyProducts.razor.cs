@@ -520,6 +520,7 @@ public class ManageShopifyProducts : BasePage
         // the rows that are actually checked.
         AllSelected = false;
 
+        PageNumber = state.Page + 1;
         DateTime startTime = DateTime.Now;
         ConsoleWriteLine($"Fetching Page #: {PageNumber}, PageSize: {PageSize}");
         await GotoPage(PageNumber).ConfigureAwait(false);
@@ -572,6 +573,7 @@ public class ManageShopifyProducts : BasePage
             }
 
             ConsoleWriteLine($"Max pageno visited so far: {maxPageVisitedSoFar}");
+            _continuationToken = maxPageVisitedSoFar > 0 ? _mapOfContinuationTokenByPageNumber[maxPageVisitedSoFar] : null;
             // The loop stops before the target page. PageNumber is set on each pass so the token
             // from the following call is stored under the right page.
             for (var pageno = maxPageVisitedSoFar + 1; pageno < pageNumber; pageno++)
