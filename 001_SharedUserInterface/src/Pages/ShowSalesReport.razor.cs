@@ -39,7 +39,7 @@ public partial class ShowSalesReport : BasePage
 	{
 		// The base initialisation runs first so that the login check required by the constructor
 		// happens before any report is fetched.
-		await base.OnInitializedAsync().ConfigureAwait(false);
+		await base.OnInitializedAsync();
 		await ViewReportAsync();
 	}
 
@@ -50,7 +50,7 @@ public partial class ShowSalesReport : BasePage
 		DisplayInfo("Fetching Sales Report");
 		// Request is passed as given and may be null when the page is opened without a parameter;
 		// how a null request is answered is left to ApiHelper.
-		var response = await ApiHelper.GetSalesReport(Request).ConfigureAwait(false);
+		var response = await ApiHelper.GetSalesReport(Request);
 		if (!ProcessResponse(response))
 		{
 			return;
