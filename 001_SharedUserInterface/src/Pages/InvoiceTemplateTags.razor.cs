@@ -5,6 +5,7 @@ using MudBlazor;
 using SharedUserInterface.Helpers;
 using SharedUserInterface.Shared;
 using DordaNix.Library.Api.Requests;
+using DordaNix.Library;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 
@@ -281,6 +282,8 @@ public class InvoiceTemplateTags : BasePage
             return;
         }
 
+        // The editor gets a copy, so a cancelled edit leaves the row shown in the table untouched.
+        SelectedModel = SelectedModel.CreateTargetFromSource<InvoiceTemplateTag, InvoiceTemplateTag>();
         var parameters = new DialogParameters
         {
             { "Model", SelectedModel },
@@ -291,8 +294,6 @@ public class InvoiceTemplateTags : BasePage
 
         if (!result.Canceled)
         {
-            // The dialog edits SelectedModel directly, so a cancelled edit can leave changed
-            // values on the row shown in the table until the next reload.
             await SaveAsync().ConfigureAwait(false);
         }
 

@@ -9,6 +9,7 @@ using SharedUserInterface.Shared;
 using Syncfusion.Blazor.RichTextEditor;
 using System.Reflection;
 using DordaNix.Library.Api.Requests;
+using DordaNix.Library;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
@@ -318,6 +319,8 @@ public class InvoiceTemplates : BasePage
             return;
         }
 
+        // The editor gets a copy, so a cancelled edit leaves the row shown in the table untouched.
+        SelectedModel = SelectedModel.CreateTargetFromSource<InvoiceTemplate, InvoiceTemplate>();
         DialogParameters parameters = new()
         {
             { "Model", SelectedModel },

@@ -317,9 +317,9 @@ public class StorageLocations : BasePage
             DisplayError("Please select a location");
             return;
         }
-        // The selected row object itself is handed to the editor, so edits apply to the instance
-        // shown in the table. Save then sends that same object.
-        var model = table.SelectedItem;
+        // A copy of the selected row is handed to the editor, so edits leave the instance shown
+        // in the table untouched. Save then sends that copy.
+        var model = table.SelectedItem.CreateTargetFromSource<StorageLocation, StorageLocation>();
         var dialogParams = new DialogParameters { { "Model", model } };
         var result = await this.ShowDialogAndGetResult<StorageLocationEditor>("Edit Storage Location", dialogParams);
 
