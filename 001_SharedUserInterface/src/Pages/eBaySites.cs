@@ -227,6 +227,11 @@ namespace SharedUserInterface.Pages
                     __builder2.CloseComponent();
                     return;
                 }
+                // When loading failed there is no list to show.
+                if (Sites == null)
+                {
+                    return;
+                }
                 __builder2.OpenComponent<MudGrid>(4);
                 __builder2.AddComponentParameter(5, "Spacing", (object)1);
                 __builder2.AddAttribute(6, "ChildContent", (RenderFragment)((__builder3) =>
@@ -259,8 +264,7 @@ namespace SharedUserInterface.Pages
                     }
                     ));
                     __builder3.CloseComponent();
-                    // Sites is null here if loading failed, because isInitialized is still set to
-                    // true in that case.
+                    // Sites is not null here, because the grid is skipped when loading failed.
                     foreach (var availableSite in Sites)
                     {
                         __builder3.OpenComponent<MudItem>(24);
