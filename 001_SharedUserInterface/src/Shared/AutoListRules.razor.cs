@@ -178,10 +178,10 @@ public class AutoListRulesEditor : BasePage
             // position so Blazor's diff can match nodes between renders.
             content.OpenComponent<MudNumericField<long>>(23);
             content.AddComponentParameter(24, "Margin", Margin.Dense);
-            // Min 0 and Max 1 limit what the field lets the user enter, so 1 is the only value
-            // that passes IsValidForNew.
+            // Min 0 limits what the field lets the user enter, so any positive value passes
+            // IsValidForNew.
             content.AddComponentParameter(25, "Min", 0L);
-            content.AddComponentParameter(26, "Max", 1L);
+            content.AddComponentParameter(26, "Max", long.MaxValue);
             content.AddComponentParameter(27, "Format", "N0");
             content.AddComponentParameter(28, "Label", "Frequency (in days)");
             content.AddComponentParameter(29, "Variant", Variant.Outlined);
