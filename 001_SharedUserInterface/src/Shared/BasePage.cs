@@ -515,7 +515,7 @@ public abstract class BasePage : ComponentBase, IDisposable
                 // may be the customer id or the employee id. An empty id also counts as a
                 // different customer, so storage is wiped and the user must log in again.
                 if (string.IsNullOrWhiteSpace(customerId) ||
-                    (customerId != Customer.CustomerId && customerId != SharedAppState.EmployeeCustomerId))
+                    (Customer.CustomerId != SharedAppState.CustomerId && Customer.CustomerId != customerId))
                 {
                     isDifferentCustomer = true;
                 }
@@ -1580,7 +1580,7 @@ public abstract class BasePage : ComponentBase, IDisposable
         var request = new PreferencesRequest
         {
             HideSchedulingOptions = UserPreferences.HideSchedulingOptions,
-            HideCommissionInConsignorReport = UserPreferences.HideSchedulingOptions,
+            HideCommissionInConsignorReport = UserPreferences.HideCommissionInConsignorReport,
             SyncEndListingsWithSameSku = UserPreferences.SyncEndListingsWithSameSku,
             AutoArchiveListingsPolicy = UserPreferences.AutoArchiveListingsPolicy,
             ThumbnailHeight = UserPreferences.ThumbnailHeight,
