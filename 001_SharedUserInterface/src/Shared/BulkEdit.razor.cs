@@ -188,13 +188,21 @@ namespace SharedUserInterface.Shared
                 }
                 else
                 {
-                    // On a failed response the dictionary has no groups. The group getters then
-                    // throw when the tabs render.
+                    // On a failed response every group is added empty below, so the tabs render
+                    // with nothing to pick.
                     AvailableBulkEditFields = new Dictionary<string, List<ColumnProperty>>();
                 }
             }
+            catch (Exception ex)
+            {
+                DisplayError(ex.Message);
+            }
             finally
             {
+                foreach (var groupName in Enum.GetNames(typeof(BulkEditGroupEnum)))
+                {
+                    AvailableBulkEditFields.TryAdd(groupName, new List<ColumnProperty>());
+                }
                 // This is set in finally so the page renders even if loading threw. Without it,
                 // the dialog would stay blank forever.
                 isInitialized = true;
