@@ -25,6 +25,12 @@ public class DescriptionTemplateTagsEditor : BasePage
     // validates the response from the child dialog - This is called when we are creating a NEW DescriptionTemplateTag
     private bool IsValidForNew()
     {
+        // check if we have a Name (only editable while adding)
+        if (IsAdding && string.IsNullOrWhiteSpace(Model.TagName))
+        {
+            DisplayError("Name must be entered");
+            return false;
+        }
         // check if we have a Description
         if (string.IsNullOrWhiteSpace(Model.Description))
         {
@@ -44,7 +50,7 @@ public class DescriptionTemplateTagsEditor : BasePage
     // validates the response from the child dialog - This is called when we are editing
     private bool IsValidForEdit()
     {
-        // Same rules as for a new tag; TagName is not checked in either case even though it is the
+        // Same rules as for a new tag; TagName is checked only when adding, since it is the
         // only field locked after creation.
         return IsValidForNew();
     }

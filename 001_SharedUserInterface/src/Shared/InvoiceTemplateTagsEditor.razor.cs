@@ -20,10 +20,16 @@ namespace SharedUserInterface.Shared
         public EventCallback<bool> OnClose { get; set; }
 
         /// <summary>
-        /// TagName is not checked here, although it can only be typed while adding.
+        /// TagName is checked only while adding, since it can only be typed then.
         /// </summary>
         private bool IsValidForNew()
         {
+            if (IsAdding && string.IsNullOrWhiteSpace(Model.TagName))
+            {
+                DisplayError("Name must be entered");
+                return false;
+            }
+
             if (string.IsNullOrWhiteSpace(Model.Description))
             {
                 DisplayError("Description must be selected");
