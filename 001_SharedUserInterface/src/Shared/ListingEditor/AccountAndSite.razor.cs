@@ -221,7 +221,7 @@ namespace SharedUserInterface.Shared.ListingEditor
             {
                 request.productIDType = searchBy;
             }
-            ApiResponse response = await ApiHelper.FindProducts(request).ConfigureAwait(false);
+            ApiResponse response = await ApiHelper.FindProducts(request);
             if (ProcessResponse(response) == false)
             {
                 DisplayError(response.GetErrorMessages());
