@@ -660,7 +660,7 @@ public partial class Compatibilities : BasePage
     {
         // OnSave is run through InvokeAsync so that it executes on the renderer's context.
         if (OnSave.HasDelegate)
-            await InvokeAsync(() => OnSave.InvokeAsync().ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => OnSave.InvokeAsync()).ConfigureAwait(false);
     }
 
     private bool ToShowSaveButton()
@@ -741,6 +741,9 @@ public partial class Compatibilities : BasePage
     private void DeleteCompatibilityItem(CompatibilityItem item)
     {
         CompatibilityTable.Remove(item);
+        var key = mapOfCompatibilityItemByItsValues.FirstOrDefault(kv => ReferenceEquals(kv.Value, item)).Key;
+        if (key != null)
+            mapOfCompatibilityItemByItsValues.Remove(key);
     }
 
     #endregion "Private Functions"
