@@ -219,6 +219,8 @@ namespace SharedUserInterface.Shared.ListingEditor
         /// </summary>
         private void OnConditionValueEntered(string conditionDescriptorId, string valueEntered)
         {
+            userEnteredConditionDescriptorValues[conditionDescriptorId] = valueEntered;
+
             if(Listing.ConditionDescriptors != null)
             {
                 var lst = Listing.ConditionDescriptors.ToList();
