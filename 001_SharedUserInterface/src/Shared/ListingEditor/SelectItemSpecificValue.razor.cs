@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 using SharedUserInterface.Models;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace SharedUserInterface.Shared.ListingEditor
@@ -36,10 +37,13 @@ namespace SharedUserInterface.Shared.ListingEditor
             {
                 // Parameters arrive again on every parent render, so state is rebuilt only when
                 // the item specific's name changes. This keeps the user's first-character filter
-                // and pending choice across unrelated parent renders.
+                // across unrelated parent renders, while the selected value follows the parent.
                 if (previousItemSpecificName != null
                     && previousItemSpecificName.Equals(SelectedItemSpecific.Name))
                 {
+                    selectedValue = SelectedItemSpecific.SelectedValues != null && SelectedItemSpecific.SelectedValues.Count > 0
+                        ? SelectedItemSpecific.SelectedValues[0]
+                        : null;
                     return;
                 }
                 
@@ -140,14 +144,13 @@ namespace SharedUserInterface.Shared.ListingEditor
                     itemBuilder.AddComponentParameter(24, "ValueChanged", EventCallback.Factory.Create<string>(this, OnValueChanged));
                     itemBuilder.AddAttribute(25, "ChildContent", (RenderFragment)(selectBuilder =>
                     {
-                        foreach (string value in SelectedItemSpecific.AvailableValues)
+                        foreach (string value in SelectedItemSpecific.AvailableValues ?? Enumerable.Empty<string>())
                         {
                             if (!string.IsNullOrWhiteSpace(selectedFirstChar))
                             {
-                                // StartsWith without a comparison argument is culture-sensitive
-                                // and case-sensitive, so a value beginning with a lowercase letter
-                                // never matches the uppercase filter letters.
-                                if (value.StartsWith(selectedFirstChar))
+                                // The comparison ignores case, so a value beginning with a
+                                // lowercase letter matches the uppercase filter letter.
+                                if (value.StartsWith(selectedFirstChar, StringComparison.OrdinalIgnoreCase))
                                 {
                                     selectBuilder.OpenComponent<MudSelectItem<string>>(26);
                                     selectBuilder.AddComponentParameter(27, "Value", value);
@@ -177,7 +180,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         {
             if (SelectedValueChanged.HasDelegate)
             {
-                await InvokeAsync(() => SelectedValueChanged.InvokeAsync(value).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => SelectedValueChanged.InvokeAsync(value)).ConfigureAwait(false);
             }
 
         }
