@@ -132,14 +132,14 @@ namespace SharedUserInterface.Shared.ListingEditor
                         EventCallback.Factory.Create<IEnumerable<string>>(this, (IEnumerable<string> values) => SelectedValues = values));
                     itemBuilder.AddAttribute(30, "ChildContent", (RenderFragment)(selectBuilder =>
                     {
-                        foreach (string value in SelectedItemSpecific.AvailableValues)
+                        foreach (string value in SelectedItemSpecific.AvailableValues ?? Enumerable.Empty<string>())
                         {
                             // Filtering only narrows the options shown. Values chosen under an
                             // earlier filter stay in SelectedValues, though they may no longer
                             // appear in the list.
                             if (!string.IsNullOrWhiteSpace(selectedFirstChar))
                             {
-                                if (value.StartsWith(selectedFirstChar))
+                                if (value.StartsWith(selectedFirstChar, StringComparison.OrdinalIgnoreCase))
                                 {
                                     selectBuilder.OpenComponent<MudSelectItem<string>>(31);
                                     selectBuilder.AddComponentParameter(32, "Value", value);
@@ -190,7 +190,7 @@ namespace SharedUserInterface.Shared.ListingEditor
             {
                 // The same set instance is passed to the parent, so later changes made here can
                 // also reach any reference the parent keeps.
-                await InvokeAsync(() => OnSelectedValuesChanged.InvokeAsync((HashSet<string>)SelectedValues).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnSelectedValuesChanged.InvokeAsync((HashSet<string>)SelectedValues)).ConfigureAwait(false);
             }
         }
 
