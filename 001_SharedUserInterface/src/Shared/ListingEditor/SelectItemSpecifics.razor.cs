@@ -113,8 +113,7 @@ public partial class SelectItemSpecifics : BasePage
 
         await InvokeAsync(() =>
         {
-            OnSave.InvokeAsync()
-                .ConfigureAwait(false);
+            return OnSave.InvokeAsync();
         }).ConfigureAwait(false);
     }
 
@@ -193,7 +192,7 @@ public partial class SelectItemSpecifics : BasePage
         {
             LastChanged.SelectedValues = new List<string>();
         }
-        else if (LastChanged.AvailableValues == null || LastChanged.AvailableValues.Count == 0)
+        else
         {
             LastChanged.SelectedValues.Clear();
         }
@@ -218,9 +217,10 @@ public partial class SelectItemSpecifics : BasePage
         ConsoleWriteLine("OnUserEnteredValuesChanged: " + valuePerLine);
 
         // Lines are split on Environment.NewLine and blank lines are dropped. The HashSet removes
-        // duplicates, so "a\n\na\nb" becomes {a, b}.
+        // duplicates, so "a\n\na\nb" becomes {a, b}. The text holds only the values that are not
+        // among AvailableValues, so the values picked from that list are kept ahead of them.
         var values = valuePerLine.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
-        var newHash = new HashSet<string>(values);
+        var newHash = new HashSet<string>((LastChanged?.SelectedValues.Intersect(LastChanged.AvailableValues ?? new List<string>()) ?? Enumerable.Empty<string>()).Concat(values));
 
         this.OnValuesChanged(newHash);
     }
@@ -280,6 +280,8 @@ public partial class SelectItemSpecifics : BasePage
 
         itemSpecific.SelectedValues.Clear();
         itemSpecific.SelectedValues.Add(ValueToAdd);
+        itemSpecific.IsSelected = true;
+        itemSpecific.IsUsedByItemSpecifics = true;
 
         // Clearing the fields readies the form for the next custom entry.
         NameToAdd = string.Empty;
