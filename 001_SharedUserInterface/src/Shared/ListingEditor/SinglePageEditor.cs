@@ -151,6 +151,7 @@ public class SinglePageEditor : BasePage
         // Show replaces Listing, so item specifics must be read from the new listing only after it
         // returns.
         await Show().ConfigureAwait(false);
+        if (Listing is null) { return; }
 
         ItemSpecifics = Listing.EditorSupport.AvailableItemSpecifics;
         SetItemSpecifics();
