@@ -105,9 +105,8 @@ namespace SharedUserInterface.Shared.ListingEditor
             {
                 // This filter must select the same names in the same order as GetSelectedNames,
                 // because DisplayResult maps each "||" part to selectedNames by position. The two
-                // filters differ (IsUsedByVariations here, !IsUsedByItemSpecifics there), so they
-                // must be kept in step.
-                if (itemSpecific.IsUsedByVariations && itemSpecific.IsSelected && itemSpecific.SelectedValues != null && itemSpecific.SelectedValues.Count > 0)
+                // filters are the same, so they must be kept in step.
+                if (itemSpecific.IsUsedByVariations && !itemSpecific.IsUsedByItemSpecifics && itemSpecific.IsSelected && itemSpecific.SelectedValues != null && itemSpecific.SelectedValues.Count > 0)
                 {
                     if (isFirst)
                     {
@@ -206,7 +205,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         {
             var key = string.Empty;
 
-            for (int i = 0; i < names.Length; i++)
+            foreach (int i in Enumerable.Range(0, names.Length).OrderBy(j => names[j], StringComparer.Ordinal))
             {
                 string name = names[i];
                 string value = values[i];
@@ -220,7 +219,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         {
             var key = string.Empty;
 
-            foreach (var nv in combination.ValueByName)
+            foreach (var nv in combination.ValueByName.OrderBy(x => x.Key, StringComparer.Ordinal))
             {
                 key += nv.Key + "||" + combination.ValueByName[nv.Key] + ";";
             }
@@ -275,7 +274,7 @@ namespace SharedUserInterface.Shared.ListingEditor
 
             foreach (var itemSpecific in SinglePageEditor.ItemSpecificModels)
             {
-                if (!itemSpecific.IsUsedByItemSpecifics && itemSpecific.IsSelected && itemSpecific.SelectedValues != null && itemSpecific.SelectedValues.Count > 0)
+                if (itemSpecific.IsUsedByVariations && !itemSpecific.IsUsedByItemSpecifics && itemSpecific.IsSelected && itemSpecific.SelectedValues != null && itemSpecific.SelectedValues.Count > 0)
                 {
                     names.Add(itemSpecific.Name);
                 }
@@ -315,9 +314,9 @@ namespace SharedUserInterface.Shared.ListingEditor
         {
             if (OnSave.HasDelegate)
             {
-                await InvokeAsync(() =>
+                await InvokeAsync(async () =>
                 {
-                    OnSave.InvokeAsync().ConfigureAwait(false);
+                    await OnSave.InvokeAsync().ConfigureAwait(false);
                 }).ConfigureAwait(false);
             }
         }
