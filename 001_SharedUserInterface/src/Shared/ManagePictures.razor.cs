@@ -31,7 +31,7 @@ namespace SharedUserInterface.Shared
             }
             finally
             {
-                isInitialized = true;
+                isInitialized = Listing != null;
                 ConsoleWriteLine("Editor->OnInitializedAsync() completed");
             }
         }
