@@ -14,6 +14,8 @@ namespace SharedUserInterface.Shared
         
         [Parameter] public List<TransactionResponse> Transactions { get; set; }
 
+        private string _loadedOrderId;
+
         public OrderDetails() : base(true)
         {
         }
@@ -27,7 +29,10 @@ namespace SharedUserInterface.Shared
         {
             await base.OnParametersSetAsync().ConfigureAwait(false);
             // Data is fetched only when the parent did not pass Transactions and an OrderId is
-            // present. Once the list is set, later parameter updates do not fetch again.
+            // present. Once the list is set, later parameter updates fetch again only when the
+            // OrderId differs from the one this page loaded itself.
+            if (_loadedOrderId != null && _loadedOrderId != OrderId)
+                Transactions = null;
             if (Transactions == null && !string.IsNullOrWhiteSpace(OrderId))
             {
                 ApiResponse response = await ApiHelper.GetAllTransactionsForOrder(OrderId).ConfigureAwait(false);
@@ -36,6 +41,7 @@ namespace SharedUserInterface.Shared
                     // The response is converted into the list of transactions for this order. The
                     // page reads every order-level field from the first entry.
                     Transactions = JTokenToDotNetObject.Convert<List<TransactionResponse>>(response);
+                    _loadedOrderId = OrderId;
                     // An unknown order id gives an empty list: nothing renders, and the message says why.
                     if (Transactions.Count == 0)
                     {
@@ -56,8 +62,8 @@ namespace SharedUserInterface.Shared
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Nothing renders until the transactions are loaded, so the Transactions[0] reads
-            // below never run against null.
-            if (Transactions == null)
+            // below never run against null or an empty list.
+            if (Transactions == null || Transactions.Count == 0)
                 return;
 
             builder.OpenComponent<MudGrid>(0);
