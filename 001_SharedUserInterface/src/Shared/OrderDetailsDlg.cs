@@ -41,6 +41,8 @@ public partial class OrderDetailsDlg : BasePage
 
     private async Task OnSave()
     {
+        if (Order == null)
+            return;
         DisplayInfo("Saving...");
         // The costs travel in the query string and the body is null, so the server reads them from
         // the URL.
