@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -350,7 +351,7 @@ namespace SharedUserInterface.Shared
             {
                 if (!decimal.TryParse(Model.Policy?
                 .Deposit?.Amount?
-                .Value, out depositAmount))
+                .Value, NumberStyles.Number, CultureInfo.InvariantCulture, out depositAmount))
                 {
                     DisplayError("Deposit amount is invalid");
                     return false;
@@ -486,9 +487,9 @@ namespace SharedUserInterface.Shared
                         Model.Policy.Deposit.Amount = new Amount();
                     }
 
-                    // Stored as text through decimal.ToString with the current culture. The amount
-                    // field reads it back with decimal.Parse under the same culture.
-                    Model.Policy.Deposit.Amount.Value = depositAmount.ToString();
+                    // Stored as text in the invariant culture, as eBay sends it. The amount field
+                    // reads it back with decimal.Parse under the same culture.
+                    Model.Policy.Deposit.Amount.Value = depositAmount.Value.ToString(CultureInfo.InvariantCulture);
 
                     // Every amount change resets the currency to the site's first currency,
                     // replacing any currency picked earlier.
@@ -875,9 +876,9 @@ namespace SharedUserInterface.Shared
                 item.AddComponentParameter(1, "Margin", Margin.Dense);
                 item.AddComponentParameter(2, "Placeholder", "Amount");
                 item.AddComponentParameter(3, "Variant", Variant.Outlined);
-                // A missing amount shows as 0. A stored value that is not a number in the current
+                // A missing amount shows as 0. A stored value that is not a number in the invariant
                 // culture makes decimal.Parse throw during rendering.
-                item.AddComponentParameter(4, "Value", (decimal?)decimal.Parse(Model.Policy.Deposit?.Amount?.Value ?? "0"));
+                item.AddComponentParameter(4, "Value", (decimal?)decimal.Parse(Model.Policy.Deposit?.Amount?.Value ?? "0", CultureInfo.InvariantCulture));
                 item.AddComponentParameter(5, "ValueChanged",
                     EventCallback.Factory.Create<decimal?>(this, OnDepositAmountChanged));
                 item.CloseComponent();
@@ -899,7 +900,7 @@ namespace SharedUserInterface.Shared
                 item.AddComponentParameter(7, "Strict", true);
                 item.AddAttribute(8, "ChildContent", (RenderFragment)(options =>
                 {
-                    foreach (var currency in AvailableCurrencies)
+                    foreach (var currency in AvailableCurrencies ?? new List<string>())
                     {
                         AddSelectItem<string>(options, currency, null);
                     }
