@@ -113,9 +113,10 @@ namespace SharedUserInterface.Shared
 					itemBuilder.AddAttribute(13, "Margin", Margin.Dense);
 					itemBuilder.AddAttribute(14, "Strict", true);
 					itemBuilder.AddAttribute(15, "Clearable", true);
-					// Value and ValueChanged carry the single selection, and SelectedValuesChanged
-					// carries the set when MultiSelection is on.
+					// Value and ValueChanged carry the single selection, and SelectedValues and
+					// SelectedValuesChanged carry the set when MultiSelection is on.
 					itemBuilder.AddAttribute(16, "Value", SelectedAccount);
+					itemBuilder.AddAttribute(23, "SelectedValues", SelectedAccounts);
 					itemBuilder.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<string>(this, OnSelectedAccountChangedAsync));
 					itemBuilder.AddAttribute(18, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, OnSelectedAccountsChangedAsync));
 					// MudSelect calls this while rendering, which is also what fills selectedText.
@@ -161,9 +162,9 @@ namespace SharedUserInterface.Shared
 					itemBuilder.AddAttribute(38, "Color", Color.Secondary);
 					itemBuilder.AddAttribute(39, "Variant", Variant.Outlined);
 					itemBuilder.AddAttribute(40, "Class", "ml-2");
-					// Reloads through LoadAccounts, so it reads the cached copy again whenever one
-					// is stored and only reaches the server when no cached copy exists.
-					itemBuilder.AddAttribute(41, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => LoadAccounts()));
+					// Reloads through LoadAccounts but skips the cached copy, so the server is asked
+					// and a successful result replaces the stored copy.
+					itemBuilder.AddAttribute(41, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => LoadAccounts(true)));
 					itemBuilder.AddAttribute(42, "ChildContent", (RenderFragment)(buttonBuilder =>
 					{
 						buttonBuilder.AddContent(43, "Refresh");
@@ -181,16 +182,16 @@ namespace SharedUserInterface.Shared
 
 		/// <summary>
 		/// Reads the account list from browser storage first and calls the server only when nothing
-		/// is cached, then stores the server result for the next load.
+		/// is cached or a refresh is requested, then stores the server result for the next load.
 		/// </summary>
-		internal async Task LoadAccounts()
+		internal async Task LoadAccounts(bool refresh = false)
 		{
 			List<eBaySellerAccount>? response = null;
 
 			// See If Saved In Storage
-			var message = await Storage.GetItemAsync($"{CachedDataItemKey.AvailableAccounts}").ConfigureAwait(false);
-			// A cached copy is never refreshed here, so an account added elsewhere appears only
-			// once the stored item is gone.
+			var message = refresh ? null : await Storage.GetItemAsync($"{CachedDataItemKey.AvailableAccounts}").ConfigureAwait(false);
+			// A cached copy is refreshed here only on request, so an account added elsewhere
+			// appears once the stored item is gone or Refresh is clicked.
 			if (message != null)
 			{
 				response = JsonConvert.DeserializeObject<List<eBaySellerAccount>>(message)!;
@@ -235,7 +236,7 @@ namespace SharedUserInterface.Shared
 
 			await InvokeAsync(() =>
 			{
-				SelectedAccountChanged.InvokeAsync(SelectedAccount).ConfigureAwait(false);
+				return SelectedAccountChanged.InvokeAsync(SelectedAccount);
 			}).ConfigureAwait(false);
 
 			// Invoke Optional Callback
@@ -243,7 +244,7 @@ namespace SharedUserInterface.Shared
 			{
 				await InvokeAsync(() =>
 				{
-					OnChange.InvokeAsync(SelectedAccount).ConfigureAwait(false);
+					return OnChange.InvokeAsync(SelectedAccount);
 				}).ConfigureAwait(false);
 			}
 		}
@@ -260,7 +261,7 @@ namespace SharedUserInterface.Shared
 
 			await InvokeAsync(() =>
 			{
-				SelectedAccountsChanged.InvokeAsync(SelectedAccounts).ConfigureAwait(false);
+				return SelectedAccountsChanged.InvokeAsync(SelectedAccounts);
 			}).ConfigureAwait(false);
 
 			// Invoke Optional Callback
@@ -268,7 +269,7 @@ namespace SharedUserInterface.Shared
 			{
 				await InvokeAsync(() =>
 				{
-					OnMultiChange.InvokeAsync(SelectedAccounts).ConfigureAwait(false);
+					return OnMultiChange.InvokeAsync(SelectedAccounts);
 				}).ConfigureAwait(false);
 			}
 		}
