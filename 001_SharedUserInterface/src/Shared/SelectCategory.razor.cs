@@ -110,7 +110,7 @@ namespace SharedUserInterface.Shared
                     await GetCategoryDetailsAsync(categoryId).ConfigureAwait(false);
                     await BuildRootCategoriesAsync().ConfigureAwait(false);
 
-                    if (mapOfSelectedCategoryByLevel != null && mapOfSelectedCategoryByLevel.Count > 0)
+                    if (mapOfSelectedCategoryByLevel != null && mapOfSelectedCategoryByLevel.Count > 0 && mapOfAvailableCategoriesByLevel.ContainsKey(1))
                     {
                         for (int level = 1; level <= mapOfSelectedCategoryByLevel.Count; level++)
                         {
@@ -167,7 +167,14 @@ namespace SharedUserInterface.Shared
                 level--;
             }
 
-            await InitializeAsync(lastValidCategoryId).ConfigureAwait(false);
+            if (lastValidCategoryId == null && mapOfSelectedCategoryByLevel.Count > 0)
+            {
+                await OnSelectedValueChangedAsync(null).ConfigureAwait(false);
+            }
+            else
+            {
+                await InitializeAsync(lastValidCategoryId).ConfigureAwait(false);
+            }
             ConsoleWriteLine($"Completed SelectCategory->OnSiteChanged() for IsPrimaryCategory: {IsPrimaryCategory}");
         }
 
@@ -392,11 +399,11 @@ namespace SharedUserInterface.Shared
             {
                 // Notifies the two-way binding on the render context. It fires even during initial
                 // load, whereas OnChange waits for isInitialized.
-                await InvokeAsync(() => SelectedCategoryIdChanged.InvokeAsync(SelectedCategoryId).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => SelectedCategoryIdChanged.InvokeAsync(SelectedCategoryId)).ConfigureAwait(false);
 
                 if (OnChange.HasDelegate && isInitialized)
                 {
-                    await InvokeAsync(() => OnChange.InvokeAsync(SelectedCategoryId).ConfigureAwait(false)).ConfigureAwait(false);
+                    await InvokeAsync(() => OnChange.InvokeAsync(SelectedCategoryId)).ConfigureAwait(false);
                 }
             }
         }
