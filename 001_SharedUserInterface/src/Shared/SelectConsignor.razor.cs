@@ -75,7 +75,7 @@ public class SelectConsignor : BasePage
     {
         SelectedConsignorId = consignorId;
         // The two-way binding callback always runs. OnChange runs only when a handler is attached.
-        await InvokeAsync(() => SelectedConsignorIdChanged.InvokeAsync(SelectedConsignorId).ConfigureAwait(false)).ConfigureAwait(false);
+        await InvokeAsync(() => SelectedConsignorIdChanged.InvokeAsync(SelectedConsignorId)).ConfigureAwait(false);
 
         if (OnChange.HasDelegate)
         {
