@@ -77,10 +77,10 @@ namespace SharedUserInterface.Shared
         private async Task OnSelectedTemplateChangedAsync(long? templateId)
         {
             SelectedDescriptionTemplateId = templateId;
-            await InvokeAsync(() => SelectedDescriptionTemplateIdChanged.InvokeAsync(SelectedDescriptionTemplateId).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedDescriptionTemplateIdChanged.InvokeAsync(SelectedDescriptionTemplateId)).ConfigureAwait(false);
             if (OnChange.HasDelegate)
             {
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedDescriptionTemplateId).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedDescriptionTemplateId)).ConfigureAwait(false);
 
             }
 
