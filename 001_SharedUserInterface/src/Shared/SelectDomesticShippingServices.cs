@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -189,10 +190,8 @@ namespace SharedUserInterface.Shared
             var shippingService = Model.DomesticShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
             if (shippingService != null)
             {
-                // Convert.ToDecimal uses the current culture, whereas the setters write with
-                // decimal.ToString. A culture whose decimal separator isn't "." could read back a
-                // different number.
-                return Convert.ToDecimal(shippingService.ShippingCost?.Value ?? "0");
+                // Amounts are read and written in the invariant culture, as eBay sends them.
+                return Convert.ToDecimal(shippingService.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -205,7 +204,7 @@ namespace SharedUserInterface.Shared
             var shippingService = Model.DomesticShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
             if (shippingService != null)
             {
-                return Convert.ToDecimal(shippingService.ShippingCost?.Value ?? "0");
+                return Convert.ToDecimal(shippingService.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -227,7 +226,7 @@ namespace SharedUserInterface.Shared
                 {
                     shippingService.ShippingCost = new Amount
                     {
-                        Value = amt != null ? amt.ToString() : "0"
+                        Value = amt != null ? amt.Value.ToString(CultureInfo.InvariantCulture) : "0"
                     };
                 }
                 else
@@ -236,7 +235,7 @@ namespace SharedUserInterface.Shared
                     // to read.
                     shippingService.ShippingCost ??= new Amount() { Value = "0" };
 
-                    if (amt != null && amt.Value > 0 && decimal.Parse(shippingService.ShippingCost.Value) != amt)
+                    if (amt != null && amt.Value > 0 && decimal.Parse(shippingService.ShippingCost.Value, CultureInfo.InvariantCulture) != amt)
                     {
                         var shippingCost = GetShippingCostOverrideResponse(sortOrderId);
                         shippingCost.ShippingServiceCost = amt.Value;
@@ -246,8 +245,8 @@ namespace SharedUserInterface.Shared
                         var shippingCost = GetExistingShippingCostOverrideResponse(sortOrderId);
                         if (shippingCost != null)
                         {
-                            if (shippingCost.ShippingServiceCost == decimal.Parse(shippingService.ShippingCost.Value)
-                                && shippingCost.ShippingServiceAdditionalCost == decimal.Parse(shippingService.AdditionalShippingCost?.Value ?? "0"))
+                            if (shippingCost.ShippingServiceCost == decimal.Parse(shippingService.ShippingCost.Value, CultureInfo.InvariantCulture)
+                                && shippingCost.ShippingServiceAdditionalCost == decimal.Parse(shippingService.AdditionalShippingCost?.Value ?? "0", CultureInfo.InvariantCulture))
                             {
                                 ShippingCostOverride.Remove(shippingCost);
                             }
@@ -255,7 +254,7 @@ namespace SharedUserInterface.Shared
                             {
                                 // Only the additional cost still differs, so the override is kept
                                 // with its first-item cost reset to the policy value.
-                                shippingCost.ShippingServiceCost = decimal.Parse(shippingService.ShippingCost.Value);
+                                shippingCost.ShippingServiceCost = decimal.Parse(shippingService.ShippingCost.Value, CultureInfo.InvariantCulture);
                             }
                         }
                     }
@@ -286,7 +285,7 @@ namespace SharedUserInterface.Shared
             var shippingService = Model.DomesticShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
             if (shippingService?.AdditionalShippingCost != null && !string.IsNullOrWhiteSpace(shippingService.AdditionalShippingCost.Value))
             {
-                return decimal.Parse(shippingService.AdditionalShippingCost.Value);
+                return decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -296,7 +295,7 @@ namespace SharedUserInterface.Shared
             var shippingService = Model.DomesticShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
             if (shippingService?.AdditionalShippingCost != null && !string.IsNullOrWhiteSpace(shippingService.AdditionalShippingCost.Value))
             {
-                return decimal.Parse(shippingService.AdditionalShippingCost.Value);
+                return decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture);
             }
             return null;
         }
@@ -314,14 +313,14 @@ namespace SharedUserInterface.Shared
                 {
                     shippingService.AdditionalShippingCost = new Amount
                     {
-                        Value = amt != null ? amt.ToString() : "0"
+                        Value = amt != null ? amt.Value.ToString(CultureInfo.InvariantCulture) : "0"
                     };
                 }
                 else
                 {
                     shippingService.AdditionalShippingCost ??= new Amount() { Value = "0" };
 
-                    if (amt != null && amt.Value > 0 && decimal.Parse(shippingService.AdditionalShippingCost.Value) != amt)
+                    if (amt != null && amt.Value > 0 && decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture) != amt)
                     {
                         var shippingCost = GetShippingCostOverrideResponse(sortOrderId);
                         shippingCost.ShippingServiceAdditionalCost = amt.Value;
@@ -331,8 +330,8 @@ namespace SharedUserInterface.Shared
                         var shippingCost = GetExistingShippingCostOverrideResponse(sortOrderId);
                         if (shippingCost != null)
                         {
-                            if (shippingCost.ShippingServiceCost == decimal.Parse(shippingService.ShippingCost?.Value ?? "0")
-                                && shippingCost.ShippingServiceAdditionalCost == decimal.Parse(shippingService.AdditionalShippingCost.Value))
+                            if (shippingCost.ShippingServiceCost == decimal.Parse(shippingService.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture)
+                                && shippingCost.ShippingServiceAdditionalCost == decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture))
                             {
                                 ShippingCostOverride.Remove(shippingCost);
                             }
@@ -340,7 +339,7 @@ namespace SharedUserInterface.Shared
                             {
                                 // The first-item cost still differs from the policy, so the
                                 // override stays with only this field reset.
-                                shippingCost.ShippingServiceAdditionalCost = decimal.Parse(shippingService.AdditionalShippingCost.Value);
+                                shippingCost.ShippingServiceAdditionalCost = decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture);
                             }
                         }
                     }
@@ -351,7 +350,7 @@ namespace SharedUserInterface.Shared
         /// <summary>
         /// A blank code clears the slot. Any other code sets or adds the service for the slot.
         /// Clearing renumbers the remaining services 1..n in list order, so a later slot moves up.
-        /// Overrides keyed by slot number are not renumbered with it.
+        /// DOMESTIC overrides keyed by slot number are renumbered with it.
         /// </summary>
         private void SetShippingService(string? shippingService, int sortOrderId)
         {
@@ -388,7 +387,12 @@ namespace SharedUserInterface.Shared
                     {
                         sortOrder += 1;
                         ss.SortOrder = sortOrder;
+                        if (sortOrder == 1)
+                        {
+                            ss.FreeShipping = isFirstShippingServiceFree;
+                        }
                     }
+                    RenumberDomesticCostOverrides(sortOrderId);
                 }
             }
             else
@@ -407,6 +411,22 @@ namespace SharedUserInterface.Shared
                 else
                 {
                     firstShippingService.ShippingServiceCode = shippingService;
+                }
+            }
+        }
+
+        private void RenumberDomesticCostOverrides(int removedSortOrderId)
+        {
+            if (ShippingCostOverride == null)
+            {
+                return;
+            }
+            ShippingCostOverride.RemoveAll(o => o.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && o.ShippingServicePriority == removedSortOrderId);
+            foreach (var costoverride in ShippingCostOverride)
+            {
+                if (costoverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && costoverride.ShippingServicePriority > removedSortOrderId)
+                {
+                    costoverride.ShippingServicePriority -= 1;
                 }
             }
         }
@@ -505,7 +525,9 @@ namespace SharedUserInterface.Shared
                 response = new ListingShippingCostOverride
                 {
                     ShippingServiceType = $"{ShippingOptionTypeEnum.DOMESTIC}",
-                    ShippingServicePriority = sortOrderId
+                    ShippingServicePriority = sortOrderId,
+                    ShippingServiceCost = GetOriginalShippingServiceCost(sortOrderId) ?? 0,
+                    ShippingServiceAdditionalCost = GetOriginalShippingServiceAdditionalCost(sortOrderId) ?? 0
                 };
 
                 ShippingCostOverride.Add(response);
