@@ -109,8 +109,9 @@ namespace SharedUserInterface.Shared
                 // its two layouts.
                 Listing.ListingType = ConstFixedPriceItem;
             }
+            var wasInitialized = isInitialized;
             await OnSiteChanged(Listing.Site).ConfigureAwait(false);
-            if (!isInitialized)
+            if (!wasInitialized)
             {
                 this.AvailableDurations = this.Listing.EditorSupport.AvailableDurations ?? [];
             }
