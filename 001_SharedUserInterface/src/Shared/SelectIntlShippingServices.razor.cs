@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -175,7 +176,7 @@ public class SelectIntlShippingServices : BasePage
                 {
                     // A service with no cost reads as 0, while a slot with no service reads as
                     // null. The field therefore shows 0 only when a service exists.
-                    return Convert.ToDecimal(service.ShippingCost?.Value ?? "0");
+                    return Convert.ToDecimal(service.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -195,7 +196,7 @@ public class SelectIntlShippingServices : BasePage
             {
                 if (service.SortOrder == sortOrderId)
                 {
-                    return Convert.ToDecimal(service.ShippingCost?.Value ?? "0");
+                    return Convert.ToDecimal(service.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -215,7 +216,7 @@ public class SelectIntlShippingServices : BasePage
                     {
                         // In profile mode the cost is written straight into the profile. A cleared
                         // field is stored as "0", not removed.
-                        service.ShippingCost = new Amount { Value = amt.HasValue ? amt.ToString() : "0" };
+                        service.ShippingCost = new Amount { Value = amt.HasValue ? amt.Value.ToString(CultureInfo.InvariantCulture) : "0" };
                     }
                     else
                     {
@@ -232,10 +233,15 @@ public class SelectIntlShippingServices : BasePage
                         // positive and differs from the profile cost. For example, with a profile
                         // cost of 4.00, entering 6.50 stores 6.50 as an override for this slot,
                         // while entering 4.00, 0 or clearing the field goes to the branch below.
-                        if (amt.HasValue && amt.Value > 0 && decimal.Parse(profileServiceCost.Value) != amt.Value)
+                        if (amt.HasValue && amt.Value > 0 && decimal.Parse(profileServiceCost.Value, CultureInfo.InvariantCulture) != amt.Value)
                         {
+                            var isNewOverride = GetExistingShippingCostOverrideResponse(sortOrderId) == null;
                             updateServiceCost = GetShippingCostOverrideResponse(sortOrderId);
                             updateServiceCost.ShippingServiceCost = amt.Value;
+                            if (isNewOverride)
+                            {
+                                updateServiceCost.ShippingServiceAdditionalCost = GetOriginalShippingServiceAdditionalCost(sortOrderId) ?? 0;
+                            }
                         }
                         else
                         {
@@ -246,7 +252,7 @@ public class SelectIntlShippingServices : BasePage
                                 // profile's costs. This keeps an override that still holds a
                                 // different additional-item cost. A missing profile additional
                                 // cost counts as 0.
-                                if (existingListingShippingServiceCost.ShippingServiceCost == decimal.Parse(profileServiceCost.Value) && existingListingShippingServiceCost.ShippingServiceAdditionalCost == decimal.Parse(service.AdditionalShippingCost?.Value ?? "0"))
+                                if (existingListingShippingServiceCost.ShippingServiceCost == decimal.Parse(profileServiceCost.Value, CultureInfo.InvariantCulture) && existingListingShippingServiceCost.ShippingServiceAdditionalCost == decimal.Parse(service.AdditionalShippingCost?.Value ?? "0", CultureInfo.InvariantCulture))
                                 {
                                     ShippingCostOverride.Remove(existingListingShippingServiceCost);
                                 }
@@ -255,7 +261,7 @@ public class SelectIntlShippingServices : BasePage
                                     // The first-item cost falls back to the profile value, and the
                                     // override is kept because its additional-item cost still
                                     // differs from the profile.
-                                    existingListingShippingServiceCost.ShippingServiceCost = decimal.Parse(profileServiceCost.Value);
+                                    existingListingShippingServiceCost.ShippingServiceCost = decimal.Parse(profileServiceCost.Value, CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -299,7 +305,7 @@ public class SelectIntlShippingServices : BasePage
         var shippingService = Model.IntlShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
         if (shippingService != null && shippingService.AdditionalShippingCost != null && !string.IsNullOrWhiteSpace(shippingService.AdditionalShippingCost.Value))
         {
-            return decimal.Parse(shippingService.AdditionalShippingCost.Value);
+            return decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture);
         }
 
         return null;
@@ -310,7 +316,7 @@ public class SelectIntlShippingServices : BasePage
         var shippingService = Model.IntlShipping?.ShippingServices?.FirstOrDefault(t => t.SortOrder == sortOrderId);
         if (shippingService != null && shippingService.AdditionalShippingCost != null && !string.IsNullOrWhiteSpace(shippingService.AdditionalShippingCost.Value))
         {
-            return decimal.Parse(shippingService.AdditionalShippingCost.Value);
+            return decimal.Parse(shippingService.AdditionalShippingCost.Value, CultureInfo.InvariantCulture);
         }
 
         return null;
@@ -327,7 +333,7 @@ public class SelectIntlShippingServices : BasePage
                     if (IsManagingProfile)
                     {
                         // In profile mode a cleared field is stored as "0" on the profile service.
-                        service.AdditionalShippingCost = new Amount { Value = amt.HasValue ? amt.ToString() : "0" };
+                        service.AdditionalShippingCost = new Amount { Value = amt.HasValue ? amt.Value.ToString(CultureInfo.InvariantCulture) : "0" };
                     }
                     else
                     {
@@ -340,10 +346,15 @@ public class SelectIntlShippingServices : BasePage
                         });
 
                         ListingShippingCostOverride updateServiceCost;
-                        if (amt.HasValue && amt.Value > 0 && decimal.Parse(profileServiceAdditionalCost.Value) != amt.Value)
+                        if (amt.HasValue && amt.Value > 0 && decimal.Parse(profileServiceAdditionalCost.Value, CultureInfo.InvariantCulture) != amt.Value)
                         {
+                            var isNewOverride = GetExistingShippingCostOverrideResponse(sortOrderId) == null;
                             updateServiceCost = GetShippingCostOverrideResponse(sortOrderId);
                             updateServiceCost.ShippingServiceAdditionalCost = amt.Value;
+                            if (isNewOverride)
+                            {
+                                updateServiceCost.ShippingServiceCost = GetOriginalShippingServiceCost(sortOrderId) ?? 0;
+                            }
                         }
                         else
                         {
@@ -353,7 +364,7 @@ public class SelectIntlShippingServices : BasePage
                                 // The override is dropped only when both costs match the profile,
                                 // so it still carries a first-item cost that differs. A missing
                                 // profile first-item cost counts as 0 here.
-                                if (existingListingShippingServiceCost.ShippingServiceCost == decimal.Parse(service.ShippingCost?.Value ?? "0") && existingListingShippingServiceCost.ShippingServiceAdditionalCost == decimal.Parse(profileServiceAdditionalCost.Value))
+                                if (existingListingShippingServiceCost.ShippingServiceCost == decimal.Parse(service.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture) && existingListingShippingServiceCost.ShippingServiceAdditionalCost == decimal.Parse(profileServiceAdditionalCost.Value, CultureInfo.InvariantCulture))
                                 {
                                     ShippingCostOverride.Remove(existingListingShippingServiceCost);
                                 }
@@ -362,7 +373,7 @@ public class SelectIntlShippingServices : BasePage
                                     // The additional-item cost falls back to the profile value,
                                     // and the override is kept for the first-item cost that still
                                     // differs.
-                                    existingListingShippingServiceCost.ShippingServiceAdditionalCost = decimal.Parse(profileServiceAdditionalCost.Value);
+                                    existingListingShippingServiceCost.ShippingServiceAdditionalCost = decimal.Parse(profileServiceAdditionalCost.Value, CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -459,7 +470,7 @@ public class SelectIntlShippingServices : BasePage
 
             // Removing a service renumbers the rest as 1..n in list order, with no gaps. For
             // example, removing slot 2 of slots 1, 2, 3 turns slot 3 into slot 2. Listing
-            // overrides keyed by priority are not renumbered here.
+            // overrides keyed by priority are renumbered with them.
             if (ship != null)
             {
                 shippingOption.ShippingServices.Remove(ship);
@@ -469,6 +480,15 @@ public class SelectIntlShippingServices : BasePage
                 {
                     sortOrder++;
                     service.SortOrder = sortOrder;
+                }
+
+                ShippingCostOverride?.RemoveAll(o => o.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.INTERNATIONAL}", StringComparison.InvariantCultureIgnoreCase) && o.ShippingServicePriority == sortOrderId);
+                foreach (var costOverride in ShippingCostOverride ?? [])
+                {
+                    if (costOverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.INTERNATIONAL}", StringComparison.InvariantCultureIgnoreCase) && costOverride.ShippingServicePriority > sortOrderId)
+                    {
+                        costOverride.ShippingServicePriority--;
+                    }
                 }
             }
 
