@@ -76,13 +76,13 @@ public class SelectConsignorPolicy : BasePage
         SelectedConsignorPolicyId = policyId;
         // The binding callback is raised first, so the parent's bound value is updated before
         // OnChange handlers read it.
-        await InvokeAsync(() => SelectedConsignorPolicyIdChanged.InvokeAsync(SelectedConsignorPolicyId).ConfigureAwait(false)).ConfigureAwait(false);
+        await InvokeAsync(() => SelectedConsignorPolicyIdChanged.InvokeAsync(SelectedConsignorPolicyId)).ConfigureAwait(false);
 
         if (OnChange.HasDelegate)
         {
             // OnChange is raised only when a handler exists, and through InvokeAsync like the
             // binding callback.
-            await InvokeAsync(() => OnChange.InvokeAsync(SelectedConsignorPolicyId).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => OnChange.InvokeAsync(SelectedConsignorPolicyId)).ConfigureAwait(false);
         }
 
     }

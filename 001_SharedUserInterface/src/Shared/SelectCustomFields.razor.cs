@@ -95,10 +95,10 @@ namespace SharedUserInterface.Shared
 
             // The same list instance is passed back, so the parent sees the change in place as
             // well as through the callback.
-            await InvokeAsync(() => SelectedCustomFieldsChanged.InvokeAsync(SelectedCustomFields).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedCustomFieldsChanged.InvokeAsync(SelectedCustomFields)).ConfigureAwait(false);
             if (OnChange.HasDelegate)
             {
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCustomFields).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCustomFields)).ConfigureAwait(false);
             }
 
             // Clear selections
@@ -163,10 +163,10 @@ namespace SharedUserInterface.Shared
         {
             SelectedCustomFields.Remove(customField);
 
-            await InvokeAsync(() => SelectedCustomFieldsChanged.InvokeAsync(SelectedCustomFields).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedCustomFieldsChanged.InvokeAsync(SelectedCustomFields)).ConfigureAwait(false);
             if (OnChange.HasDelegate)
             {
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCustomFields).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCustomFields)).ConfigureAwait(false);
             }
 
         }

@@ -59,10 +59,10 @@ public partial class SelectListingTemplate : BasePage
 
         // Raised through InvokeAsync so the callback runs on the renderer's context after the
         // awaits above.
-        await InvokeAsync(() => SelectedListingTemplateChanged.InvokeAsync(SelectedListingTemplate).ConfigureAwait(false)).ConfigureAwait(false);
+        await InvokeAsync(() => SelectedListingTemplateChanged.InvokeAsync(SelectedListingTemplate)).ConfigureAwait(false);
 
         // OnChange is optional and only raised when a handler is attached.
         if (OnChange.HasDelegate)
-            await InvokeAsync(() => OnChange.InvokeAsync(SelectedListingTemplate).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => OnChange.InvokeAsync(SelectedListingTemplate)).ConfigureAwait(false);
     }
 }

@@ -188,11 +188,11 @@ public class SelectPaymentPolicy : BasePage
 
             // The two-way binding callback fires before OnChange, so OnChange handlers see the
             // parent already updated.
-            await InvokeAsync(() => SelectedPolicyIdChanged.InvokeAsync(SelectedPolicyId).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedPolicyIdChanged.InvokeAsync(SelectedPolicyId)).ConfigureAwait(false);
 
             if (OnChange.HasDelegate)
             {
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedPolicyId).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedPolicyId)).ConfigureAwait(false);
             }
         }
 

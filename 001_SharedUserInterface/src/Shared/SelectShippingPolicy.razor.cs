@@ -187,7 +187,7 @@ public class SelectShippingPolicy : BasePage
 		SelectedPolicyId = policyId;
 		await InvokeAsync(() =>
 		{
-			SelectedPolicyIdChanged.InvokeAsync(SelectedPolicyId).ConfigureAwait(false);
+			return SelectedPolicyIdChanged.InvokeAsync(SelectedPolicyId);
 
 		}).ConfigureAwait(false);
 
@@ -195,7 +195,7 @@ public class SelectShippingPolicy : BasePage
 		{
 			await InvokeAsync(() =>
 			{
-				OnChange.InvokeAsync(SelectedPolicyId).ConfigureAwait(false);
+				return OnChange.InvokeAsync(SelectedPolicyId);
 
 			}).ConfigureAwait(false);
 		}
