@@ -282,7 +282,7 @@ public class SelectSearchFields : BasePage
         if (folder == null)
         {
             FolderTitle = null;
-            SearchConditions.Clear();
+            SearchConditions = new();
             return;
         }
 
@@ -599,7 +599,7 @@ public class SelectSearchFields : BasePage
                     }
                     else if (columnProperty.DataType == DataTypeEnum.Number || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Guid || columnProperty.DataType == DataTypeEnum.Decimal || columnProperty.DataType == DataTypeEnum.Amount)
                     {
-                        if (!decimal.TryParse(Value, out var number))
+                        if (!decimal.TryParse(Value, out var number) && !(columnProperty.DataType == DataTypeEnum.Guid && Guid.TryParse(Value, out _)))
                         {
                             message = "Please enter a numeric value";
                         }
