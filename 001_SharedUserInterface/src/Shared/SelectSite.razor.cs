@@ -87,13 +87,13 @@ public class SelectSite : BasePage
 		}
 	}
 
-    internal async Task LoadSites()
+    internal async Task LoadSites(bool refresh = false)
 	{
 
 		eBaySiteResponse response = null;
 		// The site list is cached in browser storage under a fixed key. Once that entry exists,
-		// the API is no longer asked for the list.
-		string storageData = await Storage.GetItemAsync($"{CachedDataItemKey.AvailableSites}").ConfigureAwait(false);
+		// the API is no longer asked for the list unless a refresh is requested.
+		string storageData = refresh ? null : await Storage.GetItemAsync($"{CachedDataItemKey.AvailableSites}").ConfigureAwait(false);
 		if (storageData != null)
 		{
 			response = JsonConvert.DeserializeObject<eBaySiteResponse>(storageData);
@@ -131,7 +131,7 @@ public class SelectSite : BasePage
 	{
 		await InvokeAsync(() =>
 		{
-			SelectedSiteChanged.InvokeAsync(site).ConfigureAwait(false);
+			return SelectedSiteChanged.InvokeAsync(site);
 
 		}).ConfigureAwait(false);
 
@@ -139,7 +139,7 @@ public class SelectSite : BasePage
 		{
 			await InvokeAsync(() =>
 			{
-				OnChange.InvokeAsync(site).ConfigureAwait(false);
+				return OnChange.InvokeAsync(site);
 
 			}).ConfigureAwait(false);
 		}
@@ -153,7 +153,7 @@ public class SelectSite : BasePage
 
 		await InvokeAsync(() =>
 		{
-			SelectedSitesChanged.InvokeAsync(SelectedSites).ConfigureAwait(false);
+			return SelectedSitesChanged.InvokeAsync(SelectedSites);
 
 		}).ConfigureAwait(false);
 
@@ -161,7 +161,7 @@ public class SelectSite : BasePage
 		{
 			await InvokeAsync(() =>
 			{
-				OnMultiChange.InvokeAsync(SelectedSites).ConfigureAwait(false);
+				return OnMultiChange.InvokeAsync(SelectedSites);
 
 			}).ConfigureAwait(false);
 		}
@@ -243,9 +243,9 @@ public class SelectSite : BasePage
 				itemBuilder.AddComponentParameter(39, "Color", Color.Secondary);
 				itemBuilder.AddComponentParameter(40, "Variant", Variant.Outlined);
 				itemBuilder.AddComponentParameter(41, "Class", "ml-2");
-				// Refresh calls the same loader, so it reads the cached entry first and only
-				// reaches the API when no entry is stored.
-				itemBuilder.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => LoadSites()));
+				// Refresh calls the same loader but skips the cached entry, so the API is asked
+				// and a successful result replaces the stored entry.
+				itemBuilder.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, _ => LoadSites(true)));
 				itemBuilder.AddAttribute(43, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(44, "Refresh")));
 				itemBuilder.CloseComponent();
 			}));
