@@ -28,6 +28,7 @@ namespace SharedUserInterface.Shared
                 {
                     await OneBayUserIdChanged(m.eBayUserId)
                     .ConfigureAwait(false);
+                    await InvokeAsync(StateHasChanged).ConfigureAwait(false);
                 }
             });
         }
@@ -189,13 +190,13 @@ namespace SharedUserInterface.Shared
 
             // Raises the two-way binding callback first, then the optional OnChange, so a parent
             // reading the bound value in OnChange already sees the new id.
-            await InvokeAsync(() => SelectedCategoryIdChanged.InvokeAsync(SelectedCategoryId).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedCategoryIdChanged.InvokeAsync(SelectedCategoryId)).ConfigureAwait(false);
             // The EventCallback will handle informing the parent component of the change
             if (OnChange.HasDelegate)
             {
                 // If OnChange is set, it means the parent wants to know about the change
                 // If OnChange is not set, then nothing is needed (since we've already updated SelectedCategoryId above)
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCategoryId).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedCategoryId)).ConfigureAwait(false);
             }
         }
 
