@@ -113,14 +113,14 @@ namespace SharedUserInterface.Shared
 
             // Raises the binding callback before OnChange, in the same order as the store category
             // selector.
-            await InvokeAsync(() => SelectedUserManagedFolderIdChanged.InvokeAsync(SelectedUserManagedFolderId).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => SelectedUserManagedFolderIdChanged.InvokeAsync(SelectedUserManagedFolderId)).ConfigureAwait(false);
 
             // The EventCallback will handle informing the parent component of the change
             if (OnChange.HasDelegate)
             {
                 // If OnChange is set, it means the parent wants to know about the change
                 // If OnChange is not set, then nothing is needed (since we've already updated SelectedUserManagedFolderId above)
-                await InvokeAsync(() => OnChange.InvokeAsync(SelectedUserManagedFolderId).ConfigureAwait(false)).ConfigureAwait(false);
+                await InvokeAsync(() => OnChange.InvokeAsync(SelectedUserManagedFolderId)).ConfigureAwait(false);
             }
         }
 
