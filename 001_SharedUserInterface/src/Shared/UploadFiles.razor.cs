@@ -58,13 +58,12 @@ public class UploadFiles : BasePage
 
         foreach (IBrowserFile file in files)
         {
-            // Files are checked one at a time, so an oversized file stops the loop and skips every
-            // file after it. Earlier files have already started uploading, but their results are
-            // never read and the caller is not notified.
+            // Files are checked one at a time, so an oversized file is skipped while the other
+            // files are still uploaded and their results reported.
             if (file.Size > MaxFileSizeAllowed)
             {
                 DisplayError($"Selected file exceeds max allowed size of: {MaxFileSizeAllowed / 1024 / 1024} MB");
-                return;
+                continue;
             }
 
             var uploadedFile = new UploadFileRequest
@@ -133,7 +132,7 @@ public class UploadFiles : BasePage
         // result, so both receivers see the same entries.
         if (OnUploadCompleted.HasDelegate)
         {
-            await InvokeAsync(() => OnUploadCompleted.InvokeAsync(UploadedUrls).ConfigureAwait(false)).ConfigureAwait(false);
+            await InvokeAsync(() => OnUploadCompleted.InvokeAsync(UploadedUrls)).ConfigureAwait(false);
         }
     }
 
@@ -144,10 +143,16 @@ public class UploadFiles : BasePage
     /// </summary>
     void OnInputFileChanged(InputFileChangeEventArgs e)
     {
+        if (e.FileCount > 50)
+        {
+            DisplayError("Too many files selected. Max allowed: 50");
+            return;
+        }
+
         files.Clear();
 
-        // GetMultipleFiles throws if more than 50 files are selected, and the exception is not
-        // caught here.
+        // GetMultipleFiles throws if more than 50 files are selected, so the count is checked
+        // before the selection is replaced.
         foreach (var file in e.GetMultipleFiles(50))
         {
             try
