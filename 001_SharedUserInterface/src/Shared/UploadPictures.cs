@@ -77,7 +77,7 @@ public class UploadPictures : BasePage
         {
             // The callback gets the whole dictionary, including results from earlier uploads in
             // this dialog, not only this batch.
-            await InvokeAsync(() => OnPicturesUploaded.InvokeAsync(UploadedUrls).ConfigureAwait(false));
+            await InvokeAsync(() => OnPicturesUploaded.InvokeAsync(UploadedUrls)).ConfigureAwait(false);
         }
     }
 
@@ -92,9 +92,18 @@ public class UploadPictures : BasePage
         // is uploaded.
         files.Clear();
 
-        // GetMultipleFiles throws if more than 50 files are selected, and that exception is not
-        // caught here.
-        var tempFiles = e.GetMultipleFiles(50);
+        // GetMultipleFiles throws if more than 50 files are selected; the selection is then
+        // rejected with an error message.
+        IReadOnlyList<IBrowserFile> tempFiles;
+        try
+        {
+            tempFiles = e.GetMultipleFiles(50);
+        }
+        catch (InvalidOperationException ex)
+        {
+            DisplayError("Error selecting files: " + ex.Message);
+            return;
+        }
 
         foreach (var file in tempFiles)
         {
