@@ -168,6 +168,11 @@ public class ViewPaymentPolicy : BasePage
 
   private async Task<bool> Save()
   {
+    if (this.SelectedModel == null)
+    {
+      return false;
+    }
+
     // Shown before the API call so the user sees feedback while the request is in flight.
     DisplayInfo("Saving. Please stand by...");
 
@@ -265,8 +270,8 @@ public class ViewPaymentPolicy : BasePage
 
     builder.CloseElement();
 
-    // With no SelectedModel only the header and the save controls render. Save still reads
-    // SelectedModel, so it needs a model even though the form is skipped.
+    // With no SelectedModel only the header and the save controls render. Save then returns
+    // without doing anything, since the form is skipped.
     if (SelectedModel != null)
     {
       // name and default flag
