@@ -58,6 +58,9 @@ namespace SharedUserInterface.Shared
 
         private async Task<bool> Save()
         {
+            if(SelectedModel == null)
+                return false;
+
             DisplayInfo("Saving. Please stand by...");
 
             DordaNix.Library.Api.Responses.ApiResponse? response;

@@ -70,12 +70,12 @@ public class ViewShippingPolicy : BasePage
     /// <returns>A <see cref="Task{TResult}"/> representing the asynchronous operation.</returns>
     private async Task<bool> Save()
     {
+        if (SelectedModel == null) return false;
 
         DisplayInfo("Saving. Please stand by...");
 
-        // A null ShippingOptions list skips the cleanup and is saved as is. SelectedModel itself
-        // is dereferenced here with no null check, so Save must only be reachable while a model is
-        // bound; the form is rendered only when SelectedModel is non-null.
+        // A null ShippingOptions list skips the cleanup and is saved as is. Save returns false
+        // before this point when no model is bound, so SelectedModel is non-null here.
         if (SelectedModel.Policy.ShippingOptions != null)
         {
             // If price type isn't calculated, then we need to make sure the PackageHandlingCost amount is null
