@@ -98,6 +98,12 @@ namespace SharedUserInterface.Shared
             ConsoleWriteLine("Row selected: " + (table.SelectedItem == null ? "false" : "true"));
 
             SelectedModel = table.SelectedItem;
+
+            // The selection is forwarded only when a parent has bound a handler.
+            if (SelectedModelChanged.HasDelegate == true)
+            {
+                InvokeAsync(() => SelectedModelChanged.InvokeAsync(SelectedModel)).ConfigureAwait(false);
+            }
         }
 
         private void OnSelectedItemsChanged(HashSet<T> items)
