@@ -273,12 +273,14 @@ internal class SetupQueueMessageHandlers
             double timeTaken = (endTime - startTime).TotalMilliseconds;
             logger?.LogDebug("MessageId: {messageId} took {timeTakenInMills} ms to complete", args.Message.MessageId, timeTaken);
 
-        }
-        finally
-        {
             await args.CompleteMessageAsync(args.Message).ConfigureAwait(false);
 
             logger?.LogDebug("MessageId: {messageId} marked as complete", args.Message.MessageId);
+        }
+        catch
+        {
+            await args.AbandonMessageAsync(args.Message).ConfigureAwait(false);
+            throw;
         }
     }
 
