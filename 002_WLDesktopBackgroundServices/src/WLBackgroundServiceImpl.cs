@@ -265,6 +265,9 @@ public class WLBackgroundServiceImpl : IDisposable
             {
                 timer.Start();
             }
+
+            saveMemorySnapshotTimer?.Start();
+            processQueueMessagesTimer?.Start();
         }
     }
 
@@ -357,50 +360,57 @@ public class WLBackgroundServiceImpl : IDisposable
             }
         }
 
-        BackgroundTask? lastInvocationTime = await mongoDbManager.GetBackgroundTaskLastRunByName(CustomerId!, taskName).ConfigureAwait(false);
-
-        if (lastInvocationTime == null)
+        try
         {
-            lastInvocationTime = new BackgroundTask()
+            BackgroundTask? lastInvocationTime = await mongoDbManager.GetBackgroundTaskLastRunByName(CustomerId!, taskName).ConfigureAwait(false);
+
+            if (lastInvocationTime == null)
             {
-                LastInvocationTime = DateTime.MinValue,
-            };
+                lastInvocationTime = new BackgroundTask()
+                {
+                    LastInvocationTime = DateTime.MinValue,
+                };
+            }
+
+            // Check if we need to actually fire this function...
+            if ((firedAt - lastInvocationTime.LastInvocationTime).TotalMinutes >= frequencyInMinutesByTaskName[taskName])
+            {
+                // Create a new background task associated with the CustomerId...
+                lastInvocationTime = new BackgroundTask()
+                {
+                    TaskName = taskName,
+                    LastInvocationTime = firedAt,
+                    TimeTakenInMills = 0,
+                    ErrorMessage = null,
+                    ComputerName = Environment.MachineName,
+                    OperatingSystem = Environment.OSVersion.ToString(),
+                    History = new List<BackgroundTaskHistory>(),
+                };
+
+                // The record is saved with the new firing time before the function runs, so another
+                // firing or host reading it meanwhile sees the task as already run. It is saved again
+                // afterwards with the duration and any error.
+                await mongoDbManager.SaveBackgroundTask(desktopContext.CustomerId, lastInvocationTime).ConfigureAwait(false);
+                var (timeTakenInMills, errorMessage) = await this.ExecuteFunction(instance).ConfigureAwait(false);
+                lastInvocationTime.TimeTakenInMills = timeTakenInMills;
+                lastInvocationTime.ErrorMessage = errorMessage;
+
+                var backgroundTaskHistory = new BackgroundTaskHistory
+                {
+                    LastInvocationTime = firedAt,
+                    TimeTakenInMills = timeTakenInMills,
+                    ErrorMessage = errorMessage,
+                    ComputerName = Environment.MachineName,
+                    OperatingSystem = Environment.OSVersion.ToString(),
+                };
+
+                lastInvocationTime.History.Add(backgroundTaskHistory);
+                await mongoDbManager.SaveBackgroundTask(desktopContext.CustomerId, lastInvocationTime).ConfigureAwait(false);
+            }
         }
-
-        // Check if we need to actually fire this function...
-        if ((firedAt - lastInvocationTime.LastInvocationTime).TotalMinutes >= frequencyInMinutesByTaskName[taskName])
+        catch (Exception ex)
         {
-            // Create a new background task associated with the CustomerId...
-            lastInvocationTime = new BackgroundTask()
-            {
-                TaskName = taskName,
-                LastInvocationTime = firedAt,
-                TimeTakenInMills = 0,
-                ErrorMessage = null,
-                ComputerName = Environment.MachineName,
-                OperatingSystem = Environment.OSVersion.ToString(),
-                History = new List<BackgroundTaskHistory>(),
-            };
-
-            // The record is saved with the new firing time before the function runs, so another
-            // firing or host reading it meanwhile sees the task as already run. It is saved again
-            // afterwards with the duration and any error.
-            await mongoDbManager.SaveBackgroundTask(desktopContext.CustomerId, lastInvocationTime).ConfigureAwait(false);
-            var (timeTakenInMills, errorMessage) = await this.ExecuteFunction(instance).ConfigureAwait(false);
-            lastInvocationTime.TimeTakenInMills = timeTakenInMills;
-            lastInvocationTime.ErrorMessage = errorMessage;
-
-            var backgroundTaskHistory = new BackgroundTaskHistory
-            {
-                LastInvocationTime = firedAt,
-                TimeTakenInMills = timeTakenInMills,
-                ErrorMessage = errorMessage,
-                ComputerName = Environment.MachineName,
-                OperatingSystem = Environment.OSVersion.ToString(),
-            };
-
-            lastInvocationTime.History.Add(backgroundTaskHistory);
-            await mongoDbManager.SaveBackgroundTask(desktopContext.CustomerId, lastInvocationTime).ConfigureAwait(false);
+            logger?.LogError(ex, "Background task: {taskName} could not read or save its run record", taskName);
         }
 
         // The timer uses AutoReset = false, so only a new Interval rearms it. Once a stop is
@@ -494,12 +504,20 @@ public class WLBackgroundServiceImpl : IDisposable
                 await BackupDatabaseIfDue().ConfigureAwait(false);
             }
         }
+        catch (Exception ex)
+        {
+            logger?.LogError(ex, "Saving memory snapshot failed");
+        }
         finally
         {
             isFirstInvocationOfSaveMemorySnapshotTimer = false;
             // This runs in finally, so the 10-minute cadence holds even when saving fails. Because
-            // AutoReset is false, this assignment is what rearms the timer.
-            saveMemorySnapshotTimer.Interval = 10 * 60 * 1000; // Set interval to save memory-snapshot every 10-mins for backgroundService instance
+            // AutoReset is false, this assignment is what rearms the timer. Once a stop is
+            // requested the timer is left idle.
+            if (stopRequested == false)
+            {
+                saveMemorySnapshotTimer.Interval = 10 * 60 * 1000; // Set interval to save memory-snapshot every 10-mins for backgroundService instance
+            }
             isSaveMemorySnapshotTimerIdle = true;
         }
     }
@@ -594,8 +612,11 @@ public class WLBackgroundServiceImpl : IDisposable
 
             logger?.LogInformation("ProcessQueueMessage() finished processing messages... Will fire again after {waitTimeInSecs} sec", waitTimeInSeconds);
             // Assigning Interval rearms this non-auto-reset timer, so each run schedules exactly
-            // one more.
-            processQueueMessagesTimer.Interval = waitTimeInSeconds * 1000;
+            // one more, unless a stop was requested.
+            if (stopRequested == false)
+            {
+                processQueueMessagesTimer.Interval = waitTimeInSeconds * 1000;
+            }
             isProcessQueueMessagesTimerIdle = true;
         }
     }
