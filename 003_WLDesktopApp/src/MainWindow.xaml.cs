@@ -23,6 +23,7 @@ namespace WLDesktopApp
         private readonly IServiceProvider serviceProvider;
         private readonly MainWindowViewModel mainWindowViewModel;
         private BlazorWebView? blazorWebView;
+        private bool closeConfirmed;
 
         /// <summary>
         /// The service collection is handed on to the view model. Handlers are registered here,
@@ -53,14 +54,23 @@ namespace WLDesktopApp
         /// </summary>
         private async void Window_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (closeConfirmed)
+            {
+                return;
+            }
+
             if (MessageBox.Show(System.Windows.Application.Current.MainWindow, "Are you sure you want to shutdown DordaNix?", "Shutdown DordaNix",
                 MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                // The window is hidden before the await. The handler returns at its first await,
-                // so the shutdown continues while the setup file is still being written.
+                // The window is hidden before the await. This close is held back until the setup
+                // file has been written, and the window is then closed again once this handler has
+                // returned, as Close may not be called while the window is closing.
+                e.Cancel = true;
                 Hide();                
-                await MainWindowViewModel.WriteSetupFileAsync().ConfigureAwait(false);
+                await MainWindowViewModel.WriteSetupFileAsync();
                 mainWindowViewModel.Dispose();
+                closeConfirmed = true;
+                Dispatcher.InvokeAsync(Close);
             }
             else
             {
