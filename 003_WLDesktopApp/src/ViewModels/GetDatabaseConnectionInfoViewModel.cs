@@ -107,7 +107,7 @@ public partial class GetDatabaseConnectionInfoViewModel
 				InstallDbLocally = InstallDbLocally,
 				ConnectToRemoteDb = ConnectToRemoteDb,
 				RemoteComputerName = RemoteComputerName,
-				RemoteComputerPort = ushort.Parse(RemoteComputerPort!),
+				RemoteComputerPort = ushort.TryParse(RemoteComputerPort, out ushort portValue) ? portValue : (ushort)27017,
 				DatabaseName = DatabaseName,
 				IsDataMigrationEnabled = EnableDataMigration
 			};
