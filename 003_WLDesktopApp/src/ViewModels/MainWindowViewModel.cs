@@ -556,6 +556,7 @@ public partial class MainWindowViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
+            errorMessage = ex.Message;
             logger?.LogError(ex, ex.Message);
         }
         finally
