@@ -276,6 +276,17 @@ namespace DordaNix.Library.Api.SharedServices {
 						throw new InvalidInputDataException(localizer["Folder type {0} must be same as that of its parent folder type {1}", model.FolderType, parentFolder.FolderType]);
 					}
 
+					// The new parent must not be the folder itself or one of its descendants.
+					HashSet<long> visitedFolderIds = new HashSet<long>();
+					Folder? ancestor = parentFolder;
+					while (ancestor != null && visitedFolderIds.Add(ancestor.FolderId)) {
+						if (ancestor.FolderId == folderId) {
+							throw new InvalidInputDataException(localizer["Parent Folder Id {0} is invalid", request.ParentFolderId.Value]);
+						}
+
+						ancestor = ancestor.ParentFolderId.HasValue ? await db.GetUserFolderByIdAsync(customerId, ancestor.ParentFolderId.Value).ConfigureAwait(false) : null;
+					}
+
 					model.ParentFolderId = request.ParentFolderId;
 				}
 			}
@@ -293,10 +304,14 @@ namespace DordaNix.Library.Api.SharedServices {
 				if ((request.RuleConditions != null) && (request.RuleConditions.Length != 0)) {
 					List<ColumnProperty> listOfPropertiesAllowedInRuleConditions;
 					// The property list is chosen from the stored folder type. Sales folders use
-					// transaction properties, and every other type uses the listing properties
+					// transaction properties, listing-template folders use the listing properties
+					// with the template flag true, and every other type uses the listing properties
 					// with the template flag false.
 					if (model.FolderType == FolderTypeEnum.Sales.ToString()) {
 						listOfPropertiesAllowedInRuleConditions = await sm.GetListOfAvailablePropertiesForTransactionViewAsync(customerId, false).ConfigureAwait(false);
+					}
+					else if (model.FolderType == FolderTypeEnum.ListingTemplates.ToString()) {
+						listOfPropertiesAllowedInRuleConditions = await lm.GetListOfAvailablePropertiesAsync(customerId, false, true, IsDesktop).ConfigureAwait(false);
 					}
 					else {
 						listOfPropertiesAllowedInRuleConditions = await lm.GetListOfAvailablePropertiesAsync(customerId, false, false, IsDesktop).ConfigureAwait(false);
