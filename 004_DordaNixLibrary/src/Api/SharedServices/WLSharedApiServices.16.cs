@@ -394,9 +394,9 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 combinedWeight = listing.WeightMajor.Value * 16;
             }
 
-            if (listing.MetricWeightMinor != null)
+            if (listing.WeightMinor != null)
             {
-                combinedWeight += listing.MetricWeightMinor.Value;
+                combinedWeight += listing.WeightMinor.Value;
             }
 
             // Ounces are converted to grams at 28.3495 per ounce and rounded to the nearest gram.
