@@ -471,7 +471,7 @@ namespace DordaNix.Library.Api.SharedServices
             // include the images_yyyymm folder. For example, ".../cust1/images_202405/a.png" gives
             // "images_202405/a.png". The customer id is searched for from the start of the URL, so
             // if it also appears earlier in the URL, the cut is made at that earlier match.
-            var blobName = imageUrl[(indexOfSlashAfterCustomerId+1)..^0];
+            var blobName = Uri.UnescapeDataString(imageUrl[(indexOfSlashAfterCustomerId+1)..^0]);
             var blobContainerClient = await UtilsType.GetBlobContainerClientAsync(storageConnectionStringForImagesFolder, customerId)
                 .ConfigureAwait(false);
             var blobClient = blobContainerClient.GetBlobClient(blobName);
