@@ -307,7 +307,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new InvalidInputDataException(localizer["Seller User Id of transaction is invalid"]);
             }
 
-            eBayAPIManagerType eBayAPIMgr = new(trackingInfoRequest.RunTimeEnvironment, apiCredentials);
+            eBayAPIManagerType eBayAPIMgr = new(apiCredentials, trackingInfoRequest.RunTimeEnvironment);
             AuthToken authToken = DataAccess.Helpers.GetAuthToken(sellerAccount, trackingInfoRequest.RunTimeEnvironment);
             SiteCodeType siteId = Enum.Parse<SiteCodeType>(transaction.SiteId);
 
