@@ -210,7 +210,7 @@ namespace DordaNix.Library.Api.SharedServices
         private async Task<string?> GenerateInvoiceForOrderAsync(string customerId, string orderId, InvoiceTemplate invoiceTemplate, Dictionary<string,InvoiceTemplateTag> mapOfTagByName)
         {
             List<DataAccess.Models.Transaction> transactions = await db.GetAllTransactionsByOrderIdAsync(customerId, orderId).ConfigureAwait(false);
-            if (transactions == null)
+            if (transactions == null || transactions.Count == 0)
             {
                 return null;
             }
