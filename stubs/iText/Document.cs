@@ -23,6 +23,7 @@ namespace iText.Layout
         {
             pdfDocument = pdfDoc;
             this.pageSize = pageSize;
+            pdfDoc.CountContentPages = () => new Renderer(pageSize).Layout(content);
         }
 
         public Document Add(IBlockElement element)
@@ -43,7 +44,7 @@ namespace iText.Layout
             if (closed)
                 return;
             closed = true;
-            new Renderer(pageSize).Render(content, pdfDocument.Writer.Stream);
+            new Renderer(pageSize).Render(content, pdfDocument.AddedPages, pdfDocument.Writer.Stream);
         }
 
         public void Dispose() => Close();
@@ -68,7 +69,17 @@ namespace iText.Layout
         private double ContentWidth => pageSize.Width - 2 * PageMargin;
         private double PageBottom => pageSize.Height - PageMargin;
 
-        internal void Render(List<object> content, Stream stream)
+        internal void Render(List<object> content, int addedPages, Stream stream)
+        {
+            Layout(content);
+            for (var i = 0; i < addedPages; i++)
+                NewPage();
+            graphics?.Dispose();
+            pdf.Save(stream, false);
+        }
+
+        /// <summary>Lays the content out on new pages and gives their count.</summary>
+        internal int Layout(List<object> content)
         {
             foreach (var element in content)
             {
@@ -90,8 +101,7 @@ namespace iText.Layout
                     y += LayoutParagraph(paragraph, PageMargin, y, ContentWidth, true);
                 }
             }
-            graphics?.Dispose();
-            pdf.Save(stream, false);
+            return pdf.PageCount;
         }
 
         private void NewPage()

@@ -16,7 +16,17 @@ namespace iText.Kernel.Pdf
     {
         internal PdfWriter Writer { get; }
 
+        /// <summary>Lays out the document's content so far and gives its page count; set by the Document.</summary>
+        internal Func<int> CountContentPages { get; set; } = () => 0;
+
+        /// <summary>Blank pages added after the content.</summary>
+        internal int AddedPages { get; private set; }
+
         public PdfDocument(PdfWriter writer) => Writer = writer;
+
+        public int GetNumberOfPages() => CountContentPages() + AddedPages;
+
+        public void AddNewPage() => AddedPages++;
 
         public void Dispose() { }
     }

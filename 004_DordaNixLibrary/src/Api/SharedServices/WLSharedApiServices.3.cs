@@ -37,21 +37,20 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new InvalidInputDataException("No such customer");
             }
 
-            // The end bound is one minute before the next midnight, e.g. a chosen 2024-03-15
-            // becomes 15 March 23:59:00; sales in the last minute of the day fall outside the
-            // range.
+            // The end bound is one tick before the next midnight, e.g. a chosen 2024-03-15
+            // becomes the very end of 15 March, so the whole day falls inside the range.
             DateTime endDate = DateTime.Now;
             if (!request.EndDate.HasValue)
             {
                 endDate = new DateTime(endDate.Year, endDate.Month, endDate.Day, 0, 0, 0);
                 endDate = endDate.AddDays(1);
-                endDate = endDate.AddMinutes(-1); //11:59:00 pm
+                endDate = endDate.AddTicks(-1); //end of day
             }
             else
             {
                 endDate = new DateTime(request.EndDate.Value.Year, request.EndDate.Value.Month, request.EndDate.Value.Day, 0, 0, 0);
                 endDate = endDate.AddDays(1);
-                endDate = endDate.AddMinutes(-1); //11:59:00 pm
+                endDate = endDate.AddTicks(-1); //end of day
             }
 
             DateTime startDate;
@@ -164,6 +163,10 @@ namespace DordaNix.Library.Api.SharedServices
 
             // Closing the document flushes the PDF into the memory stream; ToArray must come after
             // this or the bytes are incomplete.
+            if (pdfDocument.GetNumberOfPages() == 0)
+            {
+                pdfDocument.AddNewPage();
+            }
             doc.Close();
             byte[] pdfBytes = ms.ToArray();
 
