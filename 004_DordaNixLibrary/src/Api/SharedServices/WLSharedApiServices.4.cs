@@ -462,13 +462,10 @@ namespace DordaNix.Library.Api.SharedServices
 
             if (!isCSLoggedIn)
             {
-                if (!(request.IsDesktop && request.Password == "<DESKTOP_BYPASS_PASSWORD>"))
+                var encryptedPassword = UtilsType.Encrypt(request.Password);
+                if (customer.SALT != encryptedPassword)
                 {
-                    var encryptedPassword = UtilsType.Encrypt(request.Password);
-                    if (customer.SALT != encryptedPassword)
-                    {
-                        throw new InvalidInputDataException(localizer["Invalid Email address or Password"].Value);
-                    }
+                    throw new InvalidInputDataException(localizer["Invalid Email address or Password"].Value);
                 }
             }
 
