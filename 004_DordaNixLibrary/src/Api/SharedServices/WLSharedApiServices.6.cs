@@ -53,11 +53,12 @@ public partial class WLSharedApiServices
 
         // The model is changed before validation, so a failed validation throws without saving but
         // the loaded model has already been altered.
+        var currEmailAddress = model.EmailAddress;
         UpdateModelFromRequest(model, request);
 
         // The stored e-mail address is passed so the validator can compare the requested address
         // with the current one.
-        var validator = new UpdateCustomerValidator(localizer, db, request, model.EmailAddress);
+        var validator = new UpdateCustomerValidator(localizer, db, request, currEmailAddress);
         var results = await validator.ValidateAsync(request);
 
         if (!results.IsValid)
