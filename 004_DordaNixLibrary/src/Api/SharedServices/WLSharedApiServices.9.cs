@@ -405,8 +405,8 @@ public partial class WLSharedApiServices : IWLSharedApiServices
     public async Task<List<DordaNix.Library.DataAccess.Models.Shared.ColumnProperty>> GetFiltersForViewAsync(string customerId, DordaNix.Library.Types.ViewTypeEnum viewType)
     {
         var dotNetViewColumns = new List<DordaNix.Library.DataAccess.Models.Shared.ColumnProperty>();
-        // Only ListingView loads columns. Every other view type returns an empty filter list.
-        if (viewType == DordaNix.Library.Types.ViewTypeEnum.ListingView)
+        // Only ListingView and ListingTemplateView load columns. Every other view type returns an empty filter list.
+        if (viewType == DordaNix.Library.Types.ViewTypeEnum.ListingView || viewType == DordaNix.Library.Types.ViewTypeEnum.ListingTemplateView)
         {
             dotNetViewColumns = await lm.GetListOfAvailablePropertiesAsync(customerId, true, viewType == DordaNix.Library.Types.ViewTypeEnum.ListingTemplateView, IsDesktop)
                                        .ConfigureAwait(false);
