@@ -73,13 +73,15 @@ namespace DordaNix.Library.Api.SharedServices
                     var folderContents = await folderContentsTask;
                     foreach (var f in folderContents)
                     {
-                       // The delete is not awaited here, so it can run at the same time as the
-                       // save for the same listing added below. The two only have to finish
-                       // together at the Task.WhenAll call.
+                       // The delete is not awaited here, so the deletes run in parallel. They
+                       // all finish before any save below is started.
                        tasks.Add(this.db.DeleteFolderContent(customerId, f));   
                     }
                 }
             }
+
+            await Task.WhenAll(tasks).ConfigureAwait(false);
+            tasks.Clear();
 
             foreach (var listingId in listingIds)
             {
@@ -93,7 +95,7 @@ namespace DordaNix.Library.Api.SharedServices
                 tasks.Add(this.db.SaveFolderContent(customerId, fc));
             }
 
-            // Every delete and save is awaited together. If any one of them fails, the exception
+            // Every save is awaited together. If any one of them fails, the exception
             // comes out here after the other tasks have started, so some of the changes may
             // already be stored.
             await Task.WhenAll(tasks).ConfigureAwait(false);
