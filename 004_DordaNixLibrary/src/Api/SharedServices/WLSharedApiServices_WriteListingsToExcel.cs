@@ -317,7 +317,7 @@ namespace DordaNix.Library.Api.SharedServices
                         // wrote them.
                         foreach (ColumnProperty cp in availableColumns)
                         {
-                            if (!string.IsNullOrWhiteSpace(cp.ExcelColumnName) && cp.ExcelColumnName != "Pictures")
+                            if (!string.IsNullOrWhiteSpace(cp.ExcelColumnName) && cp.ExcelColumnName != "Pictures" && cp.ExcelColumnName != "WeightInGrams" && cp.ExcelColumnName != "WeightInOunces")
                             {
                                 object propObj = null;
                                 PropertyInfo p = null;
