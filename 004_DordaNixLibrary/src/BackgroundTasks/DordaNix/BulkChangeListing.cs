@@ -393,7 +393,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
@@ -407,7 +407,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
@@ -421,7 +421,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
@@ -435,7 +435,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
@@ -453,7 +453,7 @@ public class BulkChangeListing: BaseFunction
             {
                 if (cp.IsMandatory)
                 {
-                    AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                    AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                     return false;
                 }
             }
@@ -467,7 +467,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
@@ -481,7 +481,7 @@ public class BulkChangeListing: BaseFunction
         {
             if (string.IsNullOrWhiteSpace(bulkEditField.NewValue))
             {
-                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.PropertyName]);
+                AddErrorForListing(errorsByListingId, listing.ListingId, localizer["Value not specified for bulk change field {1}", bulkEditField.NewValue, bulkEditField.PropertyName]);
                 return false;
             }
             
