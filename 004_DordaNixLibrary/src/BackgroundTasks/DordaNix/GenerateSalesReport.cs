@@ -485,8 +485,13 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
             double trans_SubTotal = Convert.ToDouble(transaction.TransactionPrice) * Convert.ToInt32(transaction.QuantityPurchased);
             // Order-level shipping and adjustment are prorated by this line's share of the order
             // subtotal. Example: shipping 12, subtotal 60, line 20 gives 4.
-            double cmp_ShippingServiceCost = Convert.ToDouble(transaction.ShippingServiceCost) / Convert.ToDouble(transaction.Subtotal) * trans_SubTotal;
-            double cmp_AdjustmentAmount = Convert.ToDouble(transaction.O_AdjustmentAmount) / Convert.ToDouble(transaction.Subtotal) * trans_SubTotal;
+            double cmp_ShippingServiceCost = 0;
+            double cmp_AdjustmentAmount = 0;
+            if (Convert.ToDouble(transaction.Subtotal) > 0)
+            {
+                cmp_ShippingServiceCost = Convert.ToDouble(transaction.ShippingServiceCost) / Convert.ToDouble(transaction.Subtotal) * trans_SubTotal;
+                cmp_AdjustmentAmount = Convert.ToDouble(transaction.O_AdjustmentAmount) / Convert.ToDouble(transaction.Subtotal) * trans_SubTotal;
+            }
             double cmp_SalesTaxAmount = await ComputeSalesTaxForTransactionsOfOrderAsync(customerId, transaction)
                  .ConfigureAwait(false);
 
@@ -590,7 +595,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
             double totalForThisTransaction = Convert.ToDouble(transaction.TransactionPrice) * Convert.ToInt32(transaction.QuantityPurchased);
             // Order sales tax is split by this line's share of the order subtotal. Example: tax 9
             // on an order of 90, with this line at 30, gives 3.
-            double cmp_SalesTaxAmount = salesTaxAmount * (totalForThisTransaction / totaleBayFeeForOrder);
+            double cmp_SalesTaxAmount = totaleBayFeeForOrder != 0 ? salesTaxAmount * (totalForThisTransaction / totaleBayFeeForOrder) : 0;
             return Math.Round(cmp_SalesTaxAmount, 2);
         }
 
