@@ -140,10 +140,10 @@ public class CreateListingsFromCsv : BaseFunction
                 {
                     //there can be a (running) chance that two internal names map to the same external name. we ignore this problem at this time.
                     //when this happens, later entries will get overwritten - which would be bad.
-                    this.mapOfExcelColumnNameLowerByInternalNameLower.Add(mappedColumn.InternalColumnName.ToLowerInvariant(), mappedColumn.ExternalColumnName.ToLowerInvariant());
+                    this.mapOfExcelColumnNameLowerByInternalNameLower[mappedColumn.InternalColumnName.ToLowerInvariant()] = mappedColumn.ExternalColumnName.ToLowerInvariant();
 
                     //There is strong chance du external column-name mapping to multiple internal column-names.
-                    this.mapOfInternalNameLowerByExcelColumnNameLower.Add(mappedColumn.ExternalColumnName.ToLowerInvariant(), mappedColumn.InternalColumnName.ToLowerInvariant());
+                    this.mapOfInternalNameLowerByExcelColumnNameLower[mappedColumn.ExternalColumnName.ToLowerInvariant()] = mappedColumn.InternalColumnName.ToLowerInvariant();
                 }
             }
 
@@ -619,12 +619,12 @@ public class CreateListingsFromCsv : BaseFunction
         }
 
         this.variationValuesByName.Clear();
-        // Names and values are paired by index. A repeated name keeps each of its values only
-        // once.
-        for (int variationIndex = 0; variationIndex < VariationNames.Count; variationIndex++)
+        // Names and values are taken from every accepted V row. A repeated name keeps each of its
+        // values only once.
+        foreach (NameAndValue variationNameAndValue in this.listing.Variations.SelectMany(v => v.NamesAndValues))
         {
-            string variationName = this.VariationNames[variationIndex];
-            string variationValue = this.VariationValues[variationIndex];
+            string variationName = variationNameAndValue.Name;
+            string variationValue = variationNameAndValue.Value;
             if (variationValuesByName.ContainsKey(variationName))
             {
                 if (!variationValuesByName[variationName].Contains(variationValue))
@@ -2168,7 +2168,12 @@ public class CreateListingsFromCsv : BaseFunction
             if (columnNamesInExcel.Contains(domesticCostColName))
             {
                 string actualColumnNameInExcel = this.mpaOfRealColumnNameInExcelByItsLowerCaseName[domesticCostColName];
-                if (!decimal.TryParse(dr[actualColumnNameInExcel] as string, out decimal domesticCost))
+                string costText = Convert.ToString(dr[actualColumnNameInExcel]);
+                if (string.IsNullOrWhiteSpace(costText))
+                {
+                    // blank cell: no override for this value
+                }
+                else if (!decimal.TryParse(costText, out decimal domesticCost))
                 {
                     dr[ERROR_MESSAGE] = this.localizer[$"Domestic Shipping cost specified is invalid"];
                     isCostInvalid = true;
@@ -2191,7 +2196,12 @@ public class CreateListingsFromCsv : BaseFunction
             if (columnNamesInExcel.Contains(domesticCostColName))
             {
                 string actualColumnNameInExcel = this.mpaOfRealColumnNameInExcelByItsLowerCaseName[domesticCostColName];
-                if (!decimal.TryParse(dr[actualColumnNameInExcel] as string, out decimal domesticCost))
+                string costText = Convert.ToString(dr[actualColumnNameInExcel]);
+                if (string.IsNullOrWhiteSpace(costText))
+                {
+                    // blank cell: no override for this value
+                }
+                else if (!decimal.TryParse(costText, out decimal domesticCost))
                 {
                     dr[ERROR_MESSAGE] = this.localizer[$"Domestic Additional Shipping cost specified is invalid"];
                     isCostInvalid = true;
@@ -2213,7 +2223,12 @@ public class CreateListingsFromCsv : BaseFunction
             if (columnNamesInExcel.Contains(domesticCostColName))
             {
                 string actualColumnNameInExcel = this.mpaOfRealColumnNameInExcelByItsLowerCaseName[domesticCostColName];
-                if (!decimal.TryParse(dr[actualColumnNameInExcel] as string, out decimal domesticCost))
+                string costText = Convert.ToString(dr[actualColumnNameInExcel]);
+                if (string.IsNullOrWhiteSpace(costText))
+                {
+                    // blank cell: no override for this value
+                }
+                else if (!decimal.TryParse(costText, out decimal domesticCost))
                 {
                     dr[ERROR_MESSAGE] = this.localizer[$"Domestic Surcharge specified is invalid"];
                     isCostInvalid = true;
@@ -2252,7 +2267,12 @@ public class CreateListingsFromCsv : BaseFunction
             if (columnNamesInExcel.Contains(domesticCostColName))
             {
                 string actualColumnNameInExcel = this.mpaOfRealColumnNameInExcelByItsLowerCaseName[domesticCostColName];
-                if (!decimal.TryParse(dr[actualColumnNameInExcel] as string, out decimal domesticCost))
+                string costText = Convert.ToString(dr[actualColumnNameInExcel]);
+                if (string.IsNullOrWhiteSpace(costText))
+                {
+                    // blank cell: no override for this value
+                }
+                else if (!decimal.TryParse(costText, out decimal domesticCost))
                 {
                     dr[ERROR_MESSAGE] = this.localizer[$"International Shipping cost specified is invalid"];
                     isCostInvalid = true;
@@ -2275,7 +2295,12 @@ public class CreateListingsFromCsv : BaseFunction
             if (columnNamesInExcel.Contains(domesticCostColName))
             {
                 string actualColumnNameInExcel = this.mpaOfRealColumnNameInExcelByItsLowerCaseName[domesticCostColName];
-                if (!decimal.TryParse(dr[actualColumnNameInExcel] as string, out decimal domesticCost))
+                string costText = Convert.ToString(dr[actualColumnNameInExcel]);
+                if (string.IsNullOrWhiteSpace(costText))
+                {
+                    // blank cell: no override for this value
+                }
+                else if (!decimal.TryParse(costText, out decimal domesticCost))
                 {
                     dr[ERROR_MESSAGE] = this.localizer[$"International Additional Shipping cost[0] specified is invalid", priorityCtr];
                     isCostInvalid = true;
