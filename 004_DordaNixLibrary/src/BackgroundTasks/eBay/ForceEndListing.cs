@@ -76,7 +76,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 				// ended.
 				if (listing.QuantitySold > 0)
 				{
-					this.userError = UtilsType.CreateUserError(this.queueMessage, this.localizer["Listing can not be ended as it has Quantity Sold of: {quantitySold}", listing.QuantitySold]);
+					this.userError = UtilsType.CreateUserError(this.queueMessage, this.localizer["Listing can not be ended as it has Quantity Sold of: {0}", listing.QuantitySold]);
 					return;
 				}
 
@@ -156,7 +156,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
 				// Runs after completion is saved, so a failure writing this log happens after the
 				// request is already marked completed.
-				await this.db.SaveListingEndedLog(this.queueMessage.CustomerId, model);
+				if (this.queueMessage != null)
+				{
+					await this.db.SaveListingEndedLog(this.queueMessage.CustomerId, model);
+				}
 			}
 
 			return;
