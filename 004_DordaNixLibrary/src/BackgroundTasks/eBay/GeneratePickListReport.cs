@@ -90,7 +90,7 @@ public class GeneratePickListReport : BaseFunction, IWLQueueTriggeredAzureFuncti
     {
         //Convert the report items to html.
         var reportAsHtml = GeneratePickListReportHtml(reportItems);
-        var fileNameInWhichToSave = $"PickListReport-{DateTime.UtcNow:yyyy-MM-dd-HH-mm-ss}.html";
+        var fileNameInWhichToSave = $"PickListReport-{DateTime.UtcNow:yyyy-MM-dd-HH-mm-ss}-{Guid.NewGuid():N}.html";
         string blobPath = "PickListReports";
 
         var blobServiceClient = new BlobServiceClient(storageConnectionStringForImagesFolder);
