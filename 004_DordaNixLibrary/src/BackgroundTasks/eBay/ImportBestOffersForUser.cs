@@ -99,6 +99,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                             }
                             else
                             {
+                                eBayItemIds.Add(listing.eBayItemId);
                                 await InsertMessage_ImportBestOffersForItemAsync(listing).ConfigureAwait(false);
                             }
                         }
@@ -155,9 +156,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 //
                 // Notify that the function has stopped its task.
                 //
-                SendMessageToEnableFunction<AutoRunImportBestOffersForUserMessage>(queueMessage!.CustomerId, queueMessage!.eBayUserId);
+                SendMessageToEnableFunction<AutoRunImportBestOffersForUserMessage>(qm.CustomerId, qm.eBayUserId);
 
-                await db.SetMessageStatusToCompletedAsync(queueMessage!, userError, codingError).ConfigureAwait(false);
+                if (queueMessage != null)
+                {
+                    await db.SetMessageStatusToCompletedAsync(queueMessage, userError, codingError).ConfigureAwait(false);
+                }
             }
         }
 
