@@ -142,11 +142,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 var response = (GetSellerListResponseType)tradingApiResponse.Response;                
 
-                // A page with no items ends the import here without setting the completion flag,
-                // so no email or webhook follows.
+                // A page with no items ends the import here and re-enables the automatic run,
+                // without setting the completion flag, so no email or webhook follows.
                 if (response.ItemArray == null)
                 {
                     queueMessage.Errors.Clear();
+                    SendMessageToEnableFunction<AutoRunImportListingsForUserMessage>(queueMessage.CustomerId, queueMessage.eBayUserId);
                     return;
                 }
 
