@@ -93,8 +93,8 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 if (!isSuccess)
                 {
-                    // Error 340 ends the import and re-enables autorun. Other failures keep
-                    // autorun off unless no retry remains.
+                    // Errors 340 and 10007 end the import and re-enable autorun. Other failures
+                    // keep autorun off unless no retry remains.
                     if(errorCodes.Contains("340")) // Seller exceeded max number of pages
                     {
                         autorunDisabled = true;
@@ -102,6 +102,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     else if(errorCodes.Contains("10007")) // internal error to ebay
                     {
                         // don't retry
+                        autorunDisabled = true;
                     }
                     else if (this.queueMessage.RetryCount < 10)
                     {
@@ -116,6 +117,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         {
                             await InsertNextPageMessage().ConfigureAwait(false);
                         }
+                    }
+                    else
+                    {
+                        autorunDisabled = true;
                     }
                     
                     return;
@@ -136,6 +141,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     if (this.queueMessage.RetryCount < 3)
                     {
                         await InsertSamePageMessage().ConfigureAwait(false);
+                        return;
                     }
                     else
                     {
