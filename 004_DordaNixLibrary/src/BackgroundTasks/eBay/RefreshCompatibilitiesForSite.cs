@@ -23,6 +23,21 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         /// </summary>
         private eBayAPIManagerType? apiManager;
 
+        private static long lastSearchValueId;
+
+        private static long NextSearchValueId()
+        {
+            long ticks = DateTime.UtcNow.Ticks;
+            long last, next;
+            do
+            {
+                last = Interlocked.Read(ref lastSearchValueId);
+                next = Math.Max(ticks, last + 1);
+            }
+            while (Interlocked.CompareExchange(ref lastSearchValueId, next, last) != last);
+            return next;
+        }
+
         /// <summary>
         /// Constructor
         /// </summary>
@@ -137,11 +152,11 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         }
                     }
 
-                    // This returns from the whole run, not only this vehicle type, so any vehicle
-                    // types after it in the list are not processed.
+                    // This skips only this vehicle type; any vehicle types after it in the list
+                    // are still processed.
                     if (leafCategories.Count == 0) // e.g. sites which don't support compatibility
                     {
-                        return;
+                        continue;
                     }
 
                     eBayApisNetCoreSDK.ProductMetadataService.GetProductSearchDataVersionResponse? searchDataVersionResponse = null;
@@ -450,9 +465,20 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 foreach (var pnv in response.propertyValuesTree.childPropertyNameValue)
                 {
                     // Each top-level branch starts a fresh working entry that ProcessPropery
-                    // extends in place.
-                    listOfPropertyNamesAndValues.Add($"");
+                    // extends in place; the leftover working entry of the previous branch is reused.
+                    if (listOfPropertyNamesAndValues.Count > 0)
+                    {
+                        listOfPropertyNamesAndValues[^1] = $"";
+                    }
+                    else
+                    {
+                        listOfPropertyNamesAndValues.Add($"");
+                    }
                     ProcessPropery(pnv, listOfPropertyNamesAndValues);
+                }
+                if (listOfPropertyNamesAndValues.Count > 0)
+                {
+                    listOfPropertyNamesAndValues.RemoveAt(listOfPropertyNamesAndValues.Count - 1);
                 }
 
                 int pIdx = 0;
@@ -489,7 +515,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                             CustomerId = "0",
                             SiteId = queueMessage.Site,
                             CompatibleVehicleType = compatibleVehicleType,
-                            CompatibilitySearchValueId = DateTime.UtcNow.Ticks,
+                            CompatibilitySearchValueId = NextSearchValueId(),
                         };
 
                         foreach (string propertyNameAndValue in propertyNameAndValuesArray)
