@@ -100,10 +100,13 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 catch (Exception)
                 {
                     // Up to three retries resend the same page; after that the exception goes to
-                    // HandleException. On a requeue the code still goes on to queue the next page
-                    // or move the mark.
+                    // HandleException. On a requeue the run ends here without queuing the next page
+                    // or moving the mark.
                     if (queueMessage.RetryCount < 3)
+                    {
                         await InsertSamePageMessage().ConfigureAwait(false);
+                        return;
+                    }
                     else
                         throw;
                 }
