@@ -244,6 +244,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     //Concurrency error - record has changed since we read it so we should re-read it and try again 
                     await UpdateDatabaseAsync(queueMessage.CustomerId, eBayUserId, getUserResponse, getUserPreferencesResponse, false).ConfigureAwait(false);
                 }
+                else
+                {
+                    throw;
+                }
             }
         }
 
