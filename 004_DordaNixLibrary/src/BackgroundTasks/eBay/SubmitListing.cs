@@ -222,14 +222,13 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 catch (Exception ex)
                 {
                     // If building the item fails, the error is saved on the listing instead of
-                    // aborting with a coding error. For a template request, ListingId and
-                    // IsTemplate are reset so the error is written to the template record, not to
-                    // the copy.
+                    // aborting with a coding error. For a template request, the copy is deleted and
+                    // the template reloaded, so the error is written to the template record.
                     _log?.LogError(ex.Message, ex);
                     if (queueMessage.IsTemplate)
                     {
-                        listing.ListingId = queueMessage.ListingId!.Value;
-                        listing.IsTemplate = true;
+                        await db.DeleteListingAsync(queueMessage.CustomerId, listing).ConfigureAwait(false);
+                        listing = await db.GetListingByIdAsync(queueMessage.CustomerId, queueMessage.ListingId!.Value, isTemplate:true).ConfigureAwait(false);
                         listing.eBayItemId = string.Empty;
                     }
                     listing.SubmissionError = ex.Message;
@@ -407,11 +406,11 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     // to a listing id that has already been written.
                     if (saveOriginalListing) { await db.SaveListingAsync(queueMessage.CustomerId, originalListing).ConfigureAwait(false); }
                     // Errors are cleared only when every save above succeeds. If a save throws,
-                    // the exception is swallowed and the refresh message in finally is still
-                    // queued.
+                    // the exception is recorded as a coding error and the refresh message in
+                    // finally is still queued.
                     queueMessage.Errors.Clear();
                 }
-                catch (Exception) { }
+                catch (Exception ex) { codingError = await HandleException(queueMessage, ex).ConfigureAwait(false); }
                 finally
                 {
                     // The flag is set only when Add or Relist returned a non-blank ItemID. So a
