@@ -12,6 +12,7 @@ using SixLabors.ImageSharp.Processing.Processors.Transforms;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -447,12 +448,12 @@ namespace DordaNix.Library.Core
 						ShippingServiceCost = new AmountType
 						{
 							Value = Convert.ToDouble(priceOverride.ShippingServiceCost),
-							currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+							currencyID = currencyCode
 						},
 						ShippingServiceAdditionalCost = new AmountType
 						{
 							Value = Convert.ToDouble(priceOverride.ShippingServiceAdditionalCost),
-							currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+							currencyID = currencyCode
 						}
 					};
 					overrides.Add(singleOverride);
@@ -483,13 +484,13 @@ namespace DordaNix.Library.Core
 									ShippingServiceTypeSpecified = true,
 									ShippingServiceCost = new AmountType
 									{
-										Value = Convert.ToDouble(service.ShippingCost?.Value ?? "0"),
-										currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+										Value = Convert.ToDouble(service.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture),
+										currencyID = currencyCode
 									},
 									ShippingServiceAdditionalCost = new AmountType
 									{
-										Value = Convert.ToDouble(service.AdditionalShippingCost?.Value ?? "0"),
-										currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+										Value = Convert.ToDouble(service.AdditionalShippingCost?.Value ?? "0", CultureInfo.InvariantCulture),
+										currencyID = currencyCode
 									}
 								};
 								overrides.Add(singleOverride);
@@ -510,13 +511,13 @@ namespace DordaNix.Library.Core
 									ShippingServiceTypeSpecified = true,
 									ShippingServiceCost = new AmountType
 									{
-										Value = Convert.ToDouble(service.ShippingCost?.Value ?? "0"),
-										currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+										Value = Convert.ToDouble(service.ShippingCost?.Value ?? "0", CultureInfo.InvariantCulture),
+										currencyID = currencyCode
 									},
 									ShippingServiceAdditionalCost = new AmountType
 									{
-										Value = Convert.ToDouble(service.AdditionalShippingCost?.Value ?? "0"),
-										currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+										Value = Convert.ToDouble(service.AdditionalShippingCost?.Value ?? "0", CultureInfo.InvariantCulture),
+										currencyID = currencyCode
 									}
 								};
 								overrides.Add(singleOverride);
@@ -945,7 +946,7 @@ namespace DordaNix.Library.Core
 					OriginalRetailPrice = new AmountType
 					{
 						Value = (double)listing.OriginalRetailPrice.Value,
-						currencyID = Enum.Parse<CurrencyCodeType>(listing.Currency)
+						currencyID = currencyCode
 					},
 					PricingTreatment = PricingTreatmentCodeType.STP,
 					PricingTreatmentSpecified = true
