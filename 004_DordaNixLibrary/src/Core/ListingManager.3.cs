@@ -402,7 +402,7 @@ namespace DordaNix.Library.Core
             Dictionary<string, string> itemSpecificsLookupDictionary = new Dictionary<string, string>();
             // Item specifics used by variations are excluded from both the [[IS:Name]] tags and
             // the table.
-            foreach (var itemSpecific in itemSpecifics)
+            foreach (var itemSpecific in itemSpecifics ?? new List<ListingItemSpecific>())
             {
                 if (!itemSpecific.IsUsedByVariations)
                 {
