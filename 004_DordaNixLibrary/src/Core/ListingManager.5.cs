@@ -61,6 +61,7 @@ public partial class ListingManager
                     break;
                 }
             }
+            if (sno < mapOfUploadedUrlBySno.Count) { hasAnyPictureChanged = true; }
         }
         else if (listing.Pictures.Count > 0)
         {
@@ -96,11 +97,14 @@ public partial class ListingManager
 
                         // Check if we can reuse existing local paths from DB
                         if (mapOfUploadedUrlBySno.TryGetValue(sno, out var existing) && 
-                            (string.IsNullOrWhiteSpace(existing.UploadedPath) || existing.UploadedPath == pictureURL))
+                            (string.IsNullOrWhiteSpace(existing.UploadedPath) || existing.UploadedPath == pictureURL) &&
+                            !string.IsNullOrWhiteSpace(existing.UploadedPathLocal) &&
+                            !string.IsNullOrWhiteSpace(existing.MediumPath) &&
+                            !string.IsNullOrWhiteSpace(existing.ThumbnailPath))
                         {
-                            // Reached when the stored URL is blank or already equal; a blank
-                            // stored URL is filled in and its old local, medium and thumbnail
-                            // paths are kept even if those are empty.
+                            // Reached when the stored URL is blank or already equal and all stored
+                            // paths are present; a blank stored URL is filled in and its old local,
+                            // medium and thumbnail paths are kept.
                             existing.UploadedPath = pictureURL; // Update URL only
                             pictureURLLocal = existing.UploadedPathLocal;
                             mediumUrl = existing.MediumPath;
