@@ -485,14 +485,13 @@ public partial class ListingManager
         var whereClause = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
         var hasJoinWithCF = false;
         var hasJoinWithVariations = false;
-        // Only one join is used. When the filter refers to both custom fields and variations, only
-        // the custom-field join is added.
+        // A join is added for each of custom fields and variations that the filter refers to.
         if (whereClause.Contains("cf."))
         {
             //need to join with CF json node.
             hasJoinWithCF = true;
         }
-        else if (whereClause.Contains("v."))
+        if (whereClause.Contains("v."))
         {
             //Need to join with variations
             hasJoinWithVariations = true;
@@ -505,7 +504,12 @@ public partial class ListingManager
         };
 
         string queryString;
-        if (hasJoinWithCF)
+        if (hasJoinWithCF && hasJoinWithVariations)
+        {
+            queryString = $"SELECT {fieldsToFetch} FROM c join cf IN c.CustomFields join v IN c.Variations where " +
+                                        $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
+        }
+        else if (hasJoinWithCF)
         {
             queryString = $"SELECT {fieldsToFetch} FROM c join cf IN c.CustomFields where " +
                                         $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
@@ -537,6 +541,10 @@ public partial class ListingManager
         {
             // The continuation token is Base64Url-encoded before it is returned to the caller.
             request.ContinuationToken = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(paginationOption.ContinuationToken);
+        }
+        else
+        {
+            request.ContinuationToken = null;
         }
 
         return listings;
