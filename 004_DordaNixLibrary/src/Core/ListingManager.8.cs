@@ -215,7 +215,7 @@ namespace DordaNix.Library.Core
             {
                 isCustomfieldClicked = true;
             }
-            else if (whereClause.Contains("v."))
+            if (whereClause.Contains("v."))
             {
                 IsVariationsclicked = true;
             }
@@ -223,7 +223,7 @@ namespace DordaNix.Library.Core
             string sqlQuery;
             if (isCustomfieldClicked)
             {
-                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join cf IN c.CustomFields where " +
+                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join cf IN c.CustomFields{(IsVariationsclicked ? " join v IN c.Variations" : "")} where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
             } else if (IsVariationsclicked)
             {
@@ -242,13 +242,18 @@ namespace DordaNix.Library.Core
             }
 
             string Query;
-            if (isCustomfieldClicked == false)
+            if (IsVariationsclicked && !isCustomfieldClicked)
+            {
+                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join v IN c.Variations where " +
+                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
+            }
+            else if (isCustomfieldClicked == false)
             {
                 Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
             } else
             {
-                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join cf IN c.CustomFields where " +
+                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join cf IN c.CustomFields{(IsVariationsclicked ? " join v IN c.Variations" : "")} where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
             }
 
@@ -276,10 +281,7 @@ namespace DordaNix.Library.Core
             {
                 //Delete all Listings in batches, then all DBAs and folders associated with the Listings 
                 var itemIds = await db.GetBatchOfItemIds(customerId, eBayUserId).ConfigureAwait(false);
-                if (itemIds.Count == 0)
-                {
-                    break;
-                }
+                bool isLastBatch = itemIds.Count == 0;
                 Dictionary<string, long> mapOfListingIdByeBayItemId = new Dictionary<string, long>();
                 foreach (var eBayItemId in itemIds)
                 {
@@ -359,6 +361,10 @@ namespace DordaNix.Library.Core
                 }
                 await Task.WhenAll(deleteTasks).ConfigureAwait(false);
                 deleteTasks.Clear();
+                if (isLastBatch)
+                {
+                    break;
+                }
             }
 
         }
