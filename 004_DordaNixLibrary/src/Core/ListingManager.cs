@@ -206,11 +206,11 @@ namespace DordaNix.Library.Core
             int lastCharIndex = -1;
             for (int i = 0; i < nbrOfChars; i++)
             {
-                // Every character is taken from the current clock ticks modulo 62, so calls made
-                // within the same tick get the same index. The only guard is against repeating the
+                // Every character is taken from a shared random source, so calls made within the
+                // same tick still get different indexes. The only guard is against repeating the
                 // index just used: it then moves to index 1 if the repeat was 0, otherwise to
                 // index 0.
-                int charIndex = (int)(DateTime.Now.Ticks % chars.Length);
+                int charIndex = Random.Shared.Next(chars.Length);
                 if (charIndex == lastCharIndex)
                 {
                     if (charIndex == 0)
