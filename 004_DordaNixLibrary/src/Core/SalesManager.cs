@@ -983,7 +983,7 @@ namespace DordaNix.Library.Core
                 return;
             }
 
-            if (automaticFeedbackRuleResponse.Comments == null)
+            if (automaticFeedbackRuleResponse.Comments == null || automaticFeedbackRuleResponse.Comments.Length == 0)
             {
                 return;
             }
