@@ -189,7 +189,8 @@ namespace DordaNix.Library.Core
             foreach (var toAdd in mandatoryPropertiesToAdd)
             {
                 var cp = $"{DocumentTypeEnum.ShopifyProduct.ToString()}_{toAdd}";
-                var col = dict[cp];
+                if (!dict.TryGetValue(cp, out var col))
+                    continue;
                 col.IsHidden = true;
                 listOfColumnProperties.Add(col);
             }
