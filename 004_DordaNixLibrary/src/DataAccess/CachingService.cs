@@ -31,10 +31,10 @@ public sealed class CachingService
             return Task.FromResult(null as string);
 
         // The catch sees only exceptions thrown before the task is returned. A task that later
-        // faults still throws at the caller's await.
+        // faults is turned into a miss by the continuation.
         try
         {
-            return DistributedCache.GetStringAsync(key);
+            return DistributedCache.GetStringAsync(key).ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -48,7 +48,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync(key, value);
+            return DistributedCache.SetStringAsync(key, value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -81,7 +81,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}");
+            return DistributedCache.GetStringAsync($"{key1}:{key2}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -95,7 +95,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}", value);
+            return DistributedCache.SetStringAsync($"{key1}:{key2}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -126,7 +126,7 @@ public sealed class CachingService
         {
             // This key has the same shape as the three-string overload, so ("a","True","b")
             // reaches the same entry.
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}");
+            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -140,7 +140,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value);
+            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -169,7 +169,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}");
+            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -183,7 +183,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value);
+            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -212,7 +212,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}:{key4}");
+            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}:{key4}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -226,7 +226,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}:{key4}", value);
+            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}:{key4}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
