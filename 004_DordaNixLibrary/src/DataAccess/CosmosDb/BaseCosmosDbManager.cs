@@ -270,7 +270,15 @@ public abstract class BaseCosmosDbManager
                 var averageRUPerpage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
                 if (averageRUPerpage > MinRUChangeToTriggerEmail)
                 {
-                    await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
+                    try
+                    {
+                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
+                    }
+                    catch (Exception emailEx)
+                    {
+                        // The support email is informational; failing to send it does not fail the query.
+                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
+                    }
                 }
 
                 break;
@@ -415,7 +423,15 @@ public abstract class BaseCosmosDbManager
                 var averageRUPerpage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
                 if (averageRUPerpage > MinRUChangeToTriggerEmail)
                 {
-                    await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
+                    try
+                    {
+                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
+                    }
+                    catch (Exception emailEx)
+                    {
+                        // The support email is informational; failing to send it does not fail the query.
+                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
+                    }
                 }
 
                 break;
@@ -504,7 +520,15 @@ public abstract class BaseCosmosDbManager
                 // rather than a list of items.
                 if (totalRUCharge > MinRUChangeToTriggerEmail)
                 {
-                    await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, 1, diag, indexMetrics).ConfigureAwait(false);
+                    try
+                    {
+                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, 1, diag, indexMetrics).ConfigureAwait(false);
+                    }
+                    catch (Exception emailEx)
+                    {
+                        // The support email is informational; failing to send it does not fail the query.
+                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
+                    }
                 }
 
                 break;
@@ -775,13 +799,25 @@ public abstract class BaseCosmosDbManager
 
     /// <summary>
     /// The id is the number of ticks since 1 Jan 2001 in local time (100 ns units); the arguments
-    /// are unused, and two calls within the same tick return the same value.
+    /// are unused, and a value not above the last id issued by this process is raised to the next one.
     /// </summary>
     public long GetNextId(string customerId,DocumentTypeEnum forDocType)
     {
         DateTime dtFrom = new DateTime(2001, 1, 1, 0, 0, 0);
         long newId = DateTime.Now.Ticks - dtFrom.Ticks;
 
+        lock (_nextIdLock)
+        {
+            if (newId <= _lastIssuedId)
+            {
+                newId = _lastIssuedId + 1;
+            }
+            _lastIssuedId = newId;
+        }
+
         return newId;
     }
+
+    private static readonly object _nextIdLock = new object();
+    private static long _lastIssuedId;
 }
