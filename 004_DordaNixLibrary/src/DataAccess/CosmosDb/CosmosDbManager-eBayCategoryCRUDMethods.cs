@@ -193,11 +193,12 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 
         public Task<bool> SaveeBayCategory(eBayCategory model)
         {
-            // The site's root list and this category's own entries are removed before saving, so
-            // the next reads go to the database.
+            // The site's root list, this category's own entries and its parent's child list are
+            // removed before saving, so the next reads go to the database.
             CachingService?.Remove(model.SiteId, availableRooteBayCategoriesForSiteCacheKey);
             CachingService?.Remove(model.SiteId, model.CategoryId, eBayCategoryCacheKey);
             CachingService?.Remove(model.SiteId, model.CategoryId, childereBayCategoriesCacheKey);
+            CachingService?.Remove(model.SiteId, model.CategoryParentId, childereBayCategoriesCacheKey);
 
             SetStandardFields(model);
             return SaveAsync<eBayCategory>(model);
@@ -208,6 +209,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             CachingService?.Remove(model.SiteId, availableRooteBayCategoriesForSiteCacheKey);
             CachingService?.Remove(model.SiteId, model.CategoryId, eBayCategoryCacheKey);
             CachingService?.Remove(model.SiteId, model.CategoryId, childereBayCategoriesCacheKey);
+            CachingService?.Remove(model.SiteId, model.CategoryParentId, childereBayCategoriesCacheKey);
 
             SetStandardFields(model);
             return DeleteAsync<eBayCategory>(model);
