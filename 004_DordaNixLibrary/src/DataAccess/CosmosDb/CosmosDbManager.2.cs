@@ -92,6 +92,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                         do
                         {
                             List<Task> tasks = new List<Task>();
+                            paginationOption.ContinuationToken = null;
                             string qry = $"SELECT * FROM c WHERE " +
                                         $"c.{nameof(BaseModel.Type)} = '{documentType.ToString()}' AND " +
                                         $"c.{nameof(BaseModel.CustomerId)} = '{EscapeSqlLiteral(customerId)}'";
