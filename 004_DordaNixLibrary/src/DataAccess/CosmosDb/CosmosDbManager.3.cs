@@ -385,7 +385,8 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             // any save throws, WhenAll surfaces that failure after the rest finish.
             foreach (var customerId in customerIds)
             {
-                tasks.Add(SaveInboxMessage(customerId, model));
+                var customerModel = JsonSerializer.Deserialize<InboxMessage>(JsonSerializer.Serialize(model))!;
+                tasks.Add(SaveInboxMessage(customerId, customerModel));
             }
 
             await Task.WhenAll(tasks).ConfigureAwait(false);
