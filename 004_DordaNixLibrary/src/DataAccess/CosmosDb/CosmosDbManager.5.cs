@@ -110,7 +110,9 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             // Deleting also drops the cache entry, which is why the cleanup loop in
             // GetPreferencesAsync leaves the cache empty until it is refilled.
             this.CachingService?.Remove(customerId, preferencesCacheKey);
+            string? originalId = model.id;
             SetStandardFields(customerId, model);
+            model.id = string.IsNullOrEmpty(originalId) ? model.id : originalId;
             return this.DeleteAsync(model);
         }
 
@@ -411,7 +413,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
         {
             // MAX returns a single row. The list is empty or holds null when no message has an end
             // time.
-            string SQL = $"SELECT MAX(c.{nameof(QueueMessage.ProcessingEndTime)}) FROM c WHERE " +
+            string SQL = $"SELECT VALUE MAX(c.{nameof(QueueMessage.ProcessingEndTime)}) FROM c WHERE " +
                 $"c.{nameof(QueueMessage.PartitionKey)} = '{MakePartitionKey(customerId, DocumentTypeEnum.QueueMessage)}' AND " +
                 $"c.{nameof(QueueMessage.ActivityLogId)} = '{EscapeSqlValue(activityLogId)}'";
             List<DateTime?> dateTimes = await this.ExecuteSQLAsync<DateTime?>(SQL, CollectionIds.CustomerData).ConfigureAwait(false);
@@ -667,12 +669,12 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 // The semaphore serialises creation of the shared message service and every send
                 // through it.
                 await semaphoreSlim.WaitAsync().ConfigureAwait(false);
-                if (messageService == null)
-                {
-                    messageService = new MessageService("all");
-                }
                 try
                 {
+                    if (messageService == null)
+                    {
+                        messageService = new MessageService("all");
+                    }
                     bool ret = await messageService.SendMessage(model).ConfigureAwait(false);
                     if (!ret)
                     {
