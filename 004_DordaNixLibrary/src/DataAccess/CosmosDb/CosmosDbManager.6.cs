@@ -627,8 +627,8 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
             break;
         }
 
-        // A save failure is swallowed, so callers get null both for a blank country and for a
-        // failed insert and cannot tell the two apart.
+        // A save failure is passed on to the caller, so null is returned only for a blank
+        // country.
         if (locationId == null)
         {
             try
@@ -645,7 +645,7 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
                 // read back from the same instance afterwards.
                 locationId = newModel.LocationId;
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
         }
 
         return locationId;

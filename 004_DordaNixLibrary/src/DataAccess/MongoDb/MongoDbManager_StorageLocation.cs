@@ -96,9 +96,10 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     // the new id is read back here.
                     locationId = model.LocationId;
                 }
-                catch (Exception) { }
+                catch (Exception) { throw; }
             }
-            // If saving throws, the exception is swallowed and null is returned.
+            // If saving throws, the exception is passed on to the caller, so null is returned only
+            // for a blank country.
             return locationId;
         }
 
