@@ -107,6 +107,10 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             if (results != null && results.Count > 0)
             {
                 model.id = results[0].id;
+                if (model.TemplateId == 0)
+                {
+                    model.TemplateId = results[0].TemplateId;
+                }
             }
             SetStandardFields(customerId, model);
             return await base.SaveAsync(model).ConfigureAwait(false);
