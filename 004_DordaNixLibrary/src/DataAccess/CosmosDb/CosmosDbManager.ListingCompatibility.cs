@@ -199,11 +199,14 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             {
                 correctionsMade = true;
 
-                // Every stored row is deleted before the kept rows are written back; if a save
-                // fails after the deletes, rows are lost.
+                // Only the duplicate rows are deleted before the kept rows are written back.
                 List<Task> DELETEs = new List<Task>();
                 foreach (ListingCompatibility compatibility in compatibilities)
                 {
+                    if (compatibilitiesToRetain.Contains(compatibility))
+                    {
+                        continue;
+                    }
                     DELETEs.Add(DeleteListingCompatibilitiesAsync(customerId, compatibility));
                 }
                 await Task.WhenAll(DELETEs).ConfigureAwait(false);
