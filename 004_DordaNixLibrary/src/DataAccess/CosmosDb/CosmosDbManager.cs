@@ -452,8 +452,16 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             foreach (var activityId in activityIds)
             {
                 // GetActivityLogById throws NotFoundException instead of returning null. An
-                // unknown id therefore stops the loop with an exception.
-                var activityLog = await GetActivityLogById(customerId, activityId).ConfigureAwait(false);
+                // unknown id is treated as null and skipped.
+                ActivityLog activityLog;
+                try
+                {
+                    activityLog = await GetActivityLogById(customerId, activityId).ConfigureAwait(false);
+                }
+                catch (NotFoundException)
+                {
+                    activityLog = null;
+                }
                 if (activityLog != null)
                 {
                     tasks.Add(DeleteAsync(activityLog));
