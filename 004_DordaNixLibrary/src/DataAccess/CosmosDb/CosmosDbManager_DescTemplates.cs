@@ -54,9 +54,10 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             model.CustomerId = customerId;
             model.Type = DocumentTypeEnum.eBayDescTemplate.ToString();
             model.PartitionKey = MakePartitionKey(customerId, DocumentTypeEnum.eBayDescTemplate, model.SiteId);
-            // The type prefix is added to the existing id on every call, so passing the same model
-            // twice adds it twice.
-            model.id = model.Type + "_" + model.id;
+            // The type prefix is added to the existing id only when it is not already present.
+            string idPrefix = model.Type + "_";
+            if (model.id == null || !model.id.StartsWith(idPrefix, StringComparison.Ordinal))
+                model.id = idPrefix + model.id;
         }
     }
 }
