@@ -31,8 +31,8 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 //clean up and delete any other records
                 for (int index = 1; index < returnPolicyModels.Count; index++)
                 {
-                    // Each delete goes through SetStandardFields, which gives the model a new id
-                    // before the delete is issued.
+                    // Each delete goes through SetStandardFields, which keeps the model's existing id
+                    // and only assigns a new one when it has none.
                     await DeleteeBayReturnPolicy(returnPolicyModels[index]);
                 }
             }
@@ -85,9 +85,12 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             model.CustomerId = "0";
             model.Type = DocumentTypeEnum.eBayReturnPolicy.ToString();
             model.PartitionKey = MakePartitionKey(model.CustomerId, DocumentTypeEnum.eBayReturnPolicy, model.SiteId);
-            // A new id is taken from GetNextId on every save or delete, so the id cannot be used
-            // to find an existing document.
-            model.id = GetNextId("0", DocumentTypeEnum.eBayReturnPolicy).ToString();
+            // A new id is taken from GetNextId only when the model has none, so an existing
+            // document keeps its id.
+            if (string.IsNullOrEmpty(model.id))
+            {
+                model.id = GetNextId("0", DocumentTypeEnum.eBayReturnPolicy).ToString();
+            }
         }
 
 
