@@ -67,9 +67,9 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 foreach (eBaySellerAccount sellAccount in duplicates)
                 {
                     existingModels.Remove(sellAccount);
-                    // Deleting a duplicate rebuilds its id from UserId, which is the same id the
-                    // kept row has.
-                    await DeleteeBaySellerAccount(customerId, sellAccount).ConfigureAwait(false);
+                    // The duplicate is deleted by the id it was stored with, since rebuilding the
+                    // id from UserId would give the same id the kept row has.
+                    await DeleteAsync<eBaySellerAccount>(sellAccount).ConfigureAwait(false);
                 }
                 // When both the old and new id fields match different accounts, only the first
                 // remaining one is returned.
