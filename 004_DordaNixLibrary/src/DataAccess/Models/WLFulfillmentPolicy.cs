@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json;
 using DordaNix.Library.eBayApi.AccountApi;
 
@@ -98,9 +99,8 @@ namespace DordaNix.Library.DataAccess.Models
             
             // Choosing freight or local pickup drops every shipping option, international
             // included, so the international cost type, handling fees and rate tables set before
-            // are lost. Any other value keeps the options and only rewrites the domestic one; it
-            // does not clear FreightShipping or LocalPickup, so the getter keeps reporting the
-            // earlier mode until those flags are reset elsewhere.
+            // are lost. Any other value keeps the options, only rewrites the domestic one, and
+            // clears FreightShipping and LocalPickup.
             set
             {
                 if (value == "FREIGHT")
@@ -117,6 +117,8 @@ namespace DordaNix.Library.DataAccess.Models
                 }
                 else
                 {
+                    Policy.FreightShipping = false;
+                    Policy.LocalPickup = false;
                     if (Policy.ShippingOptions == null)
                     {
                         Policy.ShippingOptions = new List<ShippingOption>();
@@ -214,13 +216,13 @@ namespace DordaNix.Library.DataAccess.Models
         {
             get
             {
-                if (Policy.ShippingOptions?.FirstOrDefault(o => o.OptionType == $"{ShippingOptionTypeEnum.DOMESTIC}")?.PackageHandlingCost?.Value is string amountValue && decimal.TryParse(amountValue, out decimal value))
+                if (Policy.ShippingOptions?.FirstOrDefault(o => o.OptionType == $"{ShippingOptionTypeEnum.DOMESTIC}")?.PackageHandlingCost?.Value is string amountValue && decimal.TryParse(amountValue, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value))
                 {
                     return value;
                 }
                 return null;
             }
-            // Assigning null does not remove the fee. value.ToString() on a null decimal? gives an
+            // Assigning null does not remove the fee. Convert.ToString on a null decimal? gives an
             // empty string, which the getter cannot parse and so reads back as null. A missing
             // domestic option is created first.
             set
@@ -233,10 +235,9 @@ namespace DordaNix.Library.DataAccess.Models
                 {
                     Policy.ShippingOptions.Add(new ShippingOption { OptionType = $"{ShippingOptionTypeEnum.DOMESTIC}" });
                 }
-                // The fee is kept as a string made with the current culture, and the getter parses
-                // it with the current culture too. A value written under one culture may not parse
-                // under another.
-                Policy.ShippingOptions.First(o => o.OptionType == $"{ShippingOptionTypeEnum.DOMESTIC}").PackageHandlingCost = new Amount { Value = value.ToString() };
+                // The fee is kept as a string made with the invariant culture, and the getter parses
+                // it with the invariant culture too.
+                Policy.ShippingOptions.First(o => o.OptionType == $"{ShippingOptionTypeEnum.DOMESTIC}").PackageHandlingCost = new Amount { Value = Convert.ToString(value, CultureInfo.InvariantCulture) };
             }
         }
 
@@ -245,7 +246,7 @@ namespace DordaNix.Library.DataAccess.Models
         {
             get
             {
-                if (Policy.ShippingOptions?.FirstOrDefault(o => o.OptionType == $"{ShippingOptionTypeEnum.INTERNATIONAL}")?.PackageHandlingCost?.Value is string amountValue && decimal.TryParse(amountValue, out decimal value))
+                if (Policy.ShippingOptions?.FirstOrDefault(o => o.OptionType == $"{ShippingOptionTypeEnum.INTERNATIONAL}")?.PackageHandlingCost?.Value is string amountValue && decimal.TryParse(amountValue, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value))
                 {
                     return value;
                 }
@@ -263,7 +264,7 @@ namespace DordaNix.Library.DataAccess.Models
                 {
                     Policy.ShippingOptions.Add(new ShippingOption { OptionType = $"{ShippingOptionTypeEnum.INTERNATIONAL}" });
                 }
-                Policy.ShippingOptions.First(o => o.OptionType == $"{ShippingOptionTypeEnum.INTERNATIONAL}").PackageHandlingCost = new Amount { Value = value.ToString() };
+                Policy.ShippingOptions.First(o => o.OptionType == $"{ShippingOptionTypeEnum.INTERNATIONAL}").PackageHandlingCost = new Amount { Value = Convert.ToString(value, CultureInfo.InvariantCulture) };
             }
         }
 
