@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.Json.Serialization;
 using DordaNix.Library.eBayApi.AccountApi;
@@ -242,11 +243,11 @@ namespace DordaNix.Library.DataAccess.Models
         {
             get
             {
-                // The amount is stored as a string. Parsing uses the current culture, and so does
+                // The amount is stored as a string. Parsing uses the invariant culture, and so does
                 // ToString in the setter.
                 if (Policy.Deposit?.Amount?.Value != null)
                 {
-                    return decimal.Parse(Policy.Deposit.Amount.Value);
+                    return decimal.Parse(Policy.Deposit.Amount.Value, CultureInfo.InvariantCulture);
                 }
 
                 return decimal.Zero;
@@ -267,7 +268,7 @@ namespace DordaNix.Library.DataAccess.Models
                         Policy.Deposit.Amount = new Amount();
                     }
 
-                    Policy.Deposit.Amount.Value = value.ToString();
+                    Policy.Deposit.Amount.Value = value.ToString(CultureInfo.InvariantCulture);
                 }
             }
         }
