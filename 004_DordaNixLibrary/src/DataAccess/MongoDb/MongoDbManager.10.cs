@@ -135,9 +135,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // where clause is built, and the caller sees this change.
             request.ColumnProperties = columnProperties;
 
-            var filter = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
+            var filter = CreateFilterDefinition<Models.Listing>(new Dictionary<string, object>() { {"CustomerId", customerId} }) & await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
 
-            // The count uses the same where clause as the paged fetch, apart from the explicit
+            // The count uses the same where clause as the paged fetch, including the explicit
             // CustomerId match that GetAllAsync adds.
             var count = await this.Count<Library.DataAccess.Models.Listing>(MongoCollectionNames.Listing, filter);
 
