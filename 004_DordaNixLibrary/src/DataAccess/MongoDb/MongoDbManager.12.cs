@@ -160,20 +160,20 @@ namespace DordaNix.Library.DataAccess.MongoDb
                                     if (!string.IsNullOrWhiteSpace(fieldName))
                                     {
                                         // Here CaseSensitiveSearch is always false, so the option
-                                        // is always "i". The pattern has no anchors, so this
-                                        // matches any value that contains the text, not only an
-                                        // exact match. For example, "red" also matches "Bored".
-                                        whereClause = Builders<Listing>.Filter.Regex(fieldName, new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        // is always "i". The pattern is anchored at both ends, so
+                                        // only a whole-value match passes. For example, "red"
+                                        // matches "RED" but not "Bored".
+                                        whereClause = Builders<Listing>.Filter.Regex(fieldName, new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
                                     }
                                     else if (!string.IsNullOrWhiteSpace(cfName))
                                     {
                                         whereClause =
                                             Builders<Listing>.Filter.Eq(cfNameField, cfName);
-                                        whereClause &= Builders<Listing>.Filter.Regex(cfValueField,new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        whereClause &= Builders<Listing>.Filter.Regex(cfValueField,new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
                                     }
                                     else
                                     {
-                                        whereClause = Builders<Listing>.Filter.Regex(condition.FieldName, new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        whereClause = Builders<Listing>.Filter.Regex(condition.FieldName, new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
                                     }
                                 }
                             }
@@ -211,7 +211,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                                 {
                                     if (!string.IsNullOrWhiteSpace(fieldName))
                                     {
-                                        var nfilter = Builders<Listing>.Filter.Regex(fieldName, new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        var nfilter = Builders<Listing>.Filter.Regex(fieldName, new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
                                         // whereClause is the empty filter at this point, so
                                         // combining with &= leaves only the negated regex.
                                         whereClause &= Builders<Listing>.Filter.Not(nfilter);
@@ -220,12 +220,12 @@ namespace DordaNix.Library.DataAccess.MongoDb
                                     {
                                         whereClause =
                                             Builders<Listing>.Filter.Eq(cfNameField, cfName);
-                                        var nfilter = Builders<Listing>.Filter.Regex(cfValueField, new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        var nfilter = Builders<Listing>.Filter.Regex(cfValueField, new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
                                         whereClause &= Builders<Listing>.Filter.Not(nfilter);
                                     }
                                     else
                                     {
-                                        var nfilter = Builders<Listing>.Filter.Regex(condition.FieldName, new BsonRegularExpression(patternValue, condition.CaseSensitiveSearch ? "" : "i"));
+                                        var nfilter = Builders<Listing>.Filter.Regex(condition.FieldName, new BsonRegularExpression("^" + patternValue + "$", condition.CaseSensitiveSearch ? "" : "i"));
 
                                         // Not around a regex also matches documents where the
                                         // field is missing.
