@@ -88,13 +88,14 @@ public partial class MongoDbManager : IDbManager
             }
         }
 
-        // The security block is appended at the end of the file on every call. It turns on
+        // The security block is appended at the end of the file when the file has none. It turns on
         // authorization, which the credentials used elsewhere in this class depend on.
-        var updatedLines = new List<string>(lines)
+        var updatedLines = new List<string>(lines);
+        if (!lines.Any(l => l.StartsWith("security:")))
         {
-            "security:",
-            "  authorization: enabled"
-        };
+            updatedLines.Add("security:");
+            updatedLines.Add("  authorization: enabled");
+        }
         // The service reads this file only when it starts, so the change takes effect after a
         // restart.
         File.WriteAllLines(mongoCfgPath, updatedLines);
@@ -257,7 +258,7 @@ public partial class MongoDbManager : IDbManager
         settings.RetryReads = true;
         settings.RetryWrites = true;
 
-        mongoDb = new MongoClient(settings).GetDatabase(databaseName);
+        mongoDb = new MongoClient(settings).GetDatabase(DatabaseName);
 
         helpers = new Helpers(this, localizer, apiCredentials);
         jsonSerializerOptions = new JsonSerializerOptions { WriteIndented = true, };
@@ -430,12 +431,12 @@ public partial class MongoDbManager : IDbManager
     public async Task Create<T>(MongoCollectionNames collectionName, T modelToSave) where T : BaseModel
     {
         var startTime = DateTime.Now;
+        // Like the list overloads, the single-item overload prepares the model before locking,
+        // so slow preparation does not hold the lock.
+        await PrepareModel(modelToSave).ConfigureAwait(false);
         // Create and Delete pass true to AcquireLock and ReleaseLock, while reads and saves do
         // not. The same flag must be used on both calls.
         await AcquireLock(collectionName, true);
-        // The single-item overload prepares the model after taking the lock. The list overloads
-        // prepare every model before locking, so slow preparation does not hold the lock.
-        await PrepareModel(modelToSave).ConfigureAwait(false);
         try
         {
             await GetCollection<T>(collectionName).InsertOneAsync(modelToSave).ConfigureAwait(false);
@@ -468,14 +469,15 @@ public partial class MongoDbManager : IDbManager
         await AcquireLock(collectionName, true);
         try
         {
-            // On failure the exception is logged and swallowed, so the caller gets no sign that
-            // some or all of the inserts were lost.
+            // On failure the exception is logged and rethrown, so the caller learns that some or
+            // all of the inserts were lost.
             await GetCollection<T>(collectionName).InsertManyAsync(modelsToSave).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
             _logger?.LogError("Create<{T}>Exception: collectionName: {collectionName}, {message}", typeof(T).Name, collectionName, ex.Message);
             _logger?.LogError("Create<> StackTrace: {stackTrace}", ex.StackTrace);
+            throw;
         }
         finally
         {
