@@ -51,17 +51,17 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 queueMessages.Remove(message);
             }
 
-            if (queueMessages.Count > maxMessagesToRead)
+            if (maxMessagesToRead >= 0 && queueMessages.Count > maxMessagesToRead)
             {
                 queueMessages = queueMessages.Take(maxMessagesToRead).ToList();
-                foreach (QueueMessage queueMessage in queueMessages)
+            }
+            foreach (QueueMessage queueMessage in queueMessages)
+            {
+                if (withLock)
                 {
-                    if (withLock)
-                    {
-                        queueMessage.IsLocked = true;
-                        queueMessage.LockedUntil = DateTime.UtcNow.AddMinutes(DefaultLockTimeInMinutes);
-                        queueMessage.LockedBy = Environment.MachineName;
-                    }
+                    queueMessage.IsLocked = true;
+                    queueMessage.LockedUntil = DateTime.UtcNow.AddMinutes(DefaultLockTimeInMinutes);
+                    queueMessage.LockedBy = Environment.MachineName;
 
                     await SaveMessage(queueMessage).ConfigureAwait(false);
                 }
