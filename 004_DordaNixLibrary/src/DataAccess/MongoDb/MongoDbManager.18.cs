@@ -218,11 +218,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     // Serialises both the lazy creation of messageService and the send itself, so
                     // only one client is ever created and one send runs at a time.
                     await semaphoreSlim.WaitAsync().ConfigureAwait(false);
-                    // The service is bound to the customer of the first message sent and reused
-                    // for all later customers on this manager.
-                    if (messageService == null) { messageService = new MessageService(model.CustomerId); }
                     try
                     {
+                        // The service is bound to the customer of the first message sent and reused
+                        // for all later customers on this manager.
+                        if (messageService == null) { messageService = new MessageService(model.CustomerId); }
                         var res = await messageService.SendMessage(model).ConfigureAwait(false);
                         if (!res)
                         {
@@ -235,8 +235,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     }
                     catch (Exception ex)
                     {
-                        // Send exceptions are logged and not rethrown. The message keeps its
-                        // Queued status, and callers still get true.
+                        // Send exceptions are logged and not rethrown. The message is marked as
+                        // completed with errors, and callers still get true.
                         _logger?.LogError("SaveAndSendMessage Exception: {message}", ex.Message);
                         _logger?.LogError("SaveAndSendMessage StackTrace: {stackTrace}", ex.StackTrace);
                         JsonSerializerOptions options = new()
@@ -244,6 +244,16 @@ namespace DordaNix.Library.DataAccess.MongoDb
                             WriteIndented = true
                         };
                         _logger?.LogError("SaveAndSendMessage queue message being saved: {data}", JsonSerializer.Serialize(model, options));
+                        model.Status = $"{ProcessingStatusEnum.CompletedWithErrors}";
+                        model.Errors.Add("Could not send message to Azure Queue. Please try again after some time.");
+                        try
+                        {
+                            await SaveMessage(model).ConfigureAwait(false);
+                        }
+                        catch (Exception saveEx)
+                        {
+                            _logger?.LogError("SaveAndSendMessage save after send failure Exception: {message}", saveEx.Message);
+                        }
                     }
                     finally
                     {
