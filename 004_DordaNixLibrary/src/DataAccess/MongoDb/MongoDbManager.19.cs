@@ -123,16 +123,16 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 return filter;
             }
 
-            // Without search conditions, the folder filter is always applied. Here "All" has no
-            // special meaning, so it is matched literally as a seller or site id.
+            // Without search conditions, the folder filter is always applied. Here too a value of
+            // "All" means no seller or site restriction.
             if (request.IsSystemFolder == true)
                 filter = filter & await GetTransactionsWhereClauseForSystemFolderAsync(customerId, request.FolderId.Value).ConfigureAwait(false);
             else
                 filter = filter & await GetTransactionsWhereClauseForUserManagedFolderAsync(customerId, request).ConfigureAwait(false);
 
-            if (!string.IsNullOrWhiteSpace(request.eBayUserId))
+            if (!string.IsNullOrWhiteSpace(request.eBayUserId) && request.eBayUserId != "All")
                 filter = filter & Builders<Transaction>.Filter.Eq(t => t.SellerUserId, request.eBayUserId);
-            if (!string.IsNullOrWhiteSpace(request.eBaySiteId))
+            if (!string.IsNullOrWhiteSpace(request.eBaySiteId) && request.eBaySiteId != "All")
                 filter = filter & Builders<Transaction>.Filter.Eq(t => t.ListingSiteId, request.eBaySiteId);
 
             return filter;
@@ -148,10 +148,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
             foreach (var content in folderContents)
                 orderLineItemIds.Add(content.ContentId);
 
-            // An empty folder adds no In clause, so the result stays Filter.Empty and the caller's
-            // filter is not narrowed by folder at all.
+            // An empty folder gets an In clause over no ids, so it matches no sales.
             if (orderLineItemIds.Count > 0)
                 filter = filter & Builders<Transaction>.Filter.In(t => t.OrderLineItemId, orderLineItemIds);
+            else
+                filter = filter & Builders<Transaction>.Filter.In(t => t.OrderLineItemId, Array.Empty<string>());
             return filter;
         }
 
