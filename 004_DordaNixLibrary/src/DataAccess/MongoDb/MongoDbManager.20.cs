@@ -21,12 +21,13 @@ public partial class MongoDbManager : IDbManager
         }
 
         List<FilterDefinition<Transaction>> filters = new();
+        FilterDefinition<Transaction> archiveFilter = Builders<Transaction>.Filter.Empty;
 
         // Archived records are excluded only when includeArchived is explicitly false. When it is
         // null or true, no archive filter is added.
         if (includeArchived.HasValue && !includeArchived.Value)
         {
-            filters.Add(Builders<Transaction>.Filter.Eq("IsArchived", false));
+            archiveFilter = Builders<Transaction>.Filter.Eq("IsArchived", false);
         }
 
         foreach (RuleCondition condition in searchModel.SearchConditions)
@@ -136,16 +137,19 @@ public partial class MongoDbManager : IDbManager
             }
         }
 
-        // MustSatisfyAllConditions joins every collected filter, including the IsArchived filter,
-        // with AND. When false, they are joined with OR, so an archived record can match through
-        // any other condition.
+        // MustSatisfyAllConditions joins every collected condition filter with AND. When false,
+        // they are joined with OR. The IsArchived filter is always ANDed onto the result.
         if (searchModel.MustSatisfyAllConditions)
         {
-            return Builders<Transaction>.Filter.And(filters);
+            return archiveFilter & Builders<Transaction>.Filter.And(filters);
+        }
+        else if (filters.Count == 0)
+        {
+            return archiveFilter;
         }
         else
         {
-            return Builders<Transaction>.Filter.Or(filters);
+            return archiveFilter & Builders<Transaction>.Filter.Or(filters);
         }
     }
 
