@@ -71,12 +71,14 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed; the caller gets an empty list, which looks
-                // the same as a search with no matches.
+                // Exceptions are logged and rethrown, so the caller can tell a failure apart from
+                // a search with no matches.
                 _logger?.LogError("SearchAsync<{T}>Exception: collectionName: {collectionName}, {message}",
                     typeof(T).Name, collectionName, ex.Message);
 
                 _logger?.LogError("SearchAsync<> StackTrace: {stackTrace}", ex.StackTrace);
+
+                throw;
             }
             finally
             {
@@ -97,9 +99,6 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
                 _logger?.LogInformation("{line}", lineOfStars);
             }
-
-            // Reached only when the try block threw, since the successful path returns inside it.
-            return new List<T>();
         }
     }
 }
