@@ -221,9 +221,8 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     {"CompatibleVehicleType", compatibleVehicleType}
                 });
 
-            // 10 makes the filter apply every level from 1 to 9 as passed in; propertyValues10 is
-            // never read because the loop stops before reaching it.
-            var displaySeqno = 10;
+            // 11 makes the filter apply every level from 1 to 10 as passed in.
+            var displaySeqno = 11;
 
             filterDefn &= CreatePropertyValuesFilter(displaySeqno, compatibleVehicleType, propertyValues1, propertyValues2, propertyValues3, propertyValues4, propertyValues5, propertyValues6, propertyValues7, propertyValues8, propertyValues9, propertyValues10);
 
