@@ -560,8 +560,13 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 // Sales folder entries use ContentTypeEnum.SL. Their ContentId may hold either an
                 // order id or a single order line item id.
                 var folderContents = await GetAllFolderContentsAsync(customerId, userFolder.FolderId, ContentTypeEnum.SL).ConfigureAwait(false);
+                var cleanedContents = new List<FolderContent>();
                 foreach (var folderContent in folderContents)
                 {
+                    if (cleanedContents.Any(c => Equals(c.id, folderContent.id)))
+                    {
+                        continue;
+                    }
                     // The content id is first treated as an order id. Only when no transactions
                     // are found is it looked up as a line item id.
                     var transactions = await GetAllTransactionsByOrderIdAsync(customerId, folderContent.ContentId).ConfigureAwait(false);
@@ -598,6 +603,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                                 if (otherContentToClean != null)
                                 {
                                     await DeleteFolderContent(customerId, otherContentToClean).ConfigureAwait(false);
+                                    cleanedContents.Add(otherContentToClean);
                                 }
                             }
                         }
