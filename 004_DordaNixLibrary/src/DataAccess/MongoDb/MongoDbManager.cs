@@ -99,10 +99,17 @@ public partial class MongoDbManager : IDbManager
         return GetAllAsync<CISNameAndValue>(MongoCollectionNames.CISNameAndValue, customerId, null);
     }
 
-    public Task<CISNameAndValue> GetCISNameAndValueByIdAsync(string customerId, string id)
+    public async Task<CISNameAndValue> GetCISNameAndValueByIdAsync(string customerId, string id)
     {
-        //filters ignored
-        return GetByIdAsync<CISNameAndValue>(MongoCollectionNames.CISNameAndValue, id);
+        //only records belonging to the customer are returned
+        var item = await GetByIdAsync<CISNameAndValue>(MongoCollectionNames.CISNameAndValue, id)
+            .ConfigureAwait(false);
+        if (item != null && item.CustomerId != customerId)
+        {
+            return null;
+        }
+
+        return item;
     }
 
     public Task<bool> SaveCISNameAndValue(string customerId, CISNameAndValue model)
