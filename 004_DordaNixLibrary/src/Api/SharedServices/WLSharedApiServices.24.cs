@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using System.Text;
+using Microsoft.IdentityModel.Tokens;
 using Microsoft.Extensions.Logging;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.Exceptions;
@@ -243,7 +244,7 @@ namespace DordaNix.Library.Api.SharedServices
         /// <summary>
         /// Returns one page of a customer's activity logs, the total count for the filters, and the
         /// continuation token from the count query. The request's token is expected to arrive
-        /// Base64-encoded.
+        /// Base64Url-encoded.
         /// </summary>
         public async Task<(List<ActivityLog>, int, string)> GetPaginatedList(string customerId, GetActivityLogsRequest request)
         {
@@ -264,10 +265,9 @@ namespace DordaNix.Library.Api.SharedServices
 
             if (!string.IsNullOrWhiteSpace(request.ContinuationToken))
             {
-                // Invalid Base64 here throws FormatException. The decoded UTF-8 text replaces the
-                // token on the request.
-                byte[] data = Convert.FromBase64String(request.ContinuationToken);
-                request.ContinuationToken = Encoding.UTF8.GetString(data);
+                // The token arrives Base64Url-encoded, as ApiHelperDesktop.GetActivityLogs hands it
+                // out. The decoded UTF-8 text replaces the token on the request.
+                request.ContinuationToken = Base64UrlEncoder.Decode(request.ContinuationToken);
 
             }
             else

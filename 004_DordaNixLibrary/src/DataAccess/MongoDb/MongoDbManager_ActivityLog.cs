@@ -87,10 +87,14 @@ public partial class MongoDbManager : IDbManager
             new SortField { FieldName = sortColumn, IsAscending = sortAscending ?? true }
         };
         var sortDefinition = CreateSortDefinition<ActivityLog>(sorts);
+        // The continuation token is the number of the page to fetch, as for the customer list.
+        paginationOption.PageNumber = int.TryParse(paginationOption.ContinuationToken, out var page) && page > 0 ? page : 1;
         var activityLogs = await SearchAsync<ActivityLog>(
             Types.MongoCollectionNames.ActivityLog,
             filterDefinition,
-            sortDefinition).ConfigureAwait(false);
+            sortDefinition,
+            paginationOption).ConfigureAwait(false);
+        paginationOption.ContinuationToken = paginationOption.MaxItemsToFetch > 0 && activityLogs.Count == paginationOption.MaxItemsToFetch ? (paginationOption.PageNumber + 1).ToString() : null;
 
         // Completion is worked out after the query, so IsCompleted and the end times in the
         // results can differ from the stored filter values.
@@ -311,7 +315,7 @@ public partial class MongoDbManager : IDbManager
                 activityLog.BackgroundTasks.Sort((x, y) => x.CreatedAt.CompareTo(y.CreatedAt));
 
                 // Use the earliest created task's end time.
-                activityLog.ProcessingEndTime = activityLog.BackgroundTasks[0].ProcessingEndTime ?? DateTime.UtcNow;
+                activityLog.ProcessingEndTime = activityLog.BackgroundTasks.FirstOrDefault()?.ProcessingEndTime ?? DateTime.UtcNow;
                 foreach (var bgTask in activityLog.BackgroundTasks)
                 {
                     activityLog.Errors.AddRange(bgTask.Errors);
