@@ -43,7 +43,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // This matches listings still marked Active whose end time is now or already past.
             listingFilter = listingFilter & Builders<Listing>.Filter.Lte(x => x.EndTime, DateTime.UtcNow);
 
-            var listings = await SearchAsync<Listing>(MongoCollectionNames.Listing, listingFilter).ConfigureAwait(false);
+            var listings = await SearchAsync<Listing>(MongoCollectionNames.Listing, listingFilter, null, paginationOption).ConfigureAwait(false);
             return ExtractListingIds(listings);
         }
 
