@@ -31,7 +31,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // Reusing the id of the first match makes the save overwrite that store rather than
             // add a second one with the same name for this customer.
             var existing = await GetShopifyStore(customerId, model.ShopifyStoreName).ConfigureAwait(false);
-            if (existing.Count > 0)
+            if (!string.IsNullOrWhiteSpace(model.ShopifyStoreName) && existing.Count > 0)
             {
                 model.id = existing[0].id;
             }
