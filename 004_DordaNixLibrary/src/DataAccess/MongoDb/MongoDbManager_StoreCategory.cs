@@ -45,9 +45,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
             foreach (string internalKey in internalCats)
             {
-                // The indexer throws KeyNotFoundException if a child names a parent that is not
-                // stored.
-                allCategories.Remove(catDict[internalKey]);
+                // A child may name a parent that is not stored; such keys are skipped.
+                if (catDict.TryGetValue(internalKey, out StoreCategory internalCat))
+                {
+                    allCategories.Remove(internalCat);
+                }
             }
             return allCategories;
 
@@ -83,11 +85,14 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 {
                     long? currentParentCatId = cat.ParentCategoryId;
                     // Walks up to the root, prefixing each ancestor, e.g. "Toys > Cars > Vintage".
-                    // A parent missing from catDict throws, and a parent cycle never ends.
+                    // A parent missing from catDict ends the walk, and a parent cycle never ends.
                     while (currentParentCatId != null)
                     {
                         string parentKey = $"{cat.eBayUserId}:{currentParentCatId.Value}";
-                        StoreCategory parentCat = catDict[parentKey];
+                        if (!catDict.TryGetValue(parentKey, out StoreCategory parentCat))
+                        {
+                            break;
+                        }
                         // Names are changed on the loaded objects, so saving one of them would
                         // store the full path as its name.
                         cat.Name = parentCat.Name + " > " + cat.Name;
@@ -97,7 +102,10 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
             foreach (string internalKey in internalCats)
             {
-                allCategories.Remove(catDict[internalKey]);
+                if (catDict.TryGetValue(internalKey, out StoreCategory internalCat))
+                {
+                    allCategories.Remove(internalCat);
+                }
             }
             return allCategories;
 
