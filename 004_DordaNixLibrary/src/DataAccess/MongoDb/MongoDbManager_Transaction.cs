@@ -163,9 +163,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 criteria.Add("IsConsignorPaid", onlyPaidConsignors.Value);
             }
             var filter = CreateFilterDefinition<Transaction>(criteria);
-            // Both bounds are inclusive. The null-allowing parameters are passed straight into the
-            // filter, so a missing bound becomes a comparison with null, not an open end.
-            filter = filter & Builders<Transaction>.Filter.Gte("CreatedDate", startDate) & Builders<Transaction>.Filter.Lte("CreatedDate", endDate);
+            // Both bounds are inclusive. A missing bound leaves that end of the range open.
+            if (startDate.HasValue) filter = filter & Builders<Transaction>.Filter.Gte("CreatedDate", startDate.Value);
+            if (endDate.HasValue) filter = filter & Builders<Transaction>.Filter.Lte("CreatedDate", endDate.Value);
             return SearchAsync<Transaction>(MongoCollectionNames.Transaction, filter);
         }
 
