@@ -36,7 +36,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             // Acquire update lock
             await AcquireLock(collectionName, true);
 
-            // Failures are logged and swallowed, so the method returns true even when the delete
+            // Failures are logged and swallowed, and the method returns false when the delete
             // threw.
             try
             {
@@ -48,6 +48,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 _logger?.LogError("DeleteAsync Exception<{T}>: collectionName: {collectionName}, {message}", typeof(T).Name, collectionName, ex.Message);
                 _logger?.LogError("DeleteAsync StackTrace: {stackTrace}", ex.StackTrace);
+                return false;
             }
             finally
             {
@@ -98,20 +99,27 @@ namespace DordaNix.Library.DataAccess.MongoDb
         }
 
 
+        private static long lastGeneratedId;
+
         /// <summary>
         /// Ids are the UTC ticks elapsed since startDate, so later calls give larger values; for
         /// example, one second after startDate gives 10,000,000.
         /// </summary>
         public static async Task<long> GetNextId()
         {
-            // The static semaphore serialises id generation across all instances, but two calls
-            // within the same tick can still return the same value.
+            // The static semaphore serialises id generation across all instances, and two calls
+            // within the same tick get increasing values.
             await semaphoreSlim.WaitAsync().ConfigureAwait(false);
 
             try
             {
                 var now = DateTime.UtcNow;
                 var nextId = now.Ticks - startDate.Ticks;
+                if (nextId <= lastGeneratedId)
+                {
+                    nextId = lastGeneratedId + 1;
+                }
+                lastGeneratedId = nextId;
 
                 return nextId;
             }
