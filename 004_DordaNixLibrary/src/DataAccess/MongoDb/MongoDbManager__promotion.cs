@@ -81,11 +81,14 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     promotionalSaleIds.Add(promotion.PromotionalSaleId);
                 }
 
-                // With no active promotions, no PromotionalSaleId filter is added, so every
-                // listing for the customer is returned rather than none.
+                // With no active promotions, no listing is returned.
                 if (promotionalSaleIds.Count > 0)
                 {
                     filter &= Builders<PromotedListing>.Filter.In("PromotionalSaleId", promotionalSaleIds);
+                }
+                else
+                {
+                    return new List<PromotedListing>();
                 }
             }
 
