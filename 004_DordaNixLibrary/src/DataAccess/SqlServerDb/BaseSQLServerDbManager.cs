@@ -79,8 +79,10 @@ namespace DordaNix.Library.DataAccess.SqlServerDb
             }
             // If Commit throws, Transaction stays set, and RollbackTransaction can still be called
             // on it.
+            DbConnection conn = Transaction.Connection;
             Transaction.Commit();
             Transaction.Dispose();
+            conn?.Close();
             // Clearing the reference makes later calls open their own pooled connections again.
             Transaction = null;
         }
@@ -91,8 +93,10 @@ namespace DordaNix.Library.DataAccess.SqlServerDb
                 throw new ApplicationException("No transaction is in progress.");
             }
             // As in commit, the reference is cleared only after Rollback and Dispose succeed.
+            DbConnection conn = Transaction.Connection;
             Transaction.Rollback();
             Transaction.Dispose();
+            conn?.Close();
             Transaction = null;
         }
         public async Task<DbConnection> GetConnectionAsync()
@@ -674,7 +678,9 @@ namespace DordaNix.Library.DataAccess.SqlServerDb
             }
             // For example, 3 values give "@p1,@p2,@p3" inside IN (...).
             string commaSeparatedValueString = AsCSV(parameterNames, "");
-            string sql = $"SELECT * FROM {tableName} WHERE {whereColumnName} IN ({commaSeparatedValueString})";
+            string sql = valueCount == 0
+                ? $"SELECT * FROM {tableName} WHERE 1=0"
+                : $"SELECT * FROM {tableName} WHERE {whereColumnName} IN ({commaSeparatedValueString})";
             if (!string.IsNullOrWhiteSpace(orderByColumnNames))
             {
                 // e.g. "Column1 desc, Column2 asc"
