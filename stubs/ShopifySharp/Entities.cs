@@ -98,6 +98,12 @@ namespace ShopifySharp.Filters
 {
     /// <summary>No filter fields are used by the project; a null or empty filter counts every product.</summary>
     public class ProductCountFilter { }
+
+    /// <summary>Names the page to fetch: the cursor that a previous page's GetNextPageFilter gave.</summary>
+    public class ListFilter<T>
+    {
+        public string PageInfo { get; set; }
+    }
 }
 
 namespace ShopifySharp.Lists
@@ -106,6 +112,17 @@ namespace ShopifySharp.Lists
     {
         public IEnumerable<T> Items { get; }
 
-        internal ListResult(IEnumerable<T> items) => Items = items;
+        /// <summary>The cursor of the following page, or null on the last page.</summary>
+        private readonly string nextPageInfo;
+
+        internal ListResult(IEnumerable<T> items, string nextPageInfo = null)
+        {
+            Items = items;
+            this.nextPageInfo = nextPageInfo;
+        }
+
+        public bool HasNextPage => nextPageInfo != null;
+
+        public Filters.ListFilter<T> GetNextPageFilter() => HasNextPage ? new Filters.ListFilter<T> { PageInfo = nextPageInfo } : null;
     }
 }

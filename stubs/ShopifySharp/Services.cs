@@ -34,9 +34,16 @@ namespace ShopifySharp
             accessToken = shopAccessToken;
         }
 
-        /// <summary>The first page of products, of Shopify's default page size (50).</summary>
-        public Task<ListResult<Product>> ListAsync() =>
-            Use(shopDomain, accessToken, shop => new ListResult<Product>(shop.Products.Take(50).ToList()));
+        /// <summary>
+        /// One page of products, of Shopify's default page size (50): the first, or the one that the filter's
+        /// cursor (here the offset of its first product) names.
+        /// </summary>
+        public Task<ListResult<Product>> ListAsync(ListFilter<Product> filter = null) => Use(shopDomain, accessToken, shop =>
+        {
+            var offset = filter?.PageInfo == null ? 0 : int.Parse(filter.PageInfo);
+            var next = offset + 50 < shop.Products.Count ? (offset + 50).ToString() : null;
+            return new ListResult<Product>(shop.Products.Skip(offset).Take(50).ToList(), next);
+        });
 
         public Task<Product> GetAsync(long productId) => Use(shopDomain, accessToken, shop => FindProduct(shop, productId));
 

@@ -54,10 +54,14 @@ namespace DordaNix.Library.ShopifyApi
         {
             var service = new ProductService(myShopifyUrl, shopAccessToken);
 
-            // Only the items of the first page returned by ListAsync are given back; any further
-            // pages are never requested.
+            // Each page returned by ListAsync is read in turn until no next page remains.
             var products = await service.ListAsync();        
-            var productsIEmurables =products.Items;
+            var productsIEmurables = new List<Product>(products.Items);
+            while (products.HasNextPage)
+            {
+                products = await service.ListAsync(products.GetNextPageFilter());
+                productsIEmurables.AddRange(products.Items);
+            }
             return productsIEmurables;
         }
 
