@@ -49,14 +49,9 @@ namespace DordaNix.Library.eBayApi
         internal static string SerializeObject(object requestObj, 
             string requestRootElement, string requestNamespace = null, bool formatIndented = false)
         {
-            // A null namespace leaves the root element without an xmlns.
-            var rootAttr = new XmlRootAttribute(requestRootElement) { Namespace = requestNamespace };
-            var ordAttr = new XmlAttributes { XmlRoot = rootAttr };
-            var aoAttrs = new XmlAttributeOverrides();
-            // The override replaces only the root name and namespace of the object's own type; its
-            // members keep their attributes.
-            aoAttrs.Add(requestObj.GetType(), ordAttr);
-            var xs = new XmlSerializer(requestObj.GetType(), aoAttrs);
+            // A null namespace leaves the root element without an xmlns. The override replaces only
+            // the root name and namespace of the object's own type; its members keep their attributes.
+            var xs = GetXmlSerializer(requestObj.GetType(), requestRootElement, requestNamespace).GetAwaiter().GetResult();
 
             using (var ms = new Utf8StringWriter())
             using (var xw = new XmlTextWriter(ms) { Formatting= formatIndented ? Formatting.Indented : Formatting.None })
