@@ -463,11 +463,12 @@ namespace DordaNix.Library.eBayApi
                     }
                     else
                     {
-                        // With only a start date, the end is derived as start plus 90 days minus 1
-                        // hour and then clamped to now. For example, a start of March 1 00:00
+                        // With only a start date, the end is derived as start plus 90 days (30 days
+                        // in refresh mode) minus 1 hour and then clamped to now. For example, a
+                        // creation-time start of March 1 00:00
                         // gives May 29 23:00, or the current UTC time if that moment is still in
                         // the future.
-                        var calTmpTo = createTimeFrom.Value.AddDays(90).AddHours(-1); // eBay API only supports up to 90-day range and end date must be before the current time
+                        var calTmpTo = createTimeFrom.Value.AddDays(inRefreshMode ? 30 : 90).AddHours(-1); // eBay API only supports up to 90-day range (30 days for modification time) and end date must be before the current time
                         if (calTmpTo > DateTime.UtcNow)
                         {
                             calTmpTo = DateTime.UtcNow;
@@ -519,15 +520,15 @@ namespace DordaNix.Library.eBayApi
                 else
                 {
                     var calTmpTo = DateTime.UtcNow;
-                    var calTmpFrom = calTmpTo.AddDays(-90).AddHours(1); // eBay API only supports up to 90-day range and start date must be in the past
+                    var calTmpFrom = calTmpTo.AddDays(inRefreshMode ? -30 : -90).AddHours(1); // eBay API only supports up to 90-day range (30 days for modification time) and start date must be in the past
                     if (inRefreshMode)
                     {
                         request.ModTimeFrom = calTmpFrom;
                         request.ModTimeFromSpecified = true;
 
                         // When no dates are given in refresh mode, the end is pulled back one hour
-                        // from now while the start stays 90 days minus 1 hour back. The
-                        // modification window is therefore about 90 days minus 2 hours, whereas
+                        // from now while the start stays 30 days minus 1 hour back. The
+                        // modification window is therefore about 30 days minus 2 hours, whereas
                         // the creation-time branch ends exactly at now.
                         request.ModTimeTo = calTmpTo.AddHours(-1); // eBay API only supports up to 90-day range and start date must be in the past
                         request.ModTimeToSpecified = true;
