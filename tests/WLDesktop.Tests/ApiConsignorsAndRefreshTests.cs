@@ -54,4 +54,16 @@ public class ApiConsignorsAndRefreshTests
         Assert.Equal(message.id, queued.id);
         Assert.Equal(($"{MessageTypeEnum.RefreshThemesAndDesignsForSite}", "3", "seller-one", "log-1"), (queued.MessageType, queued.Site, queued.eBayUserId, queued.ActivityLogId));
     }
+
+    [Fact]
+    public async Task DeletingAnAccountWithoutListingsDeletesItsPoliciesToo()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.SaveeBaySellerAccount(CustomerId, new eBaySellerAccount { UserId = "seller-one" });
+        await db.SaveWLPaymentPolicy(CustomerId, new WLPaymentPolicy { eBayUserId = "seller-one", SiteId = "US" });
+
+        await api.DeleteeBaySellerAccount(CustomerId, null!, "seller-one");
+
+        Assert.Empty(await db.GetAllWLPaymentPolicies(CustomerId));
+    }
 }

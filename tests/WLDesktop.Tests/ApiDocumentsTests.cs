@@ -2,6 +2,7 @@ using System.Diagnostics;
 using ClosedXML.Excel;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.DataAccess.Models;
+using DordaNix.Library.ShopifyApi;
 using ShopifySharp;
 using Xunit;
 
@@ -35,6 +36,17 @@ public class ApiDocumentsTests
             Assert.Contains("Brass Lamp(111)", text);
             Assert.DoesNotContain("Store Mug", text);  // a sale with no consignor is on no statement
         }
+    }
+
+    [Fact]
+    public async Task ConsignorStatementOfAPeriodWithNoSalesIsAnEmptyPdf()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.SaveCustomerAsync(new Customer { CustomerId = CustomerId, EmailAddress = "owner@shop.example" });
+
+        string url = await api.GenerateConsignorStatement(CustomerId, null, new SalesReportRequest { StartDate = DateTime.Today.AddYears(-1), EndDate = DateTime.Today.AddYears(-1) });
+
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(await Azurite.GetAsync(url), 0, 4));
     }
 
     [Fact]
@@ -114,6 +126,17 @@ public class ApiDocumentsTests
         Assert.Equal("Brass Lamp", Assert.Single(published).Title);
         Assert.NotNull((await store.GetAsync(product.Id!.Value)).PublishedAt);
         Assert.Equal("Brass Lamp", (await db.GetShopifyProductById(CustomerId, $"{product.Id}"))?.Title);
+    }
+
+    [Fact]
+    public async Task AllProductsOfAShopifyStoreAreReadPastItsFirstPage()
+    {
+        Environment.SetEnvironmentVariable("SHOPIFY_STUB_DIR", Directory.CreateTempSubdirectory().FullName);
+        var store = new ProductService("paged-shop.myshopify.com", "token");
+        for (int i = 0; i < 51; i++)
+            await store.CreateAsync(new Product { Title = $"Mug {i}" });
+
+        Assert.Equal(51, (await ShopifyManager.GetAllProducts("paged-shop.myshopify.com", "token")).Count());
     }
 
     /// <summary>The PDF's text through poppler's pdftotext, or null where the tool is not installed.</summary>

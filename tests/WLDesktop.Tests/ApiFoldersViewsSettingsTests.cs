@@ -74,4 +74,14 @@ public class ApiFoldersViewsSettingsTests
         await api.DeleteStorageLocationAsync(CustomerId, location.LocationId);
         Assert.Empty(await api.GetAllStorageLocationsAsync(CustomerId));
     }
+
+    [Fact]
+    public async Task AnEmptySalesFolderShowsNoSales()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var folder = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Gifts", ViewType = ViewTypeEnum.TransactionView });
+        await db.SaveTransaction(CustomerId, new Transaction { OrderLineItemId = "1-1", OrderId = "O-1", Title = "Brass Lamp" });
+
+        Assert.Empty(await db.GetAllAsync(CustomerId, new ShowSalesRequest { ViewName = "Overview", FolderId = folder.FolderId, IsSystemFolder = false }));
+    }
 }

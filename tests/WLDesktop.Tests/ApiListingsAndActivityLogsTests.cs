@@ -3,6 +3,7 @@ using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using DordaNix.Library.DataAccess.Models.Shared;
 using Xunit;
 
 namespace WLDesktop.Tests;
@@ -55,5 +56,35 @@ public class ApiListingsAndActivityLogsTests
 
         // Listing a log completes it; it stays listed the next time (the page's Show), as no "only completed" was asked.
         Assert.Single((await api.GetAllActivityLogsAsync(CustomerId, new GetActivityLogsRequest { ActivityType = $"{ActivityTypeEnum.SendToShopify}" })).Item1);
+    }
+
+    [Fact]
+    public async Task TheSecondPageOfActivityLogsHoldsTheRest()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        for (var i = 0; i < 3; i++)
+        {
+            await db.SaveActivityLog(new ActivityLog(ActivityTypeEnum.BulkChangeListings, CustomerId));
+        }
+        var request = new GetActivityLogsRequest { MaxItemsToFetch = 2 };
+        Assert.Equal(2, (await api.GetAllActivityLogsAsync(CustomerId, request)).Item1.Count);
+
+        // The page sends the token back as ApiHelperDesktop.GetActivityLogs handed it out.
+        request.ContinuationToken = Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Encode(request.ContinuationToken);
+        Assert.Single((await api.GetAllActivityLogsAsync(CustomerId, request)).Item1);
+    }
+
+    [Fact]
+    public async Task SearchForATitleCountsAndListsOnlyTheCustomersListingsOfThatTitle()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 1, Title = "Teapot" });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 2, Title = "Teapot stand" });
+        await db.SaveListingAsync("5678", new Listing { ListingId = 3, Title = "Teapot" });
+        ShowListingsRequest Search() => new() { ViewName = "Overview", SearchParams = new SearchModel { MustSatisfyAllConditions = true,
+            SearchConditions = [new RuleCondition { FieldName = "Title", DataType = DataTypeEnum.String, Operator = OperationEnum.EqualTo, StartingFieldValue = "teapot" }] } };
+
+        Assert.Equal(1, (await db.GetCountOfListingsAsync(CustomerId, Search())).count);
+        Assert.Equal(1, Assert.Single(await db.GetAllAsync(CustomerId, Search())).ListingId);
     }
 }

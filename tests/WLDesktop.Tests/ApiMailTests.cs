@@ -112,6 +112,21 @@ public class ApiMailTests
     }
 
     [Fact]
+    public async Task SalesReportOfAnOrderWhoseLinesTotalZeroIsGenerated()
+    {
+        var host = new JobsHost();
+        var services = ApiServicesHost.Create(out _, onDatabase: host.Db);
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId, EmailAddress = $"{Guid.NewGuid():N}@example.com", FirstName = "Sam" });
+        await host.Db.SaveListingAsync(host.CustomerId, new Listing { Title = "Free sample", eBayItemId = "111" });
+        await host.Db.SaveTransaction(host.CustomerId, new Transaction { OrderId = "1", ItemId = "111", OrderLineItemId = "111-1", QuantityPurchased = 1, SalesTaxAmount = 1, CreatedDate = DateTime.UtcNow });
+
+        await services.GenerateSalesReportAsync(host.CustomerId, new SalesReportRequest(), "log-1");
+        var stored = await host.RunThroughService(Assert.Single(await host.Db.GetAllMessagesForActivityLogId(host.CustomerId, "log-1")));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+    }
+
+    [Fact]
     public async Task SendBulkEmailsDeliversOneMailToEachCustomer()
     {
         var host = new JobsHost();

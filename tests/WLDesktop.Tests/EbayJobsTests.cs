@@ -202,6 +202,37 @@ public class EbayJobsTests
         Assert.True(string.IsNullOrEmpty(failed.ListingStatus));
     }
 
+    [Fact]
+    public async Task AListingWithALowerCaseCurrencyAndARetailPriceIsSubmitted()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var listing = NewListing(account.UserId, "Morgan dollar 1921");
+        listing.Currency = "usd";
+        listing.OriginalRetailPrice = 30m;
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, m => m.ListingId = listing.ListingId);
+        var added = await ListingAsync(host, listing.ListingId);
+        Assert.True(added.SubmissionError == null, added.SubmissionError);
+        Assert.Equal("Active", added.ListingStatus);
+    }
+
+    [Fact]
+    public async Task ATemplateThatCannotBeMadeIntoAnItemLeavesNoListingBehind()
+    {
+        var host = new JobsHost();
+        var account = await EbayStandIn.LinkAsync(host, NewUserId());
+        var template = NewListing(account.UserId, "Buffalo nickel 1937");
+        template.IsTemplate = true;
+        template.Currency = null;
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, template));
+
+        await RunAsync(host, MessageTypeEnum.SubmitListing, account.UserId, m => { m.ListingId = template.ListingId; m.IsTemplate = true; });
+        Assert.NotNull(Assert.Single(await host.Db.GetAllListingsForCustomer(host.CustomerId, true)).SubmissionError);
+        Assert.Empty(await host.Db.GetAllListingsForCustomer(host.CustomerId, false));
+    }
+
     private static async Task RunQueuedAsync(JobsHost host, MessageTypeEnum type)
     {
         foreach (var message in (await host.Db.GetQueuedMessagesForCustomer(host.CustomerId, 100, withLock: false)).Where(m => m.MessageType == $"{type}"))

@@ -51,4 +51,29 @@ public class JobsCsvTests
         Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
         Assert.Equal("Brass lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
     }
+
+    [Fact]
+    public async Task CreateListingsFromCsvSelectsTheValueOfEachVariationRow()
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.CreateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("shirts@1.csv", "RowType,Title,V:Name1\nM,Shirt,Color\nV,,Red\nV,,Blue\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var (stored, _) = await host.Db.GetAllListings(host.CustomerId, false, DownloadListingStatusEnum.ActiveAndEnded, false, false, false);
+        var listing = await host.Db.GetListingByIdAsync(host.CustomerId, (long)Assert.Single(stored)["ListingId"]!, false, null, null, null);
+        Assert.Equal(["Red", "Blue"], Assert.Single(listing.ValuesSelectedForEachVariationName).Values);
+    }
+
+    [Fact]
+    public async Task CreateListingsFromCsvSavesARowWithABlankShippingCost()
+    {
+        var host = new JobsHost();
+        var message = host.Message(MessageTypeEnum.CreateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("lamps@1.csv", "Title,Domestic Shipping Service1 Cost\nLamp,\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+        Assert.Single(await host.Db.GetAllFileRowNumbersForCSVFileNameAsync(host.CustomerId, "lamps.csv", false));
+    }
 }

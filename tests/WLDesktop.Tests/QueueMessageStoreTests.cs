@@ -22,4 +22,14 @@ public class QueueMessageStoreTests
 
         Assert.Empty(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
     }
+
+    [Fact]
+    public async Task MessageOfAnActivityIsLockedByTheFirstReaderOnly()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        await db.SaveAndSendMessage(new QueueMessage("1234", $"{RunTimeEnvironmentEnum.Production}", MessageTypeEnum.ComputeFolderCountsForCustomer) { IsSavedInDb = true, ActivityLogId = "1" });
+
+        Assert.Single(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
+        Assert.Empty(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
+    }
 }

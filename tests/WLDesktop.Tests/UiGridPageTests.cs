@@ -31,6 +31,30 @@ public class UiGridPageTests : UiTestContext
         await UntilAsync(async () => (await Db.GetAllTransactionsByOrderIdAsync(CustomerId, "O-1")).Single().IsArchived && (await Db.GetAllTransactionsByOrderIdAsync(CustomerId, "O-2")).Single().IsArchived);
     }
 
+    [Fact]
+    public async Task ClearingTheSavedSearchKeepsTheFoldersConditions()
+    {
+        await SignInAsync();
+        var folder = new DordaNix.Library.Api.Responses.RuleBasedFolderData { FolderId = 3, Title = "Kettles", Conditions = [new DordaNix.Library.DataAccess.Models.Shared.RuleCondition { FieldName = "Title" }] };
+        // The grid page that opens the dialog has started first, so the pages' shared helper exists.
+        var gridPage = Render<SelectConsignorPolicy>(parameters => parameters.Add(p => p.AvailableConsignorPolicies, []));
+        gridPage.WaitForElement(".mud-select");
+        var popovers = Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        await dialogs.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync<SelectSearchFields>("Search", new DialogParameters
+        {
+            { nameof(SelectSearchFields.ViewType), ViewTypeEnum.ListingView },
+            { nameof(SelectSearchFields.AvailableSearchFields), new List<DordaNix.Library.DataAccess.Models.Shared.ColumnProperty> { new() { PropertyName = "Title", ColumnTitle = "Title" } } },
+            { nameof(SelectSearchFields.Folders), new DordaNix.Library.Api.Responses.FoldersViewResponse { RuleBasedFolders = [folder] } },
+        }));
+
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-select .mud-input-control").Single(control => control.TextContent.Contains("Select saved search")).Click(), TimeSpan.FromSeconds(10));
+        popovers.WaitForAssertion(() => popovers.FindAll(".mud-list-item").Single(item => item.TextContent.Trim() == "Kettles").Click());
+        dialogs.WaitForAssertion(() => dialogs.FindAll(".mud-select .mud-input-control").Single(control => control.TextContent.Contains("Select saved search")).QuerySelector(".mud-input-clear-button")!.Click());
+
+        Assert.Single(folder.Conditions);
+    }
+
     /// <summary>The page's action runs on after the click returns; waits up to 10 s for what it stores.</summary>
     private static async Task UntilAsync(Func<Task<bool>> stored)
     {

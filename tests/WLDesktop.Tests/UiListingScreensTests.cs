@@ -65,6 +65,39 @@ public class UiListingScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task UploadFilesUploadsTheOtherFilesWhenOneIsTooLarge()
+    {
+        await SignInAsync();
+        var dialogs = Render<MudDialogProvider>();
+        IDialogReference? dialog = null;
+        await dialogs.InvokeAsync(async () => dialog = await Services.GetRequiredService<IDialogService>().ShowAsync<UploadFiles>("Upload"));
+
+        dialogs.WaitForState(() => dialogs.FindComponents<Microsoft.AspNetCore.Components.Forms.InputFile>().Count == 1);
+        dialogs.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(
+            InputFileContent.CreateFromText("SKU,Title", "small.csv"), InputFileContent.CreateFromBinary(new byte[6 * 1024 * 1024], "large.csv"));
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Upload").Click());
+
+        var urls = (Dictionary<string, string>)(await dialog!.Result.WaitAsync(TimeSpan.FromSeconds(30)))!.Data!;
+        Assert.NotEmpty(urls["small.csv"]);
+    }
+
+    [Fact]
+    public async Task ANewDomesticCostOverrideKeepsTheProfilesAdditionalCost()
+    {
+        await SignInAsync();
+        await Db.SaveeBaySellerAccount(CustomerId, new eBaySellerAccount { UserId = "seller", Site = "US" });
+        List<ListingShippingCostOverride> overrides = [];
+        var service = new DordaNix.Library.eBayApi.AccountApi.ShippingService { ShippingServiceCode = "USPSPriority", SortOrder = 1, ShippingCost = new() { Value = "5.00" }, AdditionalShippingCost = new() { Value = "1.50" } };
+        var policy = new WLFulfillmentPolicy { eBayUserId = "seller", SiteId = "US", Policy = new() { ShippingOptions = [new() { OptionType = "DOMESTIC", CostType = "FLAT_RATE", ShippingServices = [service] }] } };
+        var select = Render<SelectDomesticShippingServices>(parameters => parameters.Add(p => p.Model, policy).Add(p => p.ShippingCostOverride, overrides));
+
+        // Only the first-item cost of slot 1 is changed.
+        select.WaitForAssertion(() => select.FindAll(".mud-input-control").First(control => control.TextContent.Contains("Cost (1st item)") && !control.TextContent.Contains("per Profile")).QuerySelector("input")!.Change("7"), TimeSpan.FromSeconds(10));
+
+        select.WaitForAssertion(() => Assert.Equal(1.50m, overrides.Single().ShippingServiceAdditionalCost));
+    }
+
+    [Fact]
     public async Task TheEditorsShippingPolicyPanelSetsTheListingsStorageLocation()
     {
         await SignInAsync();

@@ -44,6 +44,20 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task OrderDetailsLoadsTheNextOrderWhenItsIdChanges()
+    {
+        await SignInAsync();
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-1", OrderLineItemId = "L-1", Name = "Ann Buyer" });
+        await Db.SaveTransaction(CustomerId, new Transaction { CustomerId = CustomerId, OrderId = "O-2", OrderLineItemId = "L-2", Name = "Bob Buyer" });
+        var page = Render<OrderDetails>(parameters => parameters.Add(details => details.OrderId, "O-1"));
+        page.WaitForAssertion(() => Assert.Contains("Ann Buyer", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Render(parameters => parameters.Add(details => details.OrderId, "O-2"));
+
+        page.WaitForAssertion(() => Assert.Contains("Bob Buyer", page.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task SalesTaxReportViewReportShowsTheTaxedSales()
     {
         await SignInAsync();
@@ -64,6 +78,22 @@ public class UiSalesScreensTests : UiTestContext
 
     [Fact]
     public Task ConsignorReportGenerateSendsTheSignedInTokenAndShowsItQueued() => GenerateSendsTheSignedInTokenAndShowsItQueued<ConsignorReport>();
+
+    [Fact]
+    public async Task ConsignorReportGenerateSendsThePickedRange()
+    {
+        await SignInAsync();
+        var webApi = WebApi.Value;
+        var page = Render<ConsignorReport>();
+        var picker = page.FindComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.DateRangeChanged.InvokeAsync(new DateRange(new DateTime(2024, 3, 1), new DateTime(2024, 3, 15))));
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Generate Report").Click();
+
+        var call = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        call.Response.Close("{\"StatusCode\":200,\"Data\":\"Sales report queued\"}"u8.ToArray(), false);
+        Assert.Equal(new DateTime(2024, 3, 1).ToUniversalTime(), DateTime.Parse(call.Request.QueryString["startDate"]!, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal));
+    }
 
     /// <summary>The web API the Generate tests answer as; WLWebApiClient's base URL can be set only once a process.</summary>
     private static readonly Lazy<HttpListener> WebApi = new(() =>
@@ -91,6 +121,40 @@ public class UiSalesScreensTests : UiTestContext
         Assert.Equal("Bearer tax-report-token", call.Request.Headers["Authorization"]);
         call.Response.Close(System.Text.Encoding.UTF8.GetBytes("{\"StatusCode\":200,\"Data\":\"Sales report queued\"}"), false);
         snackbars.WaitForAssertion(() => Assert.Contains("Sales report queued", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task SalesReportGenerateQueuesTheOnlyPaidConsignorsFilter()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<SharedUserInterface.Pages.SalesReport>();
+
+        page.Find("input[type=checkbox]").Change(true);
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Generate Report").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Sales Report generation queued", snackbars.Markup), TimeSpan.FromSeconds(10));
+        var queued = await Db.GetAllMessagesForCustomer(CustomerId, null, null, null, null, $"{DordaNix.Library.Types.MessageTypeEnum.GenerateSalesReport}", null, null, true, null);
+        Assert.True(Assert.Single(queued).OnlyPaidConsignors);
+    }
+
+    [Fact]
+    public async Task EditProfileSaveSendsTheSignedInToken()
+    {
+        await SignInAsync();
+        var webApi = WebApi.Value;
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<EditProfile>();
+        var load = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        load.Response.Close("{\"StatusCode\":200,\"Data\":{\"EmailAddress\":\"owner@example.com\",\"FirstName\":\"Sam\",\"LastName\":\"Lee\",\"TelephoneNumber\":\"555\"}}"u8.ToArray(), false);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("input"), input => input.GetAttribute("value") == "Sam"), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        var save = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.StartsWith("Bearer ", save.Request.Headers["Authorization"]);
+        save.Response.Close("{\"StatusCode\":200}"u8.ToArray(), false);
+        snackbars.WaitForAssertion(() => Assert.Contains("Your profile is successfully updated", snackbars.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]

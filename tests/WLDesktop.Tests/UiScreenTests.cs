@@ -45,6 +45,35 @@ public class UiScreenTests : UiTestContext
     }
 
     [Fact]
+    public async Task ACustomerWhoDoesNotOwnTheDatabaseIsSignedOut()
+    {
+        await SignInAsync();
+        JSInterop.Setup<string?>("localStorage.getItem", $"{SharedUserInterface.Helpers.CachedDataItemKey.Customer}")
+            .SetResult(System.Text.Json.JsonSerializer.Serialize(new DordaNix.Library.Api.Responses.CustomerResponse { CustomerId = "someone-else" }));
+
+        var page = Render<Login>();
+
+        page.WaitForAssertion(() => JSInterop.VerifyInvoke("localStorage.clear"), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task PreferencesSavesTheHideCommissionSwitch()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<SharedUserInterface.Pages.Preferences>();
+        page.WaitForAssertion(() => page.FindComponents<MudSwitch<bool>>()[1].Find("input").Change(true), TimeSpan.FromSeconds(10));
+        page.FindComponents<MudTextField<string>>().Single(field => field.Instance.Label == "Backup directory").Find("input").Change(Path.GetTempPath());
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Saved successfully", snackbars.Markup), TimeSpan.FromSeconds(10));
+        var saved = (await Db.GetPreferencesAsync(CustomerId))!;
+        Assert.True(saved.HideCommissionInConsignorReport);
+        Assert.False(saved.HideSchedulingOptions);
+    }
+
+    [Fact]
     public async Task AConsignorPolicyNameInUseIsShownAsTextNotAsItsKey()
     {
         await SignInAsync();
@@ -85,6 +114,28 @@ public class UiScreenTests : UiTestContext
     }
 
     [Fact]
+    public async Task ACustomFieldEditedAfterACancelledRenameSavesUnderItsName()
+    {
+        await SignInAsync();
+        await Db.SaveCustomFieldAsync(CustomerId, new CustomField { CFType = $"{CustomFieldTypeEnum.Products}", CFName = "Colour", DefaultValue = "Red" });
+        Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<CustomFields>();
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Single(row => row.TextContent.Contains("Colour")).Click(), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button.mud-icon-button")[1].Click();  // Edit
+        dialogs.WaitForAssertion(() => dialogs.FindComponents<MudTextField<string>>()[0].Find("input").Change("Hue"), TimeSpan.FromSeconds(10));
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Cancel").Click();
+        page.FindAll("button.mud-icon-button")[1].Click();
+        dialogs.WaitForAssertion(() => dialogs.FindComponents<MudTextField<string>>()[1].Find("textarea").Change("Blue"), TimeSpan.FromSeconds(10));
+        dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Save").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Custom Field successfully saved", snackbars.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal("Blue", (await Db.GetCustomFieldByTypeAndNameAsync(CustomerId, $"{CustomFieldTypeEnum.Products}", "Colour"))!.DefaultValue);
+    }
+
+    [Fact]
     public async Task TheAddConsignorDialogShowsNoStrayText()
     {
         await SignInAsync();
@@ -117,5 +168,18 @@ public class UiScreenTests : UiTestContext
 
         snackbars.WaitForAssertion(() => Assert.StartsWith("BadRequest:", snackbars.Find(".mud-snackbar-content-message").TextContent.Trim()), TimeSpan.FromSeconds(30));
         Assert.DoesNotContain("Successfully opted in", snackbars.Markup);
+    }
+
+    [Fact]
+    public async Task TheAutoListRuleEditorTakesAFrequencyOfSevenDays()
+    {
+        await SignInAsync();
+        var dialogs = Render<MudDialogProvider>();
+        var rule = new AutoListRule { RuleName = "Weekly", ExecutionIntervalInDays = 1 };
+        await dialogs.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync<AutoListRulesEditor>("Rule", new DialogParameters { { "AutoListRule", rule }, { "IsAdding", true } }));
+
+        dialogs.WaitForAssertion(() => dialogs.FindComponent<MudNumericField<long>>().Find("input").Change("7"));
+
+        Assert.Equal(7, rule.ExecutionIntervalInDays);
     }
 }
