@@ -1,5 +1,5 @@
 // UiHost stands in, on this machine only, for 003_WLDesktopApp's WPF window: WPF and its BlazorWebView cannot
-// run on Linux. This Blazor Server program does the part of 003's App (App.swift.cs), MainWindow
+// run on Linux. This Blazor Server program does the part of 003's App (App.xaml.cs), MainWindow
 // (MainWindow.xaml.cs) and MainWindowViewModel (ViewModels/MainWindowViewModel.cs) that 001's screens rely
 // on, and serves 003's own wwwroot/index.html with 003's own root component WLDesktopApp.wwwroot.App.
 // Left out, being WPF or Windows only: the first-run database wizard (the setup file must exist), the

@@ -12,7 +12,7 @@ set -euo pipefail
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 RUN="$HERE/run"
 LOGIN_HOST=login.azure.example
-# The hosts named in the project's code (002 Program.cs, 003 App.swift.cs, 002 WLBackgroundServiceImpl.cs).
+# The hosts named in the project's code (002 Program.cs, 003 App.xaml.cs, 002 WLBackgroundServiceImpl.cs).
 HOSTS="$LOGIN_HOST app-secrets-vault.example keyvault.example sample-bus.example cache.example"
 # The outgoing mail host of EmailConfig (004 Types/EmailConfig.cs), served by stubs/smtp.
 HOSTS="$HOSTS mail.listing-support.example"
