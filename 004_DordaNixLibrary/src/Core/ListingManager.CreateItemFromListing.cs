@@ -700,7 +700,7 @@ namespace DordaNix.Library.Core
 
 			if (listing.ItemSpecifics != null && listing.ItemSpecifics.Count > 0)
 			{
-				List<NameValueListType> itemSpeifics = new List<NameValueListType>();
+				List<NameValueListType> itemSpecifics = new List<NameValueListType>();
 				Dictionary<string, NameValueListType> itemSpecificNameMap = new Dictionary<string, NameValueListType>();
 				foreach (ListingItemSpecific itemSpecific in listing.ItemSpecifics)
 				{
@@ -717,7 +717,7 @@ namespace DordaNix.Library.Core
 								Value = new string[1] { itemSpecific.Value }
 							};
 							itemSpecificNameMap.Add(itemSpecific.Name, itemSpecificValue);
-							itemSpeifics.Add(itemSpecificValue);
+							itemSpecifics.Add(itemSpecificValue);
 						}
 						else
 						{
@@ -727,7 +727,7 @@ namespace DordaNix.Library.Core
 						}
 					}
 				}
-				item.ItemSpecifics = itemSpeifics.ToArray();
+				item.ItemSpecifics = itemSpecifics.ToArray();
 			}
 			else
 			{
@@ -837,16 +837,16 @@ namespace DordaNix.Library.Core
 							VariationSpecificValue = variationPicture.VariationSpecificValue
 						};
 						List<string> pictureUrls = new List<string>();
-						foreach (Picture picure in variationPicture.Pictures)
+						foreach (Picture picture in variationPicture.Pictures)
 						{
-							if (!string.IsNullOrWhiteSpace(picure.UploadedPathLocal))
+							if (!string.IsNullOrWhiteSpace(picture.UploadedPathLocal))
 							{
-								string url = picure.UploadedPathLocal.Replace(" ", "%20");
+								string url = picture.UploadedPathLocal.Replace(" ", "%20");
 								pictureUrls.Add(url);
 							}
-							else if (!string.IsNullOrWhiteSpace(picure.UploadedPath))
+							else if (!string.IsNullOrWhiteSpace(picture.UploadedPath))
 							{
-								string url = picure.UploadedPath.Replace(" ", "%20");
+								string url = picture.UploadedPath.Replace(" ", "%20");
 								pictureUrls.Add(url);
 							}
 						}
@@ -854,12 +854,12 @@ namespace DordaNix.Library.Core
 						setOfPictures.Add(variationSpecificPictureSet);
 					}
 
-					PicturesType picutresForVariation = new PicturesType
+					PicturesType picturesForVariation = new PicturesType
 					{
 						VariationSpecificName = listing.PictureVariationSpecificName,
 						VariationSpecificPictureSet = setOfPictures.ToArray()
 					};
-					variationPictures.Add(picutresForVariation);
+					variationPictures.Add(picturesForVariation);
 					item.Variations.Pictures = variationPictures.ToArray();
 				}
 				List<NameValueListType> variationSpecificsSet = new List<NameValueListType>();

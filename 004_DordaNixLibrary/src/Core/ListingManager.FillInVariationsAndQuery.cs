@@ -668,7 +668,7 @@ public partial class ListingManager
 
     public async Task<Dictionary<string, ColumnProperty>> BuildMapOfAvailablePropertiesByNameAsync(string customerId, bool isTemplate)
     {
-        var listOfAvailableProperties = await GetListOfAvailablePropertiesAsync(customerId, false, isTemplate, IsDektop).ConfigureAwait(false);
+        var listOfAvailableProperties = await GetListOfAvailablePropertiesAsync(customerId, false, isTemplate, isDesktop).ConfigureAwait(false);
         var mapOfPropertiesByName = new Dictionary<string, ColumnProperty>();
         foreach (var property in listOfAvailableProperties)
         {

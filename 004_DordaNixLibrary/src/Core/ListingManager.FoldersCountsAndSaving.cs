@@ -343,9 +343,9 @@ namespace DordaNix.Library.Core
                 }
                 await Task.WhenAll(deleteTasks).ConfigureAwait(false);
                 deleteTasks.Clear();
-                foreach (var wlFulfilmmentPolicy in await db.GetAllWLFulfillmentPoliciesForeBayUserId(customerId, eBayUserId).ConfigureAwait(false))
+                foreach (var wlFulfillmentPolicy in await db.GetAllWLFulfillmentPoliciesForeBayUserId(customerId, eBayUserId).ConfigureAwait(false))
                 {
-                    deleteTasks.Add(db.DeleteWLFulfillmentPolicy(customerId, wlFulfilmmentPolicy));
+                    deleteTasks.Add(db.DeleteWLFulfillmentPolicy(customerId, wlFulfillmentPolicy));
                 }
                 await Task.WhenAll(deleteTasks).ConfigureAwait(false);
                 deleteTasks.Clear();
@@ -486,7 +486,7 @@ namespace DordaNix.Library.Core
                         {
                             return false;
                         }
-                        if (IsDektop)
+                        if (isDesktop)
                         {
                             if (messageService == null)
                             {
@@ -528,7 +528,7 @@ namespace DordaNix.Library.Core
                     }
                     else if (listing.ForceEndSequenceNumber != null)
                     {
-                        if (IsDektop)
+                        if (isDesktop)
                         {
                             if (messageService == null)
                             {

@@ -33,7 +33,7 @@ namespace DordaNix.Library.Core
         private readonly IStringLocalizer<LocalizedMessages> localizer;
         private readonly eBayApi.ApiCredentials apiCredentials;
         private readonly string storageConnectionStringForImagesFolder;
-        private readonly bool IsDektop;
+        private readonly bool isDesktop;
 
         private static ILogger<ListingManager> _log;
         private const string DoesNotApply = "Does not apply";
@@ -48,7 +48,7 @@ namespace DordaNix.Library.Core
             this.localizer = localizer;
             this.apiCredentials = eBayApi.ApiCredentials.FromConfig(configuration);
             storageConnectionStringForImagesFolder = configuration.GetValue<string>("StorageConnectionString");
-            IsDektop = configuration.GetValue<bool?>("IsDesktop") == true;
+            isDesktop = configuration.GetValue<bool?>("IsDesktop") == true;
             _helpers = new DataAccess.Helpers(db, localizer, apiCredentials);
 
             _log = loggerFactory.CreateLogger<ListingManager>();

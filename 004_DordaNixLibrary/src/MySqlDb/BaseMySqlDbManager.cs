@@ -202,7 +202,7 @@ public abstract class BaseMySqlDbManager
    /// <returns></returns>
    public async Task<int> ExecuteSQLAsync(string sql, DbParameter[] parameters = null)
    {
-      int rowsEffected = 0;
+      int rowsAffected = 0;
 
       using (DbConnection conn = await GetConnectionAsync())
       {
@@ -213,11 +213,11 @@ public abstract class BaseMySqlDbManager
                cmd.Parameters.AddRange(parameters);
             }
 
-            rowsEffected = await cmd.ExecuteNonQueryAsync().ConfigureAwait(false);
+            rowsAffected = await cmd.ExecuteNonQueryAsync().ConfigureAwait(false);
          }
       }
 
-      return rowsEffected;
+      return rowsAffected;
    }
 
    /// <summary>

@@ -610,9 +610,9 @@ namespace DordaNix.Library.Api.SharedServices
 
 
             // Compatibilities are always loaded, whether or not the listing is opened for editing.
-            var compitabilityModels = await db.GetListingCompatibilitiesByIdAsync(customerId, model.ListingId, model.IsTemplate).ConfigureAwait(false);
+            var compatibilityModels = await db.GetListingCompatibilitiesByIdAsync(customerId, model.ListingId, model.IsTemplate).ConfigureAwait(false);
             response.Compatibilities =
-                UtilsType.CreateTargetsFromSources<CompatibilityResponse, ListingCompatibility>(compitabilityModels);
+                UtilsType.CreateTargetsFromSources<CompatibilityResponse, ListingCompatibility>(compatibilityModels);
 
             // Extra data is only loaded when foredit is true. A null value counts as false.
             if (foredit.HasValue && foredit.Value)

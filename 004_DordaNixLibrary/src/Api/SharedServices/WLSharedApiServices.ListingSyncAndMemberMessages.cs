@@ -250,15 +250,15 @@ public partial class WLSharedApiServices : IWLSharedApiServices
             var index = 0;
             // Option positions start at 1 and follow the order in which item specific names were
             // first added to the dictionary.
-            foreach (var useditemSpecificName in mapOfItemSpecificByName.Keys)
+            foreach (var usedItemSpecificName in mapOfItemSpecificByName.Keys)
             {
                 var shopifyProductOption = new ShopifyProductOption
                 {
-                    Name = useditemSpecificName,
+                    Name = usedItemSpecificName,
                     Position = index +=1
                 };
 
-                shopifyProductOption.Values.AddRange(mapOfItemSpecificByName[useditemSpecificName]);
+                shopifyProductOption.Values.AddRange(mapOfItemSpecificByName[usedItemSpecificName]);
 
                 product.Options.Add(shopifyProductOption);
             }

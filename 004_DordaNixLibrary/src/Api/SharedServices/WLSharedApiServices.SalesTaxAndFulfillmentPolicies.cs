@@ -368,8 +368,8 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new InvalidInputDataException(localizer["Policy Id must be specified"]);
             }
             var ebayAccount = await db.GeteBaySellerAccountAsync(customerId, eBayUserId).ConfigureAwait(false) ?? throw new InvalidInputDataException(localizer["Specified eBay account " + eBayUserId + " is invalid"]);
-            var wlFulfillmemtPolicy = await db.GetWLFulfillmentPolicyById(customerId, eBayUserId, siteId, policyId).ConfigureAwait(false) ?? throw new InvalidInputDataException(localizer["Specified policy does not exist"]);
-            (List<String> errors, eBayRestResponse<object>  response) = await api.DeleteFulfillmentPolicy(customerId, eBayUserId, siteId, $"{runTimeEnvironment}", wlFulfillmemtPolicy.PolicyId).ConfigureAwait(false);
+            var wlFulfillmentPolicy = await db.GetWLFulfillmentPolicyById(customerId, eBayUserId, siteId, policyId).ConfigureAwait(false) ?? throw new InvalidInputDataException(localizer["Specified policy does not exist"]);
+            (List<String> errors, eBayRestResponse<object>  response) = await api.DeleteFulfillmentPolicy(customerId, eBayUserId, siteId, $"{runTimeEnvironment}", wlFulfillmentPolicy.PolicyId).ConfigureAwait(false);
             if (response == null)
             {
                 throw new NullResposeFromeBay("There was no response from eBay");
@@ -378,8 +378,8 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 throw new InvalidInputDataException(string.Join(",", errors));
             }
-            await db.DeleteWLFulfillmentPolicy(customerId, wlFulfillmemtPolicy).ConfigureAwait(false);
-            return wlFulfillmemtPolicy;
+            await db.DeleteWLFulfillmentPolicy(customerId, wlFulfillmentPolicy).ConfigureAwait(false);
+            return wlFulfillmentPolicy;
         }
 
         /// <summary>

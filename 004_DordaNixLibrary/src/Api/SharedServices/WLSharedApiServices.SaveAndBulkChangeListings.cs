@@ -507,15 +507,15 @@ namespace DordaNix.Library.Api.SharedServices
 
             if (((request.FolderId ?? 0) > 0))
             {
-                var flders = new AddListingsToFolderRequest()
+                var addToFolderRequest = new AddListingsToFolderRequest()
                 {
                     FolderId = request.FolderId.Value,
                     IsTemplate = listing.IsTemplate,
                     ListingIds = new List<long>()
                 };
-                flders.ListingIds.Add(listing.ListingId);
+                addToFolderRequest.ListingIds.Add(listing.ListingId);
 
-                await AddListingsToFolderAsync(customerId, flders).ConfigureAwait(false);
+                await AddListingsToFolderAsync(customerId, addToFolderRequest).ConfigureAwait(false);
             }
             else
             {

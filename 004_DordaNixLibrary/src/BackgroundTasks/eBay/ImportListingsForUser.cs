@@ -154,7 +154,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 // The first page has no RootMessageId and becomes the root. Later pages and every
                 // per-listing message carry that same root, so the whole import can be tied back
                 // to one request.
-                var rootMesageId = string.IsNullOrWhiteSpace(queueMessage.RootMessageId) ? queueMessage.id : queueMessage.RootMessageId;
+                var rootMessageId = string.IsNullOrWhiteSpace(queueMessage.RootMessageId) ? queueMessage.id : queueMessage.RootMessageId;
                 foreach (var autoPayItem in response.ItemArray)
                 {
                     // Listings already stored are skipped, so re-running a page or the whole
@@ -167,7 +167,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         Site = autoPayItem.Site.ToString(), 
                         eBayItemId = autoPayItem.ItemID,
                         ParentMessageId = queueMessage.id,
-                        RootMessageId = rootMesageId,
+                        RootMessageId = rootMessageId,
                         TotalNumberOfPages = queueMessage.TotalNumberOfPages,
                         CheckForValidSubscription = queueMessage.CheckForValidSubscription,
                         IsSavedInDb = queueMessage.IsSavedInDb,

@@ -275,8 +275,8 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private async Task DeleteCategoriesExtraInDbAsync(string site, HashSet<string> uniqueSetOfCategoryIds)
         {
             List<Task> deleteTasks = new List<Task>();
-            List<string> cagoryIdsInDbTemp = await db.GetAlleBayCategoryIds(site).ConfigureAwait(continueOnCapturedContext: false);
-            foreach (string categoryId in cagoryIdsInDbTemp)
+            List<string> categoryIdsInDbTemp = await db.GetAlleBayCategoryIds(site).ConfigureAwait(continueOnCapturedContext: false);
+            foreach (string categoryId in categoryIdsInDbTemp)
             {
                 if (!uniqueSetOfCategoryIds.Contains(categoryId))
                 {

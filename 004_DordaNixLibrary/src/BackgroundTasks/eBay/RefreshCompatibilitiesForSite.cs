@@ -464,7 +464,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 List<string> listOfPropertyNamesAndValues = new();
                 foreach (var pnv in response.propertyValuesTree.childPropertyNameValue)
                 {
-                    // Each top-level branch starts a fresh working entry that ProcessPropery
+                    // Each top-level branch starts a fresh working entry that ProcessProperty
                     // extends in place; the leftover working entry of the previous branch is reused.
                     if (listOfPropertyNamesAndValues.Count > 0)
                     {
@@ -474,7 +474,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     {
                         listOfPropertyNamesAndValues.Add($"");
                     }
-                    ProcessPropery(pnv, listOfPropertyNamesAndValues);
+                    ProcessProperty(pnv, listOfPropertyNamesAndValues);
                 }
                 if (listOfPropertyNamesAndValues.Count > 0)
                 {
@@ -616,7 +616,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         /// <summary>
         /// Helper method to parse the response for eBay GetCompatibilitySearchValuesBulk recursion needed because it is a tree structure
         /// </summary>
-        private static void ProcessPropery(eBayApisNetCoreSDK.ProductMetadataService.PropertyNameValue pnv, List<string> listOfPropertyNamesAndValues)
+        private static void ProcessProperty(eBayApisNetCoreSDK.ProductMetadataService.PropertyNameValue pnv, List<string> listOfPropertyNamesAndValues)
         {
             // The value is cast to StringValue; any other value type throws InvalidCastException.
             string lastEntry = pnv.propertyName + "=" + ((eBayApisNetCoreSDK.ProductMetadataService.StringValue)pnv.value.Item).value + "||";
@@ -645,7 +645,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
             foreach (var p in pnv.childPropertyNameValue)
             {
-                ProcessPropery(p, listOfPropertyNamesAndValues);
+                ProcessProperty(p, listOfPropertyNamesAndValues);
             }
         }
 
@@ -695,9 +695,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
             // loop through the children categories to determine if they are leaf categories or not
             // if not, add it to the parentsToProcess list to be processed further
-            foreach (var chiildCategoryId in childrenCategoryIds)
+            foreach (var childCategoryId in childrenCategoryIds)
             {
-                eBayCategory? category = await this.db.GeteBayCategoryByIdAsync(site, chiildCategoryId).ConfigureAwait(false);
+                eBayCategory? category = await this.db.GeteBayCategoryByIdAsync(site, childCategoryId).ConfigureAwait(false);
                 // The null-forgiving operator assumes every child id has a stored category; a
                 // missing one throws NullReferenceException.
                 if (category!.LeafCategory)

@@ -1788,12 +1788,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private List<string> ConfirmAllMandatoryColumnsAreIncluded(List<string> mandatoryColumns, System.Data.DataTable dataTable)
         {
             var missingColumns = new List<string>();
-            foreach (var exrernalColumnName in mandatoryColumns)
+            foreach (var externalColumnName in mandatoryColumns)
             {
-                var column = exrernalColumnName;
-                if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(exrernalColumnName.ToLowerInvariant()))
+                var column = externalColumnName;
+                if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(externalColumnName.ToLowerInvariant()))
                 {
-                    column = mapOfExcelColumnNameLowerByInternalNameLower[exrernalColumnName.ToLowerInvariant()];
+                    column = mapOfExcelColumnNameLowerByInternalNameLower[externalColumnName.ToLowerInvariant()];
                 }
                 if (!dataTable.Columns.Contains(column))
                 {
@@ -1811,9 +1811,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private bool ConfirmAllMandatoryColumnValuesAreSpecified(List<string> mandatoryColumns, System.Data.DataRow dr)
         {
             var missingColumns = new List<string>();
-            foreach (var exrernalColumnName in mandatoryColumns)
+            foreach (var externalColumnName in mandatoryColumns)
             {
-                var internalColumnNameLower = exrernalColumnName.ToLowerInvariant();
+                var internalColumnNameLower = externalColumnName.ToLowerInvariant();
                 if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(internalColumnNameLower))
                 {
                     internalColumnNameLower = mapOfExcelColumnNameLowerByInternalNameLower[internalColumnNameLower];

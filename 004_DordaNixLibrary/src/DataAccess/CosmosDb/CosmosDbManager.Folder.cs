@@ -200,7 +200,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             paidAndNotShippedFolder.SubFolders.Add(currentSubFolder);
 
             //Paid and Shipped
-            Folder paidAndShppedFolder = new Folder
+            Folder paidAndShippedFolder = new Folder
             {
                 FolderId = 1005,
                 Title = "Paid & Shipped",
@@ -210,7 +210,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 DisplayOrder = 1,
                 DateCreated = DateTime.UtcNow
             };
-            level2Folder.SubFolders.Add(paidAndShppedFolder);
+            level2Folder.SubFolders.Add(paidAndShippedFolder);
 
             //Level 2 (Archived)
             Folder archivedFolder = new Folder

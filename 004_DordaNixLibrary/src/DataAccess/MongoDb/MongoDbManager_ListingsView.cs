@@ -294,9 +294,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
             var allColumnPropertiesByColumnName = await BuildMapOfAvailableListingPropertiesByNameAsync(customerId, request.IsTemplate).ConfigureAwait(false);
 
             var availableListingProperties = new List<Models.Shared.ColumnProperty>();
-            foreach (var requstedPropertyName in propertiesToFetch)
+            foreach (var requestedPropertyName in propertiesToFetch)
             {
-                var key = $"{DocumentTypeEnum.Listing}_{requstedPropertyName}";
+                var key = $"{DocumentTypeEnum.Listing}_{requestedPropertyName}";
                 // Keys have the form "Listing_FieldName". Fields with no known column property, or
                 // one not shown in the grid layout, are dropped.
                 if (allColumnPropertiesByColumnName.TryGetValue(key, out var property))
@@ -310,9 +310,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
 
             // Add mandatory properties
-            foreach (var requstedPropertyName in mandatoryPropertiesToAdd)
+            foreach (var requestedPropertyName in mandatoryPropertiesToAdd)
             {
-                var key = $"{DocumentTypeEnum.Listing}_{requstedPropertyName}";
+                var key = $"{DocumentTypeEnum.Listing}_{requestedPropertyName}";
                 if (allColumnPropertiesByColumnName.TryGetValue(key, out var property))
                 {
                     // Mandatory properties are marked hidden so they are fetched but not shown as

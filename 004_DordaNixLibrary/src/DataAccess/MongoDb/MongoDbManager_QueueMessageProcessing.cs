@@ -343,17 +343,17 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
             List<QueueMessage> queueMessages = await GetAllMessagesByParentId(customerId, parentQueueMessage.id).ConfigureAwait(false);
 
-            List<string> messsageIdsToDelete = new List<string>();
+            List<string> messageIdsToDelete = new List<string>();
             foreach (QueueMessage queueMessage in queueMessages)
             {
                 if (queueMessage.id == parentQueueMessage.id)
                 {
                     continue;
                 }
-                messsageIdsToDelete.Add(queueMessage.id);
+                messageIdsToDelete.Add(queueMessage.id);
             }
 
-            await DeleteMessages(customerId, messsageIdsToDelete).ConfigureAwait(false);
+            await DeleteMessages(customerId, messageIdsToDelete).ConfigureAwait(false);
         }
 
         public async Task<UserError> ValidateMessageAsync(QueueMessage queueMessage, Microsoft.Extensions.Localization.IStringLocalizer<LocalizedMessages> localizer)

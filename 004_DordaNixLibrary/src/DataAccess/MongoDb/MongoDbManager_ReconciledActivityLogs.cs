@@ -93,11 +93,11 @@ public partial class MongoDbManager : IDbManager
             { nameof(Listing.CustomerId), customerId}
         });
 
-        var whereClaue = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
+        var whereClause = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
 
         // The customer filter is combined with the request-derived clause using AND, so results
         // never cross customers.
-        filter &= whereClaue;
+        filter &= whereClause;
 
         var idsSqlStr = GetIdsSql<Listing>(MongoCollectionNames.Listing, filter);
 
@@ -112,9 +112,9 @@ public partial class MongoDbManager : IDbManager
             { nameof(Transaction.CustomerId), customerId }
         });
 
-        var whereClaue = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
+        var whereClause = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
 
-        filter &= whereClaue;
+        filter &= whereClause;
 
         var idsSqlStr = GetIdsSql<Transaction>(MongoCollectionNames.Transaction, filter);
 
