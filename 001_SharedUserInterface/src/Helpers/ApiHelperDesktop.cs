@@ -1788,12 +1788,12 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
             activityLog = new ActivityLog(ActivityTypeEnum.AddListingsToFolder, SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
-            var totatlItems = await SharedAppState.WLSharedApiService.AddListingsToFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
+            var totalItems = await SharedAppState.WLSharedApiService.AddListingsToFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             var apiResp = CreateOkResponse(null!);
             // The service's item count is carried in TotalDocumentCount, not in Data, which stays
             // null.
-            apiResp.TotalDocumentCount = totatlItems;
+            apiResp.TotalDocumentCount = totalItems;
             return apiResp;
         }
         catch (Exception ex)
@@ -1826,10 +1826,10 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
                 SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
-            var totatlItems = await SharedAppState.WLSharedApiService.AddListingsToWaitingToUploadFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
+            var totalItems = await SharedAppState.WLSharedApiService.AddListingsToWaitingToUploadFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
             var apiResp = CreateOkResponse(null!);
-            apiResp.TotalDocumentCount = totatlItems;
+            apiResp.TotalDocumentCount = totalItems;
             return apiResp;
         }
         catch (Exception ex)
@@ -1862,11 +1862,11 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
                 SharedAppState.CustomerId!)
             { EmployeeCustomerId = SharedAppState.EmployeeCustomerId! };
             activityLog.InputData.Add("request", request);
-            var tatlItems = await SharedAppState.WLSharedApiService.RemoveListingsFromWaitingToUploadFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
+            var totalItems = await SharedAppState.WLSharedApiService.RemoveListingsFromWaitingToUploadFolderAsync(SharedAppState.CustomerId!, request).ConfigureAwait(false);
             activityLog.IsSuccessful = true;
 
             var apiResp = CreateOkResponse(null!);
-            apiResp.TotalDocumentCount = tatlItems;
+            apiResp.TotalDocumentCount = totalItems;
 
             return apiResp;
         }

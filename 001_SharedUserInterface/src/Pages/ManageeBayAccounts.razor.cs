@@ -197,19 +197,19 @@ namespace SharedUserInterface.Pages
         {
             await DisplayInfoMessage("Invoking eBay Login Page. Please wait...").ConfigureAwait(false);
 
-            var ebayAuthoLoginURL = await GeteBayAuthLoginURLAsync().ConfigureAwait(false);
+            var ebayAuthLoginURL = await GeteBayAuthLoginURLAsync().ConfigureAwait(false);
 
-            if (!string.IsNullOrWhiteSpace(ebayAuthoLoginURL))
+            if (!string.IsNullOrWhiteSpace(ebayAuthLoginURL))
             {
                 // The desktop host shows the login page itself when it receives this message;
                 // other hosts navigate in place and keep the page in history.
                 if (SharedAppState.IsDesktop)
                 {
-                    WeakReferenceMessenger.Default.Send(new ShoweBayLoginPageMessage(ebayAuthoLoginURL));
+                    WeakReferenceMessenger.Default.Send(new ShoweBayLoginPageMessage(ebayAuthLoginURL));
                 }
                 else
                 {
-                    NavigationManager.NavigateTo(ebayAuthoLoginURL, forceLoad: false, replace: false);
+                    NavigationManager.NavigateTo(ebayAuthLoginURL, forceLoad: false, replace: false);
                 }
                 // The "please wait" notice is cleared only once a URL was obtained; on failure it
                 // is replaced by the error instead.

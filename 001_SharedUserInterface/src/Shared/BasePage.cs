@@ -1006,7 +1006,7 @@ public abstract class BasePage : ComponentBase, IDisposable
             // example, 4 such listings with 3 pictures per listing allow 12 files. Choosing 14
             // raises the warning. If the user continues, the extra files are dropped later, when
             // Upload caps the count at listings × pictures per listing.
-            var idx = DetermineNumberOfAvailableListingsToUpadte(Models, startingListingId);
+            var idx = DetermineNumberOfAvailableListingsToUpdate(Models, startingListingId);
             if (e.FileCount > idx * UserPreferences.Editor.NbrOfPicturesPerListing)
             {
                 DialogOptions options = new()
@@ -1411,7 +1411,7 @@ public abstract class BasePage : ComponentBase, IDisposable
     /// when that id is absent, and 1 when no per-listing count is set, because then all pictures go
     /// to one listing.
     /// </summary>
-    private static int DetermineNumberOfAvailableListingsToUpadte(IEnumerable<ListingResponse> Models, long startingListingId)
+    private static int DetermineNumberOfAvailableListingsToUpdate(IEnumerable<ListingResponse> Models, long startingListingId)
     {
         var idx = 0;
         if (UserPreferences.Editor.NbrOfPicturesPerListing > 0)

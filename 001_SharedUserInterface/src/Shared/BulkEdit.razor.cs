@@ -73,7 +73,7 @@ namespace SharedUserInterface.Shared
         /// Queued item-specific changes. These are sent as extra fields whose property name has an
         /// "IS:" prefix.
         /// </summary>
-        private readonly List<ItemSpecific> bulkEditItemSpecifcs = new List<ItemSpecific>();
+        private readonly List<ItemSpecific> bulkEditItemSpecifics = new List<ItemSpecific>();
 
         /// <summary>
         /// The group key must be present, or the indexer throws KeyNotFoundException. The list is
@@ -434,21 +434,21 @@ namespace SharedUserInterface.Shared
                 DisplayError("Item specific name must be entered");
                 return;
             }
-            var bulkEditItemSpecifc = new ItemSpecific()
+            var bulkEditItemSpecific = new ItemSpecific()
             {
                 Name = itemSpecificName.Trim(),
                 SelectedValues = string.IsNullOrWhiteSpace(itemSpecificValue) ? new List<string>() : itemSpecificValue.Split(System.Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).ToList()
             };
             // The same name can be queued more than once. Each entry becomes its own "IS:" field
             // in the request.
-            bulkEditItemSpecifcs.Add(bulkEditItemSpecifc);
+            bulkEditItemSpecifics.Add(bulkEditItemSpecific);
             // The inputs are cleared so the next item specific starts blank.
             itemSpecificName = null;
             itemSpecificValue = null;
         }
         private void OnRemoveItemSpecific(ItemSpecific itemSpecific)
         {
-            bulkEditItemSpecifcs.Remove(itemSpecific);
+            bulkEditItemSpecifics.Remove(itemSpecific);
         }
         /// <summary>
         /// Moves the selected property from its picker into the queue and resets the shared editor
@@ -502,7 +502,7 @@ namespace SharedUserInterface.Shared
                 {
                     return true;
                 }
-                if (bulkEditItemSpecifcs != null && bulkEditItemSpecifcs.Count > 0)
+                if (bulkEditItemSpecifics != null && bulkEditItemSpecifics.Count > 0)
                 {
                     return true;
                 }
@@ -521,13 +521,13 @@ namespace SharedUserInterface.Shared
         {
             DisplayInfo("Applying selected changes to selected items");
             var bulkEditFieldsToApply = new List<BulkEditField>(bulkEditFields);
-            foreach (var bulkEditItemSpecifc in bulkEditItemSpecifcs)
+            foreach (var bulkEditItemSpecific in bulkEditItemSpecifics)
             {
                 // The "IS:" prefix marks the field as an item specific rather than a column. An
                 // empty NewValues list is sent as-is.
-                var bulkEditField = new BulkEditField("IS:" + bulkEditItemSpecifc.Name)
+                var bulkEditField = new BulkEditField("IS:" + bulkEditItemSpecific.Name)
                 {
-                    NewValues = bulkEditItemSpecifc.SelectedValues
+                    NewValues = bulkEditItemSpecific.SelectedValues
                 };
                 bulkEditFieldsToApply.Add(bulkEditField);
             }
@@ -735,7 +735,7 @@ namespace SharedUserInterface.Shared
                 builder.CloseComponent();
                 RenderBulkEditFieldsTable(builder);
             }
-            if (bulkEditItemSpecifcs != null && bulkEditItemSpecifcs.Count > 0)
+            if (bulkEditItemSpecifics != null && bulkEditItemSpecifics.Count > 0)
             {
                 builder.OpenComponent<MudText>(47);
                 builder.AddAttribute(48, "Typo", Typo.h6);
@@ -1462,7 +1462,7 @@ namespace SharedUserInterface.Shared
             // A separate region, so these sequence numbers do not collide with the fields table.
             builder.OpenRegion(200);
             builder.OpenComponent<MudTable<ItemSpecific>>(0);
-            builder.AddAttribute(1, "Items", bulkEditItemSpecifcs);
+            builder.AddAttribute(1, "Items", bulkEditItemSpecifics);
             builder.AddAttribute(2, "Hover", true);
             builder.AddAttribute(3, "Breakpoint", Breakpoint.SmAndDown);
             builder.AddAttribute(4, "Dense", true);

@@ -177,13 +177,13 @@ namespace SharedUserInterface.Shared
                 {
                     return null;
                 }
-                foreach (var scoverrride in ShippingCostOverride)
+                foreach (var costOverride in ShippingCostOverride)
                 {
                     // The first override that matches wins. Duplicates for the same slot are never
                     // consulted.
-                    if (scoverrride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && scoverrride.ShippingServicePriority == sortOrderId)
+                    if (costOverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && costOverride.ShippingServicePriority == sortOrderId)
                     {
-                        return scoverrride.ShippingServiceCost;
+                        return costOverride.ShippingServiceCost;
                     }
                 }
             }
@@ -274,11 +274,11 @@ namespace SharedUserInterface.Shared
                 {
                     return null;
                 }
-                foreach (var scoverrride in ShippingCostOverride)
+                foreach (var costOverride in ShippingCostOverride)
                 {
-                    if (scoverrride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && scoverrride.ShippingServicePriority == sortOrderId)
+                    if (costOverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && costOverride.ShippingServicePriority == sortOrderId)
                     {
-                        return scoverrride.ShippingServiceAdditionalCost;
+                        return costOverride.ShippingServiceAdditionalCost;
                     }
                 }
             }

@@ -64,12 +64,12 @@ public partial class TopAppbar : BasePage
         }
         // Both stored flags are read before the fallback check, so a saved Shopify choice is kept
         // rather than being overwritten by the eBay default.
-        bool markeplaceValue = await Storage.GetItemAsync<bool>(CachedDataItemKey.IsMarketplaceSetToeBay.ToString()).ConfigureAwait(false);
+        bool marketplaceValue = await Storage.GetItemAsync<bool>(CachedDataItemKey.IsMarketplaceSetToeBay.ToString()).ConfigureAwait(false);
 
-        isMarketplaceSetToeBay = markeplaceValue;
+        isMarketplaceSetToeBay = marketplaceValue;
 
-        markeplaceValue = await Storage.GetItemAsync<bool>(CachedDataItemKey.IsMarketplaceSetToShopify.ToString()).ConfigureAwait(false);
-        isMarketplaceSetToShopify = markeplaceValue;
+        marketplaceValue = await Storage.GetItemAsync<bool>(CachedDataItemKey.IsMarketplaceSetToShopify.ToString()).ConfigureAwait(false);
+        isMarketplaceSetToShopify = marketplaceValue;
 
         // When neither marketplace flag reads true, eBay becomes the default and is written back
         // to storage, so exactly one marketplace is selected from here on and the eBay menus show.

@@ -294,7 +294,7 @@ public partial class MainWindowViewModel : BaseViewModel
     }
 
 
-    private static void InstallBackgoundService()
+    private static void InstallBackgroundService()
     {
         string setupFileName = GetSetupFileName();
 
@@ -334,10 +334,10 @@ public partial class MainWindowViewModel : BaseViewModel
         if (!string.IsNullOrWhiteSpace(MongoDbConnectionString))
         {
             string hostPart = MongoDbConnectionString.Replace("mongodb://", "");
-            int Occurance = hostPart.IndexOf("/");
-            if (Occurance != -1)
+            int slashIndex = hostPart.IndexOf("/");
+            if (slashIndex != -1)
             {
-                hostPart = hostPart.Substring(0, Occurance);
+                hostPart = hostPart.Substring(0, slashIndex);
             }
             MainWindowTitle = $"{MainWindowTitle}, Host: {hostPart}, Database Name: {MongoDbName}";
         }

@@ -94,7 +94,7 @@ public class ManageShopifyAccounts : BasePage
         {
             // The listener starts before navigating away so it is already bound when the shop
             // redirects back to localhost.
-            StartHttpListner();
+            StartHttpListener();
         }
 
         var responseData = response.Convert<ShopifyStore>();
@@ -120,7 +120,7 @@ public class ManageShopifyAccounts : BasePage
     }
 
     [SupportedOSPlatform("windows")]
-    private void StartHttpListner()
+    private void StartHttpListener()
     {
         if (HttpListener.IsSupported)
         {

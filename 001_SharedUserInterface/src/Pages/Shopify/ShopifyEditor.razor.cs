@@ -152,14 +152,14 @@ public class ShopifyEditor : BasePage
     /// Appends in the order the dictionary yields its values; images already present are not
     /// checked for duplicates.
     /// </summary>
-    private void OnPicturesUploaded(List<UploadImageResult> uploadedIMageResults)
+    private void OnPicturesUploaded(List<UploadImageResult> uploadedImageResults)
     {
         if (ShopifyProduct!.Images is null)
         {
             // Lazily creates the list so products with no images can still receive uploads.
             ShopifyProduct.Images = new();
         }
-        foreach(var uir in uploadedIMageResults)
+        foreach(var uir in uploadedImageResults)
         {
             ShopifyProductImage spi = new() 
             {

@@ -97,7 +97,7 @@ namespace SharedUserInterface.Shared.ListingEditor
         /// ItemSpecificModels order, then merges it into the rows. With no qualifying name the
         /// result is empty and no row is added.
         /// </summary>
-        private void OnGenerateVariationsClciked()
+        private void OnGenerateVariationsClicked()
         {
             bool isFirst = true;
             List<string> combinations = new List<string>();
@@ -170,14 +170,14 @@ namespace SharedUserInterface.Shared.ListingEditor
                 // empty value has fewer parts than selectedNames and its parts shift onto the
                 // wrong names.
                 var combinationResultParts = combinationResult.Split("||", StringSplitOptions.RemoveEmptyEntries);
-                bool exsisting = false;
+                bool existing = false;
                 if (!nameHasChanged)
                 {
                     var combinationKey = GenerateCombinationKey(selectedNames, combinationResultParts);
-                    exsisting = keys.Contains(combinationKey);
+                    existing = keys.Contains(combinationKey);
                 }
 
-                if (!exsisting)
+                if (!existing)
                 {
                     var combination = new Helpers.Combination()
                     {
