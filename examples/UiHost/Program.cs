@@ -161,7 +161,7 @@ public static class Program
         string? state = context.Request.Query["state"], code = context.Request.Query["code"];
         try
         {
-            await SharedAppState.WLSharedApiService.OAuthAcceptedCallbackUrl(state, code, (ActivityLog?)null);
+            await SharedAppState.WLSharedApiService.OAuthAcceptedCallbackUrl(state, code, null);
             UtilsType.ShowInfoMessage("eBay account successfully added/reauthorized.");
         }
         catch (Exception ex)

@@ -53,7 +53,7 @@ public partial class LoginToeBayViewModel : BaseViewModel
         try
         {
             await SharedAppState.WLSharedApiService.OAuthAcceptedCallbackUrl(
-                stateValue, authorizationCode, (ActivityLog?)null).ConfigureAwait(false);
+                stateValue, authorizationCode, null).ConfigureAwait(false);
             UtilsType.ShowInfoMessage("eBay account successfully added/reauthorized.");
         }
         catch (Exception ex)

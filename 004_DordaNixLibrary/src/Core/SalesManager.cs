@@ -937,7 +937,7 @@ namespace DordaNix.Library.Core
             if (order.ShippingDetails is {SellingManagerSalesRecordNumberSpecified: true})
             {
                 transaction.SellingManagerSalesRecordNumber =
-                    (long)order.ShippingDetails.SellingManagerSalesRecordNumber;
+                    order.ShippingDetails.SellingManagerSalesRecordNumber;
             }
         }
 

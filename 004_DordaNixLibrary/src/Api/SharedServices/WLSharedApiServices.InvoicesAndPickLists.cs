@@ -318,7 +318,7 @@ namespace DordaNix.Library.Api.SharedServices
             decimal shippingCharged = transaction1.ShippingServiceCost;
             htmlContent = htmlContent.Replace("[[ShippingCharged]]", $"{shippingCharged:N2}");
             htmlContent = htmlContent.Replace("[[SalesTaxAmount]]", $"{totalSalesTax:N2}");
-            decimal adjustmentAmount = (decimal)transaction1.O_AdjustmentAmount;
+            decimal adjustmentAmount = transaction1.O_AdjustmentAmount;
             htmlContent = htmlContent.Replace("[[AdjustmentAmount]]", $"{adjustmentAmount:N2}");
             orderTotal += shippingCharged + totalSalesTax + adjustmentAmount;
             htmlContent = htmlContent.Replace("[[TotalQuantity]]", $"{totalQuantity:N0}");

@@ -271,7 +271,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
                 {
                     Barcode = variation.UPC ?? variation.ISBN ?? variation.EAN,
                     Grams = GetWeightInGrams(listing),
-                    InventoryQuantity = (long)variation.Quantity,
+                    InventoryQuantity = variation.Quantity,
                     Position = counterForVariantPosition +=1,
                     Price = variation.StartPrice,
                     Sku = variation.SKU,

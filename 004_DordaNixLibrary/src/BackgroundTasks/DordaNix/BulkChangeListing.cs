@@ -637,8 +637,8 @@ public class BulkChangeListing: BaseFunction
                         listing.WeightInOunces = null;
                         // Metric weights are split into kilograms and grams. For example, 2500 g
                         // gives WeightMajor 2 and WeightMinor 500, and 800 g gives 0 and 800.
-                        listing.WeightMajor = listing.WeightInGrams >= oneThousand ? (int)(listing.WeightInGrams / (decimal)oneThousand) : 0;
-                        listing.WeightMinor = listing.WeightInGrams - (listing.WeightMajor * (decimal)oneThousand);
+                        listing.WeightMajor = listing.WeightInGrams >= oneThousand ? (int)(listing.WeightInGrams / oneThousand) : 0;
+                        listing.WeightMinor = listing.WeightInGrams - (listing.WeightMajor * oneThousand);
                     }
                 }
                 else
@@ -648,8 +648,8 @@ public class BulkChangeListing: BaseFunction
                         listing.WeightInGrams = null;
                         // Imperial weights are split into pounds and ounces. For example, 40 oz
                         // gives WeightMajor 2 and WeightMinor 8.
-                        listing.WeightMajor = listing.WeightInOunces >= sixteen ? (int)(listing.WeightInOunces / (decimal)sixteen) : 0;
-                        listing.WeightMinor = listing.WeightInOunces - (listing.WeightMajor * (decimal)sixteen);
+                        listing.WeightMajor = listing.WeightInOunces >= sixteen ? (int)(listing.WeightInOunces / sixteen) : 0;
+                        listing.WeightMinor = listing.WeightInOunces - (listing.WeightMajor * sixteen);
                     }
                 }
             }

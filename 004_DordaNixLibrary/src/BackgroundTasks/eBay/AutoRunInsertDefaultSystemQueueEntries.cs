@@ -50,7 +50,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         /// </summary>
         public Task RunAsync()
         {
-            return RunAsync((DesktopContext)null);
+            return RunAsync(null);
         }
 
         public async Task RunAsync(DesktopContext context)

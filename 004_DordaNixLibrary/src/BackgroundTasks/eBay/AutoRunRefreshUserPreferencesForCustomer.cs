@@ -29,7 +29,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay {
         /// with initial setup false.
         /// </summary>
         public Task RunAsync() {
-            return RunAsync((DesktopContext?)null);
+            return RunAsync(null);
         }
         public async Task RunAsync(DesktopContext? context) {
             try {

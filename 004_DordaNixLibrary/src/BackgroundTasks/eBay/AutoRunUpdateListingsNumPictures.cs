@@ -28,7 +28,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay {
         /// The parameterless entry point runs with no DesktopContext.
         /// </summary>
         public Task RunAsync() {
-            return RunAsync((DesktopContext?)null);
+            return RunAsync(null);
         }
         public async Task RunAsync(DesktopContext? context) {
             try {

@@ -116,7 +116,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     // which then has to be persisted.
                     await SaveTokenInDbIfRequired().ConfigureAwait(false);
 
-                    _log?.LogInformation("Finished API GetSellerEventsAsync(). Token refreshed: {isAccessTokenRefreshed}, Access Token expires at: {accessTokenExpiresAt} UTC", (object)authToken.IsAccessTokenRefreshed, (object)$"{authToken.AccessTokenExpiresAt:yyyy-MM-dd HH:mm:ss}");
+                    _log?.LogInformation("Finished API GetSellerEventsAsync(). Token refreshed: {isAccessTokenRefreshed}, Access Token expires at: {accessTokenExpiresAt} UTC", authToken.IsAccessTokenRefreshed, $"{authToken.AccessTokenExpiresAt:yyyy-MM-dd HH:mm:ss}");
                 }
 
                 // Stays null when the token is invalid, so such an account gets no messages and no

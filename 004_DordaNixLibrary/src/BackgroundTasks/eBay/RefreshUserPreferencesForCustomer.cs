@@ -228,7 +228,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 }
                 if(getUserPreferencesResponse.OutOfStockControlPreferenceSpecified)
                 {
-                    account.OutOfStockControlPreference = (bool)getUserPreferencesResponse.OutOfStockControlPreference;
+                    account.OutOfStockControlPreference = getUserPreferencesResponse.OutOfStockControlPreference;
                 }
             }
 

@@ -382,7 +382,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 {
                     // Splits the gram total into whole kilograms and remaining grams. For example,
                     // 2350 g gives WeightMajor 2 and WeightMinor 350, and 800 g gives 0 and 800.
-                    listing.WeightMajor = (decimal)((listing.WeightInGrams >= decToWholeConversionFactorMetric) ? (int)(listing.WeightInGrams / decToWholeConversionFactorMetric) : 0);
+                    listing.WeightMajor = (listing.WeightInGrams >= decToWholeConversionFactorMetric) ? (int)(listing.WeightInGrams / decToWholeConversionFactorMetric) : 0;
                     listing.WeightMinor = listing.WeightInGrams - (listing.WeightMajor * decToWholeConversionFactorMetric);
                 }
             }
@@ -392,7 +392,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 {
                     // Splits the ounce total into whole pounds and remaining ounces. For example,
                     // 37 oz gives WeightMajor 2 and WeightMinor 5, and 9 oz gives 0 and 9.
-                    listing.WeightMajor = (decimal)((listing.WeightInOunces >= decToWholeConversionFactorImperial) ? (int)(listing.WeightInOunces / decToWholeConversionFactorImperial) : 0);
+                    listing.WeightMajor = (listing.WeightInOunces >= decToWholeConversionFactorImperial) ? (int)(listing.WeightInOunces / decToWholeConversionFactorImperial) : 0;
                     listing.WeightMinor = listing.WeightInOunces - (listing.WeightMajor * decToWholeConversionFactorImperial);
                 }
             }

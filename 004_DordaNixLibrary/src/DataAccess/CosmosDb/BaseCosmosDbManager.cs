@@ -583,7 +583,7 @@ public abstract class BaseCosmosDbManager
             }
             catch (CosmosException ex)
             {
-                exception = ex as Exception;
+                exception = ex;
                 if (ex.StatusCode == HttpStatusCode.PreconditionFailed)
                 {
                     //concurrency issues
@@ -643,7 +643,7 @@ public abstract class BaseCosmosDbManager
             }
             catch (CosmosException ex)
             {
-                exception = ex as Exception;
+                exception = ex;
                 if (ex.StatusCode == HttpStatusCode.PreconditionFailed)
                 {
                     //concurrency issues

@@ -42,13 +42,13 @@ namespace DordaNix.Library.DataAccess.CosmosDb
 
         public bool GetFromCache(CachedDataKey key, out object data)
         {
-            return _cache.TryGetValue((object)key, out data);
+            return _cache.TryGetValue(key, out data);
         }
 
         public void SaveInCache(CachedDataKey key, object data, double slidingExpiringTimeInSecs = 60.0, long size = 1024L)
         {
             MemoryCacheEntryOptions options = new MemoryCacheEntryOptions().SetSlidingExpiration(TimeSpan.FromSeconds(slidingExpiringTimeInSecs)).SetSize(size);
-            _cache.Set((object)key, data, options);
+            _cache.Set(key, data, options);
         }
 
         #endregion
@@ -202,7 +202,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             }
             Dictionary<string, CompatibilitySet>.ValueCollection values = uniqueNames.Values;
             List<CompatibilitySet> list = new List<CompatibilitySet>(values.Count);
-            list.AddRange((IEnumerable<CompatibilitySet>)values);
+            list.AddRange(values);
             models = list;
             return models;
         }
@@ -460,7 +460,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             foreach (string customerId in customerIds)
                 set.Add(customerId);
             List<string> list = new List<string>(set.Count);
-            list.AddRange((IEnumerable<string>)set);
+            list.AddRange(set);
             return list;
         }
 
@@ -474,7 +474,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             foreach (string customerId in customerIds)
                 set.Add(customerId);
             List<string> list = new List<string>(set.Count);
-            list.AddRange((IEnumerable<string>)set);
+            list.AddRange(set);
             return list;
         }
 
