@@ -53,7 +53,7 @@ namespace SharedUserInterface.Helpers
             }
 
 
-            Console.WriteLine((string)$"ConvertToExpandoObjectsEx() returning {lst.Count} objs");
+            Console.WriteLine($"ConvertToExpandoObjectsEx() returning {lst.Count} objs");
             return lst;
         }
 

@@ -37,7 +37,7 @@ namespace SharedUserInterface.Helpers
 
         public static Task<ApiResponse> GetAsync(string url, string? authToken = null)
         {
-            return GetAsync(url, (object?)null, authToken);
+            return GetAsync(url, null, authToken);
         }
 
         public static async Task<ApiResponse> GetAsync(string url, object? data, string? authToken = null)

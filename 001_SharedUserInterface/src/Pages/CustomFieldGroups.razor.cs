@@ -227,7 +227,7 @@ public class CustomFieldGroups : BasePage
     private void RenderGroupTable(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudTable<CustomFieldGroup>>(42);
-        builder.AddAttribute(43, "Items", (IEnumerable<CustomFieldGroup>)AvailableCustomFieldGroups);
+        builder.AddAttribute(43, "Items", AvailableCustomFieldGroups);
         builder.AddAttribute(44, "MultiSelection", false);
         // The row style is computed against the captured table reference, which is set by the
         // reference capture at 65 after the first render.
@@ -263,7 +263,7 @@ public class CustomFieldGroups : BasePage
         }));
         builder.CloseComponent();
         builder.OpenComponent<MudTable<CustomFieldData>>(75);
-        builder.AddAttribute(76, "Items", (IEnumerable<CustomFieldData>)SelectedCustomFieldGroup.CustomFields);
+        builder.AddAttribute(76, "Items", SelectedCustomFieldGroup.CustomFields);
         builder.AddAttribute(77, "RowStyleFunc", new Func<CustomFieldData, int, string>((d, i) => SetRowStyle(table2, d)));
         builder.AddAttribute(78, "Bordered", true);
         builder.AddAttribute(79, "Dense", true);

@@ -195,7 +195,7 @@ public class DescriptionTemplateTags : BasePage
         builder.CloseComponent();
 
         builder.OpenComponent<MudTable<DescriptionTemplateTag>>(42);
-        builder.AddComponentParameter(43, "Items", (IEnumerable<DescriptionTemplateTag>)AvailableModels);
+        builder.AddComponentParameter(43, "Items", AvailableModels);
         builder.AddComponentParameter(44, "OnRowClick", EventCallback.Factory.Create<TableRowClickEventArgs<DescriptionTemplateTag>>(this, _ => OnRowClick()));
         builder.AddComponentParameter(45, "Bordered", true);
         builder.AddComponentParameter(46, "Dense", true);

@@ -20,11 +20,11 @@ public partial class ManageFolders
         __builder.AddComponentParameter(1, "class", "px-0 px-lg-3 px-md-3 mx-auto bg-f py-3 my-3");
         __builder.AddAttribute(2, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
         __builder2.OpenComponent<MudGrid>(3);
-        __builder2.AddComponentParameter(4, "Spacing", (int)(1));
+        __builder2.AddComponentParameter(4, "Spacing", 1);
         __builder2.AddComponentParameter(5, "Class", "pa-4");
         __builder2.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
         __builder3.OpenComponent<MudItem>(7);
-        __builder3.AddComponentParameter(8, "xs", (int)(12));
+        __builder3.AddComponentParameter(8, "xs", 12);
         __builder3.AddAttribute(9, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.AddMarkupContent(10, "<div><ul><li style=\"list-style: circle\">Click on a folder to select it</li>\r\n                    <li style=\"list-style: circle\">Right-Click on a Selected folder to see options</li>\r\n                    <li style=\"list-style: circle\">To change parent, drag the folder and drop on to its desired parent folder</li></ul></div>");
         }
@@ -34,10 +34,10 @@ public partial class ManageFolders
         // shares one folder set and the page stays on Listing.
         if (AllowFolderSeparation)
         {__builder3.OpenComponent<MudItem>(11);
-        __builder3.AddComponentParameter(12, "xs", (int)(12));
+        __builder3.AddComponentParameter(12, "xs", 12);
         __builder3.AddAttribute(13, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudText>(14);
-            __builder4.AddComponentParameter(15, "Typo", (global::MudBlazor.Typo)(Typo.subtitle2));
+            __builder4.AddComponentParameter(15, "Typo", Typo.subtitle2);
             __builder4.AddAttribute(16, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                 __builder5.AddMarkupContent(17, "Your preferences indicate that you are having separate \r\n                    folders for Listings, Listing Templates and Sales.\r\n                ");
             }
@@ -48,8 +48,8 @@ public partial class ManageFolders
         __builder3.CloseComponent();
         __builder3.AddMarkupContent(18, "\r\n            ");
         __builder3.OpenComponent<MudItem>(19);
-        __builder3.AddComponentParameter(20, "xs", (int)(12));
-        __builder3.AddComponentParameter(21, "md", (int)(4));
+        __builder3.AddComponentParameter(20, "xs", 12);
+        __builder3.AddComponentParameter(21, "md", 4);
         __builder3.AddAttribute(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudSelect<ViewTypeEnum>>(23);
             __builder4.AddComponentParameter(24, "Label", "Select View Type");
@@ -96,10 +96,10 @@ public partial class ManageFolders
         }
         else
         {__builder3.OpenComponent<MudItem>(48);
-        __builder3.AddComponentParameter(49, "xs", (int)(12));
+        __builder3.AddComponentParameter(49, "xs", 12);
         __builder3.AddAttribute(50, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudText>(51);
-            __builder4.AddComponentParameter(52, "Typo", (global::MudBlazor.Typo)(Typo.subtitle2));
+            __builder4.AddComponentParameter(52, "Typo", Typo.subtitle2);
             __builder4.AddAttribute(53, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
                 __builder5.AddMarkupContent(54, "Your preferences indicate that you are having same folders for Listings,\r\n                    Listing Templates and Sales.\r\n                ");
             }
@@ -110,12 +110,12 @@ public partial class ManageFolders
         __builder3.CloseComponent();
         }
         __builder3.OpenComponent<MudItem>(55);
-        __builder3.AddComponentParameter(56, "xs", (int)(12));
-        __builder3.AddComponentParameter(57, "md", (int)(3));
+        __builder3.AddComponentParameter(56, "xs", 12);
+        __builder3.AddComponentParameter(57, "md", 3);
         __builder3.AddAttribute(58, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudButton>(59);
-            __builder4.AddComponentParameter(60, "Color", (global::MudBlazor.Color)(Color.Secondary));
-            __builder4.AddComponentParameter(61, "Variant", (global::MudBlazor.Variant)(Variant.Outlined));
+            __builder4.AddComponentParameter(60, "Color", Color.Secondary);
+            __builder4.AddComponentParameter(61, "Variant", Variant.Outlined);
             __builder4.AddComponentParameter(62, "Style", "margin-top:6px;");
             __builder4.AddComponentParameter(63, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SaveFolder(global::SharedUserInterface.Pages.ManageFolders.FolderAction.ADDROOT))
             );
@@ -131,12 +131,12 @@ public partial class ManageFolders
         // selected.
         if (SelectedFolder != null)
         {__builder3.OpenComponent<MudItem>(66);
-        __builder3.AddComponentParameter(67, "xs", (int)(12));
-        __builder3.AddComponentParameter(68, "md", (int)(2));
+        __builder3.AddComponentParameter(67, "xs", 12);
+        __builder3.AddComponentParameter(68, "md", 2);
         __builder3.AddAttribute(69, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudButton>(70);
-            __builder4.AddComponentParameter(71, "Color", (global::MudBlazor.Color)(Color.Secondary));
-            __builder4.AddComponentParameter(72, "Variant", (global::MudBlazor.Variant)(Variant.Outlined));
+            __builder4.AddComponentParameter(71, "Color", Color.Secondary);
+            __builder4.AddComponentParameter(72, "Variant", Variant.Outlined);
             __builder4.AddComponentParameter(73, "Style", "margin-top:6px;");
             __builder4.AddComponentParameter(74, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SaveFolder(global::SharedUserInterface.Pages.ManageFolders.FolderAction.ADDSUBFOLDER))
             );
@@ -150,12 +150,12 @@ public partial class ManageFolders
         __builder3.CloseComponent();
         __builder3.AddMarkupContent(77, "\r\n            ");
         __builder3.OpenComponent<MudItem>(78);
-        __builder3.AddComponentParameter(79, "xs", (int)(12));
-        __builder3.AddComponentParameter(80, "md", (int)(2));
+        __builder3.AddComponentParameter(79, "xs", 12);
+        __builder3.AddComponentParameter(80, "md", 2);
         __builder3.AddAttribute(81, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudButton>(82);
-            __builder4.AddComponentParameter(83, "Color", (global::MudBlazor.Color)(Color.Secondary));
-            __builder4.AddComponentParameter(84, "Variant", (global::MudBlazor.Variant)(Variant.Outlined));
+            __builder4.AddComponentParameter(83, "Color", Color.Secondary);
+            __builder4.AddComponentParameter(84, "Variant", Variant.Outlined);
             __builder4.AddComponentParameter(85, "Style", "margin-top:6px;");
             __builder4.AddComponentParameter(86, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SaveFolder(global::SharedUserInterface.Pages.ManageFolders.FolderAction.RENAME))
             );
@@ -169,12 +169,12 @@ public partial class ManageFolders
         __builder3.CloseComponent();
         __builder3.AddMarkupContent(89, "\r\n            ");
         __builder3.OpenComponent<MudItem>(90);
-        __builder3.AddComponentParameter(91, "xs", (int)(12));
-        __builder3.AddComponentParameter(92, "md", (int)(2));
+        __builder3.AddComponentParameter(91, "xs", 12);
+        __builder3.AddComponentParameter(92, "md", 2);
         __builder3.AddAttribute(93, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudButton>(94);
-            __builder4.AddComponentParameter(95, "Color", (global::MudBlazor.Color)(Color.Secondary));
-            __builder4.AddComponentParameter(96, "Variant", (global::MudBlazor.Variant)(Variant.Outlined));
+            __builder4.AddComponentParameter(95, "Color", Color.Secondary);
+            __builder4.AddComponentParameter(96, "Variant", Variant.Outlined);
             __builder4.AddComponentParameter(97, "Style", "margin-top:6px;");
             __builder4.AddComponentParameter(98, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => DeleteFolder())
             );
@@ -188,12 +188,12 @@ public partial class ManageFolders
         __builder3.CloseComponent();
         __builder3.AddMarkupContent(101, "\r\n            ");
         __builder3.OpenComponent<MudItem>(102);
-        __builder3.AddComponentParameter(103, "xs", (int)(12));
-        __builder3.AddComponentParameter(104, "md", (int)(3));
+        __builder3.AddComponentParameter(103, "xs", 12);
+        __builder3.AddComponentParameter(104, "md", 3);
         __builder3.AddAttribute(105, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
             __builder4.OpenComponent<MudButton>(106);
-            __builder4.AddComponentParameter(107, "Color", (global::MudBlazor.Color)(Color.Secondary));
-            __builder4.AddComponentParameter(108, "Variant", (global::MudBlazor.Variant)(Variant.Outlined));
+            __builder4.AddComponentParameter(107, "Color", Color.Secondary);
+            __builder4.AddComponentParameter(108, "Variant", Variant.Outlined);
             __builder4.AddComponentParameter(109, "Style", "margin-top:6px;");
             __builder4.AddComponentParameter(110, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => SetAsTopLevelFolder())
             );
@@ -210,20 +210,20 @@ public partial class ManageFolders
         // level folder" is left.
         if (AvailableUserManagedFolders != null && AvailableUserManagedFolders.Count > 0)
         {__builder3.OpenComponent<MudItem>(113);
-        __builder3.AddComponentParameter(114, "xs", (int)(12));
+        __builder3.AddComponentParameter(114, "xs", 12);
         __builder3.AddComponentParameter(115, "Class", "pa-4 mt-3");
         __builder3.AddAttribute(116, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
         __builder4.OpenComponent<MudMenu>(117);
-        __builder4.AddComponentParameter(118, "PositionAtCursor", (bool)(true));
+        __builder4.AddComponentParameter(118, "PositionAtCursor", true);
         // The tree is the menu's activator, so a right click anywhere on it opens the menu at the
         // pointer.
-        __builder4.AddComponentParameter(119, "ActivationEvent", (global::MudBlazor.MouseEvent)(MouseEvent.RightClick));
+        __builder4.AddComponentParameter(119, "ActivationEvent", MouseEvent.RightClick);
         __builder4.AddAttribute(120, "ActivatorContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
         __builder5.OpenComponent<MudTreeView<UserManagedFolderData>>(121);
         __builder5.AddComponentParameter(122, "Items", UserManagedFoldersList.ToTreeItems());
-        __builder5.AddComponentParameter(123, "Hover", (bool)(true));
+        __builder5.AddComponentParameter(123, "Hover", true);
         // The tree's selection and SelectedFolder are kept in step both ways.
-        __builder5.AddComponentParameter(124, "SelectedValue", (DordaNix.Library.Api.Responses.UserManagedFolderData)(SelectedFolder));
+        __builder5.AddComponentParameter(124, "SelectedValue", SelectedFolder);
         __builder5.AddComponentParameter(125, "SelectedValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => SelectedFolder = __value, SelectedFolder)));
         __builder5.AddAttribute(126, "ItemTemplate", (Microsoft.AspNetCore.Components.RenderFragment<TreeItemData<DordaNix.Library.Api.Responses.UserManagedFolderData>>)((item) => (__builder6) => {
             var context = item.Value!;

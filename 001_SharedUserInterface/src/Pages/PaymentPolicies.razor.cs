@@ -449,7 +449,7 @@ namespace SharedUserInterface.Pages
         private void RenderTable(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudTable<WLPaymentPolicy>>(0);
-            builder.AddAttribute(1, "Items", (IEnumerable<WLPaymentPolicy>?)AvailableModels);
+            builder.AddAttribute(1, "Items", AvailableModels);
             builder.AddAttribute(2, "MultiSelection", false);
             builder.AddAttribute(3, "Bordered", true);
             builder.AddAttribute(4, "Dense", true);

@@ -188,7 +188,7 @@ public class StorageLocations : BasePage
             __builder2.CloseComponent();
 
             __builder2.OpenComponent<MudTable<StorageLocation>>(46);
-            __builder2.AddComponentParameter(47, "Items", (IEnumerable<StorageLocation>)AvailableModels);
+            __builder2.AddComponentParameter(47, "Items", AvailableModels);
             __builder2.AddComponentParameter(48, "OnRowClick", EventCallback.Factory.Create<TableRowClickEventArgs<StorageLocation>>(this, OnRowClick));
             __builder2.AddComponentParameter(49, "Dense", true);
             __builder2.AddComponentParameter(50, "Hover", true);

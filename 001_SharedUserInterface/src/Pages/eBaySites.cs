@@ -217,7 +217,7 @@ namespace SharedUserInterface.Pages
                 return;
             }
             __builder.OpenComponent<MudContainer>(0);
-            __builder.AddComponentParameter(1, "class", (object)"px-0 px-lg-3 px-md-3 mx-auto bg-f py-6 my-4 px-2 mud-elevation-1");
+            __builder.AddComponentParameter(1, "class", "px-0 px-lg-3 px-md-3 mx-auto bg-f py-6 my-4 px-2 mud-elevation-1");
             __builder.AddAttribute(2, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 // Shown until OnInitializedAsync reaches its finally block.
@@ -233,33 +233,33 @@ namespace SharedUserInterface.Pages
                     return;
                 }
                 __builder2.OpenComponent<MudGrid>(4);
-                __builder2.AddComponentParameter(5, "Spacing", (object)1);
+                __builder2.AddComponentParameter(5, "Spacing", 1);
                 __builder2.AddAttribute(6, "ChildContent", (RenderFragment)((__builder3) =>
                 {
                     __builder3.OpenComponent<MudItem>(7);
-                    __builder3.AddComponentParameter(8, "xs", (object)11);
+                    __builder3.AddComponentParameter(8, "xs", 11);
                     __builder3.AddAttribute(9, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<MudText>(10);
-                        __builder4.AddComponentParameter(11, "Typo", (object)Typo.h5);
-                        __builder4.AddComponentParameter(12, "Style", (object)"text-align:center");
-                        __builder4.AddComponentParameter(13, "GutterBottom", (object)false);
-                        __builder4.AddComponentParameter(14, "Color", (object)Color.Secondary);
+                        __builder4.AddComponentParameter(11, "Typo", Typo.h5);
+                        __builder4.AddComponentParameter(12, "Style", "text-align:center");
+                        __builder4.AddComponentParameter(13, "GutterBottom", false);
+                        __builder4.AddComponentParameter(14, "Color", Color.Secondary);
                         __builder4.CloseComponent();
                     }
                     ));
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(15, "\r\n            ");
                     __builder3.OpenComponent<MudItem>(16);
-                    __builder3.AddComponentParameter(17, "xs", (object)1);
+                    __builder3.AddComponentParameter(17, "xs", 1);
                     __builder3.AddAttribute(18, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<MudIconButton>(19);
-                        __builder4.AddComponentParameter(20, "Icon", (object)"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>");
-                        __builder4.AddComponentParameter(21, "Color", (object)Color.Primary);
-                        __builder4.AddComponentParameter(22, "Title", (object)"Save");
+                        __builder4.AddComponentParameter(20, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm-5 16c-1.66 0-3-1.34-3-3s1.34-3 3-3 3 1.34 3 3-1.34 3-3 3zm3-10H5V5h10v4z\"/>");
+                        __builder4.AddComponentParameter(21, "Color", Color.Primary);
+                        __builder4.AddComponentParameter(22, "Title", "Save");
                         // The icon button and the Save button below both call HandleSave.
-                        __builder4.AddComponentParameter(23, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, HandleSave));
+                        __builder4.AddComponentParameter(23, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleSave));
                         __builder4.CloseComponent();
                     }
                     ));
@@ -268,33 +268,33 @@ namespace SharedUserInterface.Pages
                     foreach (var availableSite in Sites)
                     {
                         __builder3.OpenComponent<MudItem>(24);
-                        __builder3.AddComponentParameter(25, "xs", (object)12);
-                        __builder3.AddComponentParameter(26, "md", (object)6);
-                        __builder3.AddComponentParameter(27, "lg", (object)4);
+                        __builder3.AddComponentParameter(25, "xs", 12);
+                        __builder3.AddComponentParameter(26, "md", 6);
+                        __builder3.AddComponentParameter(27, "lg", 4);
                         __builder3.AddAttribute(28, "ChildContent", (RenderFragment)((__builder4) =>
                         {
                             __builder4.OpenComponent<MudSwitch<bool>>(29);
-                            __builder4.AddComponentParameter(30, "Color", (object)Color.Primary);
-                            __builder4.AddComponentParameter(31, "Label", (object)availableSite.Name);
-                            __builder4.AddComponentParameter(32, "Value", (object)availableSite.IsSelected);
+                            __builder4.AddComponentParameter(30, "Color", Color.Primary);
+                            __builder4.AddComponentParameter(31, "Label", availableSite.Name);
+                            __builder4.AddComponentParameter(32, "Value", availableSite.IsSelected);
                             // The toggle changes only the local Site object; nothing is sent to
                             // the server until Save is pressed.
-                            __builder4.AddComponentParameter(33, "ValueChanged", (object)EventCallback.Factory.Create<bool>(this, value => availableSite.IsSelected = value));
+                            __builder4.AddComponentParameter(33, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => availableSite.IsSelected = value));
                             __builder4.CloseComponent();
                         }
                         ));
                         __builder3.CloseComponent();
                     }
                     __builder3.OpenComponent<MudItem>(34);
-                    __builder3.AddComponentParameter(35, "xs", (object)12);
-                    __builder3.AddComponentParameter(36, "Style", (object)"display:flex;flex-direction:column;align-items:flex-end;");
+                    __builder3.AddComponentParameter(35, "xs", 12);
+                    __builder3.AddComponentParameter(36, "Style", "display:flex;flex-direction:column;align-items:flex-end;");
                     __builder3.AddAttribute(37, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<MudButton>(38);
-                        __builder4.AddComponentParameter(39, "Variant", (object)Variant.Filled);
-                        __builder4.AddComponentParameter(40, "Color", (object)Color.Primary);
-                        __builder4.AddComponentParameter(41, "StartIcon", (object)"<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>");
-                        __builder4.AddComponentParameter(42, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, HandleSave));
+                        __builder4.AddComponentParameter(39, "Variant", Variant.Filled);
+                        __builder4.AddComponentParameter(40, "Color", Color.Primary);
+                        __builder4.AddComponentParameter(41, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>");
+                        __builder4.AddComponentParameter(42, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleSave));
                         __builder4.AddAttribute(43, "ChildContent", (RenderFragment)((__builder5) =>
                         {
                             __builder5.AddContent(44, "Save");
@@ -306,12 +306,12 @@ namespace SharedUserInterface.Pages
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(45, "\r\n            ");
                     __builder3.OpenComponent<MudItem>(46);
-                    __builder3.AddComponentParameter(47, "xs", (object)12);
+                    __builder3.AddComponentParameter(47, "xs", 12);
                     __builder3.AddAttribute(48, "ChildContent", (RenderFragment)((__builder4) =>
                     {
                         __builder4.OpenComponent<MudText>(49);
-                        __builder4.AddComponentParameter(50, "Style", (object)"text-align:center");
-                        __builder4.AddComponentParameter(51, "Typo", (object)Typo.h6);
+                        __builder4.AddComponentParameter(50, "Style", "text-align:center");
+                        __builder4.AddComponentParameter(51, "Typo", Typo.h6);
                         __builder4.AddAttribute(52, "ChildContent", (RenderFragment)((__builder5) =>
                         {
                             __builder5.AddContent(53, maxNbrOfSitesAllowedStr);
@@ -326,12 +326,12 @@ namespace SharedUserInterface.Pages
                     if (nbrInUse >= maxNbrOfSitesAllowed)
                     {
                         __builder3.OpenComponent<MudItem>(54);
-                        __builder3.AddComponentParameter(55, "xs", (object)12);
+                        __builder3.AddComponentParameter(55, "xs", 12);
                         __builder3.AddAttribute(56, "ChildContent", (RenderFragment)((__builder4) =>
                         {
                             __builder4.OpenComponent<MudLink>(57);
-                            __builder4.AddComponentParameter(58, "Typo", (object)Typo.h6);
-                            __builder4.AddComponentParameter(59, "Href", (object)"/Subscriptions");
+                            __builder4.AddComponentParameter(58, "Typo", Typo.h6);
+                            __builder4.AddComponentParameter(59, "Href", "/Subscriptions");
                             __builder4.AddAttribute(60, "ChildContent", (RenderFragment)((__builder5) =>
                             {
                                 __builder5.AddMarkupContent(61, "Upgrade subscription\r\n                    ");

@@ -36,8 +36,8 @@ namespace SharedUserInterface.Shared
             __builder.OpenElement(11, "div");
             __builder.AddAttribute(12, "class", "col d-flex flex-lg-row flex-column justify-content-between align-items-center px-5");
             __builder.OpenComponent<MudText>(13);
-            __builder.AddComponentParameter(14, "Typo", (object)Typo.h5);
-            __builder.AddComponentParameter(15, "Class", (object)"clr-f fw-400 mb-lg-0 mb-4");
+            __builder.AddComponentParameter(14, "Typo", Typo.h5);
+            __builder.AddComponentParameter(15, "Class", "clr-f fw-400 mb-lg-0 mb-4");
             // ChildContent is a RenderFragment lambda with its own builder. Its sequence numbers
             // continue the outer series so that no two are the same.
             __builder.AddAttribute(16, "ChildContent", (RenderFragment)(__builder2 =>
@@ -49,11 +49,11 @@ namespace SharedUserInterface.Shared
             __builder.OpenElement(19, "div");
             __builder.AddAttribute(20, "class", "d-flex");
             __builder.OpenComponent<MudButton>(21);
-            __builder.AddComponentParameter(22, "Variant", (object)Variant.Filled);
-            __builder.AddComponentParameter(23, "Color", (object)Color.Primary);
-            __builder.AddComponentParameter(24, "Href", (object)"https://demo-booking.example");
+            __builder.AddComponentParameter(22, "Variant", Variant.Filled);
+            __builder.AddComponentParameter(23, "Color", Color.Primary);
+            __builder.AddComponentParameter(24, "Href", "https://demo-booking.example");
             // The booking page opens in a new tab, so the user keeps the current page.
-            __builder.AddComponentParameter(25, "Target", (object)"_blank");
+            __builder.AddComponentParameter(25, "Target", "_blank");
             __builder.AddAttribute(26, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddContent(27, "Schedule a Demo");
@@ -86,7 +86,7 @@ namespace SharedUserInterface.Shared
             __builder.OpenComponent<MudLink>(42);
             // A tel: link lets a phone dial directly. The link target and the visible number are
             // separate strings, so change both together.
-            __builder.AddComponentParameter(43, "Href", (object)"tel:+15550100123");
+            __builder.AddComponentParameter(43, "Href", "tel:+15550100123");
             __builder.AddAttribute(44, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddMarkupContent(45, "\r\n                        +1 (555) 010-0123\r\n                    ");
@@ -97,13 +97,13 @@ namespace SharedUserInterface.Shared
             __builder.OpenElement(47, "div");
             __builder.AddAttribute(48, "class", "d-flex txt mb-4");
             __builder.OpenComponent<MudLink>(49);
-            __builder.AddComponentParameter(50, "Href", (object)"https://www.facebook.com/example.page");
-            __builder.AddComponentParameter(51, "Target", (object)"_blank");
+            __builder.AddComponentParameter(50, "Href", "https://www.facebook.com/example.page");
+            __builder.AddComponentParameter(51, "Target", "_blank");
             // Passed as component parameters rather than attributes, these names only reach the
             // rendered anchor if MudLink captures unmatched values. Delays rise by 100 ms per icon
             // (300, then 400) so the icons animate one after another.
-            __builder.AddComponentParameter(52, "data-aos", (object)"zoom-in");
-            __builder.AddComponentParameter(53, "data-aos-delay", (object)"300");
+            __builder.AddComponentParameter(52, "data-aos", "zoom-in");
+            __builder.AddComponentParameter(53, "data-aos-delay", "300");
             __builder.AddAttribute(54, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddMarkupContent(55, "<i class=\"fab fa-facebook-f\" style=\"font-size: 1.7rem;\"></i>");
@@ -111,10 +111,10 @@ namespace SharedUserInterface.Shared
             __builder.CloseComponent();
             __builder.AddMarkupContent(56, "\r\n                    ");
             __builder.OpenComponent<MudLink>(57);
-            __builder.AddComponentParameter(58, "Href", (object)"https://twitter.com/example_account");
-            __builder.AddComponentParameter(59, "Target", (object)"_blank");
-            __builder.AddComponentParameter(60, "data-aos", (object)"zoom-in");
-            __builder.AddComponentParameter(61, "data-aos-delay", (object)"400");
+            __builder.AddComponentParameter(58, "Href", "https://twitter.com/example_account");
+            __builder.AddComponentParameter(59, "Target", "_blank");
+            __builder.AddComponentParameter(60, "data-aos", "zoom-in");
+            __builder.AddComponentParameter(61, "data-aos-delay", "400");
             __builder.AddAttribute(62, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddMarkupContent(63, "<i class=\"fab fa-twitter fa-2x ml-4\"></i>");

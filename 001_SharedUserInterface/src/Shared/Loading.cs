@@ -17,11 +17,11 @@ namespace SharedUserInterface.Shared
             // midpoint, not its centre.
             __builder.AddAttribute(2, "style", "height:0%;width:80vw;left=0;margin-left:50%;margin-top:0px;");
             __builder.OpenComponent<MudProgressCircular>(3);
-            __builder.AddComponentParameter(4, "Color", (object)Color.Primary);
+            __builder.AddComponentParameter(4, "Color", Color.Primary);
             // Indeterminate means the spinner has no progress value and keeps spinning until the
             // component is removed.
-            __builder.AddComponentParameter(5, "Indeterminate", (object)true);
-            __builder.AddComponentParameter(6, "Size", (object)Size.Medium);
+            __builder.AddComponentParameter(5, "Indeterminate", true);
+            __builder.AddComponentParameter(6, "Size", Size.Medium);
             __builder.CloseComponent();
             __builder.CloseElement();
         }

@@ -73,15 +73,15 @@ namespace SharedUserInterface.Shared
         {
             // MudThemeProvider comes first so the palette CSS exists before any content renders.
             __builder.OpenComponent<MudThemeProvider>(0);
-            __builder.AddComponentParameter(1, "Theme", (object)WLCustomTheme);
+            __builder.AddComponentParameter(1, "Theme", WLCustomTheme);
             __builder.CloseComponent();
             __builder.AddMarkupContent(2, "\r\n");
             __builder.OpenComponent<MudDialogProvider>(3);
             // Dialog defaults for this layout: full width, centred, and clicking the backdrop does
             // not close a dialog.
-            __builder.AddComponentParameter(4, "FullWidth", (object)true);
-            __builder.AddComponentParameter(5, "Position", (object)(DialogPosition?)DialogPosition.Center);
-            __builder.AddComponentParameter(6, "BackdropClick", (object)(bool?)false);
+            __builder.AddComponentParameter(4, "FullWidth", true);
+            __builder.AddComponentParameter(5, "Position", (DialogPosition?)DialogPosition.Center);
+            __builder.AddComponentParameter(6, "BackdropClick", (bool?)false);
             __builder.CloseComponent();
             __builder.AddMarkupContent(7, "\r\n");
             __builder.OpenComponent<MudSnackbarProvider>(8);

@@ -31,11 +31,11 @@ namespace SharedUserInterface.Shared
             __builder.OpenElement(7, "div");
             __builder.AddAttribute(8, "class", "w-sm-100");
             __builder.OpenComponent<MudButton>(9);
-            __builder.AddComponentParameter(10, "Variant", (object)Variant.Filled);
-            __builder.AddComponentParameter(11, "Color", (object)Color.Primary);
+            __builder.AddComponentParameter(10, "Variant", Variant.Filled);
+            __builder.AddComponentParameter(11, "Color", Color.Primary);
             // The path is relative to the site, so it resolves against the current host and opens
             // in the same tab.
-            __builder.AddComponentParameter(12, "Href", (object)"/Contact-us");
+            __builder.AddComponentParameter(12, "Href", "/Contact-us");
             __builder.AddAttribute(13, "ChildContent", (RenderFragment)(__builder2 =>
             {
                 __builder2.AddContent(14, "Contact Us");

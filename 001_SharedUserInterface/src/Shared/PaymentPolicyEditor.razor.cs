@@ -696,7 +696,7 @@ namespace SharedUserInterface.Shared
                 item.AddComponentParameter(6, "Clearable", true);
                 // Receives the live set. OnSelectedPaymentMethodsChanged replaces it with a new
                 // set rather than changing it in place.
-                item.AddComponentParameter(7, "SelectedValues", (IEnumerable<string>)selectedPaymentMethods);
+                item.AddComponentParameter(7, "SelectedValues", selectedPaymentMethods);
                 item.AddComponentParameter(8, "Variant", Variant.Outlined);
                 item.AddComponentParameter(9, "Margin", Margin.Dense);
                 item.AddComponentParameter(10, "SelectedValuesChanged",

@@ -827,7 +827,7 @@ public class SelectIntlShippingServices : BasePage
                     servicesGrid.AddAttribute(130, "ChildContent", (RenderFragment)(locationsItem =>
                     {
                         locationsItem.OpenComponent<MudSelect<string>>(131);
-                        locationsItem.AddComponentParameter(132, "SelectedValues", (IEnumerable<string>)GetShipToLocations(sortOrderIdTemp));
+                        locationsItem.AddComponentParameter(132, "SelectedValues", GetShipToLocations(sortOrderIdTemp));
                         locationsItem.AddComponentParameter(133, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<string>>(this, locs => SetShipToLocations(locs, sortOrderIdTemp)));
                         locationsItem.AddComponentParameter(134, "Label", "Ship to Locations");
                         locationsItem.AddComponentParameter(135, "Variant", Variant.Outlined);

@@ -1052,7 +1052,7 @@ public class SelectSearchFields : BasePage
             builder.CloseComponent();
 
             builder.OpenComponent<MudTable<RuleCondition>>(40);
-            builder.AddAttribute(41, "Items", (IEnumerable<RuleCondition>)SearchConditions);
+            builder.AddAttribute(41, "Items", SearchConditions);
             builder.AddAttribute(42, "Style", "overflow-x: auto; height: 300px; width: 100%");
             builder.AddAttribute(43, "Dense", true);
             builder.AddAttribute(44, "Hover", true);

@@ -25,15 +25,15 @@ namespace SharedUserInterface.Shared
             // No ChildContent is given, so this link renders no visible text of its own. It opens
             // /affordable in a new tab.
             __builder.OpenComponent<MudLink>(9);
-            __builder.AddComponentParameter(10, "Typo", (object)Typo.h6);
-            __builder.AddComponentParameter(11, "Class", (object)"clr-a fw-400 mb-2");
-            __builder.AddComponentParameter(12, "Href", (object)"/affordable");
-            __builder.AddComponentParameter(13, "Target", (object)"_blank");
+            __builder.AddComponentParameter(10, "Typo", Typo.h6);
+            __builder.AddComponentParameter(11, "Class", "clr-a fw-400 mb-2");
+            __builder.AddComponentParameter(12, "Href", "/affordable");
+            __builder.AddComponentParameter(13, "Target", "_blank");
             __builder.CloseComponent();
             __builder.AddMarkupContent(14, "\r\n                ");
             // This MudText has only a CSS class and no content.
             __builder.OpenComponent<MudText>(15);
-            __builder.AddComponentParameter(16, "Class", (object)"clr-n");
+            __builder.AddComponentParameter(16, "Class", "clr-n");
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.CloseElement();

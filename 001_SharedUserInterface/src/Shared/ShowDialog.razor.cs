@@ -50,7 +50,7 @@ namespace SharedUserInterface.Shared
             {
                 contentBuilder.OpenComponent<DynamicComponent>(3);
                 contentBuilder.AddComponentParameter(4, "Type", TComponent);
-                contentBuilder.AddComponentParameter(5, "Parameters", (IDictionary<string, object>?)ComponentParameters);
+                contentBuilder.AddComponentParameter(5, "Parameters", ComponentParameters);
                 contentBuilder.CloseComponent();
             }));
             builder.CloseComponent();

@@ -576,7 +576,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     public Task<ApiResponse> GetAllPackageTypes()
     {
         // The null is cast to object to pick the GetAsync overload that takes a payload.
-        return WLWebApiClient.GetAsync("/Customer/eBayDetails/packageTypes", (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/eBayDetails/packageTypes", null, _token);
     }
     #endregion
 
@@ -586,17 +586,17 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     {
         // The trailing "true" asks for domestic services, and "false" in the next method for
         // international ones.
-        return WLWebApiClient.GetAsync("/Customer/ShippingServices/" + site + "/true", (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/ShippingServices/" + site + "/true", null, _token);
     }
 
     public Task<ApiResponse> GetAllIntlShippingServicesForSite(string site)
     {
-        return WLWebApiClient.GetAsync("/Customer/ShippingServices/" + site + "/false", (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/ShippingServices/" + site + "/false", null, _token);
     }
 
     public Task<ApiResponse> GetAllShipToLocations(string site)
     {
-        return WLWebApiClient.GetAsync("/Customer/eBayDetails/shipToLocations/" + site, (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/eBayDetails/shipToLocations/" + site, null, _token);
     }
 
     #endregion
@@ -609,7 +609,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
 
     public Task<ApiResponse> GetAllLocationsToExclude(string site)
     {
-        return WLWebApiClient.GetAsync("/Customer/eBayDetails/excludeShipToLocations/" + site, (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/eBayDetails/excludeShipToLocations/" + site, null, _token);
     }
     #endregion
 
@@ -695,7 +695,7 @@ public class ApiHelperOnline : IApiHelperForFrontEnd
     #region PaymentsReceived
     public Task<ApiResponse> GetAllPaymentsMadeByCustomer()
     {
-        return WLWebApiClient.GetAsync("/Customer/PaymentsReceived", (object)null, _token);
+        return WLWebApiClient.GetAsync("/Customer/PaymentsReceived", null, _token);
     }
     #endregion
 

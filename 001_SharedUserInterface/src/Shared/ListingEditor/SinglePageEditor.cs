@@ -1159,11 +1159,11 @@ public class SinglePageEditor : BasePage
 
         if (ShowListingEditorInTabs)
         {
-            builder.AddContent(30, (RenderFragment)RenderTabs);
+            builder.AddContent(30, RenderTabs);
         }
         else
         {
-            builder.AddContent(31, (RenderFragment)RenderExpansionPanels);
+            builder.AddContent(31, RenderExpansionPanels);
         }
         builder.CloseElement();
 
