@@ -72,8 +72,7 @@ public partial class ShowGeneratedInvoices : BasePage
 
         DisplaySuccess("Invoices successfully generated");
 
-        var invoices = JTokenToDotNetObject.Convert<Dictionary<string, string>>(response);
-        return invoices;
+        return JTokenToDotNetObject.Convert<Dictionary<string, string>>(response);
     }
     /// <summary>
     /// A single order id is passed as the CSV, so the request carries just that one order.

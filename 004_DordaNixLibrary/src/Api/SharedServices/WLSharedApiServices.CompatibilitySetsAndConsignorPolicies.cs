@@ -123,8 +123,7 @@ public partial class WLSharedApiServices : IWLSharedApiServices
         {
             throw new ArgumentException(localizer["{0} must be specified", nameof(customerId)]);
         }
-        var lt = await db.GetAllCompatibilitySetsAsync(customerId).ConfigureAwait(false);
-        return lt;
+        return await db.GetAllCompatibilitySetsAsync(customerId).ConfigureAwait(false);
     }
 
     public async Task<CompatibilitySet> GetCompatibilitySetByIdAsync(string customerId, long id)

@@ -328,8 +328,7 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 siteId = $"{SiteCodeType.US}";
             }
-            var model = await db.GetWLFulfillmentPolicyById(customerId, eBayUserId, siteId, policyId).ConfigureAwait(false) ?? throw new NotFoundException(localizer["Fulfillment policy with id: " + policyId + " not found"]);
-            return model;
+            return await db.GetWLFulfillmentPolicyById(customerId, eBayUserId, siteId, policyId).ConfigureAwait(false) ?? throw new NotFoundException(localizer["Fulfillment policy with id: " + policyId + " not found"]);
         }
         /// <summary>
         /// Deletes fulfillment policy

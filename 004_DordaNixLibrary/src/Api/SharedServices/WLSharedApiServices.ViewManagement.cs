@@ -240,8 +240,7 @@ namespace DordaNix.Library.Api.SharedServices
             if (!(await db.SaveViewAsync(customerId, model)))
                 throw new SaveToDbException(localizer["ErrorUpdating", "view", model.ViewName].Value);
 
-            var response = UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
-            return response;
+            return UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
         }
 
         public async Task<ViewResponse> UpdateViewAsync(string customerId, ViewTypeEnum viewType, string viewName, ViewRequest request)
@@ -274,8 +273,7 @@ namespace DordaNix.Library.Api.SharedServices
             if (!ok)
                 throw new SaveToDbException(localizer["ErrorUpdating", "view", model.ViewName].Value);
 
-            var response = UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
-            return response;
+            return UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
         }
 
         public async Task<ViewResponse> DeleteViewAsync(string customerId, ViewTypeEnum viewType, string viewName)
@@ -290,8 +288,7 @@ namespace DordaNix.Library.Api.SharedServices
                 throw new SaveToDbException(localizer["ErrorDeleting", "view", model.ViewName].Value);
             }
 
-            var response = UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
-            return response;
+            return UtilsType.CreateTargetFromSource<ViewResponse, View>(model);
         }
 
 

@@ -182,8 +182,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     // The customer-wide cache entry is checked first because it holds every user's
                     // policies; filtering it gives the same set as the per-user entry, but in the
                     // order that list was cached in.
-                    var selectedPolicies = allPolicies.FindAll(x => x.eBayUserId == eBayUserId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.eBayUserId == eBayUserId);
                 }
 
                 // Only reached when no customer-wide entry is cached; a miss here falls through to
@@ -266,8 +265,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     var allPolicies = JsonSerializer.Deserialize<List<WLPaymentPolicy>>(data);
                     // Both site and user must match here, because the customer-wide entry holds
                     // every user's and every site's policies together.
-                    var selectedPolicies = allPolicies.FindAll(x => x.SiteId == siteId && x.eBayUserId == eBayUserId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.SiteId == siteId && x.eBayUserId == eBayUserId);
                 }
 
                 data = await CachingService.GetStringAsync(customerId, eBayUserId, availableWLPaymentPoliciesForeBayUserIdCacheKey).ConfigureAwait(false);
@@ -279,8 +277,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     var allPolicies = JsonSerializer.Deserialize<List<WLPaymentPolicy>>(data);
                     // The per-user entry already holds only this user's policies, so the site is
                     // the only filter still needed.
-                    var selectedPolicies = allPolicies.FindAll(x => x.SiteId == siteId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.SiteId == siteId);
                 }
 
                 // The narrowest entry is tried last; on a miss the method returns null, and the
@@ -501,8 +498,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     // Since the data already contains all the return policies for a customer, filter it
                     // through LINQ to get what we need
                     var allPolicies = JsonSerializer.Deserialize<List<WLReturnPolicy>>(data);
-                    var selectedPolicies = allPolicies.FindAll(x => x.eBayUserId == eBayUserId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.eBayUserId == eBayUserId);
                 }
 
                 // Only reached when the customer-wide entry is absent; on a miss the database
@@ -580,8 +576,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     // through LINQ to get what we need
                     var allPolicies = JsonSerializer.Deserialize<List<WLReturnPolicy>>(data);
                     // Filters the customer-wide list by both site and user.
-                    var selectedPolicies = allPolicies.FindAll(x => x.SiteId == siteId && x.eBayUserId == eBayUserId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.SiteId == siteId && x.eBayUserId == eBayUserId);
                 }
 
                 data = await CachingService.GetStringAsync(customerId, eBayUserId, availableWLReturnPoliciesForeBayUserIdCacheKey).ConfigureAwait(false);
@@ -592,8 +587,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                     // filter it through LINQ to get what we need
                     var allPolicies = JsonSerializer.Deserialize<List<WLReturnPolicy>>(data);
                     // The per-user list only needs the site filter.
-                    var selectedPolicies = allPolicies.FindAll(x => x.SiteId == siteId);
-                    return selectedPolicies;
+                    return allPolicies.FindAll(x => x.SiteId == siteId);
                 }
 
                 data = await CachingService.GetStringAsync(customerId, eBayUserId, siteId, availableWLReturnPoliciesForeBayUserIdAndSiteIdCacheKey).ConfigureAwait(false);

@@ -25,8 +25,7 @@ public partial class MongoDbManager : IDbManager
 
         var autoRelistRules = await SearchAsync<AutoRelistRule>(Types.MongoCollectionNames.AutoRelistRule, filter).ConfigureAwait(false);
         // Returns null when no rule matches this customer and RuleId.
-        var autoRelistRuleToReturn = autoRelistRules.FirstOrDefault();
-        return autoRelistRuleToReturn;
+        return autoRelistRules.FirstOrDefault();
     }
 
     /// <summary>

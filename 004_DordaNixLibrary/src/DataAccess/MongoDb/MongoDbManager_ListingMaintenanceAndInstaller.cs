@@ -385,8 +385,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
         public async Task<bool> SaveListingEndedLog(string customerId, ListingEndedLog model)
         {
             await SetStandardFields(customerId, model, true).ConfigureAwait(false);
-            var ok = await SaveAsync(MongoCollectionNames.ListingEndedLog, model).ConfigureAwait(false);
-            return ok;
+            return await SaveAsync(MongoCollectionNames.ListingEndedLog, model).ConfigureAwait(false);
         }
 
         private async Task SetStandardFields(string customerId, ListingEndedLog model, bool genNextId = false)
