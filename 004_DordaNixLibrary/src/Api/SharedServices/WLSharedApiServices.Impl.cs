@@ -11,7 +11,6 @@ namespace DordaNix.Library.Api.SharedServices
     using DordaNix.Library.DataAccess.Models;
     using DordaNix.Library.DataAccess.Models.Shared;
     using WLWebApp.Resources;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Versioning;
 
 
@@ -480,9 +479,7 @@ namespace DordaNix.Library.Api.SharedServices
             var apiManager = new eBayAPIManagerType(this.apiCredentials, accountRunTimeEnv);
             var authToken = Helpers.GetAuthToken(account, accountRunTimeEnv);
 
-            var tmp1 = apiManager.AcceptOrDeclineBestOffer(customerId, listing.eBayUserId, authToken, eBaySiteId, request.eBayItemId, request.bestOfferId, request.ToAccept, currencyId, request.CounterOfferPrice, request.CounterOfferQuantity, request.SellerResponse);
-            ConfiguredTaskAwaitable<TradingApiResponse> tmp = tmp1.ConfigureAwait(false);
-            TradingApiResponse response = await tmp;
+            TradingApiResponse response = await apiManager.AcceptOrDeclineBestOffer(customerId, listing.eBayUserId, authToken, eBaySiteId, request.eBayItemId, request.bestOfferId, request.ToAccept, currencyId, request.CounterOfferPrice, request.CounterOfferQuantity, request.SellerResponse).ConfigureAwait(false);
             if (response.Response == null)
             {
                 throw new NullResposeFromeBay("There was no response from eBay");
