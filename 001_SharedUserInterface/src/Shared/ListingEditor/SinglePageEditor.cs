@@ -481,7 +481,7 @@ public class SinglePageEditor : BasePage
         request.Variations = new List<VariationRequest>();
         foreach (var combination in Combinations)
         {
-            var a = new VariationRequest()
+            var variationRequest = new VariationRequest()
             {
                 VariationId = combination.Id,
                 SKU = combination.SKU,
@@ -499,17 +499,17 @@ public class SinglePageEditor : BasePage
 
             // Each name/value pair of the combination becomes one NameAndValue, in the
             // dictionary's key order.
-            foreach (var ccc in combination.ValueByName.Keys)
+            foreach (var name in combination.ValueByName.Keys)
             {
-                var aa = new NameAndValue()
+                var nameAndValue = new NameAndValue()
                 {
-                    Name = ccc,
-                    Value = combination[ccc]
+                    Name = name,
+                    Value = combination[name]
                 };
-                a.NamesAndValues.Add(aa);
+                variationRequest.NamesAndValues.Add(nameAndValue);
             }
 
-            request.Variations.Add(a);
+            request.Variations.Add(variationRequest);
         }
     }
 
