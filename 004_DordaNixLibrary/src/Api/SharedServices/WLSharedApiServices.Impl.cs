@@ -68,8 +68,7 @@ namespace DordaNix.Library.Api.SharedServices
                     // Listings are looked up one at a time and each lookup is awaited before the
                     // next, so only the deletes run in parallel. A listing already in the target
                     // folder is also removed here and then saved again below.
-                    var folderContentsTask = this.db.GetFoldersForContentIdAsync(customerId, req.IsTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listingId}").ConfigureAwait(false);
-                    var folderContents = await folderContentsTask;
+                    var folderContents = await this.db.GetFoldersForContentIdAsync(customerId, req.IsTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listingId}").ConfigureAwait(false);
                     foreach (var f in folderContents)
                     {
                        // The delete is not awaited here, so the deletes run in parallel. They
@@ -262,8 +261,7 @@ namespace DordaNix.Library.Api.SharedServices
         public async Task<List<ColumnProperty>> GetListOfAvailableSortPropertiesForListingViewAsync(string customerId, bool isTemplate)
         {
             var returnValue = new List<ColumnProperty>();
-            var tmp = this.lm.GetListOfAvailablePropertiesAsync(customerId, false, isTemplate, IsDesktop).ConfigureAwait(false);
-            var availableProperties = await tmp;
+            var availableProperties = await this.lm.GetListOfAvailablePropertiesAsync(customerId, false, isTemplate, IsDesktop).ConfigureAwait(false);
             returnValue = new List<ColumnProperty>();
             foreach (var property in availableProperties)
             {
