@@ -154,7 +154,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 List<ListingCompatibility> listingCompatibilities = ListingManager.CreateListingCompatibilitiesFromItem(getItemResponse.Item, listing);
 
-                bool noCompatibiltyCheckNeededForListing;
+                bool noCompatibilityCheckNeededForListing;
 
                 // When eBay reports compatibility records but none could be built from the item,
                 // the stored records are kept untouched. In every other case, including when eBay
@@ -162,15 +162,15 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 // be empty.
                 if (getItemResponse.Item.ItemCompatibilityCountSpecified && getItemResponse.Item.ItemCompatibilityCount > 0)
                 {
-                    noCompatibiltyCheckNeededForListing = listingCompatibilities.Count > 0;
+                    noCompatibilityCheckNeededForListing = listingCompatibilities.Count > 0;
                 }
                 else
                 {
-                    noCompatibiltyCheckNeededForListing = true;
+                    noCompatibilityCheckNeededForListing = true;
                 }
 
                 // Don't check for compatibility if it is a motor listing and there are Notes or there are no Compatbaility records for it
-                if (noCompatibiltyCheckNeededForListing)
+                if (noCompatibilityCheckNeededForListing)
                 {
                     // All existing records are deleted before the new ones are saved, and the
                     // deletes are awaited first so they cannot remove freshly saved rows.
