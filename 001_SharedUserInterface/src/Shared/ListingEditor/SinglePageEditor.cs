@@ -383,14 +383,14 @@ public class SinglePageEditor : BasePage
         request.ItemSpecifics = new List<ListingItemSpecific>();
         if (Listing.ItemSpecifics != null)
         {
-            foreach (var cc in Listing.ItemSpecifics)
+            foreach (var itemSpecific in Listing.ItemSpecifics)
             {
-                var a = new ListingItemSpecific()
+                var itemSpecificRequest = new ListingItemSpecific()
                 {
-                    Name = cc.Name,
-                    Value = cc.Value
+                    Name = itemSpecific.Name,
+                    Value = itemSpecific.Value
                 };
-                request.ItemSpecifics.Add(a);
+                request.ItemSpecifics.Add(itemSpecificRequest);
             }
         }
         #endregion ItemSpecifics
@@ -399,15 +399,15 @@ public class SinglePageEditor : BasePage
         request.Compatibilities = new List<CompatibilityRequest>();
         if (Listing.Compatibilities != null)
         {
-            foreach (var cc in Listing.Compatibilities)
+            foreach (var compatibility in Listing.Compatibilities)
             {
-                var a = new CompatibilityRequest()
+                var compatibilityRequest = new CompatibilityRequest()
                 {
-                    CompatibilityID = cc.CompatibilityID,
-                    CompatibilityNotes = cc.CompatibilityNotes,
-                    CompatibilityValues = cc.CompatibilityValues
+                    CompatibilityID = compatibility.CompatibilityID,
+                    CompatibilityNotes = compatibility.CompatibilityNotes,
+                    CompatibilityValues = compatibility.CompatibilityValues
                 };
-                request.Compatibilities.Add(a);
+                request.Compatibilities.Add(compatibilityRequest);
             }
         }
         #endregion Compatibility
@@ -453,19 +453,19 @@ public class SinglePageEditor : BasePage
         if (ItemSpecificModels == null || ItemSpecificModels.Count == 0) { return; }
 
         Listing.ItemSpecifics = new List<ListingItemSpecific>();
-        foreach (var cc in ItemSpecificModels)
+        foreach (var itemSpecificModel in ItemSpecificModels)
         {
-            if (cc == null) { continue; }
-            if (string.IsNullOrWhiteSpace(cc.Name)) { continue; }
+            if (itemSpecificModel == null) { continue; }
+            if (string.IsNullOrWhiteSpace(itemSpecificModel.Name)) { continue; }
 
-            foreach (string c in cc.SelectedValues)
+            foreach (string selectedValue in itemSpecificModel.SelectedValues)
             {
-                var a = new ListingItemSpecific()
+                var itemSpecific = new ListingItemSpecific()
                 {
-                    Name = cc.Name,
-                    Value = c,
+                    Name = itemSpecificModel.Name,
+                    Value = selectedValue,
                 };
-                Listing.ItemSpecifics.Add(a);
+                Listing.ItemSpecifics.Add(itemSpecific);
             }
         }
     }
@@ -529,7 +529,7 @@ public class SinglePageEditor : BasePage
         // En undvantag fr K-Type
         foreach (var compatibilityItem in CompatibilitiesRef.CompatibilityTable)
         {
-            var a = new CompatibilityResponse()
+            var compatibility = new CompatibilityResponse()
             {
                 CompatibilityID = compatibilityItem.CompatibilityId,
                 CompatibilityNotes = compatibilityItem.Notes,
@@ -540,14 +540,14 @@ public class SinglePageEditor : BasePage
             // are ignored.
             if (!string.IsNullOrWhiteSpace(compatibilityItem.KType))
             {
-                var b = new NameAndValue()
+                var kTypeValue = new NameAndValue()
                 {
                     Name = "KType",
                     Value = compatibilityItem.KType,
                 };
 
-                a.CompatibilityValues.Add(b);
-                Listing.Compatibilities.Add(a);
+                compatibility.CompatibilityValues.Add(kTypeValue);
+                Listing.Compatibilities.Add(compatibility);
             }
             else
             {
@@ -556,56 +556,56 @@ public class SinglePageEditor : BasePage
                 // false and the row is sent with no values.
                 for (int i = 1; i <= CompatibilitiesRef.SearchNames?.Count; i++)
                 {
-                    var c = new NameAndValue()
+                    var propertyValue = new NameAndValue()
                     {
                         Name = CompatibilitiesRef.SearchNames[i - 1].Name,
                     };
 
                     if (i == 1)
                     {
-                        c.Value = compatibilityItem.PropertyValue1 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue1 ?? string.Empty;
                     }
                     else if (i == 2)
                     {
-                        c.Value = compatibilityItem.PropertyValue2 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue2 ?? string.Empty;
                     }
                     else if (i == 3)
                     {
-                        c.Value = compatibilityItem.PropertyValue3 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue3 ?? string.Empty;
                     }
                     else if (i == 4)
                     {
-                        c.Value = compatibilityItem.PropertyValue4 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue4 ?? string.Empty;
                     }
                     else if (i == 5)
                     {
-                        c.Value = compatibilityItem.PropertyValue5 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue5 ?? string.Empty;
                     }
                     else if (i == 6)
                     {
-                        c.Value = compatibilityItem.PropertyValue6 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue6 ?? string.Empty;
                     }
                     else if (i == 7)
                     {
-                        c.Value = compatibilityItem.PropertyValue7 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue7 ?? string.Empty;
                     }
                     else if (i == 8)
                     {
-                        c.Value = compatibilityItem.PropertyValue8 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue8 ?? string.Empty;
                     }
                     else if (i == 9)
                     {
-                        c.Value = compatibilityItem.PropertyValue9 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue9 ?? string.Empty;
                     }
                     else if (i == 10)
                     {
-                        c.Value = compatibilityItem.PropertyValue10 ?? string.Empty;
+                        propertyValue.Value = compatibilityItem.PropertyValue10 ?? string.Empty;
                     }
 
-                    a.CompatibilityValues.Add(c);
+                    compatibility.CompatibilityValues.Add(propertyValue);
                 }
 
-                Listing.Compatibilities.Add(a);
+                Listing.Compatibilities.Add(compatibility);
             }
         }
     }
