@@ -3282,8 +3282,8 @@ public class ApiHelperDesktop : IApiHelperForFrontEnd
     {
         try
         {
-            var listOfitemIds = new List<string> { eBayItemId };
-            return await SharedAppState.WLSharedApiService.GetTransactionsByItemIds(SharedAppState.CustomerId!, listOfitemIds).ConfigureAwait(false);
+            var listOfItemIds = new List<string> { eBayItemId };
+            return await SharedAppState.WLSharedApiService.GetTransactionsByItemIds(SharedAppState.CustomerId!, listOfItemIds).ConfigureAwait(false);
         }
         catch (Exception ex)
         {

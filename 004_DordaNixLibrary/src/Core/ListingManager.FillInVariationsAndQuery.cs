@@ -478,7 +478,7 @@ public partial class ListingManager
         propertiesToFetch.AddRange(mandatoryPropertiesToAdd);
         // Prefixing runs after the mandatory fields are appended, so every selected field gets the
         // same prefix.
-        Helpers.AddPrefixtoEachProperty(propertiesToFetch);
+        Helpers.AddPrefixToEachProperty(propertiesToFetch);
 
         var fieldsToFetch = string.Join(",", propertiesToFetch);
 

@@ -160,14 +160,14 @@ namespace DordaNix.Library.Core
                 // Every enhancement is followed by a comma, including the last, so two
                 // enhancements give "A,B," and an empty array gives "". This differs from
                 // PaymentMethods below, which has no trailing comma.
-                var commaSeperatedString = new StringBuilder();
+                var commaSeparatedString = new StringBuilder();
                 foreach (var enhancement in item.ListingEnhancement)
                 {
-                    commaSeperatedString.Append(enhancement);
-                    commaSeperatedString.Append(',');
+                    commaSeparatedString.Append(enhancement);
+                    commaSeparatedString.Append(',');
                 }
 
-                listing.ListingEnhancement = commaSeperatedString.ToString();
+                listing.ListingEnhancement = commaSeparatedString.ToString();
             }
             else
                 listing.ListingEnhancement = null;

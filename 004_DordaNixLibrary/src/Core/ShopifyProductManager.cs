@@ -224,7 +224,7 @@ namespace DordaNix.Library.Core
                 }
             }
 
-            Helpers.AddPrefixtoEachProperty(propertiesToFetch);
+            Helpers.AddPrefixToEachProperty(propertiesToFetch);
 
             var fieldsToFetch = string.Join(",", propertiesToFetch);
 

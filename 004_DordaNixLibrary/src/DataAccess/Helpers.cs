@@ -298,7 +298,7 @@ namespace DordaNix.Library.DataAccess
         /// <summary>
         /// Qualifies each field with the query alias c, in place.
         /// </summary>
-        public static void AddPrefixtoEachProperty(List<string> properties)
+        public static void AddPrefixToEachProperty(List<string> properties)
         {
             for (var i = 0; i < properties.Count; i++)
             {

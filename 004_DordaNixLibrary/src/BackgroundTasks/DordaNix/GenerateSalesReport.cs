@@ -508,7 +508,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
                 if (listing.Variations == null || listing.Variations.Count == 0)
                     quantityOfItem = listing.QuantitySold.GetValueOrDefault();
                 else
-                    quantityOfItem = GetQuantitySoldForallVariations(listing);
+                    quantityOfItem = GetQuantitySoldForAllVariations(listing);
             }
 
             // Total eBay selling fees for this transaction
@@ -545,7 +545,7 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
                 transaction.ItemCost = Math.Round(listing.AverageUnitCost * Convert.ToInt32(transaction.QuantityPurchased));
         }
 
-        private static int GetQuantitySoldForallVariations(Listing listing)
+        private static int GetQuantitySoldForAllVariations(Listing listing)
         {
             int totalVariationsSold = 0;
             foreach (ListingVariation variation in listing.Variations)

@@ -267,8 +267,8 @@ public abstract class BaseCosmosDbManager
                 // Despite its name this is the charge per returned item, not per page: 900 RU over
                 // 2 items gives 450 and triggers the email, while over 10 items it gives 90 and
                 // does not. With no items the whole charge is compared.
-                var averageRUPerpage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
-                if (averageRUPerpage > MinRUChangeToTriggerEmail)
+                var averageRUPerPage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
+                if (averageRUPerPage > MinRUChangeToTriggerEmail)
                 {
                     try
                     {
@@ -420,8 +420,8 @@ public abstract class BaseCosmosDbManager
                     }
                 }
 
-                var averageRUPerpage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
-                if (averageRUPerpage > MinRUChangeToTriggerEmail)
+                var averageRUPerPage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
+                if (averageRUPerPage > MinRUChangeToTriggerEmail)
                 {
                     try
                     {

@@ -191,11 +191,11 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             long listingId = compatibilities[0].ListingId;
             bool isTemplate = compatibilities[0].IsTemplate;
 
-            int numbeforeFix = compatibilities.Count;
+            int numBeforeFix = compatibilities.Count;
             int numAfterFix = compatibilitiesToRetain.Count;
 
             // if we have duplicate values try to fix the database here
-            if (numbeforeFix > numAfterFix)
+            if (numBeforeFix > numAfterFix)
             {
                 correctionsMade = true;
 
