@@ -210,22 +210,22 @@ namespace DordaNix.Library.Core
             var whereClause = await BuildWhereClauseAsync(customerId, listingRequest).ConfigureAwait(false);
 
             bool isCustomfieldClicked = false;
-            bool IsVariationsclicked = false;
+            bool isVariationsClicked = false;
             if (whereClause.Contains("cf."))
             {
                 isCustomfieldClicked = true;
             }
             if (whereClause.Contains("v."))
             {
-                IsVariationsclicked = true;
+                isVariationsClicked = true;
             }
 
             string sqlQuery;
             if (isCustomfieldClicked)
             {
-                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join cf IN c.CustomFields{(IsVariationsclicked ? " join v IN c.Variations" : "")} where " +
+                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join cf IN c.CustomFields{(isVariationsClicked ? " join v IN c.Variations" : "")} where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            } else if (IsVariationsclicked)
+            } else if (isVariationsClicked)
             {
                 sqlQuery = $"SELECT VALUE COUNT(1) FROM c join v IN c.Variations where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
@@ -242,7 +242,7 @@ namespace DordaNix.Library.Core
             }
 
             string Query;
-            if (IsVariationsclicked && !isCustomfieldClicked)
+            if (isVariationsClicked && !isCustomfieldClicked)
             {
                 Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join v IN c.Variations where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
@@ -253,7 +253,7 @@ namespace DordaNix.Library.Core
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
             } else
             {
-                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join cf IN c.CustomFields{(IsVariationsclicked ? " join v IN c.Variations" : "")} where " +
+                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join cf IN c.CustomFields{(isVariationsClicked ? " join v IN c.Variations" : "")} where " +
                     $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
             }
 

@@ -56,13 +56,13 @@ namespace DordaNix.Library.ShopifyApi
 
             // Each page returned by ListAsync is read in turn until no next page remains.
             var products = await service.ListAsync();        
-            var productsIEmurables = new List<Product>(products.Items);
+            var allProducts = new List<Product>(products.Items);
             while (products.HasNextPage)
             {
                 products = await service.ListAsync(products.GetNextPageFilter());
-                productsIEmurables.AddRange(products.Items);
+                allProducts.AddRange(products.Items);
             }
-            return productsIEmurables;
+            return allProducts;
         }
 
         /// <summary>
