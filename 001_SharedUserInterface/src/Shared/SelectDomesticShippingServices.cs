@@ -392,7 +392,7 @@ namespace SharedUserInterface.Shared
                             ss.FreeShipping = isFirstShippingServiceFree;
                         }
                     }
-                    RenumberDomesticCostOverrides(sortOrderId);
+                    ListingShippingCostOverride.RemoveSlot(ShippingCostOverride, $"{ShippingOptionTypeEnum.DOMESTIC}", sortOrderId);
                 }
             }
             else
@@ -411,22 +411,6 @@ namespace SharedUserInterface.Shared
                 else
                 {
                     firstShippingService.ShippingServiceCode = shippingService;
-                }
-            }
-        }
-
-        private void RenumberDomesticCostOverrides(int removedSortOrderId)
-        {
-            if (ShippingCostOverride == null)
-            {
-                return;
-            }
-            ShippingCostOverride.RemoveAll(o => o.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && o.ShippingServicePriority == removedSortOrderId);
-            foreach (var costoverride in ShippingCostOverride)
-            {
-                if (costoverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.DOMESTIC}", StringComparison.InvariantCultureIgnoreCase) && costoverride.ShippingServicePriority > removedSortOrderId)
-                {
-                    costoverride.ShippingServicePriority -= 1;
                 }
             }
         }

@@ -482,14 +482,7 @@ public class SelectIntlShippingServices : BasePage
                     service.SortOrder = sortOrder;
                 }
 
-                ShippingCostOverride?.RemoveAll(o => o.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.INTERNATIONAL}", StringComparison.InvariantCultureIgnoreCase) && o.ShippingServicePriority == sortOrderId);
-                foreach (var costOverride in ShippingCostOverride ?? [])
-                {
-                    if (costOverride.ShippingServiceType.Equals($"{ShippingOptionTypeEnum.INTERNATIONAL}", StringComparison.InvariantCultureIgnoreCase) && costOverride.ShippingServicePriority > sortOrderId)
-                    {
-                        costOverride.ShippingServicePriority--;
-                    }
-                }
+                ListingShippingCostOverride.RemoveSlot(ShippingCostOverride, $"{ShippingOptionTypeEnum.INTERNATIONAL}", sortOrderId);
             }
 
             return;

@@ -19,5 +19,25 @@ namespace DordaNix.Library.DataAccess.Models
         /// null check unless null is assigned explicitly.
         /// </summary>
         public string ShippingServiceType { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Follows the removal of a shipping service slot: drops the overrides of that type for the
+        /// slot and moves the later ones of that type up by one, as the services are renumbered.
+        /// </summary>
+        public static void RemoveSlot(List<ListingShippingCostOverride>? overrides, string shippingServiceType, int removedPriority)
+        {
+            if (overrides == null)
+            {
+                return;
+            }
+            overrides.RemoveAll(o => o.ShippingServiceType.Equals(shippingServiceType, StringComparison.InvariantCultureIgnoreCase) && o.ShippingServicePriority == removedPriority);
+            foreach (var costOverride in overrides)
+            {
+                if (costOverride.ShippingServiceType.Equals(shippingServiceType, StringComparison.InvariantCultureIgnoreCase) && costOverride.ShippingServicePriority > removedPriority)
+                {
+                    costOverride.ShippingServicePriority--;
+                }
+            }
+        }
     }
 }
