@@ -25,6 +25,13 @@ public sealed class CachingService
     /// <summary>
     /// Callers must treat null as a miss, which is also what desktop mode and errors return.
     /// </summary>
+    /// <summary>A read whose task later faults counts as a miss.</summary>
+    private static Task<string?> MissOnFault(Task<string?> read) =>
+        read.ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+
+    /// <summary>A write whose task later faults is ignored, its exception observed.</summary>
+    private static Task IgnoreFault(Task write) => write.ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+
     public Task<string?> GetStringAsync(string key)
     {
         if (IsDesktop)
@@ -34,7 +41,7 @@ public sealed class CachingService
         // faults is turned into a miss by the continuation.
         try
         {
-            return DistributedCache.GetStringAsync(key).ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+            return MissOnFault(DistributedCache.GetStringAsync(key));
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -48,7 +55,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync(key, value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+            return IgnoreFault(DistributedCache.SetStringAsync(key, value));
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -81,7 +88,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+            return MissOnFault(DistributedCache.GetStringAsync($"{key1}:{key2}"));
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -95,7 +102,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+            return IgnoreFault(DistributedCache.SetStringAsync($"{key1}:{key2}", value));
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -126,7 +133,7 @@ public sealed class CachingService
         {
             // This key has the same shape as the three-string overload, so ("a","True","b")
             // reaches the same entry.
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+            return MissOnFault(DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}"));
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -140,7 +147,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+            return IgnoreFault(DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value));
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -169,7 +176,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+            return MissOnFault(DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}"));
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -183,7 +190,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+            return IgnoreFault(DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}", value));
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
@@ -212,7 +219,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}:{key4}").ContinueWith(t => t.IsCompletedSuccessfully ? t.Result : null, TaskScheduler.Default);
+            return MissOnFault(DistributedCache.GetStringAsync($"{key1}:{key2}:{key3}:{key4}"));
         }
         catch (Exception) { }    //An exception getting a cached string doesn't ruin our process, ignore it
 
@@ -226,7 +233,7 @@ public sealed class CachingService
 
         try
         {
-            return DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}:{key4}", value).ContinueWith(t => { _ = t.Exception; }, TaskScheduler.Default);
+            return IgnoreFault(DistributedCache.SetStringAsync($"{key1}:{key2}:{key3}:{key4}", value));
         }
         catch (Exception) { }   //An exception setting a cached string doesn't ruin our process, ignore it
 
