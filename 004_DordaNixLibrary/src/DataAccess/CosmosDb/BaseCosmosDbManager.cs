@@ -270,15 +270,7 @@ public abstract class BaseCosmosDbManager
                 var averageRUPerPage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
                 if (averageRUPerPage > MinRUChangeToTriggerEmail)
                 {
-                    try
-                    {
-                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
-                    }
-                    catch (Exception emailEx)
-                    {
-                        // The support email is informational; failing to send it does not fail the query.
-                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
-                    }
+                    await SendHighRUChargeEmailAsync(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
                 }
 
                 break;
@@ -423,15 +415,7 @@ public abstract class BaseCosmosDbManager
                 var averageRUPerPage = items.Count > 0 ? totalRUCharge / items.Count : totalRUCharge;
                 if (averageRUPerPage > MinRUChangeToTriggerEmail)
                 {
-                    try
-                    {
-                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
-                    }
-                    catch (Exception emailEx)
-                    {
-                        // The support email is informational; failing to send it does not fail the query.
-                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
-                    }
+                    await SendHighRUChargeEmailAsync(sql, totalRUCharge, numFetches, items.Count, diag, indexMetrics).ConfigureAwait(false);
                 }
 
                 break;
@@ -520,15 +504,7 @@ public abstract class BaseCosmosDbManager
                 // rather than a list of items.
                 if (totalRUCharge > MinRUChangeToTriggerEmail)
                 {
-                    try
-                    {
-                        await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, 1, diag, indexMetrics).ConfigureAwait(false);
-                    }
-                    catch (Exception emailEx)
-                    {
-                        // The support email is informational; failing to send it does not fail the query.
-                        _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
-                    }
+                    await SendHighRUChargeEmailAsync(sql, totalRUCharge, numFetches, 1, diag, indexMetrics).ConfigureAwait(false);
                 }
 
                 break;
@@ -820,4 +796,17 @@ public abstract class BaseCosmosDbManager
 
     private static readonly object _nextIdLock = new object();
     private static long _lastIssuedId;
+
+    /// <summary>The support email is informational; failing to send it does not fail the query.</summary>
+    private async Task SendHighRUChargeEmailAsync(string sql, double totalRUCharge, int numFetches, int numItems, string diagnostics, string indexMetrics)
+    {
+        try
+        {
+            await UtilsType.SendHighRUChargeForQueryEmailToSupport(sql, totalRUCharge, numFetches, numItems, diagnostics, indexMetrics).ConfigureAwait(false);
+        }
+        catch (Exception emailEx)
+        {
+            _logger?.LogWarning(emailEx, "Sending the high request charge email failed.");
+        }
+    }
 }
