@@ -483,19 +483,6 @@ public partial class ListingManager
         var fieldsToFetch = string.Join(",", propertiesToFetch);
 
         var whereClause = await BuildWhereClauseAsync(customerId, request).ConfigureAwait(false);
-        var hasJoinWithCF = false;
-        var hasJoinWithVariations = false;
-        // A join is added for each of custom fields and variations that the filter refers to.
-        if (whereClause.Contains("cf."))
-        {
-            //need to join with CF json node.
-            hasJoinWithCF = true;
-        }
-        if (whereClause.Contains("v."))
-        {
-            //Need to join with variations
-            hasJoinWithVariations = true;
-        }
 
         var paginationOption = new DataAccess.Models.Shared.PaginationOption()
         {
@@ -503,27 +490,9 @@ public partial class ListingManager
             ContinuationToken = request.ContinuationToken
         };
 
-        string queryString;
-        if (hasJoinWithCF && hasJoinWithVariations)
-        {
-            queryString = $"SELECT {fieldsToFetch} FROM c join cf IN c.CustomFields join v IN c.Variations where " +
-                                        $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
-        }
-        else if (hasJoinWithCF)
-        {
-            queryString = $"SELECT {fieldsToFetch} FROM c join cf IN c.CustomFields where " +
-                                        $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
-        }
-        else if (hasJoinWithVariations)
-        {
-            queryString = $"SELECT {fieldsToFetch} FROM c join v IN c.Variations where " +
-                                        $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
-        }
-        else
-        {
-            queryString = $"SELECT {fieldsToFetch} FROM c where " +
-                                            $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
-        }
+        // A join is added for each of custom fields and variations that the filter refers to.
+        string queryString = $"SELECT {fieldsToFetch} FROM c{JoinsForWhereClause(whereClause)} where " +
+                                    $"c.{GenericDataFieldNames.PartitionKey} = '{db.MakePartitionKey(customerId, DocumentTypeEnum.Listing)}'";
 
         if (!string.IsNullOrWhiteSpace(whereClause))
         {

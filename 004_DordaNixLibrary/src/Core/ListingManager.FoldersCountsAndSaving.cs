@@ -205,57 +205,29 @@ namespace DordaNix.Library.Core
             return whereClause.ToString();
         }
 
+        /// <summary>
+        /// The joins a where clause needs: one with the custom fields for its "cf." conditions and one with
+        /// the variations for its "v." conditions.
+        /// </summary>
+        private static string JoinsForWhereClause(string whereClause) =>
+            (whereClause.Contains("cf.") ? " join cf IN c.CustomFields" : "") + (whereClause.Contains("v.") ? " join v IN c.Variations" : "");
+
         public async Task<(long, string)> GetCountOfListingsAsync(string customerId, ShowListingsRequest listingRequest)
         {
             var whereClause = await BuildWhereClauseAsync(customerId, listingRequest).ConfigureAwait(false);
 
-            bool isCustomfieldClicked = false;
-            bool isVariationsClicked = false;
-            if (whereClause.Contains("cf."))
-            {
-                isCustomfieldClicked = true;
-            }
-            if (whereClause.Contains("v."))
-            {
-                isVariationsClicked = true;
-            }
-
-            string sqlQuery;
-            if (isCustomfieldClicked)
-            {
-                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join cf IN c.CustomFields{(isVariationsClicked ? " join v IN c.Variations" : "")} where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            } else if (isVariationsClicked)
-            {
-                sqlQuery = $"SELECT VALUE COUNT(1) FROM c join v IN c.Variations where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            }
-            else
-            {
-                sqlQuery = $"SELECT VALUE COUNT(1) FROM c where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            }
+            // The count and the id query take the same joins.
+            var joins = JoinsForWhereClause(whereClause);
+            string sqlQuery = $"SELECT VALUE COUNT(1) FROM c{joins} where " +
+                $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
 
             if (!string.IsNullOrWhiteSpace(whereClause))
             {
                 sqlQuery += " AND (" + whereClause + ")";
             }
 
-            string Query;
-            if (isVariationsClicked && !isCustomfieldClicked)
-            {
-                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join v IN c.Variations where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            }
-            else if (isCustomfieldClicked == false)
-            {
-                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            } else
-            {
-                Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c join cf IN c.CustomFields{(isVariationsClicked ? " join v IN c.Variations" : "")} where " +
-                    $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
-            }
+            string Query = $"SELECT VALUE c.{nameof(Listing.ListingId)} FROM c{joins} where " +
+                $"c.{nameof(Listing.PartitionKey)} = '{db.MakePartitionKey(customerId, DataAccess.DocumentTypeEnum.Listing)}'";
 
             if (!string.IsNullOrWhiteSpace(whereClause))
             {
