@@ -631,21 +631,17 @@ public partial class CosmosDbManager : BaseCosmosDbManager, IDbManager
         // country.
         if (locationId == null)
         {
-            try
+            StorageLocation newModel = new StorageLocation
             {
-                StorageLocation newModel = new StorageLocation
-                {
-                    LocationName = $"Country:{country}, PostalCode:{postalCode}, Location:{location}",
-                    Country = country,
-                    PostalCode = postalCode,
-                    Location = location,
-                };
-                await SaveStorageLocationAsync(customerId, newModel).ConfigureAwait(false);
-                // LocationId is assigned inside SetStandardFields during the save call, so it is
-                // read back from the same instance afterwards.
-                locationId = newModel.LocationId;
-            }
-            catch (Exception) { throw; }
+                LocationName = $"Country:{country}, PostalCode:{postalCode}, Location:{location}",
+                Country = country,
+                PostalCode = postalCode,
+                Location = location,
+            };
+            await SaveStorageLocationAsync(customerId, newModel).ConfigureAwait(false);
+            // LocationId is assigned inside SetStandardFields during the save call, so it is
+            // read back from the same instance afterwards.
+            locationId = newModel.LocationId;
         }
 
         return locationId;

@@ -86,17 +86,13 @@ namespace DordaNix.Library.DataAccess.MongoDb
             }
             if (locationId == null)
             {
-                try
-                {
-                    // The name is built from the three parts, e.g. "Country:US, PostalCode:12345,
-                    // Location:Shelf A".
-                    StorageLocation model = new StorageLocation { LocationName = $"Country:{country}, PostalCode:{postalCode}, Location:{location}", Country = country, PostalCode = postalCode, Location = location };
-                    await SaveStorageLocationAsync(customerId, model).ConfigureAwait(false);
-                    // SaveStorageLocationAsync assigns LocationId from GetNextId when it is 0, so
-                    // the new id is read back here.
-                    locationId = model.LocationId;
-                }
-                catch (Exception) { throw; }
+                // The name is built from the three parts, e.g. "Country:US, PostalCode:12345,
+                // Location:Shelf A".
+                StorageLocation model = new StorageLocation { LocationName = $"Country:{country}, PostalCode:{postalCode}, Location:{location}", Country = country, PostalCode = postalCode, Location = location };
+                await SaveStorageLocationAsync(customerId, model).ConfigureAwait(false);
+                // SaveStorageLocationAsync assigns LocationId from GetNextId when it is 0, so
+                // the new id is read back here.
+                locationId = model.LocationId;
             }
             // If saving throws, the exception is passed on to the caller, so null is returned only
             // for a blank country.
