@@ -53,6 +53,21 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvLeavesTheListingBeforeARowWithNoIdAlone()
+    {
+        var host = new JobsHost();
+        var shirt = new Listing { Title = "Shirt" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, shirt));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"RowType,ListingId,V:Name1\nM,{shirt.ListingId},Color\nV,,Red\nM,,Color\nV,,Blue\n");
+
+        await host.RunThroughService(message);
+
+        var stored = await host.Db.GetListingByIdAsync(host.CustomerId, shirt.ListingId, false, null, null, null);
+        Assert.Equal("Red", Assert.Single(Assert.Single(stored.Variations).NamesAndValues).Value);
+    }
+
+    [Fact]
     public async Task CreateListingsFromCsvSelectsTheValueOfEachVariationRow()
     {
         var host = new JobsHost();

@@ -241,6 +241,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                             await FinalizeListingAsync().ConfigureAwait(false);
                             nbrSaved++;
                             Console.WriteLine($"Function:  {nameof(UpdateListingsFromCsv)}, # saved: {nbrSaved}/{nbrToSave} for CustomerId: {queueMessage.CustomerId}");
+                            listing = null;
                         }
 
                         if (isMappingInUse && !string.IsNullOrWhiteSpace(listingIdColumnName) && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(listingIdColumnName.ToLowerInvariant()))
