@@ -1,3 +1,4 @@
+using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
@@ -65,6 +66,24 @@ public class JobsCsvTests
 
         var stored = await host.Db.GetListingByIdAsync(host.CustomerId, shirt.ListingId, false, null, null, null);
         Assert.Equal("Red", Assert.Single(Assert.Single(stored.Variations).NamesAndValues).Value);
+    }
+
+    [Fact]
+    public async Task UpdateListingsFromCsvKeepsTheCompatibilitiesOfAListingWithNoCompatibilityRows()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Brake pad", NumCompatibilities = 1 };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        Assert.True(await host.Db.SaveListingCompatibilityAsync(host.CustomerId, new ListingCompatibility { ListingId = listing.ListingId, CompatibilityValues = [new NameAndValue { Name = "Make", Value = "Ford" }] }));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Title\n{listing.ListingId},Front brake pad\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        Assert.Equal("Ford", Assert.Single(Assert.Single(await host.Db.GetListingCompatibilitiesByIdAsync(host.CustomerId, listing.ListingId, false)).CompatibilityValues).Value);
+        var stored = await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null);
+        Assert.Equal("Front brake pad", stored.Title);
+        Assert.Equal(1, stored.NumCompatibilities);
     }
 
     [Fact]

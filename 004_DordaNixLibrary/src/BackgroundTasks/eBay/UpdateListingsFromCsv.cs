@@ -375,7 +375,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
             if (listing is null) return;
 
             listing.NumVariations = listing.Variations is null ? 0 : listing.Variations.Count;
-            listing.NumCompatibilities = ListingCompatibilities is null ? 0 : ListingCompatibilities.Count;
+            listing.NumCompatibilities = ListingCompatibilities is null || ListingCompatibilities.Count == 0 ? listing.NumCompatibilities : ListingCompatibilities.Count;
 
             if (listing.MeasurementSystem == MeasurementSystemCodeType.Metric.ToString())
             {
@@ -489,10 +489,10 @@ namespace DordaNix.Library.BackgroundTasks.eBay
             }
 
             // ListingCompatibilities is created once per run and only cleared, so it is never null
-            // at this point. This branch therefore always replaces the stored compatibilities with
-            // the ones gathered from this listing's 'C' rows. If there were no 'C' rows, that
-            // empties the stored list.
-            if (ListingCompatibilities != null)
+            // at this point. When this listing had 'C' rows, this branch replaces the stored
+            // compatibilities with the ones gathered from them. Without 'C' rows the stored list
+            // is kept.
+            if (ListingCompatibilities != null && ListingCompatibilities.Count > 0)
             {
                 await db.SaveListingAsync(queueMessage.CustomerId, listing).ConfigureAwait(false);
 
