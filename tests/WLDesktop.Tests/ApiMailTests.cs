@@ -127,6 +127,28 @@ public class ApiMailTests
     }
 
     [Fact]
+    public async Task SalesReportKeepsTheCentsOfAFixedPercentageCommission()
+    {
+        var host = new JobsHost();
+        var services = ApiServicesHost.Create(out _, onDatabase: host.Db);
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId, EmailAddress = $"{Guid.NewGuid():N}@example.com", FirstName = "Sam" });
+        await host.Db.SaveConsignor(host.CustomerId, new Consignor { ConsignorId = 7, ConsignorName = "Ann Lee" });
+        await host.Db.SaveConsignorPolicy(host.CustomerId, new ConsignorPolicy { ConsignorPolicyId = 5, PolicyName = "Standard",
+            ConsignorPolicyRates = [new ConsignorPolicyRate { ConsignorPolicyId = 5, LineId = 1, PolicyType = PolicyTypeEnum.FixedPercentage, PercentOrAmount = 12.5m }] });
+        await host.Db.SaveListingAsync(host.CustomerId, new Listing { Title = "Lamp", eBayItemId = "111" });
+        await host.Db.SaveTransaction(host.CustomerId, new Transaction { OrderId = "1", ItemId = "111", OrderLineItemId = "111-1", QuantityPurchased = 1, TransactionPrice = 10.10m,
+            ConsignorId = 7, ConsignorPolicyId = 5, CreatedDate = DateTime.UtcNow });
+
+        await services.GenerateSalesReportAsync(host.CustomerId, new SalesReportRequest(), "log-1");
+        var stored = await host.RunThroughService(Assert.Single(await host.Db.GetAllMessagesForActivityLogId(host.CustomerId, "log-1")));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        var line = Assert.Single(await host.Db.GetSalesReportForCustomer(host.CustomerId, DateTime.MinValue, DateTime.MaxValue, null, true, null, null));
+        // 12.5 % of 10.10 is 1.2625: 1.26 to the seller, 8.84 to the consignor.
+        Assert.Equal((1.26m, 8.84m), (line.ConsignorCommission, line.AmountPayableToConsignor));
+    }
+
+    [Fact]
     public async Task SendBulkEmailsDeliversOneMailToEachCustomer()
     {
         var host = new JobsHost();

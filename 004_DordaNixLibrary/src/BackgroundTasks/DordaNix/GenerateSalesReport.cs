@@ -294,12 +294,11 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
                         else
                             srli.SaleAmountUsedForCalculatingCommission = srli.OrderSubTotal;
 
-                        // Math.Round with no digit count rounds to whole currency units, and
-                        // midpoints go to the even value. For example, 125 × 5 / 100 = 6.25
-                        // becomes 6, and 2.5 becomes 2. The additional slab amount is added after
-                        // rounding.
+                        // The percentage is rounded to 2 decimals, and midpoints go to the even
+                        // value. For example, 10.10 × 12.5 / 100 = 1.2625 becomes 1.26. The
+                        // additional slab amount is added after rounding.
                         srli.ConsignorCommission = (consignorPolicyRate.AdditionalAmountToChargeForPercentBasedSlabRate ?? decimal.Zero) +
-                            Math.Round(srli.SaleAmountUsedForCalculatingCommission.Value * consignorPolicyRate.PercentOrAmount / 100);
+                            Math.Round(srli.SaleAmountUsedForCalculatingCommission.Value * consignorPolicyRate.PercentOrAmount / 100, 2);
                     }
                     else if (consignorPolicyRate.PolicyType == PolicyTypeEnum.FixedPercentagePlusExpenses)
                     {
