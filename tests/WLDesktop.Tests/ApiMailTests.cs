@@ -149,6 +149,23 @@ public class ApiMailTests
     }
 
     [Fact]
+    public async Task SalesReportKeepsTheCentsOfTheItemCost()
+    {
+        var host = new JobsHost();
+        var services = ApiServicesHost.Create(out _, onDatabase: host.Db);
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId, EmailAddress = $"{Guid.NewGuid():N}@example.com", FirstName = "Sam" });
+        await host.Db.SaveListingAsync(host.CustomerId, new Listing { Title = "Lamp", eBayItemId = "111", AverageUnitCost = 2.75m });
+        await host.Db.SaveTransaction(host.CustomerId, new Transaction { OrderId = "1", ItemId = "111", OrderLineItemId = "111-1", QuantityPurchased = 2, TransactionPrice = 10m, CreatedDate = DateTime.UtcNow });
+
+        await services.GenerateSalesReportAsync(host.CustomerId, new SalesReportRequest(), "log-1");
+        var stored = await host.RunThroughService(Assert.Single(await host.Db.GetAllMessagesForActivityLogId(host.CustomerId, "log-1")));
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", stored.Status);
+        var line = Assert.Single(await host.Db.GetSalesReportForCustomer(host.CustomerId, DateTime.MinValue, DateTime.MaxValue, null, false, null, null));
+        Assert.Equal(5.50m, line.ItemCost);
+    }
+
+    [Fact]
     public async Task SendBulkEmailsDeliversOneMailToEachCustomer()
     {
         var host = new JobsHost();

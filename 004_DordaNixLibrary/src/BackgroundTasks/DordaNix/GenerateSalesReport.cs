@@ -539,9 +539,9 @@ namespace DordaNix.Library.BackgroundTasks.DordaNix
             transaction.CMP_PaypalFees = (decimal)Math.Round(cmp_PaypalFees, 2);
             transaction.CMP_HandlingCostToSeller = (decimal)Math.Round(cmp_ActualHandlingCost, 2);
             transaction.CMP_ShippingCostToSeller = (decimal)Math.Round(cmp_ActualShippingCost, 2);
-            // ItemCost is rounded to whole currency units, and midpoints go to the even value.
+            // ItemCost is rounded to 2 decimals, and midpoints go to the even value.
             if (listing != null)
-                transaction.ItemCost = Math.Round(listing.AverageUnitCost * Convert.ToInt32(transaction.QuantityPurchased));
+                transaction.ItemCost = Math.Round(listing.AverageUnitCost * Convert.ToInt32(transaction.QuantityPurchased), 2);
         }
 
         private static int GetQuantitySoldForAllVariations(Listing listing)
