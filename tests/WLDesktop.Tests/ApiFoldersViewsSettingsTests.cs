@@ -45,6 +45,19 @@ public class ApiFoldersViewsSettingsTests
     }
 
     [Fact]
+    public async Task ARenameTheDatabaseRefusesKeepsTheView()
+    {
+        var api = ApiServicesHost.Create(out _);
+        var request = new ViewRequest { ViewName = "Prices", ViewType = ViewTypeEnum.ListingView, Columns = [new ViewColumnRequest { DocumentType = "Listing", PropertyName = "Title" }] };
+        await api.CreateViewAsync(CustomerId, request);
+
+        // "overview" passes the name check but is refused by the save, as the generated Overview's name.
+        request.ViewName = "overview";
+        await Assert.ThrowsAsync<SaveToDbException>(() => api.UpdateViewAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", request));
+        Assert.Equal("Prices", (await api.GetViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", false)).ViewName);
+    }
+
+    [Fact]
     public async Task UpdatedPreferencesAreReadBackAndOutOfRangeLimitsRefused()
     {
         var api = ApiServicesHost.Create(out _);

@@ -263,9 +263,9 @@ namespace DordaNix.Library.Api.SharedServices
             UpdateModelFromRequest(model, request);
             var ok = await db.SaveViewAsync(customerId, model);
             // A rename is saved as a new record under the new name, and then the old record is
-            // removed. The delete runs before the save result is checked, so a failed save can
-            // still delete the old view.
-            if (!string.IsNullOrWhiteSpace(request.ViewName) && request.ViewName != viewName)
+            // removed. The delete runs only after a successful save, so a failed save keeps the
+            // old view.
+            if (ok && !string.IsNullOrWhiteSpace(request.ViewName) && request.ViewName != viewName)
             {
                 var existingView = await db.GetViewDetailsAsync(customerId, viewType, viewName).ConfigureAwait(false);
                 await db.DeleteView(customerId, existingView).ConfigureAwait(false);
