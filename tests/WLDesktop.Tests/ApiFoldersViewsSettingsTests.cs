@@ -45,7 +45,7 @@ public class ApiFoldersViewsSettingsTests
     }
 
     [Fact]
-    public async Task ARenameTheDatabaseRefusesKeepsTheView()
+    public async Task ViewIsRenamedAndARenameTheDatabaseRefusesKeepsTheView()
     {
         var api = ApiServicesHost.Create(out _);
         var request = new ViewRequest { ViewName = "Prices", ViewType = ViewTypeEnum.ListingView, Columns = [new ViewColumnRequest { DocumentType = "Listing", PropertyName = "Title" }] };
@@ -55,6 +55,11 @@ public class ApiFoldersViewsSettingsTests
         request.ViewName = "overview";
         await Assert.ThrowsAsync<SaveToDbException>(() => api.UpdateViewAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", request));
         Assert.Equal("Prices", (await api.GetViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", false)).ViewName);
+
+        request.ViewName = "Costs";
+        Assert.Equal("Costs", (await api.UpdateViewAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", request)).ViewName);
+        Assert.Equal("Costs", (await api.GetViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "Costs", false)).ViewName);
+        await Assert.ThrowsAsync<NotFoundException>(() => api.GetViewDetailsAsync(CustomerId, ViewTypeEnum.ListingView, "Prices", false));
     }
 
     [Fact]

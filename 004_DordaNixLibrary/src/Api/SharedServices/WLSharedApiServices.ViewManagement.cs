@@ -262,13 +262,14 @@ namespace DordaNix.Library.Api.SharedServices
             // skips empty names.
             UpdateModelFromRequest(model, request);
             var ok = await db.SaveViewAsync(customerId, model);
-            // A rename is saved as a new record under the new name, and then the old record is
-            // removed. The delete runs only after a successful save, so a failed save keeps the
-            // old view.
+            // A rename keeps the record's id, so the save renames it in place; a record still found
+            // under the old name is then removed. The delete runs only after a successful save, so
+            // a failed save keeps the old view.
             if (ok && !string.IsNullOrWhiteSpace(request.ViewName) && request.ViewName != viewName)
             {
                 var existingView = await db.GetViewDetailsAsync(customerId, viewType, viewName).ConfigureAwait(false);
-                await db.DeleteView(customerId, existingView).ConfigureAwait(false);
+                if (existingView != null)
+                    await db.DeleteView(customerId, existingView).ConfigureAwait(false);
             }
             if (!ok)
                 throw new SaveToDbException(localizer["ErrorUpdating", "view", model.ViewName].Value);
