@@ -63,6 +63,19 @@ public class ApiFoldersViewsSettingsTests
     }
 
     [Fact]
+    public async Task LeafFoldersOfTheSameTitleUnderDifferentParentsAreAllListed()
+    {
+        var api = ApiServicesHost.Create(out _);
+        var winter = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Winter", ViewType = ViewTypeEnum.ListingView });
+        var summer = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Summer", ViewType = ViewTypeEnum.ListingView });
+        await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Shoes", ViewType = ViewTypeEnum.ListingView, ParentFolderId = winter.FolderId });
+        await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Shoes", ViewType = ViewTypeEnum.ListingView, ParentFolderId = summer.FolderId });
+
+        var leaves = await api.GetAllLeafLevelUserManagedFoldersForViewAsync(CustomerId, ViewTypeEnum.ListingView);
+        Assert.Equal(["Shoes", "Shoes"], leaves.UserManagedFolders.Select(f => f.Title));
+    }
+
+    [Fact]
     public async Task UpdatedPreferencesAreReadBackAndOutOfRangeLimitsRefused()
     {
         var api = ApiServicesHost.Create(out _);

@@ -469,14 +469,15 @@ public partial class WLSharedApiServices : IWLSharedApiServices
         }
 
         // Filter out leaf folders (folders that are not in the parentFolderIds list)
-        var leafFolders = new SortedDictionary<string, DordaNix.Library.DataAccess.Models.Folder>(); // Unique on Titles, sorted by title
+        var leafFolders = new SortedDictionary<(string, long), DordaNix.Library.DataAccess.Models.Folder>(); // Unique on folder ids, sorted by title
         foreach (var folder in allFolders)
         {
             if (!parentFolderIds.Contains(folder.FolderId))
             {
-                // SortedDictionary.Add throws ArgumentException if two leaf folders have the same
-                // title. Titles compare with the default ordinal, case-sensitive comparer.
-                leafFolders.Add(folder.Title, folder);
+                // The key pairs the title with the folder id, so leaf folders of the same title
+                // (under different parents) are all kept, in folder id order. Titles compare with
+                // the default case-sensitive comparer.
+                leafFolders.Add((folder.Title, folder.FolderId), folder);
             }
         }
 
