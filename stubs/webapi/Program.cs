@@ -5,7 +5,7 @@
 // consignor statement and export. Each route hands on to the library's WLSharedApiServices over a MongoDB database of its own, so every
 // check of the library (password, account status, subscription level, trial) applies. No support password is set, and it
 // takes no payment: creating a subscription is always refused, so every customer stays unpaid.
-// Tokens are kept in memory from sign-in until the stand-in stops. Other routes answer 501.
+// Tokens are kept in memory from sign-in until the stand-in stops, and reset codes until used. Other routes answer 501.
 using System.Collections.Concurrent;
 using System.Net;
 using DordaNix.Library.Api;
@@ -39,6 +39,8 @@ var app = builder.Build();
 
 // token -> (owner's customer id, signed-in customer's own id)
 var sessions = new ConcurrentDictionary<string, (string CustomerId, string EmployeeCustomerId)>();
+// e-mail address -> the password reset code last mailed to it; the code and the new password go only by mail
+var resetCodes = new ConcurrentDictionary<string, string>();
 IWLSharedApiServices Shared(HttpRequest http) => http.HttpContext.RequestServices.GetRequiredService<IWLSharedApiServices>();
 
 app.MapPost("/Customer/Login", (HttpRequest http, LoginRequest request) => Answer(async () =>
@@ -91,10 +93,21 @@ app.MapPut("/Customer/Subscription/EndTrial", (HttpRequest http, EndTrialRequest
     await Shared(http).EndTrialForStripeSubscription(Session(http).CustomerId, request);
     return true;
 }));
-app.MapPut("/Customer/ResetPasswordOTP", (HttpRequest http, ResetPasswordOTPRequest request) => Answer(() =>
-    Shared(http).SendOtpForPasswordResetAsync(request.EmailAddress, true)));
-app.MapPost("/Customer/Desktop/ResetPassword", (HttpRequest http, ResetPasswordRequest request) => Answer(() =>
-    Shared(http).ResetPasswordForDesktopUserAsync(request.EmailAddress, null!, request.IsDesktop)));
+app.MapPut("/Customer/ResetPasswordOTP", (HttpRequest http, ResetPasswordOTPRequest request) => Answer(async () =>
+{
+    var sent = await Shared(http).SendOtpForPasswordResetAsync(request.EmailAddress, true);
+    resetCodes[request.EmailAddress] = sent.Otp;
+    return new ResetPasswordOTPResponse { CustomerId = sent.CustomerId };
+}));
+app.MapPost("/Customer/Desktop/ResetPassword", (HttpRequest http, ResetPasswordRequest request) => Answer(async () =>
+{
+    if (!resetCodes.TryRemove(KeyValuePair.Create(request.EmailAddress, request.Otp)))
+    {
+        throw new InvalidInputDataException("OTP entered is incorrect");
+    }
+    var reset = await Shared(http).ResetPasswordForDesktopUserAsync(request.EmailAddress, null!, request.IsDesktop);
+    return new ResetPasswordResponse { CustomerId = reset.CustomerId, Message = reset.Message };
+}));
 app.MapPut("/Customer", (HttpRequest http, UpdateCustomerRequest request) => Answer(() =>
     Shared(http).UpdateDesktopCustomerAsync(Session(http).EmployeeCustomerId, request)));
 app.MapPost("/Customer/ContactUs", (HttpRequest http, ContactUsRequest request) => Answer(() =>

@@ -158,6 +158,25 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task ResetPasswordSendsTheMailedCodeForTheWebApiToCheck()
+    {
+        var webApi = WebApi.Value;
+        var page = Render<ResetPassword>();
+        page.FindComponents<MudTextField<string>>().Single(field => field.Instance.Label == "E-mail").Find("input").Change("sam@example.com");
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Send Email with OTP").Click();
+        var send = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        send.Response.Close("{\"StatusCode\":200,\"Data\":{\"CustomerId\":\"1\"}}"u8.ToArray(), false);
+        page.WaitForAssertion(() => page.FindComponents<MudTextField<string>>().Single(field => field.Instance.Label == "Enter OTP from E-mail").Find("input").Change("123456"), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Reset my Password").Click();
+
+        var reset = await webApi.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        var body = await new StreamReader(reset.Request.InputStream).ReadToEndAsync();
+        reset.Response.Close("{\"StatusCode\":200}"u8.ToArray(), false);
+        Assert.Contains("\"Otp\":\"123456\"", body);
+    }
+
+    [Fact]
     public async Task ConsignorReportViewShowsOnlyTheChosenConsignorsSales()
     {
         await SignInAsync();

@@ -61,11 +61,8 @@ public class ResetPassword : BasePage
             DisplayError(msg: Localizer["Please Enter Email"]);
             return;
         }
-        if (Otp != otpResponse.Otp)
-        {
-            DisplayError(msg: Localizer["OTP entered is incorrect"]);
-            return;
-        }
+        // The web API checks the code it mailed; it is not sent back to the screen.
+        ResetPasswordRequest.Otp = Otp;
         DisplayInfo(msg: $"Sending email with new password...");
         ApiResponse response = await ApiHelper.ResetPassword(request: ResetPasswordRequest);
         if (response.IsSuccessful)

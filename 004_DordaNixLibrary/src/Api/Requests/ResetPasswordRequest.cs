@@ -4,5 +4,6 @@ namespace DordaNix.Library.Api.Requests
     {
         public string EmailAddress { get; set; }
         public bool IsDesktop { get; set; }
+        public string Otp { get; set; }
     }
 }
