@@ -4,6 +4,7 @@ using DordaNix.Library.Api.Responses;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
 using DordaNix.Library.DataAccess.Models.Shared;
+using MongoDB.Driver;
 using Xunit;
 
 namespace WLDesktop.Tests;
@@ -86,5 +87,21 @@ public class ApiListingsAndActivityLogsTests
 
         Assert.Equal(1, (await db.GetCountOfListingsAsync(CustomerId, Search())).count);
         Assert.Equal(1, Assert.Single(await db.GetAllAsync(CustomerId, Search())).ListingId);
+    }
+
+    [Fact]
+    public async Task TheSecondPageOfASortedSearchHoldsTheNextListingsWithOnlyTheNamedFields()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        foreach (var id in new long[] { 4, 1, 5, 3, 2 })
+        {
+            await db.SaveListingAsync(CustomerId, new Listing { ListingId = id, Title = $"Teapot {id}", Sku = $"TP-{id}" });
+        }
+
+        var page = await db.SearchAsync(MongoCollectionNames.Listing, new PaginationOption { PageNumber = 2, MaxItemsToFetch = 2 },
+            Builders<Listing>.Filter.Eq(l => l.CustomerId, CustomerId), Builders<Listing>.Sort.Ascending(l => l.ListingId), ["ListingId", "Title"]);
+
+        Assert.Equal([(3L, "Teapot 3"), (4L, "Teapot 4")], page.Select(l => (l.ListingId, l.Title)));
+        Assert.All(page, l => Assert.Null(l.Sku));
     }
 }

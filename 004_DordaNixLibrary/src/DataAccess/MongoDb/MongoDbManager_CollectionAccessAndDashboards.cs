@@ -91,18 +91,19 @@ namespace DordaNix.Library.DataAccess.MongoDb
                     myDict.Add(field, "$" + field);
                 }
 
-                ProjectionDefinitionBuilder<T> projectionDefinitionBuilder = Builders<T>.Projection;
+                ProjectionDefinition<T> projectionDefinitionBuilder = Builders<T>.Projection.Combine();
 
                 foreach (string field in fieldNames)
                 {
-                    projectionDefinitionBuilder.Include(field);
+                    projectionDefinitionBuilder = projectionDefinitionBuilder.Include(field);
                 }
 
-                var projectionDefinition = projectionDefinitionBuilder.As<T>(null);
+                ProjectionDefinition<T, T> projectionDefinition = projectionDefinitionBuilder;
 
-                // The pipeline stages run in the order written: group, match, skip, limit, then
-                // sort. The sort applies only to the documents left after the skip and limit.
-                return GetCollection<T>(collectionName).Aggregate().Group(projectionDefinition).Match(filter).Skip(start).Limit(maximum).Sort(sortDefinition).ToList();
+                // The pipeline stages run in the order written: match, sort, skip, limit, then
+                // project. The page is taken from the sorted matches, and only the named fields
+                // of its documents are returned.
+                return GetCollection<T>(collectionName).Aggregate().Match(filter).Sort(sortDefinition).Skip(start).Limit(maximum).Project(projectionDefinition).ToList();
             }
             catch (Exception ex)
             {
