@@ -115,4 +115,15 @@ public class ApiFoldersViewsSettingsTests
 
         Assert.Empty(await db.GetAllAsync(CustomerId, new ShowSalesRequest { ViewName = "Overview", FolderId = folder.FolderId, IsSystemFolder = false }));
     }
+
+    [Fact]
+    public async Task TheShippingDiscountProfileAskedForByIdIsReturned()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        await db.SaveeBayShippingDiscountProfile(CustomerId, new eBayShippingDiscountProfile { eBayUserId = "seller1", SiteId = "US", DiscountProfileId = "11", DiscountProfileName = "Flat" });
+        await db.SaveeBayShippingDiscountProfile(CustomerId, new eBayShippingDiscountProfile { eBayUserId = "seller1", SiteId = "US", DiscountProfileId = "22", DiscountProfileName = "Combined" });
+
+        Assert.Equal("Combined", (await db.GeteBayShippingDiscountProfileByIdAsync(CustomerId, "seller1", "US", "22"))?.DiscountProfileName);
+        Assert.Equal("Flat", (await db.GeteBayShippingDiscountProfileByIdAsync(CustomerId, "seller1", "US", "11"))?.DiscountProfileName);
+    }
 }

@@ -343,10 +343,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
             {
                 { "CustomerId", customerId },
                 { "eBayUserId", eBayUserId },
-                { "SiteId", siteId }
+                { "SiteId", siteId },
+                { "DiscountProfileId", discountProfileId }
             };
-            // Returns the first profile for this customer, seller and site, or null when none
-            // match.
+            // Returns the first profile with this id for this customer, seller and site, or null
+            // when none match.
             List<eBayShippingDiscountProfile>? results = await SearchAsync<eBayShippingDiscountProfile>(MongoCollectionNames.eBayShippingDiscountProfile, searchParams).ConfigureAwait(false);
             if (results.Count > 0)
             {
