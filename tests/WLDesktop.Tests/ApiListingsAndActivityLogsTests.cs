@@ -104,4 +104,16 @@ public class ApiListingsAndActivityLogsTests
         Assert.Equal([(3L, "Teapot 3"), (4L, "Teapot 4")], page.Select(l => (l.ListingId, l.Title)));
         Assert.All(page, l => Assert.Null(l.Sku));
     }
+
+    [Fact]
+    public async Task AListingFoundByItsEbayItemIdCarriesItsFolder()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var listing = new Listing { Title = "Blue teapot", eBayItemId = "110001" };
+        await db.SaveListingAsync(CustomerId, listing);
+        var folder = await api.CreateFolderAsync(CustomerId, "", new AddFolderRequest { Title = "Winter", ViewType = ViewTypeEnum.ListingView });
+        await api.AddListingsToFolderAsync(CustomerId, new AddListingsToFolderRequest { FolderId = folder.FolderId, ListingIds = [listing.ListingId] });
+
+        Assert.Equal(folder.FolderId, (await db.GetListingByIdAsync(CustomerId, 0, false, "110001", "", "")).FolderId);
+    }
 }

@@ -127,7 +127,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
             Listing? listing = listings.FirstOrDefault();
             if (listing != null && listing.FolderId == null)
             {
-                var folderContents = await GetFoldersForContentIdAsync(customerId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listingId}").ConfigureAwait(false);
+                var folderContents = await GetFoldersForContentIdAsync(customerId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listing.ListingId}").ConfigureAwait(false);
                 if (folderContents.Count > 0)
                 {
                     listing.FolderId = folderContents[0].FolderId;

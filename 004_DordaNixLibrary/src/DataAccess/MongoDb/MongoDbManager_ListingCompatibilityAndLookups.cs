@@ -397,7 +397,7 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 if (listing.FolderId == null)
                 {
                     //find the folder id
-                    List<FolderContent> folderContents = await  GetFoldersForContentIdAsync(customerId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listingId}").ConfigureAwait(false);
+                    List<FolderContent> folderContents = await  GetFoldersForContentIdAsync(customerId, isTemplate ? ContentTypeEnum.LT : ContentTypeEnum.LI, $"{listing.ListingId}").ConfigureAwait(false);
                     if (folderContents != null && folderContents.Count > 0)
                     {
                         listing.FolderId = folderContents[0].FolderId;
