@@ -22,4 +22,14 @@ public class MongoFilterRenderingTests
 
         Assert.Equal(new BsonDocument { { "CustomerId", "c1" }, { "Status", new BsonDocument("$gt", 2) } }, rendered);
     }
+
+    [Fact]
+    public void SystemTemplateFolderClausesHoldTheCustomerTemplateAndFolderConditions()
+    {
+        var active = MongoDbManager.GetWhereClauseForSystemFolderAsync("c1", true, 2).RenderToBsonDocument();
+        var needImages = MongoDbManager.GetWhereClauseForSystemFolderAsync("c1", true, 10).RenderToBsonDocument();
+
+        Assert.Equal(new BsonDocument { { "CustomerId", "c1" }, { "IsTemplate", true }, { "IsArchived", false } }, active);
+        Assert.Equal(new BsonDocument { { "CustomerId", "c1" }, { "IsTemplate", true }, { "IsArchived", false }, { "NumPictures", 0 }, { "SubmissionError", BsonNull.Value } }, needImages);
+    }
 }

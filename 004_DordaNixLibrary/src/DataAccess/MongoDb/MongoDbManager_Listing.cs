@@ -290,12 +290,11 @@ namespace DordaNix.Library.DataAccess.MongoDb
         /// <param name="customerId">The customer identifier.</param>
         /// <param name="isTemplate">if set to <c>true</c> [is template].</param>
         /// <param name="systemFolderId">The system folder identifier.</param>
-        /// <returns>FilterDefinitionBuilder&lt;Listing&gt;.</returns>
-        public static FilterDefinitionBuilder<Listing> GetWhereClauseForSystemFolderAsync(string customerId, bool isTemplate, long systemFolderId)
+        /// <returns>FilterDefinition&lt;Listing&gt;.</returns>
+        public static FilterDefinition<Listing> GetWhereClauseForSystemFolderAsync(string customerId, bool isTemplate, long systemFolderId)
         {
-            var listingFilter = Builders<Listing>.Filter;
-            listingFilter.Eq(e => e.CustomerId, customerId);
-            listingFilter.Eq(e => e.IsTemplate, isTemplate);
+            var listingFilter = Builders<Listing>.Filter.Eq(e => e.CustomerId, customerId);
+            listingFilter &= Builders<Listing>.Filter.Eq(e => e.IsTemplate, isTemplate);
 
             if (isTemplate)
             {
@@ -306,21 +305,21 @@ namespace DordaNix.Library.DataAccess.MongoDb
                 else if (systemFolderId == 2)
                 {
                     // All Active Templates
-                    listingFilter.Eq(e => e.IsArchived, false);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.IsArchived, false);
                 }
                 else if (systemFolderId == 8)
                 {
                     // All Inactive Templates
-                    listingFilter.Eq(e => e.IsArchived, false);
-                    listingFilter.Eq(e => e.DateLastListingCreated, null);
-                    listingFilter.Eq(e => e.ScheduleTime, null);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.IsArchived, false);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.DateLastListingCreated, null);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.ScheduleTime, null);
                 }
                 else if (systemFolderId == 10)
                 {
                     // All templates that need images
-                    listingFilter.Eq(e => e.IsArchived, false);
-                    listingFilter.Eq("NumPictures", true);
-                    listingFilter.Eq(e => e.SubmissionError, null);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.IsArchived, false);
+                    listingFilter &= Builders<Listing>.Filter.Eq("NumPictures", 0);
+                    listingFilter &= Builders<Listing>.Filter.Eq(e => e.SubmissionError, null);
                 }
             }
 
