@@ -186,6 +186,27 @@ public class UiListingScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task AChangedExclusionTreeKeepsThePolicysSavedExclusionsInTheOthers()
+    {
+        await SignInAsync();
+        foreach (var (name, region) in new[] { ("Africa", "Worldwide"), ("Asia", "Worldwide"), ("PO Box", "Domestic Location") })
+        {
+            await Db.SaveeBayDetailAsync(new eBayDetail { SiteId = "US", DetailType = $"{EbayDetailsDetailTypeEnum.ExcludeShippingLocationDetails}", DetailId = name, Description = name, ExtraInfo = $"Location={name};|;Region={region}" });
+        }
+        var policy = new WLFulfillmentPolicy { SiteId = "US", Policy = new DordaNix.Library.eBayApi.AccountApi.FulfillmentPolicy
+        {
+            ShipToLocations = new DordaNix.Library.eBayApi.AccountApi.RegionSet { RegionExcluded = [new() { RegionName = "Africa" }, new() { RegionName = "PO Box" }] }
+        } };
+        var select = Render<SelectExcludeShipToLocations>(parameters => parameters.Add(p => p.Model, policy));
+
+        select.WaitForAssertion(() => select.FindAll(".mud-treeview-item-content").Single(item => item.TextContent.Trim() == "Asia").QuerySelector("input[type=checkbox]")!.Change(true), TimeSpan.FromSeconds(10));
+
+        select.WaitForAssertion(() => Assert.Contains(policy.Policy.ShipToLocations.RegionExcluded, region => region.RegionName == "Asia"));
+        Assert.Contains(policy.Policy.ShipToLocations.RegionExcluded, region => region.RegionName == "Africa");
+        Assert.Contains(policy.Policy.ShipToLocations.RegionExcluded, region => region.RegionName == "PO Box");
+    }
+
+    [Fact]
     public async Task AClosedDialogNoLongerReceivesMessages()
     {
         // New listings all carry ListingId 0, so an editor closed but still registered takes the next one's messages.

@@ -105,7 +105,21 @@ namespace SharedUserInterface.Shared
                 mapOfLocationByName.Add(location.Name, location);
             });
 
+            // The policy's saved exclusions start as each tree's selection, so a change in one
+            // tree keeps those of the other two.
+            selectedExcludedLocationsWorldWide = SavedExclusions(availableExcludedLocationsWorldWide);
+            selectedExcludedLocationsDomestic = SavedExclusions(availableExcludedLocationsDomestic);
+            selectedExcludedLocationsAdditional = SavedExclusions(availableExcludedLocationsAdditional);
+
             isInitialized = true;
+        }
+
+        /// <summary>
+        /// The locations, at any depth of the given trees, that the policy already excludes.
+        /// </summary>
+        private HashSet<Location> SavedExclusions(IEnumerable<Location> locations)
+        {
+            return locations.Where(IsLocationSelected).Concat(locations.SelectMany(location => SavedExclusions(location.ContainsLocations))).ToHashSet();
         }
 
         [Parameter]
@@ -156,7 +170,7 @@ namespace SharedUserInterface.Shared
 
             // The exclusion list is rebuilt from all three groups on every change, so a change in
             // one tree never drops the choices made in the other two. Any region already in the
-            // policy but not selected since load is removed by this clear.
+            // policy that matches no location in the trees is removed by this clear.
             Model.Policy.ShipToLocations.RegionExcluded.Clear();
 
             // The three groups are added in a fixed order: worldwide, then domestic, then
