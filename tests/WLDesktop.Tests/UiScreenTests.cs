@@ -182,4 +182,12 @@ public class UiScreenTests : UiTestContext
 
         Assert.Equal(7, rule.ExecutionIntervalInDays);
     }
+
+    [Fact]
+    public void AJsonArrayWithANullItemKeepsEachItemInItsPlace()
+    {
+        var items = (object?[])SharedUserInterface.Helpers.JTokenToDotNetObject.ConvertJTokenToObject(Newtonsoft.Json.Linq.JArray.Parse("[1, null, 2]"))!;
+
+        Assert.Equal(new object?[] { 1L, null, 2L }, items);
+    }
 }

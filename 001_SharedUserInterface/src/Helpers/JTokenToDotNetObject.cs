@@ -32,7 +32,7 @@ namespace SharedUserInterface.Helpers
                 Console.WriteLine("apiResponse.Data is JArray");
                 var jArray = (JArray)apiResponse.Data;
                 // Only object elements are kept; numbers, strings or nested arrays in the array
-                // are dropped, and so are the null tail slots left by ConvertJTokenToObject.
+                // are dropped, and so are its null items.
                 foreach (var item in ((object[])ConvertJTokenToObject(jArray)!).OfType<ExpandoObject>())
                 {
                     var newObj = new ExpandoObjectEx(item);
@@ -82,8 +82,8 @@ namespace SharedUserInterface.Helpers
 
             if (token is JArray)
             {
-                // Sized to the full count; null items are skipped and the rest shift left, so [1,
-                // null, 2] gives {1, 2, null}.
+                // Sized to the full count; a null item leaves its slot null, so [1, null, 2] gives
+                // {1, null, 2}.
                 var array = new object[((JArray)token).Count];
 
                 int index = 0;
@@ -93,8 +93,8 @@ namespace SharedUserInterface.Helpers
                     if (value != null)
                     {
                         array[index] = value;
-                        index++;
                     }
+                    index++;
                 }
                 return array;
             }
