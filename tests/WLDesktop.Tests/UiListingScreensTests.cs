@@ -186,6 +186,47 @@ public class UiListingScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task InvoiceTemplatesPreviewAfterADeleteAsksForATemplate()
+    {
+        await SignInAsync();
+        await Db.SaveInvoiceTemplateAsync(CustomerId, new InvoiceTemplate { TemplateId = 41, Title = "Plain invoice", HTMLContent = "<p>Thanks</p>" });
+        var snackbars = Render<MudSnackbarProvider>();
+        Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<InvoiceTemplates>();
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Single(row => row.TextContent.Contains("Plain invoice")).Click(), TimeSpan.FromSeconds(10));
+
+        page.FindAll(".mud-toolbar button")[2].Click();  // Delete
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Yes, I'm sure'").Click(), TimeSpan.FromSeconds(10));
+        snackbars.WaitForAssertion(() => Assert.Contains("Invoice Template successfully deleted", snackbars.Markup), TimeSpan.FromSeconds(10));
+        page.FindAll(".mud-toolbar button")[3].Click();  // Preview
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Please select a template", snackbars.Markup));
+        Assert.DoesNotContain("PreviewInvoiceTemplate", Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task InvoiceTemplateTagsDeleteAfterADeleteAsksForATag()
+    {
+        await SignInAsync();
+        await Db.SaveInvoiceTemplateTagAsync(CustomerId, new InvoiceTemplateTag { TagName = "Footer", Description = "Shop footer", HTMLContent = "<p>Bye</p>" });
+        var snackbars = Render<MudSnackbarProvider>();
+        Render<MudPopoverProvider>();
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<InvoiceTemplateTags>();
+        page.WaitForAssertion(() => page.FindAll("tbody tr").Single(row => row.TextContent.Contains("Footer")).Click(), TimeSpan.FromSeconds(10));
+
+        page.FindAll(".mud-toolbar button")[2].Click();  // Delete
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").Single(button => button.TextContent.Trim() == "Yes, I'm sure'").Click(), TimeSpan.FromSeconds(10));
+        snackbars.WaitForAssertion(() => Assert.Contains("Invoice Template Tag successfully deleted", snackbars.Markup), TimeSpan.FromSeconds(10));
+        dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll("button")));
+        page.FindAll(".mud-toolbar button")[2].Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Please select a tag", snackbars.Markup));
+        Assert.Empty(dialogs.FindAll("button"));
+    }
+
+    [Fact]
     public async Task AChangedExclusionTreeKeepsThePolicysSavedExclusionsInTheOthers()
     {
         await SignInAsync();

@@ -124,6 +124,8 @@ public class InvoiceTemplateTags : BasePage
             return;
         }
 
+        // The deleted tag is no longer a row, so Edit and Delete need a new choice.
+        SelectedModel = null;
         await Show().ConfigureAwait(false);
         await InvokeAsync(StateHasChanged).ConfigureAwait(false);
 

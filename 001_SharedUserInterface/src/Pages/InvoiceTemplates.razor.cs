@@ -143,6 +143,8 @@ public class InvoiceTemplates : BasePage
             return;
         }
 
+        // The deleted template is no longer a row, so Edit, Delete and Preview need a new choice.
+        SelectedModel = null;
         await Show().ConfigureAwait(false);
 
         await InvokeAsync(StateHasChanged).ConfigureAwait(false);
