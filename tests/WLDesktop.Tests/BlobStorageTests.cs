@@ -106,6 +106,20 @@ public class BlobStorageTests
     }
 
     [Fact]
+    public async Task AnInvoiceIsReadOnlyThroughTheLinkHandedOutAlsoWhenShownAgain()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.InsertAllSystemInvoiceTemplates();
+        await db.SaveTransaction(CustomerId, new Transaction { OrderLineItemId = "1-1", OrderId = "O-1", ItemId = "111", ListingSiteId = "0", BuyerUserId = "buyer-one", QuantityPurchased = 1, TransactionPrice = 40 });
+
+        string url = (await api.GenerateInvoicesAsync(CustomerId, new GenerateInvoicesRequest { OrderIds = ["O-1"] }, false))["O-1"];
+        string shownAgain = (await api.GenerateInvoicesAsync(CustomerId, new GenerateInvoicesRequest { OrderIds = ["O-1"] }, false))["O-1"];
+
+        Assert.NotEmpty(await Azurite.GetAsync(shownAgain));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Azurite.GetAsync(new Uri(url).GetLeftPart(UriPartial.Path)));
+    }
+
+    [Fact]
     public async Task ThePickListReportListsThePaidUnshippedOrders()
     {
         var host = new JobsHost();

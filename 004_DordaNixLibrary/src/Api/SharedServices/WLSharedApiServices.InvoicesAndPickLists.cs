@@ -1,5 +1,6 @@
 using Azure.Storage.Blobs.Models;
 using Azure.Storage.Blobs;
+using Azure.Storage.Sas;
 using System.Net;
 using DordaNix.Library.Api.Requests;
 using DordaNix.Library.Api.Responses;
@@ -173,7 +174,7 @@ namespace DordaNix.Library.Api.SharedServices
 
                         if (!string.IsNullOrWhiteSpace(savedinvoiceUrl))
                         {
-                            invoiceUrlByOrderId.Add(orderId, savedinvoiceUrl);
+                            invoiceUrlByOrderId.Add(orderId, GetInvoiceReadUrl(savedinvoiceUrl));
                             continue;
                         }
                     }
@@ -183,7 +184,7 @@ namespace DordaNix.Library.Api.SharedServices
                     string? invoiceUrl = await GenerateInvoiceForOrderAsync(customerId, orderId, invoiceTemplate, mapOfTagByName).ConfigureAwait(false);
                     if (invoiceUrl != null)
                     {
-                        invoiceUrlByOrderId.Add(orderId, invoiceUrl);
+                        invoiceUrlByOrderId.Add(orderId, GetInvoiceReadUrl(invoiceUrl));
                         foreach (var t in transactions)
                         {
                             t.InvoiceUrl = invoiceUrl;
@@ -200,7 +201,7 @@ namespace DordaNix.Library.Api.SharedServices
         {
             string fileName = invoiceUrlToDelete[(invoiceUrlToDelete.LastIndexOf('/') + 1)..];
             return (await new BlobServiceClient(storageConnectionStringForImagesFolder)
-                                .GetBlobContainerClient(customerId ?? "")
+                                .GetBlobContainerClient($"{customerId}-private")
                                 .GetBlobClient("Invoices/" + fileName)
                                 .DeleteIfExistsAsync()
                                 .ConfigureAwait(false)
@@ -531,8 +532,8 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 try
                 {
-                    BlobContainerClient blobContainerClient = blobServiceClient.GetBlobContainerClient(customerId ?? "");
-                    _ = await blobContainerClient.CreateIfNotExistsAsync(PublicAccessType.Blob);
+                    BlobContainerClient blobContainerClient = blobServiceClient.GetBlobContainerClient($"{customerId}-private");
+                    _ = await blobContainerClient.CreateIfNotExistsAsync();
                     // Delete existing document if it exists
                     _ = await blobContainerClient.DeleteBlobIfExistsAsync("Invoices/" + fileName).ConfigureAwait(false);
 
@@ -556,6 +557,18 @@ namespace DordaNix.Library.Api.SharedServices
             }
 
             return blobClient?.Uri;
+        }
+
+        /// <summary>
+        /// A link that reads the saved invoice for 24 hours; the container of the invoices is private.
+        /// </summary>
+        private string GetInvoiceReadUrl(string invoiceUrl)
+        {
+            var invoiceBlob = new BlobUriBuilder(new Uri(invoiceUrl));
+            return new BlobServiceClient(storageConnectionStringForImagesFolder)
+                .GetBlobContainerClient(invoiceBlob.BlobContainerName)
+                .GetBlobClient(invoiceBlob.BlobName)
+                .GenerateSasUri(BlobSasPermissions.Read, DateTimeOffset.UtcNow.AddHours(24)).AbsoluteUri;
         }
 
         public async Task<ApiResponse> GetTransactionsByItemIds(string customerId, List<string> eBayItemIds)
