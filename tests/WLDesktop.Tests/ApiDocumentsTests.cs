@@ -89,6 +89,19 @@ public class ApiDocumentsTests
     }
 
     [Fact]
+    public async Task SalesExportIsReadOnlyThroughTheLinkHandedOut()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var now = DateTime.UtcNow;
+        await db.SaveTransaction(CustomerId, new Transaction { OrderLineItemId = "1-1", OrderId = "O-1", BuyerUserId = "buyer-one", Title = "Brass Lamp", CreatedDate = now.AddDays(-1) });
+
+        string url = await api.ExportToExcelAsync(CustomerId, new ExportTransactionsRequest { StartDate = now.AddDays(-7), EndDate = now });
+
+        Assert.NotEmpty(await Azurite.GetAsync(url));
+        await Assert.ThrowsAsync<HttpRequestException>(() => Azurite.GetAsync(new Uri(url).GetLeftPart(UriPartial.Path)));
+    }
+
+    [Fact]
     public async Task DesktopListingsExportIsAWorkbookFileWithAHeaderAndTheChosenListings()
     {
         var api = ApiServicesHost.Create(out var db);

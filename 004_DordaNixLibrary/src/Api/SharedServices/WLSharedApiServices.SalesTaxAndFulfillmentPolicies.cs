@@ -1,5 +1,6 @@
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
+using Azure.Storage.Sas;
 using ClosedXML.Excel;
 using Microsoft.Azure.Cosmos;
 using Microsoft.Extensions.Localization;
@@ -72,10 +73,10 @@ namespace DordaNix.Library.Api.SharedServices
             string fileNameInWhichToSave = $"exportedTransactions@{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}.xlsx";
             string blobPath = $@"exportedData";
 
-            // This method saves the file directly to azure storage account 
+            // This method saves the file directly to azure storage account, in the customer's private container
             var serviceClient = new BlobServiceClient(storageConnectionStringForImagesFolder);
-            BlobContainerClient blobContainerClient = serviceClient.GetBlobContainerClient(customerId ?? "");
-            await blobContainerClient.CreateIfNotExistsAsync(PublicAccessType.Blob).ConfigureAwait(false);
+            BlobContainerClient blobContainerClient = serviceClient.GetBlobContainerClient($"{customerId}-private");
+            await blobContainerClient.CreateIfNotExistsAsync().ConfigureAwait(false);
 
             BlobClient blobClient = blobContainerClient.GetBlobClient(blobPath + "/" + fileNameInWhichToSave);
             var headers = new BlobHttpHeaders
@@ -89,7 +90,8 @@ namespace DordaNix.Library.Api.SharedServices
                 ms.Position = 0;
                 await blobClient.UploadAsync(ms, headers).ConfigureAwait(false);
             }
-            return $"{blobClient.Uri}";
+            // The link reads the file for 24 hours
+            return blobClient.GenerateSasUri(BlobSasPermissions.Read, DateTimeOffset.UtcNow.AddHours(24)).AbsoluteUri;
         }
 
         /// <summary>
