@@ -125,6 +125,20 @@ public class ApiDocumentsTests
     }
 
     [Fact]
+    public async Task ListingsExportKeptInBlobStorageIsReadOnlyThroughTheLinkHandedOut()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        await db.SaveCustomerAsync(new Customer { CustomerId = CustomerId, AvailableFeaures = [$"{DordaNix.Library.Types.Feature.CSVExport}"] });
+        await db.SaveListingAsync(CustomerId, new Listing { ListingId = 11, Title = "Brass Lamp" });
+
+        string url = Assert.Single(await api.ExportToExcelAsync(CustomerId, new ExportListingsRequest { ListingIds = [11] }));
+
+        using var workbook = new XLWorkbook(new MemoryStream(await Azurite.GetAsync(url)));
+        Assert.Contains(workbook.Worksheet("Listings").CellsUsed(), cell => cell.GetString() == "Brass Lamp");
+        await Assert.ThrowsAsync<HttpRequestException>(() => Azurite.GetAsync(new Uri(url).GetLeftPart(UriPartial.Path)));
+    }
+
+    [Fact]
     public async Task PublishingAShopifyProductPublishesItInTheStoreAndSavesIt()
     {
         Environment.SetEnvironmentVariable("SHOPIFY_STUB_DIR", Directory.CreateTempSubdirectory().FullName);

@@ -527,12 +527,9 @@ namespace DordaNix.Library.Api.SharedServices
             {
                 string blobPath = "exportedData";
                 var blobServiceClient = new Azure.Storage.Blobs.BlobServiceClient(storageConnectionStringForImagesFolder);
-                // Each customer gets its own container, and a null customer id becomes an empty
-                // name.
-                var blobContainerClient = blobServiceClient.GetBlobContainerClient(customerId ?? "");
-                // If the container is created here, it is created with public blob-level read
-                // access.
-                await blobContainerClient.CreateIfNotExistsAsync(Azure.Storage.Blobs.Models.PublicAccessType.Blob);
+                // Each customer gets its own private container for the exports.
+                var blobContainerClient = blobServiceClient.GetBlobContainerClient($"{customerId}-private");
+                await blobContainerClient.CreateIfNotExistsAsync();
                 var blobClient = blobContainerClient.GetBlobClient(blobPath + "/" + fileNameInWhichToSave);
 
                 using (MemoryStream ms = new MemoryStream())
@@ -548,7 +545,8 @@ namespace DordaNix.Library.Api.SharedServices
                 blobHttpHeader.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                 // The content type is set after the upload, as a separate call.
                 blobClient.SetHttpHeaders(blobHttpHeader);
-                return $"{blobClient.Uri}";
+                // The link reads the file for 24 hours.
+                return blobClient.GenerateSasUri(Azure.Storage.Sas.BlobSasPermissions.Read, DateTimeOffset.UtcNow.AddHours(24)).AbsoluteUri;
             }
         }
 
