@@ -26,6 +26,7 @@ using WLWebApp.Resources;
 var builder = WebApplication.CreateBuilder(args);
 builder.Configuration["MySqlConnectionString"] ??= "Server=127.0.0.1;Port=3306;Database=wldesktop;Uid=wldesktop";
 builder.Configuration["StorageConnectionString"] ??= "UseDevelopmentStorage=true";
+builder.Configuration["TokenSigningKey"] ??= "<TOKEN_SIGNING_KEY_PLACEHOLDER_AT_LEAST_32_BYTES>";
 var services = builder.Services;
 services.AddLocalization();
 services.AddSingleton<IStringLocalizer<LocalizedMessages>, StringLocalizer<LocalizedMessages>>();

@@ -422,9 +422,9 @@ public partial class WLSharedApiServices
     /// Builds a JWT whose single userdata claim is a colon-separated string: account id (the
     /// parent's for a sub-account), e-mail, first name, the customer's own id, support-login flag,
     /// API key and desktop flag. Readers split on ':', so the field order must not change and a
-    /// colon inside a value would shift the fields.
+    /// colon inside a value would shift the fields. The TokenSigningKey setting is the key that signs it.
     /// </summary>
-    private static string CreateToken(Customer customer, bool isCSLoggedIn)
+    private string CreateToken(Customer customer, bool isCSLoggedIn)
     {
         var apiKey = GenerateApiKey(customer.EmailAddress);
 
@@ -443,7 +443,7 @@ public partial class WLSharedApiServices
             new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/userdata", userData)
         };
 
-        var key = new SymmetricSecurityKey(System.Text.Encoding.UTF8.GetBytes("<TOKEN_SIGNING_KEY_PLACEHOLDER_AT_LEAST_32_BYTES>"));
+        var key = new SymmetricSecurityKey(System.Text.Encoding.UTF8.GetBytes(configuration["TokenSigningKey"]!));
 
         var creds = new SigningCredentials(key, "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256");
 
