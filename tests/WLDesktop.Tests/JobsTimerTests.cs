@@ -1,8 +1,10 @@
 using System.Reflection;
 using DordaNix.Library.BackgroundTasks.DordaNix;
+using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
 using DordaNix.Library.Types;
+using Microsoft.Extensions.DependencyInjection;
 using WLDesktopBackgroundServices;
 using Xunit;
 
@@ -60,6 +62,40 @@ public class JobsTimerTests
 
         Assert.Null(await host.Db.GetActivityLogById(host.CustomerId, old.id));
         Assert.NotNull(await host.Db.GetActivityLogById(host.CustomerId, recent.id));
+    }
+
+    /// <summary>The database as the job sees it, with the activity-log fetch failing for one customer.</summary>
+    public class ActivityLogFetchFailsFor : DispatchProxy
+    {
+        public IDbManager Inner = null!;
+        public string FailingCustomerId = null!;
+
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+        {
+            if (targetMethod!.Name == nameof(IDbManager.GetAllActivityLogsThatCanBeDeletedForCustomer) && (string?)args![0] == FailingCustomerId)
+            {
+                return Task.FromException<List<ActivityLog>>(new TimeoutException("The database did not answer in time"));
+            }
+            return targetMethod.Invoke(Inner, args);
+        }
+    }
+
+    [Fact]
+    public async Task AutoRunDeleteActivityLogsScheduledRunStillDeletesForTheNextCustomerWhenOneCustomerFails()
+    {
+        var host = new JobsHost();
+        var failingCustomerId = Random.Shared.Next(10_000_000, 99_999_999).ToString();
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = failingCustomerId });
+        await host.Db.SaveCustomerAsync(new Customer { CustomerId = host.CustomerId });
+        var old = new ActivityLog { CustomerId = host.CustomerId, ProcessingStartTime = DateTime.UtcNow.AddDays(-8) };
+        await host.Db.SaveActivityLog(old);
+        var db = DispatchProxy.Create<IDbManager, ActivityLogFetchFailsFor>();
+        ((ActivityLogFetchFailsFor)(object)db).Inner = host.Db;
+        ((ActivityLogFetchFailsFor)(object)db).FailingCustomerId = failingCustomerId;
+
+        await ActivatorUtilities.CreateInstance<AutoRunDeleteActivityLogs>(host.Services, db).RunAsync();
+
+        Assert.Null(await host.Db.GetActivityLogById(host.CustomerId, old.id));
     }
 
     [Fact]

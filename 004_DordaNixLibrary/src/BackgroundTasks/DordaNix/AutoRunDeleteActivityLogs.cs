@@ -42,14 +42,14 @@ public class AutoRunDeleteActivityLogs : BaseFunction, IWLTimerTriggeredAzureFun
         {
             customerIds = new List<string>(1) { context.CustomerId };
         }
-        // One try covers every customer, so a failure for one customer stops the run for all the
-        // customers after it.
-        try
+        // Batch size: each fetch returns at most this many logs, and a short batch ends the
+        // loop for that customer.
+        var max = 100;
+        // Each customer has its own try, so one failure is logged and the next customer is still
+        // processed.
+        foreach (string customerId in customerIds)
         {
-            // Batch size: each fetch returns at most this many logs, and a short batch ends the
-            // loop for that customer.
-            var max = 100;
-            foreach (string customerId in customerIds)
+            try
             {
                 _log?.LogInformation("Function {functionName} deleting activity logs for customer Id: {customerId}", "AutoRunDeleteActivityLogs", customerId);
                 bool keepLooping = true;
@@ -79,11 +79,11 @@ public class AutoRunDeleteActivityLogs : BaseFunction, IWLTimerTriggeredAzureFun
                 }
 
             }
-        }
-        catch (Exception ex)
-        {
-            _log?.LogError("{message}", ex.Message);
-            _log?.LogError("{stackTrace}", ex.StackTrace);
+            catch (Exception ex)
+            {
+                _log?.LogError("{message}", ex.Message);
+                _log?.LogError("{stackTrace}", ex.StackTrace);
+            }
         }
 
     }
