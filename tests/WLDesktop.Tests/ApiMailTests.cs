@@ -76,6 +76,31 @@ public class ApiMailTests
     }
 
     [Fact]
+    public async Task ARowThatFailsToSaveKeepsItsChangesSoTheSaveCanBeRetried()
+    {
+        var mySql = new MySqlDbManager(ApiServicesHost.MySqlConnectionString);
+        var taken = Random.Shared.Next(10_000_000, 99_999_999);
+        await mySql.RegisterUser(taken, new RegisterRequest { FirstName = "Sam", EmailAddress = $"{Guid.NewGuid():N}@example.com", Password = "Secret-123" });
+        var dt = await mySql.ExecuteSelectSQLAsync("SELECT * FROM Customer WHERE CustomerId = -900");
+        var clash = dt.NewRow();
+        clash["CustomerId"] = taken;
+        clash["FirstName"] = "Ann";
+        dt.Rows.Add(clash);
+        var fine = dt.NewRow();
+        fine["CustomerId"] = taken + 1;
+        fine["FirstName"] = "Bob";
+        dt.Rows.Add(fine);
+
+        Assert.False(await mySql.SaveChangesAsync(dt, "Customer"));
+
+        // The clash is settled by giving the new customer a free id, and the same table is saved again.
+        clash["CustomerId"] = taken + 2;
+        Assert.True(await mySql.SaveChangesAsync(dt, "Customer"));
+        var saved = await mySql.ExecuteSelectSQLAsync($"SELECT FirstName FROM Customer WHERE CustomerId IN ({taken}, {taken + 1}, {taken + 2}) ORDER BY CustomerId");
+        Assert.Equal(["Sam", "Bob", "Ann"], saved.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["FirstName"]));
+    }
+
+    [Fact]
     public async Task ContactUsMailsSupportWithTheAttachment()
     {
         var services = ApiServicesHost.Create(out _);

@@ -323,9 +323,13 @@ public abstract class BaseMySqlDbManager
             dataTable.TableName = tableName;
             adapter.Update(dataTable);
 
-            // Finally accept any changes that were made in the datatable (will set all rows to unchanged)
+            // Rows saved are already accepted by the update; rows that failed keep their pending
+            // changes (and their errors), so a later save can send them again.
             DataRow[] errors = dataTable.GetErrors();
-            dataTable.AcceptChanges();
+            if (errors == null || errors.Length == 0)
+            {
+               dataTable.AcceptChanges();
+            }
 
             if (errors != null && errors.Length > 0)
             {

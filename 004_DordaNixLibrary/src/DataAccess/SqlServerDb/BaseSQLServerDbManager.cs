@@ -357,11 +357,13 @@ namespace DordaNix.Library.DataAccess.SqlServerDb
                     dataTable.TableName = tableName;
                     adapter.Update(dataTable);
 
-                    // Errors must be read before AcceptChanges. AcceptChanges marks every row
-                    // Unchanged, failed rows included, so they are not sent again by a later save.
-                    // The failure shows only in the false return.
+                    // Rows saved are already accepted by the update; rows that failed keep their
+                    // pending changes (and their errors), so a later save can send them again.
                     DataRow[] drWithErrors = dataTable.GetErrors();
-                    dataTable.AcceptChanges();
+                    if (drWithErrors == null || drWithErrors.Length == 0)
+                    {
+                        dataTable.AcceptChanges();
+                    }
                     if (drWithErrors != null && drWithErrors.Length > 0)
                     {
                         retVal = false;
