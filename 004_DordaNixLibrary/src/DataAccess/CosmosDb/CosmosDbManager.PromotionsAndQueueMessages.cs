@@ -688,14 +688,23 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions from sending are logged and swallowed. The method still returns
-                    // true, so callers cannot tell a failed send from a successful one.
+                    // Exceptions from sending are logged, and the message is marked as finished
+                    // with errors, as a failed send is, so it does not stay Queued unsent.
                     _logger?.LogError("SaveAndSendMessage Exception: {message}", ex.Message);
                     _logger?.LogError("SaveAndSendMessage StackTrace: {stackTrace}", ex.StackTrace);
 
                     var options = new JsonSerializerOptions { WriteIndented = true };
                     _logger?.LogError("SaveAndSendMessage queue message being saved: {data}", JsonSerializer.Serialize(model, options));
-
+                    model.Status = $"{ProcessingStatusEnum.CompletedWithErrors}";
+                    model.Errors.Add("Could not send message to Azure Queue. Please try again after some time.");
+                    try
+                    {
+                        await SaveMessage(model).ConfigureAwait(false);
+                    }
+                    catch (Exception saveEx)
+                    {
+                        _logger?.LogError("SaveAndSendMessage save after send failure Exception: {message}", saveEx.Message);
+                    }
                 }
                 finally
                 {
