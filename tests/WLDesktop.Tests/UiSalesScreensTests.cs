@@ -200,6 +200,25 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task ConsignorReportViewWithTheDatesClearedShowsThisMonthsSales()
+    {
+        await SignInAsync();
+        await Db.SaveConsignor(CustomerId, new Consignor { ConsignorId = 2, ConsignorName = "Dora" });
+        await Db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["2-1"] = [new() { OrderLineItemId = "2-1", ConsignorId = 2, ItemTitle = "Doras desk", ItemId = "222", Quantity = 1, OrderSubTotal = 90, Currency = "USD", SaleDate = DateTime.UtcNow.AddSeconds(-5) }],
+        }, null, null, null);
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<ConsignorReport>();
+        var picker = page.FindComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.ClearAsync());  // the picker's Clear action
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Doras desk", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task SalesExportOfTodayHoldsTodaysSales()
     {
         await SignInAsync();

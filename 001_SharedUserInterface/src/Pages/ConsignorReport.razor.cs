@@ -56,8 +56,8 @@ namespace SharedUserInterface.Pages
 
             // This action reads the picker's current range, not the StartDate and EndDate
             // parameters.
-            DateTime? startDate = _dateRange.Start;
-            DateTime? endDate = _dateRange.End;
+            DateTime? startDate = _dateRange?.Start;
+            DateTime? endDate = _dateRange?.End;
 
             if (startDate.HasValue)
             {
@@ -99,7 +99,7 @@ namespace SharedUserInterface.Pages
             DateTime startDate = DateTime.Now;
             DateTime endDate = DateTime.Now;
 
-            if (!_dateRange.End.HasValue)
+            if (_dateRange?.End == null)
             {
                 // With no end date, the range runs up to and including today, ending at tomorrow's
                 // midnight.
@@ -114,7 +114,7 @@ namespace SharedUserInterface.Pages
                 endDate = endDate.AddDays(1);
             }
             
-            if (!_dateRange.Start.HasValue)
+            if (_dateRange?.Start == null)
             {
                 // With no start date, the range starts on the first day of the current month.
                 startDate = new DateTime(startDate.Year, startDate.Month, 1, 0, 0, 0);
@@ -152,8 +152,8 @@ namespace SharedUserInterface.Pages
             // expressed through OnlyPaidConsignors below.
             SalesReportRequest request = new SalesReportRequest
             {
-                StartDate = _dateRange.Start,
-                EndDate = _dateRange.End,
+                StartDate = _dateRange?.Start,
+                EndDate = _dateRange?.End,
                 SelectedAccount = SelectedAccount,
                 SelectedConsignorId = SelectedConsignorId
             };
@@ -199,8 +199,8 @@ namespace SharedUserInterface.Pages
             
             SalesReportRequest request = new SalesReportRequest
             {
-                StartDate = _dateRange.Start,
-                EndDate = _dateRange.End,
+                StartDate = _dateRange?.Start,
+                EndDate = _dateRange?.End,
                 SelectedAccount = SelectedAccount,
                 SelectedConsignorId = SelectedConsignorId,
                 ConsignorPaidStatus = ConsignorPaidStatus
