@@ -106,6 +106,21 @@ public class ApiListingsAndActivityLogsTests
     }
 
     [Fact]
+    public async Task ASortedSearchWithNoFieldListReturnsWholeListings()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        foreach (var id in new long[] { 2, 1 })
+        {
+            await db.SaveListingAsync(CustomerId, new Listing { ListingId = id, Title = $"Teapot {id}", Sku = $"TP-{id}" });
+        }
+
+        var found = await db.SearchAsync(MongoCollectionNames.Listing, new PaginationOption { PageNumber = 1, MaxItemsToFetch = 10 },
+            Builders<Listing>.Filter.Eq(l => l.CustomerId, CustomerId), Builders<Listing>.Sort.Ascending(l => l.ListingId), null);
+
+        Assert.Equal([(1L, "Teapot 1", "TP-1"), (2L, "Teapot 2", "TP-2")], found.Select(l => (l.ListingId, l.Title, l.Sku)));
+    }
+
+    [Fact]
     public async Task AListingFoundByItsEbayItemIdCarriesItsFolder()
     {
         var api = ApiServicesHost.Create(out var db);

@@ -84,16 +84,15 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
                 Dictionary<string, string> myDict = new Dictionary<string, string>();
 
-                // A null fieldNames makes this loop throw. The catch then logs the error and the
-                // method returns an empty list rather than failing.
-                foreach (string field in fieldNames)
+                // A null fieldNames names no fields: whole documents are returned.
+                foreach (string field in fieldNames ?? [])
                 {
                     myDict.Add(field, "$" + field);
                 }
 
                 ProjectionDefinition<T> projectionDefinitionBuilder = Builders<T>.Projection.Combine();
 
-                foreach (string field in fieldNames)
+                foreach (string field in fieldNames ?? [])
                 {
                     projectionDefinitionBuilder = projectionDefinitionBuilder.Include(field);
                 }
@@ -102,8 +101,9 @@ namespace DordaNix.Library.DataAccess.MongoDb
 
                 // The pipeline stages run in the order written: match, sort, skip, limit, then
                 // project. The page is taken from the sorted matches, and only the named fields
-                // of its documents are returned.
-                return GetCollection<T>(collectionName).Aggregate().Match(filter).Sort(sortDefinition).Skip(start).Limit(maximum).Project(projectionDefinition).ToList();
+                // of its documents are returned (all fields when no field names are given).
+                IAggregateFluent<T> page = GetCollection<T>(collectionName).Aggregate().Match(filter).Sort(sortDefinition).Skip(start).Limit(maximum);
+                return (fieldNames == null ? page : page.Project(projectionDefinition)).ToList();
             }
             catch (Exception ex)
             {
