@@ -121,6 +121,26 @@ public class ApiListingsAndActivityLogsTests
     }
 
     [Fact]
+    public async Task AnActivityLogListedAfterItsTaskFinishedKeepsTheTimeTheTaskEnded()
+    {
+        var api = ApiServicesHost.Create(out var db);
+        var log = new ActivityLog(ActivityTypeEnum.BulkChangeListings, CustomerId) { ProcessingStartTime = DateTime.UtcNow.AddHours(-2) };
+        await db.SaveActivityLog(log);
+        var ended = DateTime.UtcNow.AddHours(-1);
+        await db.SaveMessage(new QueueMessage(CustomerId, $"{RunTimeEnvironmentEnum.Production}", MessageTypeEnum.ComputeFolderCountsForCustomer)
+        {
+            IsSavedInDb = true, ActivityLogId = log.id, Status = $"{ProcessingStatusEnum.CompletedSuccessfully}",
+            ProcessingStartTime = DateTime.UtcNow.AddHours(-2), ProcessingEndTime = ended
+        });
+
+        var listed = Assert.Single((await api.GetAllActivityLogsAsync(CustomerId, new GetActivityLogsRequest())).Item1);
+
+        Assert.True(listed.IsCompleted);
+        Assert.Equal(ended, listed.ProcessingEndTime!.Value, TimeSpan.FromSeconds(1));
+        Assert.Equal(ended, (await db.GetActivityLogById(CustomerId, log.id)).ProcessingEndTime!.Value, TimeSpan.FromSeconds(1));
+    }
+
+    [Fact]
     public async Task AListingFoundByItsEbayItemIdCarriesItsFolder()
     {
         var api = ApiServicesHost.Create(out var db);

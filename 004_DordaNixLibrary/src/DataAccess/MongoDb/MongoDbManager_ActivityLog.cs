@@ -261,9 +261,9 @@ public partial class MongoDbManager : IDbManager
 
                 if (activityLog.IsCompleted)
                 {
-                    // Only logs that are now complete are saved; SaveActivityLog also overwrites
-                    // ProcessingEndTime with the current time.
-                    await SaveActivityLog(activityLog).ConfigureAwait(false);
+                    // Only logs that are now complete are saved, keeping the ProcessingEndTime
+                    // worked out above (SaveActivityLog would stamp the current time instead).
+                    await SaveAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, activityLog).ConfigureAwait(false);
                 }
             }
             else
@@ -323,7 +323,7 @@ public partial class MongoDbManager : IDbManager
 
                 if (isCompleted)
                 {
-                    await SaveActivityLog(activityLog).ConfigureAwait(false);
+                    await SaveAsync<ActivityLog>(Types.MongoCollectionNames.ActivityLog, activityLog).ConfigureAwait(false);
                 }
             }
         }
@@ -452,8 +452,8 @@ public partial class MongoDbManager : IDbManager
     private static void SetStandardFields(string customerId, ActivityLog model)
     {
         model.CustomerId = customerId;
-        // Every save stamps the current time as the end time, replacing any value worked out from
-        // the child tasks.
+        // Every save through SaveActivityLog stamps the current time as the end time. The end time
+        // worked out from the child tasks (ProcessActivityLogs) is saved without coming here.
         model.ProcessingEndTime = DateTime.UtcNow;
     }
 }
