@@ -1,5 +1,6 @@
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.Types;
+using MongoDB.Driver;
 using Xunit;
 
 namespace WLDesktop.Tests;
@@ -31,5 +32,15 @@ public class QueueMessageStoreTests
 
         Assert.Single(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
         Assert.Empty(await db.GetQueuedMessagesForCustomer("1234", 5, withLock: true));
+    }
+
+    [Fact]
+    public async Task ASecondInsertOfTheSameMessageFailsToTheCaller()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        var message = new QueueMessage("1234", $"{RunTimeEnvironmentEnum.Production}", MessageTypeEnum.ComputeFolderCountsForCustomer) { id = "7" };
+        await db.Create(MongoCollectionNames.QueueMessage, message);
+
+        await Assert.ThrowsAsync<MongoWriteException>(() => db.Create(MongoCollectionNames.QueueMessage, message));
     }
 }

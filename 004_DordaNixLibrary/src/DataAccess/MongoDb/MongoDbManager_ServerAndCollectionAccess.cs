@@ -447,6 +447,7 @@ public partial class MongoDbManager : IDbManager
             _logger?.LogError("Create<> StackTrace: {stackTrace}", ex.StackTrace);
             // Only the single-item overload logs the data it tried to save.
             _logger?.LogError("Data being saved: {data}", JsonSerializer.Serialize(modelToSave, jsonSerializerOptions));
+            throw;
         }
         finally
         {
