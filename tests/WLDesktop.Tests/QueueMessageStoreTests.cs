@@ -43,4 +43,14 @@ public class QueueMessageStoreTests
 
         await Assert.ThrowsAsync<MongoWriteException>(() => db.Create(MongoCollectionNames.QueueMessage, message));
     }
+
+    [Fact]
+    public async Task ASecondInsertOfTheSameMessagesAsAReadOnlyCollectionFailsToTheCaller()
+    {
+        var db = MongoStandIn.CreateManager(out _);
+        IReadOnlyCollection<QueueMessage> messages = [new QueueMessage("1234", $"{RunTimeEnvironmentEnum.Production}", MessageTypeEnum.ComputeFolderCountsForCustomer) { id = "8" }];
+        await db.Create(MongoCollectionNames.QueueMessage, messages);
+
+        await Assert.ThrowsAsync<MongoBulkWriteException<QueueMessage>>(() => db.Create(MongoCollectionNames.QueueMessage, messages));
+    }
 }

@@ -506,6 +506,7 @@ public partial class MongoDbManager : IDbManager
         {
             _logger?.LogError("Create<{T}>Exception: collectionName: {collectionName}, {message}", typeof(T).Name, collectionName, ex.Message);
             _logger?.LogError("Create<> StackTrace: {stackTrace}", ex.StackTrace);
+            throw;
         }
         finally
         {
