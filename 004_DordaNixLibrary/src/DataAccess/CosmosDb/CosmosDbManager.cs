@@ -301,7 +301,9 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                         // again on every call until their messages finish.
                         if (activityLog.IsCompleted)
                         {
-                            await SaveActivityLog(activityLog).ConfigureAwait(false);
+                            // Saved as worked out above: SaveActivityLog would stamp the current
+                            // time over the end time.
+                            await SaveAsync(activityLog).ConfigureAwait(false);
                         }
                     }
                     else
@@ -356,7 +358,7 @@ namespace DordaNix.Library.DataAccess.CosmosDb
                         }
                         if (isCompleted)
                         {
-                            await SaveActivityLog(activityLog).ConfigureAwait(false);
+                            await SaveAsync(activityLog).ConfigureAwait(false);
                         }
                     }
                 }
@@ -502,8 +504,9 @@ namespace DordaNix.Library.DataAccess.CosmosDb
         {
             model.CustomerId = customerId;
             model.Type = DocumentTypeEnum.ActivityLog.ToString();
-            // Every save, and every delete, stamps the end time with the current UTC time. This
-            // replaces any end time worked out from messages or tasks before the save.
+            // Every save through here, and every delete, stamps the end time with the current UTC
+            // time. The end time worked out from messages or tasks (ProcessActivityLogs) is saved
+            // without coming here.
             model.ProcessingEndTime = DateTime.UtcNow;
 
             // A new id is drawn from the customer's ActivityLog sequence only when none is set, so
