@@ -87,6 +87,21 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvTakesTheDomesticAdditionalCostAndSurchargeWithoutAMap()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Domestic Shipping Service1 Cost,Domestic Shipping Service1 Additional Cost,Domestic Shipping Service1 Surcharge\n{listing.ListingId},5,2,1\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var shippingCostOverride = Assert.Single((await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).ShippingCostOverride);
+        Assert.Equal((5m, 2m, 1m), (shippingCostOverride.ShippingServiceCost, shippingCostOverride.ShippingServiceAdditionalCost, shippingCostOverride.ShippingSurcharge));
+    }
+
+    [Fact]
     public async Task CreateListingsFromCsvSelectsTheValueOfEachVariationRow()
     {
         var host = new JobsHost();

@@ -2028,9 +2028,6 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 bool atLeastOneValuedSuppliedForCurrentShippingOption = false;
                 bool errorInSuppliedValue = false;
-                // Only this cost name is lowercased before the map lookup and the header check.
-                // The additional-cost and surcharge names keep their case for the header check, so
-                // they match only through a map.
                 var columnName = "Domestic Shipping Service1 Cost".ToLowerInvariant();
                 columnName = columnName.Replace("1", $"{i}");
                 if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(columnName))
@@ -2053,7 +2050,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     }
                 }
 
-                columnName = "Domestic Shipping Service1 Additional Cost";
+                columnName = "Domestic Shipping Service1 Additional Cost".ToLowerInvariant();
                 columnName = columnName.Replace("1", $"{i}");
                 if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(columnName.ToLowerInvariant()))
                 {
@@ -2074,7 +2071,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     }
                 }
 
-                columnName = "Domestic Shipping Service1 Surcharge";
+                columnName = "Domestic Shipping Service1 Surcharge".ToLowerInvariant();
                 columnName = columnName.Replace("1", $"{i}");
                 if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(columnName.ToLowerInvariant()))
                 {
