@@ -102,6 +102,21 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvTakesTheInternationalAdditionalCostWithoutAMap()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,International Shipping Service1 Cost,International Shipping Service1 Additional Cost\n{listing.ListingId},9,4\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var shippingCostOverride = Assert.Single((await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).ShippingCostOverride);
+        Assert.Equal(("International", 9m, 4m), (shippingCostOverride.ShippingServiceType, shippingCostOverride.ShippingServiceCost, shippingCostOverride.ShippingServiceAdditionalCost));
+    }
+
+    [Fact]
     public async Task CreateListingsFromCsvSelectsTheValueOfEachVariationRow()
     {
         var host = new JobsHost();

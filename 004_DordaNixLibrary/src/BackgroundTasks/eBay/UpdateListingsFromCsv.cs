@@ -2156,7 +2156,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     }
                 }
 
-                columnName = "International Shipping Service1 Additional Cost";
+                columnName = "International Shipping Service1 Additional Cost".ToLowerInvariant();
                 columnName = columnName.Replace("1", $"{i}");
                 if (isMappingInUse && mapOfExcelColumnNameLowerByInternalNameLower.ContainsKey(columnName.ToLowerInvariant()))
                 {
