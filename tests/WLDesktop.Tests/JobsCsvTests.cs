@@ -117,6 +117,43 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvTakesAShippingCostBesideABlankCell()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Domestic Shipping Service1 Cost,Domestic Shipping Service1 Additional Cost\n{listing.ListingId},6,\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var shippingCostOverride = Assert.Single((await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).ShippingCostOverride);
+        Assert.Equal((6m, (decimal?)null), (shippingCostOverride.ShippingServiceCost, shippingCostOverride.ShippingServiceAdditionalCost));
+    }
+
+    [Fact]
+    public async Task UpdateListingsFromCsvTakesANumericShippingCostFromAnXlsxFile()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        using var workbook = new ClosedXML.Excel.XLWorkbook();
+        var sheet = workbook.AddWorksheet("Sheet1");
+        sheet.Cell(1, 1).Value = "ListingId";
+        sheet.Cell(1, 2).Value = "Domestic Shipping Service1 Cost";
+        sheet.Cell(2, 1).Value = listing.ListingId.ToString();
+        sheet.Cell(2, 2).Value = 7.5;
+        using var xlsx = new MemoryStream();
+        workbook.SaveAs(xlsx);
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.xlsx", xlsx.ToArray());
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        Assert.Equal(7.5m, Assert.Single((await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).ShippingCostOverride).ShippingServiceCost);
+    }
+
+    [Fact]
     public async Task CreateListingsFromCsvSelectsTheValueOfEachVariationRow()
     {
         var host = new JobsHost();

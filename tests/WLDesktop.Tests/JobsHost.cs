@@ -48,7 +48,8 @@ public sealed class JobsHost
     public DesktopContext Context => (DesktopContext)Activator.CreateInstance(typeof(DesktopContext), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { CustomerId, true }, null)!;
 
     /// <summary>Serves the bytes once over local HTTP (the jobs read uploaded files by URL) and returns the URL.</summary>
-    public static string ServeOnce(string fileName, string content)
+    public static string ServeOnce(string fileName, string content) => ServeOnce(fileName, System.Text.Encoding.UTF8.GetBytes(content));
+    public static string ServeOnce(string fileName, byte[] bytes)
     {
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
@@ -60,7 +61,6 @@ public sealed class JobsHost
         _ = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
-            var bytes = System.Text.Encoding.UTF8.GetBytes(content);
             await context.Response.OutputStream.WriteAsync(bytes);
             context.Response.Close();
             listener.Stop();

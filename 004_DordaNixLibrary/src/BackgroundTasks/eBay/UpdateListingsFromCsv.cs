@@ -2037,8 +2037,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (columnNamesInExcel.Contains(columnName))
                 {
                     var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[columnName];
-                    // A blank cell fails to parse, so an empty cost cell is reported as invalid.
-                    if (!decimal.TryParse(dr[rcn] as string, out decimal cost))
+                    var costText = Convert.ToString(dr[rcn]);
+                    if (string.IsNullOrWhiteSpace(costText))
+                    {
+                        // blank cell: no value for the override, so a slot left all blank keeps its override
+                    }
+                    else if (!decimal.TryParse(costText, out decimal cost))
                     {
                         dr[ERROR_MESSAGE] = localizer["Domestic Shipping cost specified is invalid"];
                         errorInSuppliedValue = true;
@@ -2059,7 +2063,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (columnNamesInExcel.Contains(columnName))
                 {
                     var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[columnName];
-                    if (!decimal.TryParse(dr[rcn] as string, out decimal cost))
+                    var costText = Convert.ToString(dr[rcn]);
+                    if (string.IsNullOrWhiteSpace(costText))
+                    {
+                        // blank cell: no value for the override, so a slot left all blank keeps its override
+                    }
+                    else if (!decimal.TryParse(costText, out decimal cost))
                     {
                         dr[ERROR_MESSAGE] = localizer["Domestic Additional Shipping cost specified is invalid"];
                         errorInSuppliedValue = true;
@@ -2080,7 +2089,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (columnNamesInExcel.Contains(columnName))
                 {
                     var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[columnName];
-                    if (!decimal.TryParse(dr[rcn] as string, out decimal cost))
+                    var costText = Convert.ToString(dr[rcn]);
+                    if (string.IsNullOrWhiteSpace(costText))
+                    {
+                        // blank cell: no value for the override, so a slot left all blank keeps its override
+                    }
+                    else if (!decimal.TryParse(costText, out decimal cost))
                     {
                         dr[ERROR_MESSAGE] = localizer["Domestic Surcharge specified is invalid"];
                         errorInSuppliedValue = true;
@@ -2144,7 +2158,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (columnNamesInExcel.Contains(columnName))
                 {
                     var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[columnName];
-                    if (!decimal.TryParse(dr[rcn] as string, out decimal cost))
+                    var costText = Convert.ToString(dr[rcn]);
+                    if (string.IsNullOrWhiteSpace(costText))
+                    {
+                        // blank cell: no value for the override, so a slot left all blank keeps its override
+                    }
+                    else if (!decimal.TryParse(costText, out decimal cost))
                     {
                         dr[ERROR_MESSAGE] = localizer["International Shipping cost({0}) specified is invalid", i];
                         errorInSuppliedValue = true;
@@ -2165,7 +2184,12 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 if (columnNamesInExcel.Contains(columnName))
                 {
                     var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[columnName];
-                    if (!decimal.TryParse(dr[rcn] as string, out decimal cost))
+                    var costText = Convert.ToString(dr[rcn]);
+                    if (string.IsNullOrWhiteSpace(costText))
+                    {
+                        // blank cell: no value for the override, so a slot left all blank keeps its override
+                    }
+                    else if (!decimal.TryParse(costText, out decimal cost))
                     {
                         dr[ERROR_MESSAGE] = localizer["International Additional Shipping cost({0}) specified is invalid", i];
                         errorInSuppliedValue = true;
