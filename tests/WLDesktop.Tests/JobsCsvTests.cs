@@ -1,3 +1,4 @@
+using DordaNix.Library;
 using DordaNix.Library.DataAccess;
 using DordaNix.Library.DataAccess.Models;
 using DordaNix.Library.DataAccess.Models.Shared;
@@ -84,6 +85,28 @@ public class JobsCsvTests
         var stored = await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null);
         Assert.Equal("Front brake pad", stored.Title);
         Assert.Equal(1, stored.NumCompatibilities);
+    }
+
+    [Fact]
+    public async Task UpdateListingsFromCsvReadsANumericSkuCellOfAnXlsxFile()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp", Sku = "40021", ListingStatus = $"{ListingStatusCodeType.Active}" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        using var workbook = new ClosedXML.Excel.XLWorkbook();
+        var sheet = workbook.AddWorksheet("Listings");
+        sheet.Cell(1, 1).Value = "Sku";
+        sheet.Cell(1, 2).Value = "Title";
+        sheet.Cell(2, 1).Value = 40021;
+        sheet.Cell(2, 2).Value = "Brass lamp";
+        using var xlsx = new MemoryStream();
+        workbook.SaveAs(xlsx);
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.xlsx", xlsx.ToArray());
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        Assert.Equal("Brass lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
     }
 
     [Fact]

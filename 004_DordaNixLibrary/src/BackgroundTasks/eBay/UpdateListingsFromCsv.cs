@@ -252,11 +252,11 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         string listingIdStr = null, sku = null;
                         if (!string.IsNullOrWhiteSpace(listingIdColumnName) && dataTable.Columns.Contains(listingIdColumnName))
                         {
-                            listingIdStr = dr[listingIdColumnName] as string;
+                            listingIdStr = Convert.ToString(dr[listingIdColumnName]);
                         }
                         else if (!string.IsNullOrWhiteSpace(skuColumnName) && dataTable.Columns.Contains(skuColumnName))
                         {
-                            sku = dr[skuColumnName] as string;
+                            sku = Convert.ToString(dr[skuColumnName]);
                         }
                         if (string.IsNullOrWhiteSpace(listingIdStr) && string.IsNullOrWhiteSpace(sku))
                         {
