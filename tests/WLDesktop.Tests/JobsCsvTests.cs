@@ -88,6 +88,38 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvSelectsTheValuesOfEveryVariationOfTheListing()
+    {
+        var host = new JobsHost();
+        var shirt = new Listing { Title = "Shirt" };
+        shirt.Variations.Add(new ListingVariation { VariationId = 1, StartPrice = 10, Quantity = 1, NamesAndValues = [new NameAndValue { Name = "Color", Value = "Red" }] });
+        shirt.ValuesSelectedForEachVariationName.Add(new NameAndValues { Name = "Color", Values = ["Red"] });
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, shirt));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"RowType,ListingId,V:Name1,V:Price\nM,{shirt.ListingId},Color,\nV,,Blue,12\nV,,Green,14\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var stored = await host.Db.GetListingByIdAsync(host.CustomerId, shirt.ListingId, false, null, null, null);
+        Assert.Equal(3, stored.Variations.Count);
+        Assert.Equal(["Red", "Blue", "Green"], Assert.Single(stored.ValuesSelectedForEachVariationName).Values);
+    }
+
+    [Fact]
+    public async Task UpdateListingsFromCsvSavesAListingWhoseVariationNamesHaveNoVariationRows()
+    {
+        var host = new JobsHost();
+        var lamp = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, lamp));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"RowType,ListingId,Title,V:Name1\nM,{lamp.ListingId},Brass lamp,Color\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        Assert.Equal("Brass lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, lamp.ListingId, false, null, null, null)).Title);
+    }
+
+    [Fact]
     public async Task UpdateListingsFromCsvReadsANumericSkuCellOfAnXlsxFile()
     {
         var host = new JobsHost();

@@ -419,16 +419,14 @@ namespace DordaNix.Library.BackgroundTasks.eBay
             }
 
 
-            // Rebuilds the name-to-distinct-values sets from the parallel lists VariationNames and
-            // VariationValues. It assumes both lists have the same length and are aligned by
-            // index. VariationValues is cleared per 'V' row, so it only holds the values of the
-            // last 'V' row processed. If it has fewer entries than VariationNames, the indexer
-            // below throws.
+            // When the 'M' row declared variation names, rebuilds the name-to-distinct-values sets
+            // from every variation of the listing: the stored ones and those its 'V' rows added or
+            // changed. Each rebuilt name replaces the listing's stored entry for that name.
             variationValuesByName.Clear();
-            for (int ind = 0; ind < VariationNames.Count; ind++)
+            foreach (var variationNameAndValue in VariationNames.Count == 0 ? Enumerable.Empty<NameAndValue>() : listing.Variations.SelectMany(v => v.NamesAndValues))
             {
-                var variationName = VariationNames[ind];
-                var variationValue = VariationValues[ind];
+                var variationName = variationNameAndValue.Name;
+                var variationValue = variationNameAndValue.Value;
                 if (variationValuesByName.ContainsKey(variationName))
                 {
                     if (!variationValuesByName[variationName].Contains(variationValue))
@@ -450,6 +448,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     Values = new List<string>(variationValuesByName[variationName])
                 };
 
+                listing.ValuesSelectedForEachVariationName.RemoveAll(n => n.Name == variationName);
                 listing.ValuesSelectedForEachVariationName.Add(namesAndValuesForSelectedVariations);
             }
 
