@@ -88,6 +88,23 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvNamesAMappedItemSpecificColumnAfterItsInternalName()
+    {
+        var host = new JobsHost();
+        var lamp = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, lamp));
+        Assert.True(await host.Db.SaveCSVMap(host.CustomerId, new CSVMap { MapName = "Supplier", MappedColumns = [new CSVMappedColumn { InternalColumnName = "IS:Brand", ExternalColumnName = "Maker" }] }));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.MapName = "Supplier";
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Maker\n{lamp.ListingId},Acme\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var specific = Assert.Single((await host.Db.GetListingByIdAsync(host.CustomerId, lamp.ListingId, false, null, null, null)).ItemSpecifics);
+        Assert.Equal(("Brand", "Acme"), (specific.Name, specific.Value));
+    }
+
+    [Fact]
     public async Task UpdateListingsFromCsvSelectsTheValuesOfEveryVariationOfTheListing()
     {
         var host = new JobsHost();

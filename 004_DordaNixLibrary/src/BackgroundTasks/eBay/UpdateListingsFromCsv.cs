@@ -40,6 +40,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
         private readonly Dictionary<string, string> mapOfPropertyNameByExcelColumnName = new Dictionary<string, string>();
         private readonly Dictionary<string, string> mapOfExcelColumnNameLowerByInternalNameLower = new Dictionary<string, string>();
         private readonly Dictionary<string, string> mapOfInternalNameLowerByExcelColumnNameLower = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> mapOfInternalNameByExcelColumnNameLower = new Dictionary<string, string>();
         private System.Data.DataColumn dcErrorMessage;
         private List<string> mandatoryColumns;
         private Listing listing = null;
@@ -105,6 +106,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                     {
                         mapOfExcelColumnNameLowerByInternalNameLower.Add(mappedColumn.InternalColumnName.ToLowerInvariant(), mappedColumn.ExternalColumnName.ToLowerInvariant());
                         mapOfInternalNameLowerByExcelColumnNameLower.Add(mappedColumn.ExternalColumnName.ToLowerInvariant(), mappedColumn.InternalColumnName.ToLowerInvariant());
+                        mapOfInternalNameByExcelColumnNameLower.Add(mappedColumn.ExternalColumnName.ToLowerInvariant(), mappedColumn.InternalColumnName);
                     }
                 }
 
@@ -826,9 +828,9 @@ namespace DordaNix.Library.BackgroundTasks.eBay
 
                 if (lcInternalColumnNameLower.StartsWith("IS:", StringComparison.InvariantCultureIgnoreCase))  // must be IS:...
                 {
-                    var rcn = mpaOfRealColumnNameInExcelByItsLowerCaseName[lcInternalColumnNameLower.ToLowerInvariant()];
-                    // Uses the real header case for the name, because item specific names are
-                    // case-sensitive on eBay.
+                    // Uses the real case of the header, or of the internal name a map gives it, for
+                    // the name, because item specific names are case-sensitive on eBay.
+                    var rcn = mapOfInternalNameByExcelColumnNameLower.ContainsKey(internalColumnNameLower) ? mapOfInternalNameByExcelColumnNameLower[internalColumnNameLower] : realColumnName;
                     var name = rcn.Substring("IS:".Length, rcn.Length - "IS:".Length).Trim(); // not lower cased as eBay is case-sensitive
                     var values = cellValue ?? "";
 
