@@ -240,6 +240,23 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task CreateListingsFromCsvNamesAMappedItemSpecificColumnAfterItsInternalName()
+    {
+        var host = new JobsHost();
+        Assert.True(await host.Db.SaveCSVMap(host.CustomerId, new CSVMap { MapName = "Supplier", MappedColumns = [new CSVMappedColumn { InternalColumnName = "IS:Brand", ExternalColumnName = "Maker" }] }));
+        var message = host.Message(MessageTypeEnum.CreateListingsFromCsv);
+        message.MapName = "Supplier";
+        message.FileURL = JobsHost.ServeOnce("lamps@1.csv", "Title,Maker\nLamp,Acme\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        var (stored, _) = await host.Db.GetAllListings(host.CustomerId, false, DownloadListingStatusEnum.ActiveAndEnded, false, false, false);
+        var listing = await host.Db.GetListingByIdAsync(host.CustomerId, (long)Assert.Single(stored)["ListingId"]!, false, null, null, null);
+        var specific = Assert.Single(listing.ItemSpecifics);
+        Assert.Equal(("Brand", "Acme"), (specific.Name, specific.Value));
+    }
+
+    [Fact]
     public async Task CreateListingsFromCsvSavesARowWithABlankShippingCost()
     {
         var host = new JobsHost();

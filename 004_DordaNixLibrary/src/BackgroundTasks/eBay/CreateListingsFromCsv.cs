@@ -27,6 +27,7 @@ public class CreateListingsFromCsv : BaseFunction
     private readonly Dictionary<string, string> mapOfPropertyNameByExcelColumnNameLower = new Dictionary<string, string>();
     private readonly Dictionary<string, string> mapOfExcelColumnNameLowerByInternalNameLower = new Dictionary<string, string>();
     private readonly Dictionary<string, string> mapOfInternalNameLowerByExcelColumnNameLower = new Dictionary<string, string>();
+    private readonly Dictionary<string, string> mapOfInternalNameByExcelColumnNameLower = new Dictionary<string, string>();
     private readonly Dictionary<string, HashSet<string>> variationValuesByName = new Dictionary<string, HashSet<string>>();
     private readonly List<Task> saveCompatibilityTasks = new List<Task>();
     private bool isMappingInUse = false;
@@ -144,6 +145,7 @@ public class CreateListingsFromCsv : BaseFunction
 
                     //There is strong chance du external column-name mapping to multiple internal column-names.
                     this.mapOfInternalNameLowerByExcelColumnNameLower[mappedColumn.ExternalColumnName.ToLowerInvariant()] = mappedColumn.InternalColumnName.ToLowerInvariant();
+                    this.mapOfInternalNameByExcelColumnNameLower[mappedColumn.ExternalColumnName.ToLowerInvariant()] = mappedColumn.InternalColumnName;
                 }
             }
 
@@ -986,13 +988,15 @@ public class CreateListingsFromCsv : BaseFunction
             if (internalColumnName.StartsWith("IS:", StringComparison.InvariantCultureIgnoreCase))
             {
                 // '|' separates several values for one item specific, e.g. "Red|Blue" adds two
-                // entries named after the header. Empty parts are dropped.
+                // entries named after the header, or after the internal name a map gives it.
+                // Empty parts are dropped.
                 string[] isvalues = (value ?? "").Split('|', StringSplitOptions.RemoveEmptyEntries);
+                string isColumnName = this.isMappingInUse && mapOfInternalNameByExcelColumnNameLower.ContainsKey(columnNameInExcel) ? mapOfInternalNameByExcelColumnNameLower[columnNameInExcel] : actualColumnNameInExcel;
                 foreach (string isValue in isvalues)
                 {
                     ListingItemSpecific lis = new ListingItemSpecific
                     {
-                        Name = actualColumnNameInExcel.Substring("IS:".Length, actualColumnNameInExcel.Length - "IS:".Length).Trim(),
+                        Name = isColumnName.Substring("IS:".Length, isColumnName.Length - "IS:".Length).Trim(),
                         Value = isValue.Trim()
                     };
                     listing.ItemSpecifics.Add(lis);
