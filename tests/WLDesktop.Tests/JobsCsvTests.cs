@@ -137,6 +137,20 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvFindsARowWithABlankListingIdBySku()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp", Sku = "LAMP-1", ListingStatus = $"{ListingStatusCodeType.Active}" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", "ListingId,Sku,Title\n,LAMP-1,Brass lamp\n");
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedSuccessfully}", (await host.RunThroughService(message)).Status);
+
+        Assert.Equal("Brass lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
+
+    [Fact]
     public async Task UpdateListingsFromCsvReadsANumericSkuCellOfAnXlsxFile()
     {
         var host = new JobsHost();

@@ -256,7 +256,7 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                         {
                             listingIdStr = Convert.ToString(dr[listingIdColumnName]);
                         }
-                        else if (!string.IsNullOrWhiteSpace(skuColumnName) && dataTable.Columns.Contains(skuColumnName))
+                        if (string.IsNullOrWhiteSpace(listingIdStr) && !string.IsNullOrWhiteSpace(skuColumnName) && dataTable.Columns.Contains(skuColumnName))
                         {
                             sku = Convert.ToString(dr[skuColumnName]);
                         }
