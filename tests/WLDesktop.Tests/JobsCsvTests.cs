@@ -151,6 +151,22 @@ public class JobsCsvTests
     }
 
     [Fact]
+    public async Task UpdateListingsFromCsvReportsARowItRejected()
+    {
+        var host = new JobsHost();
+        var listing = new Listing { Title = "Lamp" };
+        Assert.True(await host.Db.SaveListingAsync(host.CustomerId, listing));
+        var message = host.Message(MessageTypeEnum.UpdateListingsFromCsv);
+        message.FileURL = JobsHost.ServeOnce("update@1.csv", $"ListingId,Title,Picture1\n{listing.ListingId},Brass lamp,picture.jpg\n");
+
+        var completed = await host.RunThroughService(message);
+
+        Assert.Equal($"{ProcessingStatusEnum.CompletedWithErrors}", completed.Status);
+        Assert.Equal("Row #: 1, error: Pictures must be http or https URL", Assert.Single(completed.Errors));
+        Assert.Equal("Lamp", (await host.Db.GetListingByIdAsync(host.CustomerId, listing.ListingId, false, null, null, null)).Title);
+    }
+
+    [Fact]
     public async Task UpdateListingsFromCsvReadsANumericSkuCellOfAnXlsxFile()
     {
         var host = new JobsHost();

@@ -355,6 +355,17 @@ namespace DordaNix.Library.BackgroundTasks.eBay
                 nbrSaved++;
 
                 queueMessage.Errors.Clear();
+                // Rows rejected above hold the reason in the ErrorMessage column. Each is reported
+                // (rows numbered from 1, the header not counted), so the run ends with errors.
+                int rowNbr = 0;
+                foreach (System.Data.DataRow dr in dataTable.Rows)
+                {
+                    rowNbr++;
+                    if (!string.IsNullOrWhiteSpace(dr[dcErrorMessage] as string))
+                    {
+                        queueMessage.Errors.Add($"Row #: {rowNbr}, error: {dr[dcErrorMessage]}");
+                    }
+                }
             }
             catch (Exception e)
             {
