@@ -74,6 +74,24 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task SalesTaxReportViewWithTheDatesClearedShowsThisMonthsSales()
+    {
+        await SignInAsync();
+        await Db.SaveSalesReport(CustomerId, new Dictionary<string, List<SalesReportLineItem>>
+        {
+            ["1-1"] = [new() { OrderLineItemId = "1-1", ItemTitle = "Brass Lamp", ItemId = "111", Quantity = 1, OrderSubTotal = 40, CMP_SalesTaxAmount = 3.2m, Currency = "USD", SaleDate = DateTime.UtcNow.AddSeconds(-5) }],
+        }, null, null, null);
+        var dialogs = Render<MudDialogProvider>();
+        var page = Render<SharedUserInterface.Pages.SalesTaxReport>();
+        var picker = page.FindComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.ClearAsync());  // the picker's Clear action
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "View Report").Click();
+
+        dialogs.WaitForAssertion(() => Assert.Contains("Brass Lamp", dialogs.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public Task SalesTaxReportGenerateSendsTheSignedInTokenAndShowsItQueued() => GenerateSendsTheSignedInTokenAndShowsItQueued<SharedUserInterface.Pages.SalesTaxReport>();
 
     [Fact]

@@ -56,8 +56,8 @@ public partial class SalesTaxReport : BasePage
             return;
         }
 
-        var _startDate = _dateRange.Start;
-        var _endDate = _dateRange.End;
+        var _startDate = _dateRange?.Start;
+        var _endDate = _dateRange?.End;
 
         if (_startDate.HasValue) _startDate = DateTime.SpecifyKind(_startDate.Value, DateTimeKind.Utc);
 
@@ -91,7 +91,7 @@ public partial class SalesTaxReport : BasePage
         var _startDate = DateTime.Now;
         var _endDate = DateTime.Now;
 
-        if (!_dateRange.End.HasValue)
+        if (_dateRange?.End == null)
         {
             _endDate = new DateTime(_endDate.Year, _endDate.Month, _endDate.Day, 0, 0, 0);
             _endDate = _endDate.AddDays(1);
@@ -102,7 +102,7 @@ public partial class SalesTaxReport : BasePage
             _endDate = _endDate.AddDays(1);
         }
 
-        if (!_dateRange.Start.HasValue)
+        if (_dateRange?.Start == null)
         {
             _startDate = new DateTime(_startDate.Year, _startDate.Month, 1, 0, 0, 0);
         }
