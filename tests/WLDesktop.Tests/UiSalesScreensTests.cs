@@ -311,6 +311,21 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task RefresheBayFeesWithTheDatesClearedAsksForTheStartDate()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<RefresheBayFees>();
+        await page.InvokeAsync(() => page.FindComponent<SelectAccount>().Instance.OnMultiChange.InvokeAsync(["seller-one"]));
+        var picker = page.FindComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.ClearAsync());  // the picker's Clear action
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Start Refresh").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Start date must be specified", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task UnlinkingAnEbayAccountUpdatesTheLinkedCount()
     {
         await SignInAsync();

@@ -11,7 +11,7 @@ public partial class RefresheBayFees : BasePage
 {
     /// <summary>
     /// Seeded in the constructor with the default range; the picker binds to it, so user edits and
-    /// Clear land here and may leave Start or End null.
+    /// Clear land here and may leave it, or its Start or End, null.
     /// </summary>
     private DateRange _dateRange;
     private MudDateRangePicker _picker;
@@ -51,7 +51,7 @@ public partial class RefresheBayFees : BasePage
                 return;
             }
 
-            if (!_dateRange.Start.HasValue)
+            if (_dateRange?.Start == null)
             {
                 DisplayError("Start date must be specified");
                 return;
