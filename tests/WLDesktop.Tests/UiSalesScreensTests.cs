@@ -326,6 +326,22 @@ public class UiSalesScreensTests : UiTestContext
     }
 
     [Fact]
+    public async Task ImportOrdersWithinADateRangeWithTheDatesClearedAsksForTheStartDate()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<ImportOrders>();
+        await page.InvokeAsync(() => page.FindComponent<SelectAccount>().Instance.OnMultiChange.InvokeAsync(["seller-one"]));
+        page.FindAll(".mud-radio").Single(radio => radio.TextContent.Contains("Orders within specified Date range")).QuerySelector("input")!.Click();
+        var picker = page.WaitForComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.ClearAsync(true));  // the picker's Clear action
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Start Import").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Start date must be selected", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public async Task UnlinkingAnEbayAccountUpdatesTheLinkedCount()
     {
         await SignInAsync();

@@ -45,8 +45,8 @@ public class ImportOrders : BasePage
         }
         else
         {
-            StartDate = _dateRange.Start;
-            EndDate = _dateRange.End;
+            StartDate = _dateRange?.Start;
+            EndDate = _dateRange?.End;
         }
 
         // The button stays disabled while the import runs. The finally block re-enables it on
