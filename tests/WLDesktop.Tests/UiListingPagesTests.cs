@@ -150,6 +150,22 @@ public class UiListingPagesTests : UiTestContext
         page.WaitForAssertion(() => Assert.DoesNotContain("Message to buyer", page.Markup));
     }
 
+    [Fact]
+    public async Task ImportListingsWithinAStartDateRangeWithTheDatesClearedAsksForTheStartDate()
+    {
+        await SignInAsync();
+        var snackbars = Render<MudSnackbarProvider>();
+        var page = Render<ImportListings>();
+        await page.InvokeAsync(() => page.FindComponent<SharedUserInterface.Shared.SelectAccount>().Instance.OnMultiChange.InvokeAsync(["seller-one"]));
+        page.FindAll(".mud-radio").Single(radio => radio.TextContent.Contains("Listings within specified Start Date range")).QuerySelector("input")!.Click();
+        var picker = page.WaitForComponent<MudDateRangePicker>();
+        await page.InvokeAsync(() => picker.Instance.ClearAsync(true));  // the picker's Clear action
+
+        page.FindAll("button").Single(button => button.TextContent.Trim() == "Start Import").Click();
+
+        snackbars.WaitForAssertion(() => Assert.Contains("Start date must be selected", snackbars.Markup), TimeSpan.FromSeconds(10));
+    }
+
     private async Task SaveListingsAsync(bool isTemplate)
     {
         await Db.SaveListingAsync(CustomerId, new Listing { CustomerId = CustomerId, ListingId = 1, IsTemplate = isTemplate, Title = "Blue teapot", ListingStatus = "Active" });
